@@ -1,0 +1,37 @@
+using ZentaTor.BriraTia.Host;
+using ZentaTor.BriraTia.Model.Contacts;
+using ZentaTor.BriraTia.Model.Configuration;
+
+using ZentaTor.BriraTia.LogUtils;
+
+using ZentaTor.BriraTia.UI.Dialogs;
+
+using ZentaTor.BriraTia.Skype.Facility_Strategy;
+using ZentaTor.BriraTia.Skype.Facility_Strategy.Dialogs;
+
+using System.Windows.Forms;
+
+namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions
+{
+    /// <summary>
+    /// A placeholder action that shows a description and does nothing when invoked.
+    /// </summary>
+    public class VoidAction : ActionBase
+    {
+        protected override string OnGetLocalizedActionDescription()
+        {
+            return Lang["Action_Description_IDVoid"];
+        }
+
+        public override void Invoke()
+        {
+            // do nothing
+        }
+
+        public VoidAction(ModelActionPair action_pair)
+            : base(action_pair)
+        {
+            ;
+        }
+    }
+}

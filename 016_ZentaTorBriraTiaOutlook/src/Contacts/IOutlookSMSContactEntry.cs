@@ -1,0 +1,21 @@
+namespace ZentaTor.BriraTia.Outlook.Contacts
+{
+    using ZentaTor.BriraTia.Model.Contacts;
+    using ZentaTor.BriraTia.Outlook.Contacts.Types;
+
+    /// <summary>
+    /// Provides access to Outlook phone number entry data.
+    /// </summary>
+    internal interface IOutlookSMSContactEntry : ISMSContactEntry
+    {
+        #region Propertes
+
+        /// <summary>
+        /// Holds the identifier as a string, not as a MAPI ENTRYID.
+        /// </summary>
+        string EntryID { get;}
+        OutlookSMSType Type { get; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using ZentaTor.BriraTia.Utils.EventArgs;
+
+namespace ZentaTor.BriraTia.Utils.Collections
+{
+    /// <summary>
+    /// Collection that raises Changed with ListEventArgs when its contents change.
+    /// </summary>
+    public interface IMonitorableCollection<T>
+    {
+        event EventHandler<ListEventArgs<T>> Changed;
+    }
+}

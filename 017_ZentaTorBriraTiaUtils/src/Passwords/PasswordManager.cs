@@ -1,0 +1,47 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+
+namespace ZentaTor.BriraTia.Utils.Passwords
+{
+    /// <summary>
+    /// Uses DPAPI with machine scope, so any account on the same machine can decrypt, but the data
+    /// cannot be decrypted on another machine.
+    /// </summary>
+    public sealed class PasswordManager
+    {
+        PasswordManager() { }
+        static readonly PasswordManager _instance = new PasswordManager();
+        public static PasswordManager Instance
+        {
+            get
+            {
+                return _instance;
+            }
+        }
+
+        public string Encrypt(string input)
+        {
+            // ASCII encoding turns non-ASCII characters into '?', so such passwords do not
+            // round-trip.
+            byte[] cleartext = new System.Text.ASCIIEncoding().GetBytes(input);
+            
+            byte[] encrypted = ProtectedData.Protect(cleartext, null, DataProtectionScope.LocalMachine);
+
+            return Convert.ToBase64String(encrypted);
+        }
+
+        public string Decrypt(string input)
+        {
+
+            byte[] encrypted = Convert.FromBase64String(input);
+
+            // Throws CryptographicException when the data was protected on another machine, and
+            // FormatException from the line above when the input is not valid Base64.
+            byte[] cleartext = ProtectedData.Unprotect(encrypted, null, DataProtectionScope.LocalMachine);
+
+            return new System.Text.ASCIIEncoding().GetString(cleartext);
+        }
+    }
+}

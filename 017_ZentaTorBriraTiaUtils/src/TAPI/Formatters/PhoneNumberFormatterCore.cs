@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
+{
+    public static class PhoneNumberFormatterCore
+    {
+        
+        #region private static data members
+
+        static int[] cOneDigitCountryCodes = {1, 8};
+        static int[] cTwoDigitCountryCodes =  {20, 27, 28, 30, 31, 32, 33, 34, 36, 38, 39, 40, 41, 43, 44, 45, 46, 47, 48, 49, 
+										51, 52, 53, 54, 55, 56, 57, 58, 60, 61, 62, 63, 64, 65, 66, 81, 82, 83, 84, 86, 
+										89, 91, 92, 93, 94, 95, 98, 99};
+        static int[] cThreeDigitCountryCodes = {21, 22, 23, 24, 25, 26, 29, 35, 37, 42, 50, 59, 67, 68, 69, 80, 85, 87, 88, 90, 96, 95};
+
+
+        static List<int> oneDigitCountryCodes = new List<int>(cOneDigitCountryCodes);
+        static List<int> twoDigitCountryCodes = new List<int>(cTwoDigitCountryCodes);
+        static List<int> threeDigitCountryCodes = new List<int>(cThreeDigitCountryCodes);
+     
+        #endregion
+
+        public static string Format(string number)
+        {
+            // strip the number of nastys
+            Regex rx = new Regex("[^0-9+#* ]");
+            string remainder = rx.Replace(number, "");
+            string numberWithoutSpaces = remainder.Replace(" ", "");
+            int one = 0;
+            int two = 0;
+            int three = 0;
+            // Each Substring throws when fewer than three characters remain after stripping; a
+            // leading '+' makes every parse fail, so such numbers fall to the basic formatter.
+            int.TryParse(numberWithoutSpaces.Substring(0,1), out one);
+            int.TryParse(numberWithoutSpaces.Substring(0, 2), out two);
+            int.TryParse(numberWithoutSpaces.Substring(0, 3), out three);
+            // The one-digit codes are checked first, so any number that starts with 1 or 8 never
+            // reaches the two-digit table.
+            if (oneDigitCountryCodes.Contains(one)) // we use 1 as USA code
+            {
+                switch (one)
+                {
+                    case 1: return USPhoneNumberFormatter.Instance.Format(number);
+                    default: return BasicPhoneNumberFormatter.Instance.Format(number);
+                }
+            }
+            else if (twoDigitCountryCodes.Contains(two))
+            {
+                switch (two)
+                {
+                    case 61: return  AustralianPhoneNumberFormatter.Instance.Format(number);
+                    default: return BasicPhoneNumberFormatter.Instance.Format(number);
+
+                }
+
+            }
+            else if (threeDigitCountryCodes.Contains(two))
+            {
+                return BasicPhoneNumberFormatter.Instance.Format(number);
+            }
+            else
+            {
+                return BasicPhoneNumberFormatter.Instance.Format(number);
+            }
+        }
+ 
+    }
+
+    // http://en.wikipedia.org/wiki/List_of_country_calling_codes
+}
