@@ -244,6 +244,12 @@ namespace clr_CteApi
                 return _dateTime;
             }
         }
+
+        public QuerySwitchTimeRespEventArgs(uint transaction_id, ushort ret_code, ValueType date_time)
+            : base(transaction_id, ret_code)
+        {
+            _dateTime = date_time;
+        }
     }
 
     // Set Do Not Disturb
@@ -271,6 +277,14 @@ namespace clr_CteApi
     // Call End
     public class clr_CallEnd
     {
+        public clr_CallEnd(sCallEnd callEnd)
+        {
+            _deviceId = callEnd.deviceId;
+            _dn = callEnd.dn;
+            _name = callEnd.name;
+            _callDn = callEnd.callDn;
+        }
+
         private ushort _deviceId;
         public ushort deviceId
         {
@@ -311,6 +325,18 @@ namespace clr_CteApi
     // Call Kind
     public class clr_CallKind
     {
+        public clr_CallKind(sCallKind callKind)
+        {
+            _internal = callKind.isInternal;
+            _inbound = callKind.inbound;
+            _longDistance = callKind.longDistance;
+            _callType = callKind.callType;
+            _trunkTypeInfo = callKind.trunkTypeInfo;
+            _dnAbsentInfo = callKind.dnAbsentInfo;
+            _nameAbsentInfo = callKind.nameAbsentInfo;
+            _privacy = callKind.privacy;
+        }
+
         private bool _internal;
         public bool Internal
         {
@@ -394,6 +420,16 @@ namespace clr_CteApi
     // Call State
     public class clr_CallState
     {
+        public clr_CallState(sCallState callState)
+        {
+            _state = callState.state;
+            _holdType = callState.holdType;
+            _confType = callState.confType;
+            _pageType = callState.pageType;
+            _pageZone = callState.pageZone;
+            _otherConfCallId = callState.otherConfCallId;
+        }
+
         private ushort _state;
         public ushort State
         {
@@ -452,6 +488,17 @@ namespace clr_CteApi
     // QueryCall
     public class clr_QueryCall
     {
+        public clr_QueryCall(sQueryCall queryCall)
+        {
+            _myEnd = new clr_CallEnd(queryCall.myEnd);
+            _farEnd = new clr_CallEnd(queryCall.farEnd);
+            _callbackDn = queryCall.callbackDn;
+            _callKind = new clr_CallKind(queryCall.callKind);
+            _callState = new clr_CallState(queryCall.callState);
+            _prevDeviceId = queryCall.prevDeviceId;
+            _dnisDigits = queryCall.dnisDigits;
+        }
+
         private clr_CallEnd _myEnd;
         public clr_CallEnd MyEnd
         {
@@ -545,6 +592,14 @@ namespace clr_CteApi
     // Device Info Extra
     public class clr_DeviceInfoExtra
     {
+        public clr_DeviceInfoExtra(sDeviceInfoExtra extra)
+        {
+            _numberOfIntercomButtons = extra.numberOfIntercomButtons;
+            _numberOfAddOns = extra.numberOfAddOns;
+            _hasHandfree = extra.hasHandfree;
+            _statusDND = extra.statusDND;
+        }
+
         private byte _numberOfIntercomButtons;
         public byte NumberOfIntercomButtons
         {
@@ -588,6 +643,21 @@ namespace clr_CteApi
     // Device Info
     public class clr_DeviceInfo
     {
+        public clr_DeviceInfo(sDeviceInfo deviceInfo)
+        {
+            _featureCode = deviceInfo.featureCode;
+            _language = deviceInfo.language;
+            _displayRows = deviceInfo.displayRows;
+            _displayColumns = deviceInfo.displayColumns;
+            _softkeyRows = deviceInfo.softkeyRows;
+            _softkeyColumns = deviceInfo.softkeyColumns;
+            _type = deviceInfo.type;
+            _dn = deviceInfo.dn;
+            _name = deviceInfo.name;
+            _activeCallId = deviceInfo.activeCallId;
+            _extra = new clr_DeviceInfoExtra(deviceInfo.extra);
+        }
+
         private string _featureCode;
         public string FeatureCode
         {
@@ -715,6 +785,17 @@ namespace clr_CteApi
     //  Ksu Strings
     public class clr_KsuStrings
     {
+        public clr_KsuStrings(sKsuStrings strings)
+        {
+            _id = strings.id;
+            _version = strings.version;
+            _variant = strings.variant;
+            _hardwareType = strings.hardwareType;
+            _marketProfile = strings.marketProfile;
+            _label = strings.label;
+            _hardwareID = strings.hardwareID;
+        }
+
         private string _id;
         public string Id
         {
@@ -783,6 +864,23 @@ namespace clr_CteApi
     // Switch Info
     public class clr_SwitchInfo
     {
+        public clr_SwitchInfo(sSwitchInfo switchInfo)
+        {
+            _switchType = switchInfo.switchType;
+            _switchModel = switchInfo.switchModel;
+            _softwareVersion = switchInfo.softwareVersion;
+            _softwareVariation = switchInfo.softwareVariation;
+            _softwareMarket = switchInfo.softwareMarket;
+            _numLanguages = switchInfo.numLanguages;
+            _dnLength = switchInfo.dnLength;
+            _numTrunkLines = switchInfo.numTrunkLines;
+            _firstTargetLine = switchInfo.firstTargetLine;
+            _numTargetLines = switchInfo.numTargetLines;
+            _numHuntGroups = switchInfo.numHuntGroups;
+            _maxNumberAnswerKeysPerSet = switchInfo.maxNumberAnswerKeysPerSet;
+            _string = new clr_KsuStrings(switchInfo.strings);
+        }
+
         private byte _switchType;
         public byte SwitchType
         {
@@ -926,6 +1024,14 @@ namespace clr_CteApi
     // Voice Path Status
     public class clr_VoicePathStatus
     {
+        public clr_VoicePathStatus(sVoicePathStatus status)
+        {
+            _hookSwitch = status.hookSwitch;
+            _handsfree = status.handsfree;
+            _headsetIn = status.headsetIn;
+            _voicePath = status.voicePath;
+        }
+
         private bool _hookSwitch;
         public bool HookSwitch
         {
@@ -1334,6 +1440,13 @@ namespace clr_CteApi
     // Call Info
     public class clr_CallInfo
     {
+        public clr_CallInfo(sCallInfo callInfo)
+        {
+            _origDeviceId = callInfo.origDeviceId;
+            _callKind = new clr_CallKind(callInfo.callKind);
+            _callDn = callInfo.callDn;
+        }
+
         private ushort _origDeviceId;
         public ushort OrigDeviceId
         {
