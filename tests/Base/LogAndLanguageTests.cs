@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Xunit;
+using ZentaTor.Localization;
+
+namespace ZentaTor.Tests.Base
+{
+    public class LogAndLanguageTests
+    {
+        static string CopyToTemp(Type typeInAssembly)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, Path.GetFileName(typeInAssembly.Assembly.Location));
+            File.Copy(typeInAssembly.Assembly.Location, path);
+            return path;
+        }
+
+        [Fact]
+        public void LogUtilsWritesTheMessageFileOfAnAssemblyWithCategories()
+        {
+            string assembly = CopyToTemp(typeof(LangLogCategories));
+            ZentaTor.BriraTia.LogUtils.EntryPoint.Main(new[] { assembly });
+            string mc = File.ReadAllText(assembly + ".categories.mc");
+            Assert.Contains("MessageId=0x0\nLanguage=English\n", mc);
+            foreach (string name in Enum.GetNames(typeof(LangLogCategories)))
+                Assert.Contains("\n" + name.Replace('_', ' ') + "\n.\n", mc);
+        }
+
+        [Fact]
+        public void LogUtilsWritesNothingForAnAssemblyWithoutCategories()
+        {
+            string assembly = CopyToTemp(typeof(System.Windows.Threading.Dispatcher));
+            ZentaTor.BriraTia.LogUtils.EntryPoint.Main(new[] { assembly });
+            Assert.False(File.Exists(assembly + ".categories.mc"));
+        }
+
+        [Fact]
+        public void PhrasesComeFromTheDefaultLanguageAndMissingOnesShowTheFallback()
+        {
+            Assert.Equal("Contacts", LanguageManager.Instance.CurrentLanguage["InTouchPanel_Title_PrimeContacts"]);
+            Assert.Equal("???", LanguageManager.Instance.CurrentLanguage["No_Such_Phrase"]);
+        }
+    }
+}

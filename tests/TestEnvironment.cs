@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace ZentaTor.Tests
+{
+    /// <summary>
+    /// Gives the test process its own settings folder (AppData is $XDG_CONFIG_HOME under Mono) before the
+    /// configuration singleton first reads it, and pumps the current thread's message loop, which runs the
+    /// work queued on a dispatcher created on this thread.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static readonly string AppData = Path.Combine(Path.GetTempPath(), "intouch-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnvironment()
+        {
+            Directory.CreateDirectory(AppData);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
+        }
+
+        public static string SettingsDir
+        {
+            get { return Path.Combine(AppData, "Minotra", "InTouch"); }
+        }
+
+        public static bool PumpUntil(Func<bool> condition, int timeoutMs = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+    }
+}
