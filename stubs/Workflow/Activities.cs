@@ -114,7 +114,8 @@ namespace System.Workflow.Activities
                 try { instance.EnqueueItem(_queueName, TimeoutDuration, null, null); }
                 catch (InvalidOperationException) { } // the state was left or the instance ended meanwhile
             }, null, TimeoutDuration, TimeSpan.FromMilliseconds(-1));
-            instance.Timers.Add(_timer);
+            lock (instance.Timers)
+                instance.Timers.Add(_timer);
         }
 
         internal override void Unsubscribe(WorkflowInstance instance)
@@ -122,7 +123,8 @@ namespace System.Workflow.Activities
             if (_timer == null)
                 return;
             _timer.Dispose();
-            instance.Timers.Remove(_timer);
+            lock (instance.Timers)
+                instance.Timers.Remove(_timer);
             _timer = null;
             if (instance.QueuingService.Exists(_queueName))
                 instance.QueuingService.DeleteWorkflowQueue(_queueName);

@@ -224,7 +224,7 @@ namespace System.Workflow.ComponentModel
 
         public ActivityCollection Activities { get { return _activities; } }
 
-        protected internal bool CanModifyActivities { get; set; }
+        protected bool CanModifyActivities { get; set; }
 
         internal override Activity Find(string name)
         {
