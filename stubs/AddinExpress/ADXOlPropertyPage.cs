@@ -15,7 +15,7 @@ namespace AddinExpress.MSO
         /// <summary>True from the page's first change until ApplyChanges.</summary>
         public bool Dirty { get; private set; }
 
-        protected virtual void OnStatusChange()
+        public virtual void OnStatusChange()
         {
             Dirty = true;
             if (StatusChange != null)
