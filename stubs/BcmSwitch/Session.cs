@@ -18,7 +18,8 @@ namespace BcmSwitch
         bool _closed;
         uint _lastTransactionId;
         internal readonly HashSet<ushort> Acquired = new HashSet<ushort>();
-        internal readonly HashSet<ushort> Monitored = new HashSet<ushort>();
+        /// <summary>Monitor requests count: monitoring ends with the last MonitorDeviceEnd.</summary>
+        internal readonly Dictionary<ushort, int> Monitored = new Dictionary<ushort, int>();
 
         internal Session(Switch sw, Action<Message> sink)
         {

@@ -104,7 +104,7 @@ namespace BcmSwitch
 
         internal ushort Acquire(Session s, string dn, Message reply)
         {
-            Party p = _find(dn, false);
+            Party p = _find(dn, true);
             if (p == null || !p.IsExtension)
                 return Code.BAD_DN;
             reply.DeviceId = p.DeviceId;
@@ -120,17 +120,27 @@ namespace BcmSwitch
 
         internal ushort MonitorBegin(Session s, string dn, Message reply)
         {
-            Party p = _find(dn, false);
+            Party p = _find(dn, true);
             if (p == null || !p.IsExtension)
                 return Code.BAD_DN;
             reply.DeviceId = p.DeviceId;
-            return s.Monitored.Add(p.DeviceId) ? Code.OKAY : Code.ALREADY_MONITORED;
+            int count;
+            s.Monitored.TryGetValue(p.DeviceId, out count);
+            s.Monitored[p.DeviceId] = count + 1;
+            return count == 0 ? Code.OKAY : Code.ALREADY_MONITORED;
         }
 
         internal ushort MonitorEnd(Session s, ushort device_id, Message reply)
         {
             reply.DeviceId = device_id;
-            return s.Monitored.Remove(device_id) ? Code.OKAY : Code.NOT_MONITORED;
+            int count;
+            if (!s.Monitored.TryGetValue(device_id, out count))
+                return Code.NOT_MONITORED;
+            if (count > 1)
+                s.Monitored[device_id] = count - 1;
+            else
+                s.Monitored.Remove(device_id);
+            return Code.OKAY;
         }
 
         internal ushort MakeCall(Session s, ushort device_id, string number, Message reply)
@@ -422,7 +432,7 @@ namespace BcmSwitch
             code = p == null ? Code.INVALID_DEVID
                 : s.Acquired.Contains(device_id) ? Code.OKAY
                 : must_be_acquired ? Code.NOT_ACQUIRED
-                : s.Monitored.Contains(device_id) ? Code.OKAY : Code.NOT_MONITORED;
+                : s.Monitored.ContainsKey(device_id) ? Code.OKAY : Code.NOT_MONITORED;
             return code == Code.OKAY ? p : null;
         }
 
@@ -574,7 +584,7 @@ namespace BcmSwitch
                 return;
             m.DeviceId = p.DeviceId;
             foreach (Session s in _sessions)
-                if (s.Acquired.Contains(p.DeviceId) || s.Monitored.Contains(p.DeviceId))
+                if (s.Acquired.Contains(p.DeviceId) || s.Monitored.ContainsKey(p.DeviceId))
                     _outbox.Add(new KeyValuePair<Session, Message>(s, m));
         }
 
