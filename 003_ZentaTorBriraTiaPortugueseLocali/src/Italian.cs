@@ -15,8 +15,8 @@ namespace ZentaTor.BriraTia.PortugueseLocalization
         #region ILanguage Members
         public override ZentaTor.BriraTia.Conf.LanguageId LanguageId
         {
-            // The language is registered and selected under the Português identifier.
-            get { return ZentaTor.BriraTia.Conf.LanguageId.Português; }
+            // The language is registered and selected under the Portuguese identifier.
+            get { return ZentaTor.BriraTia.Conf.LanguageId.Portuguese; }
         }
         #endregion
     }

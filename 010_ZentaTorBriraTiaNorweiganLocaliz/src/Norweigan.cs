@@ -14,7 +14,7 @@ namespace ZentaTor.BriraTia.NorweiganLocalization
         public override Conf.LanguageId LanguageId
         {
             // Ties this table to Bokmål.
-            get { return Conf.LanguageId.NO_BOK; }
+            get { return Conf.LanguageId.Norweigan; }
         }
     }
 }

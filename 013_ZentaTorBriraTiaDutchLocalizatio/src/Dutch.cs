@@ -19,7 +19,7 @@ namespace ZentaTor.BriraTia.DutchLocalization
 
         public override LanguageId LanguageId
 	    {
-            get { return LanguageId.DUTCH; }
+            get { return LanguageId.Dutch; }
 	    }
     }
 }
