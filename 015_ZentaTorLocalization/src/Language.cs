@@ -5,7 +5,7 @@ using ZentaTor.BriraTia.Conf;
 namespace ZentaTor.Localization
 {
 	/// <summary>
-	/// The built-in default language, with LanguageId.none marking it as the fallback that every
+	/// The built-in default language, with LanguageId.Default marking it as the fallback that every
 	/// other language ends in.
 	/// </summary>
 	public class Language : LanguageBase
@@ -19,7 +19,7 @@ namespace ZentaTor.Localization
 
         public override LanguageId LanguageId
         {
-            get {return LanguageId.none;}
+            get {return LanguageId.Default;}
         }
         #endregion
 

@@ -53,7 +53,7 @@ namespace ZentaTor.Localization
                     {
                         // The default language has nothing to fall back to, so it logs an error
                         // and shows a visible placeholder instead of recursing into itself.
-                        if(LanguageId == LanguageId.none)
+                        if(LanguageId == LanguageId.Default)
                         {
                             InTouchApplicationLog.WriteEntry("No string with id [" + phrase_id + "] was found in " + this.GetType().Name, LogDetailLevel.NORMAL, InTouchLogCategory.Localization, InTouchEventIdOperation.Add, EventLogEntryType.Error);
                             retVal = "???";

@@ -58,14 +58,14 @@ namespace ZentaTor.Localization
         }
 
         /// <summary>
-        /// Passing LanguageId.none, or the id already loaded, does nothing except when switching
+        /// Passing LanguageId.Default, or the id already loaded, does nothing except when switching
         /// back to the default. Every loading failure, including one thrown by a LanguageChanged
         /// handler, reaches callers as a LanguageError.
         /// </summary>
         public void LoadLanguage(LanguageId lang_id)
         {
             LanguageId oldLangId = _currentLanguage.LanguageId;
-            if(lang_id != LanguageId.none)
+            if(lang_id != LanguageId.Default)
             {
                 if(lang_id != _currentLanguage.LanguageId)
                 {
@@ -147,7 +147,7 @@ namespace ZentaTor.Localization
                 _currentLanguage = _defaultLanguage;
                 // Configuration is read before any language exists, and a failure while loading
                 // the configured language is only logged, so the default then stays current.
-                if(_langConf.ActiveLanguage != _currentLanguage.LanguageId && _langConf.ActiveLanguage != LanguageId.none)
+                if(_langConf.ActiveLanguage != _currentLanguage.LanguageId && _langConf.ActiveLanguage != LanguageId.Default)
                 {
                     LoadLanguage(_langConf.ActiveLanguage);
                 }

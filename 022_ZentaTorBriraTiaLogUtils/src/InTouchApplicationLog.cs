@@ -54,6 +54,10 @@ namespace ZentaTor.BriraTia.LogUtils
             ApplicationLog<InTouchLogCategory>.WriteEntry(_prefixTickCount(message), level, category, InTouchEventIds.CriticalEventId(eventIdOperation), message_type);
         }
 
+        public static void WriteCriticalEntry(string message)
+        {
+            WriteCriticalEntry(message, LogDetailLevel.Basic, InTouchLogCategory.Utils, InTouchEventIdOperation.UnexpectedException, System.Diagnostics.EventLogEntryType.Error);
+        }
 
         public static void WriteCustomEntry(string message, LogDetailLevel level, InTouchLogCategory category, int eventId, System.Diagnostics.EventLogEntryType message_type)
         {

@@ -18,7 +18,27 @@ namespace ZentaTor.BriraTia.LogUtils
         ThirdPartyOutput = 3100,
         ThirdPartyInput = 3101,
 
-        UnexpectedException = 4000
+        UnexpectedException = 4000,
+
+        // Other names the parts use for these operations.
+        None = Unspecified, ieIdOeprationNone = Unspecified, Other = Unspecified, General = Unspecified, Unclassified = Unspecified,
+        GenData = Unspecified, Dev = Unspecified, Statistics = Unspecified, SystemInformation = Unspecified, Updated = Unspecified,
+        OperationInformation = Unspecified, LogApplicationEvent = Unspecified, PhoneStarOperation = Unspecified, Add = Unspecified,
+        Delete = Unspecified, StateMachineStateChanged = Unspecified, Operation_Presenting_Configuration = Unspecified,
+        Operation_Presenting_ControlBarDisplay = Unspecified, PresentContactCard = Unspecified, FeatureCall = Unspecified,
+        StartDialing = Unspecified, CallMissed = Unspecified, LACTE = Unspecified, TAPI_Settings = Unspecified,
+        Location_Not_Set = Unspecified, Canonise_Failed = Unspecified, TAPI_Not_Configured = Unspecified,
+        Initialization = Initialize, Startup = Initialize, StartUp = Initialize, StartServiceOperation = Initialize,
+        InitialisationIssue = Initialize, ApplicationMisconfigured = Initialize,
+        Uninitialise = Uninitialize, Dispose = Uninitialize, ContactProviderUninitialization = Uninitialize,
+        SaveContactsCache = Saving, LoadContactsCache = Loading, CacheNotFound = Loading,
+        Connect = ThirdParty, OUTLOOK_CONTACT_PROVIDER = ThirdParty, JabberUnreachable = ThirdParty, OutlookRelatedProblem = ThirdParty,
+        LANCTEDialRequest = ThirdPartyOutput, GetProperties = ThirdPartyInput, MonitorAssociation3101 = ThirdPartyInput,
+        LANCTEProcessCallEventFailed = ThirdPartyInput, MonitorAssociation4000 = UnexpectedException,
+        UnhandledProgramError = UnexpectedException, UnknownError = UnexpectedException, ExceptionError = UnexpectedException,
+        ExceptionHandling = UnexpectedException, INTOUCH_EXCEPTIONAL = UnexpectedException, UIException = UnexpectedException,
+        ApplicationErrors = UnexpectedException, Error = UnexpectedException, Error2 = UnexpectedException,
+        Failure = UnexpectedException, ThreadError = UnexpectedException, OperationError = UnexpectedException
     }
 
     public class InTouchEventIds

@@ -68,5 +68,18 @@ namespace ZentaTor.BriraTia.LogUtils
         /// </summary>
         Outlook_calendar_mining,
         #endregion
+        #region Other names the parts use for these categories
+        UC_PhoneStar_Configuration = Conf, InTouchHost = Host, Localization = Lang, LanguageLoad = Lang, TAPI_Utility = Utils,
+        UserInterface = UI, UserInterfaceCategory = UI, UIFramework = UI, Application = UI, Main = UI, PhoneStar = UI,
+        INTOUCH_PLUGIN_CONTACTLIST = UI, Calls = UI, Telephony = UI, GuiPresenterDataError = UI_presenters,
+        Call = Model, System = Model, Contacts = Model_contact, DialingTranslation = Model_contact,
+        ContactProvider = Model_contact_provider, ContactTreeLoader = Model_contact_provider, Services = Model_service,
+        Administration = Outlook, Data = Outlook, OutlookPhoneStarPlugIn = Outlook, OutlookEngine = Outlook_service,
+        OutlookMessageStore = Outlook_service, OutlookMailHandler = Outlook_facility, Calendar = Outlook_calendar_mining,
+        LACTE = LanCte, General = LanCte, Service = LanCte_service, Contact = LanCte_contact_provider,
+        TelephonyFacility = LanCte_facility, Telephony_Call = LanCte_facility, UiActionSourceLANCTE = LanCte_facility,
+        MSN_Noncritical_error = MSN, iteMSNService = MSN_service, MSN_Startups_and_teardowns = MSN_service,
+        AddIn = Plugin, ADXControlsPresenter = Plugin, EventSink = Plugin, Inbound = Plugin, OutlookContacts = Plugin,
+        #endregion
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZentaTor.BriraTia.Utils.Timers;
 using System.Threading;
 using System.Windows.Threading;
-using Logging;
 using System.Runtime.CompilerServices;
 
 namespace ZentaTor.BriraTia.Utils.BLFManager

@@ -6,7 +6,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
     /// <summary>
     /// Collection that raises Changed with ListEventArgs when its contents change.
     /// </summary>
-    public interface IMonitorableCollection<T>
+    public interface IMonitorableCollection<T> : System.Collections.Generic.ICollection<T>
     {
         event EventHandler<ListEventArgs<T>> Changed;
     }

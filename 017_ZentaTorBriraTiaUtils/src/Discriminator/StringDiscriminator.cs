@@ -5,6 +5,11 @@ using System.Runtime.CompilerServices;
 namespace ZentaTor.BriraTia.Utils.Discriminator
 {
     /// <summary>
+    /// Callback that receives a single string update.
+    /// </summary>
+    public delegate void StringDiscriminatorUpdate(String update);
+
+    /// <summary>
     /// Calls Update with the last pushed string each time a different one arrives, so a run of
     /// equal strings is reported once.
     /// </summary>

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using Xunit;
+using ZentaTor.BriraTia.Conf;
+using ZentaTor.Localization;
+
+namespace ZentaTor.Tests.Localization
+{
+    [Collection("Settings")]
+    public class LanguageTests : IDisposable
+    {
+        static LanguageTests() { var dir = TestEnvironment.SettingsDir; }
+
+        static readonly LanguageSection Section = (LanguageSection)PhoneStarConfiguration.Instance;
+
+        // The language libraries are built into bin/localization under the repository root.
+        static string BuiltLocalizationDir()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "bin", "localization");
+        }
+
+        public LanguageTests() { Section.LocalizationDir = BuiltLocalizationDir(); }
+
+        public void Dispose()
+        {
+            Section.LocalizationDir = BuiltLocalizationDir();
+            LanguageManager.Instance.LoadLanguage(LanguageId.Default);
+        }
+
+        [Fact]
+        public void CountedPhraseTakesTheOneFormForOne()
+        {
+            ILanguage lang = LanguageManager.Instance.DefaultLanguage;
+            Assert.Equal("1 missed call", lang.FormWithCount("InTouchPlugin_MissedCallsButton_MissedCallsActive", 1));
+            Assert.Equal("3 missed calls", lang.FormWithCount("InTouchPlugin_MissedCallsButton_MissedCallsActive", 3));
+        }
+
+        [Fact]
+        public void SwitchingLanguageLoadsItsAssemblyAndRaisesLanguageChanged()
+        {
+            LanguageId changedTo = LanguageId.Default;
+            LanguageManagerEventHandler handler = (sender, oldLang, newLang) => changedTo = newLang;
+            LanguageManager.Instance.LanguageChanged += handler;
+            try
+            {
+                LanguageManager.Instance.LoadLanguage(LanguageId.German);
+                Assert.Equal(LanguageId.German, changedTo);
+                Assert.Equal("Abbrechen", LanguageManager.Instance.CurrentLanguage["UI_CancelButtonCaption"]);
+            }
+            finally { LanguageManager.Instance.LanguageChanged -= handler; }
+        }
+
+        [Fact]
+        public void PhraseMissingInTheLanguageFallsBackToEnglish()
+        {
+            LanguageManager.Instance.LoadLanguage(LanguageId.Italian);
+            Assert.Equal("Annulla", LanguageManager.Instance.CurrentLanguage["UI_CancelButtonCaption"]);
+            // The Italian dictionary keeps its own key list, which lacks the validation message.
+            Assert.Equal("The options are not valid: {0}", LanguageManager.Instance.CurrentLanguage["Options_Validation_Error"]);
+        }
+
+        [Fact]
+        public void MissingLanguageAssemblyEndsInLanguageErrorAndTheDefaultStays()
+        {
+            Section.LocalizationDir = Path.GetTempPath();
+            Assert.Throws<LanguageError>(() => LanguageManager.Instance.LoadLanguage(LanguageId.Swedish));
+            Assert.Equal(LanguageId.Default, LanguageManager.Instance.CurrentLanguage.LanguageId);
+        }
+
+        [Fact]
+        public void AssemblyWithoutALanguageEndsInLanguageError()
+        {
+            string dir = Path.Combine(TestEnvironment.AppData, "badlocalization");
+            Directory.CreateDirectory(dir);
+            File.Copy(typeof(LanguageSection).Assembly.Location, Path.Combine(dir, "Language(sv-SE).dll"), true);
+            Section.LocalizationDir = dir;
+            var error = Assert.Throws<LanguageError>(() => LanguageManager.Instance.LoadLanguage(LanguageId.Swedish));
+            Assert.Contains("does not contain non-abstract classes that implement ILanguage", error.Message);
+            Assert.Equal(LanguageId.Default, LanguageManager.Instance.CurrentLanguage.LanguageId);
+        }
+    }
+}
