@@ -5,6 +5,7 @@ using ZentaTor.Localization;
 
 namespace ZentaTor.Tests.Base
 {
+    [Collection("Settings")]
     public class LogAndLanguageTests
     {
         static string CopyToTemp(Type typeInAssembly)
