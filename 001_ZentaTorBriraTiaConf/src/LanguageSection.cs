@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -56,12 +57,8 @@ namespace ZentaTor.BriraTia.Conf
         private void _setDefaults()
         {
             // Localization Files
-            String localizationShort = Assembly.GetExecutingAssembly().CodeBase;
-            localizationShort = localizationShort.Replace("file:///", "");
-            int bnd = localizationShort.LastIndexOf('/');
-            localizationShort = localizationShort.Substring(0, bnd);
-            localizationShort = localizationShort.Replace("/", "\\");
-            _localizationDir = localizationShort + "\\localization";
+            String localizationShort = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+            _localizationDir = Path.Combine(localizationShort, "localization");
      
             _localizationAssemblies.Clear();
             _languageIdToReadableName.Clear();
