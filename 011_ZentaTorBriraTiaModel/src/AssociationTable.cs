@@ -155,7 +155,7 @@ namespace ZentaTor.BriraTia.Model
                 if (row.AssociationGUID == AAssociationGUID && row.ContactUniqueIdentifier == AContactToRemove.UniqueIdentifier)
                 {
                     InternalList.RemoveAt(i);
-                    OnChanged(row, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Remove);
+                    OnChanged(row, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Removed);
                 }
             }
         }
@@ -171,7 +171,7 @@ namespace ZentaTor.BriraTia.Model
                 if (row.AssociationGUID == AAssociationGUID)
                 {
                     InternalList.RemoveAt(i);
-                    OnChanged(row, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Remove);
+                    OnChanged(row, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Removed);
                 }
             }
         }

@@ -76,11 +76,11 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 {
                     switch (args.Operation)
                     {
-                        case ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Add:
+                        case ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Added:
                             args.Item.Changed += Handle_SomethingChanged;
                             args.Item.ProviderFunctions.SortKeyChanged += Handle_SomethingChanged;
                             break;
-                        case ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Remove:
+                        case ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Removed:
                             args.Item.Changed -= Handle_SomethingChanged;
                             args.Item.ProviderFunctions.SortKeyChanged -= Handle_SomethingChanged;
                             break;
@@ -474,13 +474,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 }
 
                 if (_ContactProviderClass != ASource.ContactProviderClass
-                    && _ContactProviderClass != ContactProviderType.NoProvider
-                    && ASource.ContactProviderClass != ContactProviderType.NoProvider)
+                    && _ContactProviderClass != ContactProviderType.None
+                    && ASource.ContactProviderClass != ContactProviderType.None)
                 {
                     throw new Error.PhoneStarModelException("C9873");
                 }
 
-                if (ASource.ContactProviderClass != ContactProviderType.NoProvider)
+                if (ASource.ContactProviderClass != ContactProviderType.None)
                 {
                     ContactProviderClass = ASource.ContactProviderClass;
                 }

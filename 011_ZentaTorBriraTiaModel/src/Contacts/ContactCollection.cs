@@ -62,11 +62,11 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			switch (AOperation)
 			{
-				case ListOperation.Add:
+				case ListOperation.Added:
 					// Subscribing on add lets a later sort key change reorder the contact.
 					AContact.ProviderFunctions.SortKeyChanged += new EventHandler(Contact_SortKeyChanged);
 					break;
-				case ListOperation.Remove:
+				case ListOperation.Removed:
 					// A new delegate detaches the earlier one because delegates with the same
 					// target and method compare equal.
 					AContact.ProviderFunctions.SortKeyChanged -= new EventHandler(Contact_SortKeyChanged);
@@ -77,13 +77,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		private void OnRemovedDueToPositionChange(IContact AContact)
 		{
 			if (RemovedDueToPositionChange != null)
-				RemovedDueToPositionChange(this, new ListEventArgs<IContact>(AContact, ListOperation.Remove));
+				RemovedDueToPositionChange(this, new ListEventArgs<IContact>(AContact, ListOperation.Removed));
 		}
 
 		private void OnAddedDueToPositionChange(IContact AContact, int AIndex)
 		{
 			if (AddedDueToPositionChange != null)
-				AddedDueToPositionChange(this, new IndexedListEventArgs<IContact>(AContact, ListOperation.Add, AIndex));
+				AddedDueToPositionChange(this, new IndexedListEventArgs<IContact>(AContact, ListOperation.Added, AIndex));
 		}
 		#region ICollection<IContact> members
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -128,7 +128,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			{
 				_ContactsCustomSorted.Add(ANewContact.ProviderFunctions.SortKey, ANewContact);
 				_ContactsByUId.Add(ANewContact.UniqueIdentifier, ANewContact);
-				CollectionOperationNotification(ANewContact, ListOperation.Add);
+				CollectionOperationNotification(ANewContact, ListOperation.Added);
 			}
 			finally { _ReaderWriterLock.ExitWriteLock(); }
 		}
@@ -140,7 +140,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				// Every contact is unsubscribed first, so contacts that were cleared no longer
 				// reorder this collection.
 				foreach (IContact c in _ContactsCustomSorted.Values)
-					CollectionOperationNotification(c, ListOperation.Remove);
+					CollectionOperationNotification(c, ListOperation.Removed);
 				_ContactsCustomSorted.Clear();
 				_ContactsByUId.Clear();
 			}
@@ -194,7 +194,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					{
 						_ContactsCustomSorted.RemoveAt(index);
 						_ContactsByUId.Remove(AContact.UniqueIdentifier);
-						CollectionOperationNotification(AContact, ListOperation.Remove);
+						CollectionOperationNotification(AContact, ListOperation.Removed);
 						result = true;
 					}
 				}
@@ -248,7 +248,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				IContact c = _ContactsCustomSorted.Values[index];
 				_ContactsCustomSorted.RemoveAt(index);
 				_ContactsByUId.Remove(c.UniqueIdentifier);
-				CollectionOperationNotification(c, ListOperation.Remove);
+				CollectionOperationNotification(c, ListOperation.Removed);
 			}
 			finally { _ReaderWriterLock.ExitWriteLock(); }
 		}
@@ -310,7 +310,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			{
 				_parent.Add(item);
 				// The index is looked up after insertion, so it is the contact's sorted position.
-				OnChanged(item, ListOperation.Add, _parent.IndexOf(item));
+				OnChanged(item, ListOperation.Added, _parent.IndexOf(item));
 			}
 
 			public void Clear()
@@ -322,7 +322,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				_parent.Clear();
 				if (oldContacts != null)
 					foreach (IContact c in oldContacts)
-						OnChanged(c, ListOperation.Remove, -1);
+						OnChanged(c, ListOperation.Removed, -1);
 			}
 
 			public bool Contains(IContact item)
@@ -339,7 +339,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			{
 				bool result = _parent.Remove(item);
 				if (result)
-					OnChanged(item, ListOperation.Remove, -1);
+					OnChanged(item, ListOperation.Removed, -1);
 				return result;
 			}
 			#endregion
@@ -379,7 +379,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 						result = true;
 					}
 				}
-				else throw new ApplicationException("MonitorableCollection<T>.EndChanges() called without matching BeginChanges()");
+				else throw new ApplicationException("ContactCollection.MonitoredContactCollection.EndSuppressingChangedEvents() called without matching BeginSuppressingChangedEvents()");
 				return result;
 			}
 

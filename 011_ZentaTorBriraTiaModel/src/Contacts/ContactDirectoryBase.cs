@@ -139,7 +139,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
             }
             catch (Exception ex)
             {
-                ValviRelApplicationLog.WriteEntry(string.Format("Exception in IncludedContactsOperation handler for {0}:\n{1}", Name, ex.ToString()), LogDetailLevel.Normal, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.AddDiagnostic, System.Diagnostics.EventLogEntryType.Error);
+                InTouchApplicationLog.WriteEntry(string.Format("Exception in IncludedContactsOperation handler for {0}:\n{1}", Name, ex.ToString()), LogDetailLevel.Normal, InTouchLogCategory.Contacts, InTouchEventIdOperation.Error, System.Diagnostics.EventLogEntryType.Error);
             }
         }
 
@@ -196,13 +196,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 // Only marks the set dirty; nothing is written until SaveIncludedContacts is
                 // called.
                 _IncludedContactIdsHaveUnsavedChanges = true;
-                _OnIncludedContactsOperation(contact, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Add);
+                _OnIncludedContactsOperation(contact, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Added);
                 retVal = true;
 
                 // Verbose Logging required for installation due to it has
                 // the actual contact names displayed in the event logging
-                ValviRelApplicationLog.WriteTraceEntry(string.Format("Asked to include \"{0}\" from \"{1}\" (uniqueId {2})\nReturning {3}",
-                    contact.Name.DisplayName, this.Name, contact.UniqueIdentifier, retVal.ToString()), LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.Start);
+                InTouchApplicationLog.WriteTraceEntry(string.Format("Asked to include \"{0}\" from \"{1}\" (uniqueId {2})\nReturning {3}",
+                    contact.Name.DisplayName, this.Name, contact.UniqueIdentifier, retVal.ToString()), LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Unspecified, System.Diagnostics.EventLogEntryType.Information);
             }
             return retVal;
         }
@@ -227,14 +227,14 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 if (was_included)
                 {
                     _IncludedContactIdsHaveUnsavedChanges = true;
-                    _OnIncludedContactsOperation(contact, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Remove);
+                    _OnIncludedContactsOperation(contact, ZentaTor.BriraTia.Utils.EventArgs.ListOperation.Removed);
                     retVal = true;
                 }
 
                 // Verbose Logging required for installation due to it has
                 // the actual contact names displayed in the event logging
-                ValviRelApplicationLog.WriteTraceEntry(string.Format("Asked to exclude \"{0}\" from directory \"{1}\" (uniqueId {2})\nReturning {3}",
-                    contact.Name.DisplayName, this.Name, contact.UniqueIdentifier, retVal.ToString()), LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.Start);
+                InTouchApplicationLog.WriteTraceEntry(string.Format("Asked to exclude \"{0}\" from directory \"{1}\" (uniqueId {2})\nReturning {3}",
+                    contact.Name.DisplayName, this.Name, contact.UniqueIdentifier, retVal.ToString()), LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Unspecified, System.Diagnostics.EventLogEntryType.Information);
             }
             return retVal;
         }
@@ -475,7 +475,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 {
                     message = "Had to wait until contactDirectory data was loaded, but timed out after " + ATimeout.TotalMilliseconds.ToString("##0.##ms"); ;
                 }
-                ValviRelApplicationLog.WriteEntry(message, LogDetailLevel.Verbose, ValviRelLogCategory.Service, ValviRelEventIdOperation.Stop, System.Diagnostics.EventLogEntryType.Warning);
+                InTouchApplicationLog.WriteEntry(message, LogDetailLevel.Verbose, InTouchLogCategory.Services, InTouchEventIdOperation.InitialisationIssue, System.Diagnostics.EventLogEntryType.Warning);
             }
             return retVal;
         }
@@ -500,8 +500,8 @@ namespace ZentaTor.BriraTia.Model.Contacts
             // trace log for performance monitoring
             try
             {
-                ValviRelApplicationLog.WriteTraceEntry(string.Format("Loading contacts included in \"{0}\"...", Name)
-                    , LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.LoadSettings);
+                InTouchApplicationLog.WriteTraceEntry(string.Format("Loading contacts included in \"{0}\"...", Name)
+                    , LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Loading, System.Diagnostics.EventLogEntryType.Information);
             }
             catch { }
 
@@ -547,9 +547,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
                     // trace log for performance monitoring
                     try
                     {
-                        ValviRelApplicationLog.WriteTraceEntry(string.Format("Finished loading {0} contacts included in \"{1}\""
+                        InTouchApplicationLog.WriteTraceEntry(string.Format("Finished loading {0} contacts included in \"{1}\""
                             , _IncludedContactIds.Count, Name)
-                            , LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.LoadSettings);
+                            , LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Loading, System.Diagnostics.EventLogEntryType.Information);
                     }
                     catch { }
                     
@@ -568,9 +568,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 // trace log for performance monitoring
                 try
                 {
-                    ValviRelApplicationLog.WriteEntry(string.Format("Async load failed. Finished loading {0} contacts sychronously included in \"{1}\""
+                    InTouchApplicationLog.WriteEntry(string.Format("Async load failed. Finished loading {0} contacts sychronously included in \"{1}\""
                         , _IncludedContactIds.Count, Name)
-                        , LogDetailLevel.Normal, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.LoadSettings, System.Diagnostics.EventLogEntryType.Warning);
+                        , LogDetailLevel.Normal, InTouchLogCategory.Contacts, InTouchEventIdOperation.Loading, System.Diagnostics.EventLogEntryType.Warning);
                 }
                 catch { }
             }

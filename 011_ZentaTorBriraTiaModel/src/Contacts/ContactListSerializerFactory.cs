@@ -35,7 +35,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
             }
             catch (Exception ex )
             {
-                ValviRelApplicationLog.WriteEntry("CreateContactListSerializer failed, caching operations will be skipped: " + ex, LogDetailLevel.Normal, ValviRelLogCategory.WCFContacts, ValviRelEventIdOperation.AddDiagnostic, EventLogEntryType.Warning);
+                InTouchApplicationLog.WriteEntry("CreateContactListSerializer failed, caching operations will be skipped: " + ex, LogDetailLevel.Normal, InTouchLogCategory.Contacts, InTouchEventIdOperation.Error, EventLogEntryType.Warning);
             }
             return retval;
         }

@@ -87,9 +87,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
         private void _Handle_ParentServiceAvailabilityStatusChanged(IThirdPartyService ASender, ServiceAvailabilityStatus AOldStatus, ServiceAvailabilityStatus ANewStatus)
         {
             ParentService_AvailabilityStatusChanged(AOldStatus, ANewStatus);
-            // Only the Online to Offline edge saves the cache, and only if a full list was
+            // Only the Available to Unavailable edge saves the cache, and only if a full list was
             // received from the service, so a partial list never overwrites a good cache.
-            if (AOldStatus == ServiceAvailabilityStatus.Online && ANewStatus == ServiceAvailabilityStatus.Offline)
+            if (AOldStatus == ServiceAvailabilityStatus.Available && ANewStatus == ServiceAvailabilityStatus.Unavailable)
             {
                 if (_ContactListIsComplete)
                 {
@@ -229,9 +229,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
             if (_ParentService != null)
             {
                 Available = ParentService.Status;
-                // Offline at start-up means no list will come from the service, so the cached list
+                // Unavailable at start-up means no list will come from the service, so the cached list
                 // is shown instead and nothing is updated or removed.
-                if (ParentService.Status == ServiceAvailabilityStatus.Offline)
+                if (ParentService.Status == ServiceAvailabilityStatus.Unavailable)
                 {
                     LoadFromCache_Blocking(AUpdateAlreadyExistingContacts: false, ARemoveNonCachedContacts: false);
                 }
@@ -242,7 +242,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
         {
             // Saves only while online with a complete list; an offline or partial list would
             // replace the cache with less data.
-            if (Available == ServiceAvailabilityStatus.Online && _ContactListIsComplete)
+            if (Available == ServiceAvailabilityStatus.Available && _ContactListIsComplete)
             {
                 SaveToCache_Blocking();
             }
@@ -417,7 +417,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                             Contacts.RemoveAt(i);
                             // Removal goes straight to the inner collection, so the event is
                             // raised here by hand with index -1.
-                            OnContactListOperation(item, ListOperation.Remove, -1);
+                            OnContactListOperation(item, ListOperation.Removed, -1);
                             contactsChanged = true;
                         }
                     }
@@ -686,13 +686,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
         protected virtual void OnContactListOperation(IContact AContact, ListOperation AOperation)
         {
             // The index is looked up only for Add; other operations report -1.
-            int indexOfContact = ((AOperation != ListOperation.Add) ? (-1) : Contacts.IndexOf(AContact));
+            int indexOfContact = ((AOperation != ListOperation.Added) ? (-1) : Contacts.IndexOf(AContact));
             OnContactListOperation(AContact, AOperation, indexOfContact);
         }
 
         protected virtual void OnContactListOperation(IContact AContact, ListOperation AOperation, int AIndex)
         {
-            if (AOperation == ListOperation.Add)
+            if (AOperation == ListOperation.Added)
             {
                 _ReattachProvidersToContacts(AContact);
             }

@@ -55,7 +55,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                         {
                             // A bad item is logged and skipped so the rest of the section still
                             // loads.
-                            ValviRelApplicationLog.WriteEntry("DialingOverrideTable.LoadFromXML could not parse: " + itemElement, LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.LoadSettings, System.Diagnostics.EventLogEntryType.Warning);
+                            InTouchApplicationLog.WriteEntry("DialingOverrideTable.LoadFromXML could not parse: " + itemElement, LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Loading, System.Diagnostics.EventLogEntryType.Warning);
                         }
                         catch { }
                     }
@@ -107,7 +107,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 {
                     try
                     {
-                        ValviRelApplicationLog.WriteEntry(string.Format("DialingOverrideTable.SaveToXML could not serialize override \"{0}\" {1}:\n{2}", item.Key.ToString(), item.Value, ex.ToString()), LogDetailLevel.Verbose, ValviRelLogCategory.WCFDirectories, ValviRelEventIdOperation.LoadSettings, System.Diagnostics.EventLogEntryType.Warning);
+                        InTouchApplicationLog.WriteEntry(string.Format("DialingOverrideTable.SaveToXML could not serialize override \"{0}\" {1}:\n{2}", item.Key.ToString(), item.Value, ex.ToString()), LogDetailLevel.Verbose, InTouchLogCategory.Contacts, InTouchEventIdOperation.Saving, System.Diagnostics.EventLogEntryType.Warning);
                     }
                     catch { }
                 }

@@ -404,10 +404,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
             if (!_intracompanyChangedEventQueued)
             {
                 _intracompanyChangedEventQueued = true;
-                // Uses the calling thread's dispatcher, not _ownerThreadDispatcher, so the event
-                // runs on whichever thread changed the rule and only once that thread's dispatcher
-                // pumps.
-                Dispatcher.CurrentDispatcher.BeginInvoke(new ThreadStart(
+                // Runs on the thread that constructed the manager, whichever thread changed the
+                // rule.
+                _ownerThreadDispatcher.BeginInvoke(new ThreadStart(
                     () =>
                     {
                         _intracompanyChangedEventQueued = false;

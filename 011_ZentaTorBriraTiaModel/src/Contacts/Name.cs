@@ -78,7 +78,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 		public override int GetHashCode()
 		{
-			StringBuilder concat = new StringBuilder(this._FirstName, _FirstName.Length + _Surname.Length + _Alias.Length + 2);
+			StringBuilder concat = new StringBuilder(this._FirstName);
 			concat.Append(".");
 			concat.Append(this._Surname);
 			concat.Append(".");

@@ -44,7 +44,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
         public override bool Equals(object obj)
         {
             bool ret = false;
-            if (obj.GetType() == typeof(PhoneNumberContactEntryID))
+            if (obj != null && obj.GetType() == typeof(PhoneNumberContactEntryID))
             {
                 PhoneNumberContactEntryID other = obj as PhoneNumberContactEntryID;
                 ret = other.RawPhoneNumber == this.RawPhoneNumber &&
@@ -77,9 +77,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
             {
                 telephoneNumberElem = OwnerDocument.CreateElement("contact");
                 telephoneNumberElem.InnerText = this.ContactUniqueId;
-                // Unassigned is not written; the reader falls back to it when the attribute is
+                // None is not written; the reader falls back to it when the attribute is
                 // absent.
-                if (this.ContactProvider != ContactProviderType.Unassigned)
+                if (this.ContactProvider != ContactProviderType.None)
                 {
                     XmlAttribute providerAttr = OwnerDocument.CreateAttribute("provider");
                     providerAttr.Value = ContactProvider.ToString();
@@ -102,7 +102,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
             _rawPhoneNumber = string.Empty;
             _phoneNumberType = string.Empty;
             _contactUniqueId = string.Empty;
-            _contactProviderType = ContactProviderType.Unassigned;
+            _contactProviderType = ContactProviderType.None;
 
             XmlNodeList Nl;
             Nl = APhoneNumberIdElement.GetElementsByTagName("number");
@@ -117,12 +117,12 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
             Nl = APhoneNumberIdElement.GetElementsByTagName("contact");
             // The <contact> element is optional. If it is missing or repeated, the id stays empty
-            // and the provider stays Unassigned.
+            // and the provider stays None.
             if (Nl.Count == 1)
             {
                 this._contactUniqueId = Nl[0].InnerText;
                 Attr = Nl[0].Attributes["provider"];
-                // An empty provider attribute leaves Unassigned. Enum.Parse is case-sensitive, and
+                // An empty provider attribute leaves None. Enum.Parse is case-sensitive, and
                 // an unknown name is rethrown as XmlException so callers only need to handle XML
                 // errors.
                 if(Attr != null && !string.IsNullOrEmpty(Attr.Value))
@@ -141,8 +141,8 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
         public PhoneNumberContactEntryID(IContact AParentContact, string APhoneNumberType, string ARawPhoneNumber)
         {
-            this._contactProviderType = ContactProviderType.Unassigned;
-            // Without a parent contact the id is empty and the provider stays Unassigned.
+            this._contactProviderType = ContactProviderType.None;
+            // Without a parent contact the id is empty and the provider stays None.
             if (AParentContact == null)
                 this._contactUniqueId = string.Empty;
             else

@@ -9,7 +9,6 @@ using ZentaTor.BriraTia.Model.Error;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.Utils;
 using ZentaTor.BriraTia.Utils.EventArgs;
-using ZentaTor.BriraTia.Utils.Linq;
 using ZentaTor.BriraTia.Conf;
 using ZentaTor.BriraTia.LogUtils;
 using SysLog = ZentaTor.BriraTia.LogUtils.InTouchApplicationLog;
@@ -191,7 +190,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					{
 						AddOrRemoveContact(
 							item as IUnassociatedContact,
-							ListOperation.Add,
+							ListOperation.Added,
 							newAmalgamatedContacts,
 							newWrappedContacts,
 							newContactsList,
@@ -612,7 +611,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				}
 
 				ContactBase cb = amalgamatedContact as ContactBase;
-				if(amalgamatedContact != null)
+				if(cb != null)
 				{
 					cb.Name.AssignFrom(ANewName);
 				}
@@ -692,7 +691,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		/// </summary>
 		protected void AddOrRemoveContact(IUnassociatedContact AContact, ListOperation AOperation, Dictionary<string, AmalgamatedContact> AExistingAmalgamatedContacts, Dictionary<string, AmalgamatedContact> AExistingWrappedContactsFromChildProviders, ICollection<IContact> ADestinationList, ListOperationDelegate AOnDestinationListChanged, bool ACleanUpContactsAssociations)
 		{
-			if(AOperation == ListOperation.Add)
+			if(AOperation == ListOperation.Added)
 			{
 				List<AssociationTableRow> associations;
 				lock(_Associations)
@@ -717,7 +716,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 						AExistingWrappedContactsFromChildProviders.Remove(AContact.UniqueIdentifier);
 						ADestinationList.Remove(protheticUnassociatedContact);
 						if(AOnDestinationListChanged != null)
-							AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Remove);
+							AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Removed);
 					}
 				}
 				else
@@ -737,7 +736,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 						ADestinationList.Add(protheticUnassociatedContact);
 
 						if(AOnDestinationListChanged != null)
-							AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Add);
+							AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Added);
 					}
 				}
 
@@ -787,7 +786,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 						ADestinationList.Add(newAmalgamation);
 
 						if(AOnDestinationListChanged != null)
-							AOnDestinationListChanged(newAmalgamation, ListOperation.Add);
+							AOnDestinationListChanged(newAmalgamation, ListOperation.Added);
 					}
 				}
 
@@ -800,7 +799,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					AExistingWrappedContactsFromChildProviders.Remove(AContact.UniqueIdentifier);
 					ADestinationList.Remove(protheticUnassociatedContact);
 					if(AOnDestinationListChanged != null)
-						AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Remove);
+						AOnDestinationListChanged(protheticUnassociatedContact, ListOperation.Removed);
 				}
 
 				List<AssociationTableRow> associations;
@@ -822,7 +821,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 							AExistingAmalgamatedContacts.Remove(existingAmalgamation.UniqueIdentifier);
 							ADestinationList.Remove(existingAmalgamation);
 							if(AOnDestinationListChanged != null)
-								AOnDestinationListChanged(existingAmalgamation, ListOperation.Remove);
+								AOnDestinationListChanged(existingAmalgamation, ListOperation.Removed);
 						}
 					}
 				}
@@ -873,7 +872,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			// lets us know that the contacts from the individual providers have been updated
 			foreach(ContactProviderBase contactProvider in ChildProviders)
 			{
-				foreach(IContact c in contactProvider.Contacts)
+				foreach(IContact c in ((IContactProvider)contactProvider).Contacts)
 				{
 					if(c is IUnassociatedContact)
 					{
@@ -922,11 +921,11 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			}
 			foreach(var item in unassociatedContactsToResync)
 			{
-				AddOrRemoveContact(item, ListOperation.Remove, _AmalgamatedContacts, _WrappedContactsFromChildProviders, Contacts, OnContactListOperation, false);
+				AddOrRemoveContact(item, ListOperation.Removed, _AmalgamatedContacts, _WrappedContactsFromChildProviders, Contacts, OnContactListOperation, false);
 			}
 			foreach(var item in unassociatedContactsToResync)
 			{
-				AddOrRemoveContact(item, ListOperation.Add, _AmalgamatedContacts, _WrappedContactsFromChildProviders, Contacts, OnContactListOperation, false);
+				AddOrRemoveContact(item, ListOperation.Added, _AmalgamatedContacts, _WrappedContactsFromChildProviders, Contacts, OnContactListOperation, false);
 			}
 
 			PrimeStatusUpdateRequired();
@@ -1031,7 +1030,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			switch(AOperation)
 			{
-			case ListOperation.Add:
+			case ListOperation.Added:
 				AItem.ContactListOperation += new EventHandler<IndexedListEventArgs<IContact>>(_Handle_ChildProviderContactListOperation);
 				AItem.ContactListUpdated += new EventHandler(_Handle_ChildProviderContactListUpdated);
 				if (AItem.MyContact is IUnassociatedContact)
@@ -1039,7 +1038,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					_myContact.Contacts.Add(AItem.MyContact as IUnassociatedContact);
 				}
 				break;
-			case ListOperation.Remove:
+			case ListOperation.Removed:
 				AItem.ContactListOperation -= new EventHandler<IndexedListEventArgs<IContact>>(_Handle_ChildProviderContactListOperation);
 				AItem.ContactListUpdated -= new EventHandler(_Handle_ChildProviderContactListUpdated);
 				if (AItem.MyContact is IUnassociatedContact)
@@ -1061,7 +1060,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			base.OnContactListOperation(AContact, AOperation, AIndex);
 			bool _update_primes = false;
-			if(AOperation == ListOperation.Add)
+			if(AOperation == ListOperation.Added)
 			{
 				int sortValue;
 				lock(_PrimeContactSortKeys)
@@ -1094,7 +1093,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					}
 				}
 			}
-			else if(AOperation == ListOperation.Remove)
+			else if(AOperation == ListOperation.Removed)
 			{
 				if(AContact.PrimeSortIndex < 0)
 				{
@@ -1168,7 +1167,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 			ResyncContacts();
 			PrimeStatusUpdateRequired();
-			Available = ServiceAvailabilityStatus.Online;
+			Available = ServiceAvailabilityStatus.Available;
 		}
 
 		/// <summary>

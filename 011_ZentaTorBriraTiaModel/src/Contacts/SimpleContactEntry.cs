@@ -40,8 +40,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
         protected override int GetContactEntryDetailsHash()
         {
-            // Throws NullReferenceException when Field is null.
-            return Field.GetHashCode();
+            return (Field ?? string.Empty).GetHashCode();
         }
 
         public override string ToString()

@@ -242,7 +242,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
         // track pool of unique identifiers -> only update if it exists in the pool, and a map of unique identifiers -> search indices
         private void _contactPool_Changed(object sender, ListEventArgs<KeyValuePair<string, IContact>> e)
         {
-            if (e.Operation == ListOperation.Add)
+            if (e.Operation == ListOperation.Added)
             {
                 // Dictionary.Add throws if a contact with the same unique identifier is already
                 // pooled, so duplicates must be merged with MergeContactIntoPool.
@@ -251,7 +251,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 // track if the contact changes sortkey, so that can internallt move it -> note that this will interact with <see cref="ListOperation.Replace"/>
                 e.Item.Value.ProviderFunctions.SortKeyChanged += (_contact_SortKeyChanged);
             }
-            else if (e.Operation == ListOperation.Remove)
+            else if (e.Operation == ListOperation.Removed)
             {
                 _contactsInPoolByUniqueId.Remove(e.Item.Value.UniqueIdentifier);
 
@@ -268,11 +268,11 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 if (e.Item.Value.ContainsSubstring(SearchTerm))
                 {
                     // update cache
-                    if (e.Operation == ListOperation.Add)
+                    if (e.Operation == ListOperation.Added)
                     {
                         _searchResults.Add(e.Item.Key, e.Item.Value);
                     }
-                    else if (e.Operation == ListOperation.Remove)
+                    else if (e.Operation == ListOperation.Removed)
                     {
                         _searchResults.Remove(e.Item.Key);
                     }

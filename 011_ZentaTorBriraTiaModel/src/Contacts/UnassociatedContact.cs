@@ -59,13 +59,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					ContactEntryBase ce = (ContactEntryBase)la.Item;
 					switch (la.Operation)
 					{
-						case ListOperation.Add:
+						case ListOperation.Added:
 							if ((ce.ParentContact != this) && (ce.ParentContact != null))
 								throw new PhoneStarModelException("C8753");
 							ce.SetContact(this);
 							ce.Changed += Handle_SomethingChanged;
 							break;
-						case ListOperation.Remove:
+						case ListOperation.Removed:
 							ce.SetContact(null);
 							ce.Changed -= Handle_SomethingChanged;
 							break;

@@ -62,7 +62,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		/// Registers the section with the backing <c>XmlDataFile</c>.
 		/// </summary>
 		/// <param name="parentXmlDataFile"></param>
-		private XmlDataFileSection(XmlDataFile parentXmlDataFile)
+		protected XmlDataFileSection(XmlDataFile parentXmlDataFile)
 		{
 			// Registration happens during construction, so SectionTag, which is abstract, is read
 			// before the derived constructor body has run.

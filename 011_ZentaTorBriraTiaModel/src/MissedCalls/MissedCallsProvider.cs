@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Diagnostics;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.Model.Phone;
 using ZentaTor.BriraTia.Utils.Collections;
 using ZentaTor.BriraTia.Utils.EventArgs;
 using ZentaTor.BriraTia.LogUtils;
@@ -104,20 +103,20 @@ namespace ZentaTor.BriraTia.Model.MissedCalls
 			if (anItem != null)
 			{
 				// Update parent...
-				if (e.Operation == ListOperation.ListItemAdded)
+				if (e.Operation == ListOperation.Added)
 				{
 					// ParentProvider is needed by LookupContact, and it is not serialized, so it
 					// is set here when items are added, loaded items included.
 					anItem.ParentProvider = this;
 				}
-				if (e.Operation == ListOperation.ListItemRemoved)
+				if (e.Operation == ListOperation.Removed)
 				{
 					anItem.ParentProvider = null;
 				}
 			}
 			if (_SuppressAutomaticListUpdatedEventsAndSorting <= 0)
 			{
-				if (e.Operation == ListOperation.ListItemAdded)
+				if (e.Operation == ListOperation.Added)
 				{
 					// The whole list is sorted after each single add so the newest call comes
 					// first.
@@ -138,11 +137,11 @@ namespace ZentaTor.BriraTia.Model.MissedCalls
 		/// <param name="e"></param>
 		void _handle_MissedCallListenersChanged(object sender, ListEventArgs<IMissedCallListener> e)
 		{
-			if (e.Operation == ListOperation.ListItemAdded)
+			if (e.Operation == ListOperation.Added)
 			{
 				e.Item.MissedCall += new EventHandler<MissedCallEventArgs>(_handle_NewMissedCall);
 			}
-			if (e.Operation == ListOperation.ListItemRemoved)
+			if (e.Operation == ListOperation.Removed)
 			{
 				// Removing a new delegate instance works because delegates for the same target and
 				// method compare equal.

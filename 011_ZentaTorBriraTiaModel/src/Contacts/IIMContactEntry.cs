@@ -1,0 +1,7 @@
+namespace ZentaTor.BriraTia.Model.Contacts
+{
+    public interface IIMContactEntry : ISimpleContactEntry
+    {
+        string SigninName { get; }
+    }
+}

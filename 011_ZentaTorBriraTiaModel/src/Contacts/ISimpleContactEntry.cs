@@ -1,0 +1,7 @@
+namespace ZentaTor.BriraTia.Model.Contacts
+{
+    public interface ISimpleContactEntry : IContactEntry
+    {
+        string Field { get; }
+    }
+}

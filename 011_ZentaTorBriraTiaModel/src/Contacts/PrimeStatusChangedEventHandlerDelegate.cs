@@ -1,0 +1,4 @@
+namespace ZentaTor.BriraTia.Model.Contacts
+{
+    public delegate void PrimeStatusChangedEventHandlerDelegate(IRootContactProvider Sender, string AUniqueIdentifier, bool IsPrime);
+}

@@ -1,0 +1,6 @@
+namespace ZentaTor.BriraTia.Model.Facilities.Telephony
+{
+    public interface ITelephony : IFacility
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ZentaTor.BriraTia.Model.MissedCalls
+{
+    public interface IMissedCallListener
+    {
+        event EventHandler<MissedCallEventArgs> MissedCall;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZentaTor.BriraTia.Model.Patterns
+{
+    public interface IAcceptsVisitor
+    {
+        void AcceptVisitor(IVisitor visitor);
+    }
+}
