@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZentaTor.BriraTia.Model.Contacts;
+using ZentaTor.BriraTia.Model.Services;
+
+namespace ZentaTor.Tests.Model
+{
+    [Collection("Settings")]
+    public class ContactCacheAndDirectoryTests
+    {
+        [Fact]
+        public void ProviderContactsAreCachedAndLoadedWithTheirEntries()
+        {
+            ModelThread.Run(d =>
+            {
+                var cacheFile = Path.Combine(TestEnvironment.SettingsDir, "cache_TestContactProvider.xml");
+                File.Delete(cacheFile);
+                var online = new TestContactProvider(new TestService(d, ServiceAvailabilityStatus.Available), ContactProviderType.OUTLOOK);
+                var ann = new UnassociatedContact(online, "ol-ann");
+                ann.Name.FirstName = "Ann";
+                new PhoneNumberContactEntry(ann, "5551234");
+                new SMSContactEntry(ann, "0412345678");
+                new EmailContactEntry(ann, "ann@example.org");
+                new IMContactEntry(ann, "ann@im.example.org");
+                online.Initialize();
+                online.CompleteList(new IContact[] { ann });
+                online.Uninitialize();
+                Assert.Contains("ann@example.org", File.ReadAllText(cacheFile));
+
+                var offline = new TestContactProvider(new TestService(d, ServiceAvailabilityStatus.Unavailable), ContactProviderType.OUTLOOK);
+                offline.Initialize();
+                var loaded = (UnassociatedContact)offline.GetContactByUniqueID("ol-ann");
+                Assert.Equal("Ann", loaded.Name.FirstName);
+                Assert.Same(offline, loaded.ContactProvider);
+                Assert.Equal(new[] { typeof(PhoneNumberContactEntry), typeof(SMSContactEntry), typeof(EmailContactEntry), typeof(IMContactEntry) },
+                    loaded.Entries.Select(e => e.GetType()));
+                Assert.Equal("0412345678", ((SMSContactEntry)loaded.Entries.ElementAt(1)).RawPhoneNumber);
+                Assert.Equal("ann@im.example.org", ((IMContactEntry)loaded.Entries.ElementAt(3)).SigninName);
+                Assert.Same(loaded, loaded.Entries.First().ParentContact);
+            });
+        }
+
+        [Fact]
+        public void DirectoryFiltersAndKeepsItsIncludedContacts()
+        {
+            ModelThread.Run(d =>
+            {
+                File.Delete(Path.Combine(TestEnvironment.SettingsDir, "directory_Test.xml"));
+                var service = new TestService(d, ServiceAvailabilityStatus.Available);
+                var provider = new TestContactProvider(service, ContactProviderType.LanCte);
+                var ann = provider.Add("a", "Ann", "Lee", "201");
+                var bob = provider.Add("b", "Bob", "Stone", "202");
+                var directory = new TestDirectory(service);
+                Assert.True(directory.BlockUntiInitialised(TimeSpan.FromSeconds(5)));
+                directory.MergeContactsIntoPool(new IContact[] { ann, bob }, true, true);
+
+                directory.SearchTerm = "sto";
+                Assert.Equal(1, directory.Count);
+                IContact answered = null;
+                directory.GetContactAt_Response += (s, e) => answered = e.Contact;
+                directory.GetContactAt(0);
+                Assert.True(TestEnvironment.PumpUntil(() => answered != null));
+                Assert.Same(bob, answered);
+                directory.SearchTerm = "";
+                Assert.Equal(2, directory.Count);
+
+                Assert.True(directory.Include(ann));
+                Assert.True(directory.Include(bob));
+                Assert.True(directory.Exclude(bob));
+                Assert.False(directory.Exclude(bob));
+                directory.SaveIncludedContacts();
+                var file = Path.Combine(TestEnvironment.SettingsDir, "directory_Test.xml");
+                Assert.True(TestEnvironment.PumpUntil(() => File.Exists(file)));
+
+                var reloaded = new TestDirectory(service);
+                Assert.True(reloaded.BlockUntiInitialised(TimeSpan.FromSeconds(5)));
+                Assert.True(reloaded.IsIncluded(ann));
+                Assert.False(reloaded.IsIncluded(bob));
+            });
+        }
+    }
+}
