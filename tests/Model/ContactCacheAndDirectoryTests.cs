@@ -11,13 +11,14 @@ namespace ZentaTor.Tests.Model
     public class ContactCacheAndDirectoryTests
     {
         [Fact]
-        public void ProviderContactsAreCachedAndLoadedWithTheirEntries()
+        public void ContactsAreCachedWhenTheServiceGoesOfflineAndLoadedWithTheirEntries()
         {
             ModelThread.Run(d =>
             {
                 var cacheFile = Path.Combine(TestEnvironment.SettingsDir, "cache_TestContactProvider.xml");
                 File.Delete(cacheFile);
-                var online = new TestContactProvider(new TestService(d, ServiceAvailabilityStatus.Available), ContactProviderType.OUTLOOK);
+                var service = new TestService(d, ServiceAvailabilityStatus.Available);
+                var online = new TestContactProvider(service, ContactProviderType.OUTLOOK);
                 var ann = new UnassociatedContact(online, "ol-ann");
                 ann.Name.FirstName = "Ann";
                 new PhoneNumberContactEntry(ann, "5551234");
@@ -26,7 +27,8 @@ namespace ZentaTor.Tests.Model
                 new IMContactEntry(ann, "ann@im.example.org");
                 online.Initialize();
                 online.CompleteList(new IContact[] { ann });
-                online.Uninitialize();
+                service.SetStatus(ServiceAvailabilityStatus.Unavailable);
+                Assert.True(TestEnvironment.PumpUntil(() => File.Exists(cacheFile)));
                 Assert.Contains("ann@example.org", File.ReadAllText(cacheFile));
 
                 var offline = new TestContactProvider(new TestService(d, ServiceAvailabilityStatus.Unavailable), ContactProviderType.OUTLOOK);
