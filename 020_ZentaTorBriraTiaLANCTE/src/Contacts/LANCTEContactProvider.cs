@@ -80,14 +80,14 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 				e.BcmDevice.Terminated -= _handle_BcmDevice_TransactionCompleted;
 			}
 			else
-				if ( _lastServiceStatus == ServiceAvailabilityStatus.Available && e.ListOperatoin == NotifyCollectionChangedAction.Add && string.IsNullOrEmpty( e.BcmDevice.DeviceUserName ) )
+				if ( _lastServiceStatus == ServiceAvailabilityStatus.Available && e.ListOperatoin == BcmDeviceListOperation.Added && string.IsNullOrEmpty( e.BcmDevice.DeviceUserName ) )
 				{
 					_QueryDeviceName( e.BcmDevice );
 				}
 
 			// Additions are ignored while the service is down because the list is rebuilt when it
 			// returns; removals and other changes refresh at once.
-			if ( _lastServiceStatus == ServiceAvailabilityStatus.Available || e.ListOperatoin != NotifyCollectionChangedAction.Add )
+			if ( _lastServiceStatus == ServiceAvailabilityStatus.Available || e.ListOperatoin != BcmDeviceListOperation.Added )
 			{
 				RefreshContactList();
 			}

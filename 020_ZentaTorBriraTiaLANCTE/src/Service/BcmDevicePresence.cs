@@ -6,63 +6,6 @@ using clr_CteApi;
 namespace ZentaTor.BriraTia.LANCTE.Service
 {
     /// <summary>
-    /// The observable source of presence information about a BCM device.
-    /// </summary>
-    interface IBcmDevicePresence
-    {
-        /// <summary>
-        /// Indicates when the presence information has changed.
-        /// </summary>
-        event EventHandler Changed;
-
-
-        BcmDevicePresenceState State { get; }
-
-        /// <summary>
-        /// The full set of calls appearing at the telephone.
-        /// </summary>
-        /// <remarks>
-        /// The full set of calls included eligible calls which are on hold.
-        /// </remarks>
-        IEnumerable<clr_QueryCall> Calls { get; }
-
-        /// <summary>
-        /// The set of calls which are waiting to be managed by the user.
-        /// </summary>
-        /// <remarks>
-        /// The waiting calls are the inbound calls other than the primary call, including those on hold.
-        /// </remarks>
-        IEnumerable<clr_QueryCall> WaitingCalls { get; }
-
-        /// <summary>
-        /// The call handled by the device's primary line.
-        /// </summary>
-        /// <remarks>
-        /// The primary call is never a call which is on hold.
-        /// </remarks>
-        clr_QueryCall PrimaryCall { get; }
-
-        bool DoNotDisturb { get; }
-
-        string ForwardedAddress { get; }
-
-        /// <summary>
-        /// The desire to monitor the presence of the device.
-        /// </summary>
-        /// <remarks>
-        /// This ideal is recorded each time it is set true. Once one desires monitoring to be true, it cannot be made false. However, if monitoring is already true, nothing is done when this property is set true.
-        /// 
-        /// Monitoring cannot be made false again because the source of presence information, the BCM, is an intelligent source. When it monitors a device, it will also monitor any other interested observers. If we turn off the monitoring, then we affect the other observers as well.
-        /// </remarks>
-        bool PresenceMonitoringIsDesired { get; set; }
-
-        /// <summary>
-        /// Requests that the presence of the device be monitored right away.
-        /// </summary>
-        void PresenceMonitoringIsHighlyDesired();
-    }
-
-    /// <summary>
     /// The local view of the presence information known at the BCM for a device.
     /// </summary>
     class BcmDevicePresence : IBcmDevicePresence

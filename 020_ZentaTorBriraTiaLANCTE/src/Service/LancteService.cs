@@ -4,15 +4,12 @@ using System.Runtime.CompilerServices;
 
 using ZentaTor.BriraTia.LANCTE.Service;
 using ZentaTor.BriraTia.LANCTE.Error;
-using ZentaTor.BriraTia.LANCTE.Policy;
 using ZentaTor.BriraTia.LANCTE.Service.Queue;
 
 using ZentaTor.BriraTia.LANCTE.Telephony.Events;
 using ZentaTor.BriraTia.LANCTE.Telephony.Activities;
 
-using ZentaTor.BriraTia.LANCTE.ApiExtension;
 
-using ZentaTor.BriraTia.Common;
 using ZentaTor.BriraTia.Utils.Timers;
 
 using System.Workflow.ComponentModel;
@@ -21,8 +18,12 @@ using System.Workflow.Runtime;
 using System.Workflow.Runtime.Hosting;
 using System.Workflow.Runtime.Tracking;
 using System.Threading;
+using System.Collections.Specialized;
+using System.Windows.Threading;
+using ZentaTor.BriraTia.Conf;
+using ZentaTor.BriraTia.Model.Services;
+using ZentaTor.BriraTia.LANCTE.Service.ApiCalls;
 
-using ZentaTor.BriraTia.WorkflowUtils;
 
 using ZentaTor.BriraTia.LogUtils;
 
@@ -734,6 +735,720 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		{
 			_monitorDeviceId = monitor_device_id;
 		}
+	}
+
+	#endregion
+
+	#region LancteService
+
+	/// <summary>
+	/// The LANCTE service: one connection through the CTE API to the BCM at the address the LANCTE
+	/// settings name, and one BcmDevice per configured extension. Each request returns a
+	/// transaction handle; Resume() queues it by priority (lowest number first) and sends it. The
+	/// reply, and every call-progress or device indication, comes back on the CTE API's thread and
+	/// is handed to the device it concerns.
+	/// </summary>
+	public class LancteService : ILANCTEService
+	{
+		#region WorkItem
+
+		internal enum Request
+		{
+			QueryCall, QueryDevice, MakeCall, EnableCallForward, DisableCallForward, SetDoNotDisturb,
+			Acquire, Release, DisconnectCall, HoldCall, UnholdCall, RedirectCall, JoinCalls,
+			TransferCall, AnswerCall, MonitorDeviceBegin, MonitorDeviceEnd, ToggleMonitorDeviceStatus
+		}
+
+		/// <summary>
+		/// One request waiting in the queue or for its reply.
+		/// </summary>
+		internal class WorkItem : IPrioritizedItem
+		{
+			public readonly int TransactionId;
+			public readonly Request Request;
+			public readonly TelephonyCallArgs Args;
+			private readonly int _priority;
+			/// <summary>
+			/// A toggle that was sent as MonitorDeviceEnd; its reply reports monitor id -1.
+			/// </summary>
+			public bool TogglesOff;
+
+			public WorkItem(int priority, int transaction_id, Request request, TelephonyCallArgs args)
+			{
+				_priority = priority;
+				TransactionId = transaction_id;
+				Request = request;
+				Args = args;
+			}
+
+			public int Priority
+			{
+				get { return _priority; }
+			}
+
+			public override string ToString()
+			{
+				return Request + "#" + TransactionId + " " + Args;
+			}
+		}
+
+		#endregion
+
+		private readonly Dispatcher _mainThreadDispatcher;
+		private ServiceAvailabilityStatus _status = ServiceAvailabilityStatus.Unavailable;
+		private ServiceAPIState _apiState = ServiceAPIState.ApiUnknownState;
+		private LancteServiceError _lastInitializationError = LancteServiceError.NoError;
+		private clr_CteApi.clr_SwitchInfo _switchInfo;
+		private LANCTESection _section;
+		private ConfiguredClassList _classList;
+		private bool _connected;
+
+		private readonly List<BcmDevice> _devices = new List<BcmDevice>();
+		private readonly PrioritizedQueue<WorkItem> _queue = new PrioritizedQueue<WorkItem>();
+		/// <summary>
+		/// Sent requests by the CTE transaction id their reply will carry.
+		/// </summary>
+		private readonly Dictionary<uint, WorkItem> _sent = new Dictionary<uint, WorkItem>();
+		/// <summary>
+		/// Devices by the device id the BCM gave them, for routing indications.
+		/// </summary>
+		private readonly Dictionary<int, IBcmDeviceNotifications> _devicesById = new Dictionary<int, IBcmDeviceNotifications>();
+		/// <summary>
+		/// Device ids of the monitors that ToggleMonitorDeviceStatus holds.
+		/// </summary>
+		private readonly Dictionary<IBcmDeviceNotifications, int> _toggledMonitors = new Dictionary<IBcmDeviceNotifications, int>();
+		private int _lastTransactionId;
+
+		public LancteService(Dispatcher main_thread_dispatcher)
+		{
+			_mainThreadDispatcher = main_thread_dispatcher;
+		}
+
+		#region API start and stop
+
+		/// <summary>
+		/// Starts the CTE API; throws LancteError when it cannot start.
+		/// </summary>
+		public static void StartupApi()
+		{
+			clr_CteApi.clr_CteError code = clr_CteApi.CteApiProvider.Instance.Startup();
+			if (code != clr_CteApi.clr_CteError.ms_OKAY)
+				throw new LancteError("The CTE API could not be started: " + code);
+		}
+
+		public static void ShutdownApi()
+		{
+			clr_CteApi.CteApiProvider.Instance.Shutdown();
+		}
+
+		#endregion
+
+		#region IThirdPartyService
+
+		public ServiceAvailabilityStatus Status
+		{
+			get { return _status; }
+		}
+
+		public ServiceAPIState APIState
+		{
+			get { return _apiState; }
+		}
+
+		public Dispatcher MainThreadDispatcher
+		{
+			get { return _mainThreadDispatcher; }
+		}
+
+		public string InternalServiceName
+		{
+			get { return "LANCTE"; }
+		}
+
+		public event ServiceAvailabilityStatusChanged ServiceAvailabilityChanged;
+		public event ServiceAPIStateChanged ServiceAPIStateChanged;
+
+		/// <summary>
+		/// Connects to the BCM and asks whether this client may use it; the service becomes
+		/// Available, with one device per configured extension, once the answer arrives on the main
+		/// thread. A failure leaves it Unavailable with LastInitializationError set.
+		/// </summary>
+		public void Initialize()
+		{
+			if (_status == ServiceAvailabilityStatus.Available)
+				return;
+			_disconnect();
+
+			if (_section == null)
+			{
+				_section = (LANCTESection)PhoneStarConfiguration.Instance;
+				((INotifyCollectionChanged)_section.Extensions).CollectionChanged += _handleExtensionsChanged;
+			}
+
+			if (_configuredExtensions().Count == 0)
+			{
+				_fail(LancteServiceError.NoConfiguredLines);
+				return;
+			}
+
+			clr_CteApi.clr_CteError code;
+			try
+			{
+				StartupApi();
+				_hookApi(true);
+				code = clr_CteApi.CteApiProvider.Instance.Connect(_section.BcmIpAddress);
+			}
+			catch (LancteError)
+			{
+				code = clr_CteApi.clr_CteError.me_cte_NOT_READY;
+			}
+			if (code != clr_CteApi.clr_CteError.ms_OKAY)
+			{
+				_hookApi(false);
+				_fail(code == clr_CteApi.clr_CteError.me_cte_NOT_READY ? LancteServiceError.CteApiCorrupted : LancteServiceError.BcmConnectionFailure);
+				return;
+			}
+			_connected = true;
+
+			uint tran_id;
+			clr_CteApi.CteApiProvider.Instance.QuerySwitchInfo(out tran_id);
+
+			_classList = new ConfiguredClassList(this);
+			_classList.Finished += _handleClassListFinished;
+			_classList.AskIfClientListConfigured();
+		}
+
+		public void UnInitialize()
+		{
+			_disconnect();
+
+			BcmDevice[] devices;
+			lock (_devices)
+			{
+				devices = _devices.ToArray();
+				_devices.Clear();
+			}
+			foreach (BcmDevice d in devices)
+			{
+				d.Close();
+				_fireBcmDeviceListChanged(d, BcmDeviceListOperation.Removed);
+			}
+
+			if (_status == ServiceAvailabilityStatus.Available)
+				_setStatus(ServiceAvailabilityStatus.Unavailable);
+		}
+
+		#endregion
+
+		#region ILANCTEService
+
+		public LancteServiceError LastInitializationError
+		{
+			get { return _lastInitializationError; }
+		}
+
+		public BcmDevice[] BcmDevices
+		{
+			get
+			{
+				lock (_devices)
+				{
+					return _devices.ToArray();
+				}
+			}
+		}
+
+		public event EventHandler<BcmDeviceEventArgs> BcmDeviceListChanged;
+
+		#endregion
+
+		/// <summary>
+		/// The switch's answer to the switch info query; null until it arrives.
+		/// </summary>
+		public clr_CteApi.clr_SwitchInfo SwitchInfo
+		{
+			get { return _switchInfo; }
+		}
+
+		#region Requests
+
+		public ITransactionHandle QueryCall(int priority, CallArgsWithCallId args) { return _newTransaction(priority, Request.QueryCall, args); }
+		public ITransactionHandle QueryDevice(int priority, CallArgsWithQueryMask args) { return _newTransaction(priority, Request.QueryDevice, args); }
+		public ITransactionHandle MakeCall(int priority, CallArgsWithExtension args) { return _newTransaction(priority, Request.MakeCall, args); }
+		public ITransactionHandle EnableCallForward(int priority, CallArgsWithExtension args) { return _newTransaction(priority, Request.EnableCallForward, args); }
+		public ITransactionHandle DisableCallForward(int priority, CallArgsWithExtension args) { return _newTransaction(priority, Request.DisableCallForward, args); }
+		public ITransactionHandle SetDoNotDisturb(int priority, CallArgsWithStatus args) { return _newTransaction(priority, Request.SetDoNotDisturb, args); }
+		public ITransactionHandle Acquire(int priority, TelephonyCallArgs args) { return _newTransaction(priority, Request.Acquire, args); }
+		public ITransactionHandle Release(int priority, CallArgsForAcquiredDevice args) { return _newTransaction(priority, Request.Release, args); }
+		public ITransactionHandle DisconnectCall(int priority, CallArgsWithCallId args) { return _newTransaction(priority, Request.DisconnectCall, args); }
+		public ITransactionHandle HoldCall(int priority, CallArgsWithCallId args) { return _newTransaction(priority, Request.HoldCall, args); }
+		public ITransactionHandle UnholdCall(int priority, CallArgsWithCallId args) { return _newTransaction(priority, Request.UnholdCall, args); }
+		public ITransactionHandle RedirectCall(int priority, CallArgsWithCallIdAndExtension args) { return _newTransaction(priority, Request.RedirectCall, args); }
+		public ITransactionHandle JoinCalls(int priority, CallArgsWithCallIds args) { return _newTransaction(priority, Request.JoinCalls, args); }
+		public ITransactionHandle TransferCall(int priority, CallArgsWithCallIdAndExtension args) { return _newTransaction(priority, Request.TransferCall, args); }
+		public ITransactionHandle AnswerCall(int priority, CallArgsWithCallId args) { return _newTransaction(priority, Request.AnswerCall, args); }
+		public ITransactionHandle MonitorDeviceBegin(int priority, TelephonyCallArgs args) { return _newTransaction(priority, Request.MonitorDeviceBegin, args); }
+		public ITransactionHandle MonitorDeviceEnd(int priority, CallArgsForMonitoredDevice args) { return _newTransaction(priority, Request.MonitorDeviceEnd, args); }
+
+		/// <summary>
+		/// Brings the BCM's monitoring of the device in line with its IsDeviceMonitored. Nobody
+		/// waits on this transaction, so it is sent at once.
+		/// </summary>
+		public ITransactionHandle ToggleMonitorDeviceStatus(int priority, TelephonyCallArgs args)
+		{
+			ITransactionHandle handle = _newTransaction(priority, Request.ToggleMonitorDeviceStatus, args);
+			handle.Resume();
+			return handle;
+		}
+
+		private ITransactionHandle _newTransaction(int priority, Request request, TelephonyCallArgs args)
+		{
+			WorkItem item = new WorkItem(priority, Interlocked.Increment(ref _lastTransactionId), request, args);
+			return new TransactionHandle(item, _enqueue);
+		}
+
+		private void _enqueue(WorkItem item)
+		{
+			lock (_queue)
+			{
+				_queue.Enqueue(item);
+			}
+			while (true)
+			{
+				WorkItem next;
+				lock (_queue)
+				{
+					if (_queue.Count == 0)
+						break;
+					next = _queue.Dequeue();
+				}
+				_send(next);
+			}
+		}
+
+		/// <summary>
+		/// Sends a request; one the API refuses is answered at once with the API's error code.
+		/// </summary>
+		private void _send(WorkItem item)
+		{
+			clr_CteApi.CteApiProvider api = clr_CteApi.CteApiProvider.Instance;
+			TelephonyCallArgs a = item.Args;
+			IBcmDeviceNotifications device = a.BcmDeviceNotifications;
+			clr_CteApi.clr_CteError code = clr_CteApi.clr_CteError.me_NOT_REGISTERED;
+			uint t = 0;
+
+			// The reply may arrive on the API's thread before the request returns, so it waits
+			// for this lock until the request is on record.
+			lock (_sent)
+			{
+				if (_connected)
+				{
+					switch (item.Request)
+					{
+						case Request.Acquire: code = api.Acquire(device.Extension, out t); break;
+						case Request.Release: code = api.Release(_id(a), out t); break;
+						case Request.MonitorDeviceBegin: code = api.MonitorDeviceBegin(device.Extension, out t); break;
+						case Request.MonitorDeviceEnd: code = api.MonitorDeviceEnd((ushort)((CallArgsForMonitoredDevice)a).MonitorId, out t); break;
+						case Request.MakeCall: code = api.MakeCall(_id(a), ((CallArgsWithExtension)a).Extension, out t); break;
+						case Request.AnswerCall: code = api.AnswerCall(_id(a), _callId(a), out t); break;
+						case Request.DisconnectCall: code = api.DisconnectCall(_id(a), _callId(a), out t); break;
+						case Request.HoldCall: code = api.HoldCall(_id(a), _callId(a), out t); break;
+						case Request.UnholdCall: code = api.UnholdCall(_id(a), _callId(a), out t); break;
+						case Request.RedirectCall: code = api.RedirectCall(_id(a), _callId(a), ((CallArgsWithCallIdAndExtension)a).Extension, out t); break;
+						case Request.TransferCall: code = api.TransferCall(_id(a), _callId(a), ((CallArgsWithCallIdAndExtension)a).Extension, out t); break;
+						case Request.JoinCalls: code = api.JoinCalls(_id(a), (ushort)((CallArgsWithCallIds)a).CallId1, (ushort)((CallArgsWithCallIds)a).CallId2, out t); break;
+						case Request.SetDoNotDisturb: code = api.SetDoNotDisturb(_id(a), (ushort)((CallArgsWithStatus)a).Status, out t); break;
+						case Request.EnableCallForward: code = api.EnableCallForward(_id(a), ((CallArgsWithExtension)a).Extension, out t); break;
+						case Request.DisableCallForward: code = api.DisableCallForward(_id(a), out t); break;
+						case Request.QueryCall: code = api.QueryCall(_id(a), _callId(a), out t); break;
+						case Request.QueryDevice: code = api.QueryDevice(_id(a), ((CallArgsWithQueryMask)a).QueryMask, out t); break;
+						case Request.ToggleMonitorDeviceStatus:
+							int monitor_id;
+							bool held = _toggledMonitors.TryGetValue(device, out monitor_id);
+							if (device.IsDeviceMonitored == held)
+							{
+								// Nothing to change: answered as skipped without asking the BCM.
+								code = clr_CteApi.clr_CteError.ms_OKAY;
+								item = null;
+								break;
+							}
+							item.TogglesOff = held;
+							code = held ? api.MonitorDeviceEnd((ushort)monitor_id, out t) : api.MonitorDeviceBegin(device.Extension, out t);
+							break;
+					}
+				}
+				if (item != null && code == clr_CteApi.clr_CteError.ms_OKAY)
+					_sent[t] = item;
+			}
+
+			if (item == null)
+				device.ToggleDeviceMonitorStatusResponseHandler(new ToggleMonitorDeviceStatusResponseArgs(code, (int)0, true, device.MonitorDeviceId));
+			else if (code != clr_CteApi.clr_CteError.ms_OKAY)
+				_reply(item, code, -1, a is CallArgsWithCallId ? ((CallArgsWithCallId)a).CallId : -1, null);
+		}
+
+		private static ushort _id(TelephonyCallArgs args)
+		{
+			return (ushort)((CallArgsForAcquiredDevice)args).AcquireId;
+		}
+
+		private static ushort _callId(TelephonyCallArgs args)
+		{
+			return (ushort)((CallArgsWithCallId)args).CallId;
+		}
+
+		/// <summary>
+		/// Hands a reply to the device that made the request.
+		/// </summary>
+		private void _reply(WorkItem item, clr_CteApi.clr_CteError code, int device_id, int call_id, object data)
+		{
+			IBcmDeviceNotifications d = item.Args.BcmDeviceNotifications;
+			int t = item.TransactionId;
+			switch (item.Request)
+			{
+				case Request.Acquire: d.AcquireResponseHandler(new DeviceInfoResponseArgs(code, t, device_id, data as string)); break;
+				case Request.Release: d.ReleaseResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.MonitorDeviceBegin: d.MonitorDeviceBeginResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.MonitorDeviceEnd: d.MonitorDeviceEndResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.ToggleMonitorDeviceStatus:
+					if (code == clr_CteApi.clr_CteError.ms_OKAY || code == clr_CteApi.clr_CteError.me_ALREADY_MONITORED)
+					{
+						if (item.TogglesOff)
+						{
+							_toggledMonitors.Remove(d);
+							device_id = -1;
+						}
+						else
+							_toggledMonitors[d] = device_id;
+					}
+					d.ToggleDeviceMonitorStatusResponseHandler(new ToggleMonitorDeviceStatusResponseArgs(code, t, false, device_id));
+					break;
+				case Request.MakeCall: d.MakeCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.AnswerCall: d.AnswerCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.DisconnectCall: d.DisconnectCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.HoldCall: d.HoldCallResponseHandler(new HoldCallResponseArgs(code, t, device_id, call_id, data is byte ? (short)(byte)data : (short)0)); break;
+				case Request.UnholdCall: d.UnholdCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.RedirectCall: d.RedirectCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.TransferCall: d.TransferCallResponseHandler(new CallIdResponseArgs(code, t, device_id, call_id)); break;
+				case Request.JoinCalls: d.JoinCallsResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.SetDoNotDisturb: d.SetDndResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.EnableCallForward: d.EnableCallForwardResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.DisableCallForward: d.DisableCallForwardResponseHandler(new DeviceIdResponseArgs(code, t, device_id)); break;
+				case Request.QueryCall: d.QueryCallReponseHandler(new QueryCallResponseArgs(code, t, device_id, call_id, data as clr_CteApi.clr_QueryCall)); break;
+				// The BCM's reply does not echo the query mask, so the request's mask goes with it.
+				case Request.QueryDevice: d.QueryDeviceResponseHandler(new QueryDeviceResponseArgs(code, t, device_id, data as clr_CteApi.clr_DeviceInfo, ((CallArgsWithQueryMask)item.Args).QueryMask)); break;
+			}
+		}
+
+		#endregion
+
+		#region CTE API events (on the API's thread)
+
+		private void _hookApi(bool on)
+		{
+			clr_CteApi.CteApiProvider api = clr_CteApi.CteApiProvider.Instance;
+			if (on)
+			{
+				api.Telephony_AcquireResp += _onReply;
+				api.Telephony_ReleaseResp += _onReply;
+				api.Telephony_MonitorDeviceBeginResp += _onReply;
+				api.Telephony_MonitorDeviceEndResp += _onReply;
+				api.Telephony_MakeCallResp += _onReply;
+				api.Telephony_AnswerCallResp += _onReply;
+				api.Telephony_DisconnectCallResp += _onReply;
+				api.Telephony_HoldCallResp += _onReply;
+				api.Telephony_UnholdCallResp += _onReply;
+				api.Telephony_RedirectCallResp += _onReply;
+				api.Telephony_TransferCallResp += _onReply;
+				api.Telephony_JoinCallsResp += _onReply;
+				api.Telephony_SetDoNotDisturbResp += _onReply;
+				api.Telephony_EnableCallForwardResp += _onReply;
+				api.Telephony_DisableCallForwardResp += _onReply;
+				api.Telephony_QueryCallResp += _onReply;
+				api.Telephony_QueryDeviceResp += _onReply;
+				api.Telephony_QuerySwitchInfoResp += _onSwitchInfo;
+				api.CP_Originated += _onOriginated;
+				api.CP_Offered += _onOffered;
+				api.CP_Connected += _onConnected;
+				api.CP_Disconnect += _onDisconnect;
+				api.CP_Hold += _onHold;
+				api.CP_Unhold += _onUnhold;
+				api.CP_TransferImmed += _onTransferImmed;
+				api.CP_CallForward += _onCallForward;
+				api.CP_FarEndStatus += _onFarEndStatus;
+				api.Device_DoNotDisturb += _onDoNotDisturb;
+				api.Device_EnableCallForward += _onEnableCallForward;
+				api.Device_DisableCallForward += _onDisableCallForward;
+			}
+			else
+			{
+				api.Telephony_AcquireResp -= _onReply;
+				api.Telephony_ReleaseResp -= _onReply;
+				api.Telephony_MonitorDeviceBeginResp -= _onReply;
+				api.Telephony_MonitorDeviceEndResp -= _onReply;
+				api.Telephony_MakeCallResp -= _onReply;
+				api.Telephony_AnswerCallResp -= _onReply;
+				api.Telephony_DisconnectCallResp -= _onReply;
+				api.Telephony_HoldCallResp -= _onReply;
+				api.Telephony_UnholdCallResp -= _onReply;
+				api.Telephony_RedirectCallResp -= _onReply;
+				api.Telephony_TransferCallResp -= _onReply;
+				api.Telephony_JoinCallsResp -= _onReply;
+				api.Telephony_SetDoNotDisturbResp -= _onReply;
+				api.Telephony_EnableCallForwardResp -= _onReply;
+				api.Telephony_DisableCallForwardResp -= _onReply;
+				api.Telephony_QueryCallResp -= _onReply;
+				api.Telephony_QueryDeviceResp -= _onReply;
+				api.Telephony_QuerySwitchInfoResp -= _onSwitchInfo;
+				api.CP_Originated -= _onOriginated;
+				api.CP_Offered -= _onOffered;
+				api.CP_Connected -= _onConnected;
+				api.CP_Disconnect -= _onDisconnect;
+				api.CP_Hold -= _onHold;
+				api.CP_Unhold -= _onUnhold;
+				api.CP_TransferImmed -= _onTransferImmed;
+				api.CP_CallForward -= _onCallForward;
+				api.CP_FarEndStatus -= _onFarEndStatus;
+				api.Device_DoNotDisturb -= _onDoNotDisturb;
+				api.Device_EnableCallForward -= _onEnableCallForward;
+				api.Device_DisableCallForward -= _onDisableCallForward;
+			}
+		}
+
+		private void _onReply(object sender, clr_CteApi.CteTelephonyEventArgsBase e)
+		{
+			WorkItem item;
+			lock (_sent)
+			{
+				if (!_sent.TryGetValue(e.TransactionId, out item))
+					return;
+				_sent.Remove(e.TransactionId);
+			}
+
+			clr_CteApi.CteDeviceIdEventArgs de = e as clr_CteApi.CteDeviceIdEventArgs;
+			clr_CteApi.CteCallIdEventArgs ce = e as clr_CteApi.CteCallIdEventArgs;
+			int device_id = de != null ? de.DeviceId : -1;
+			object data = null;
+			if (e is clr_CteApi.CteDeviceInfoEventArgs) data = ((clr_CteApi.CteDeviceInfoEventArgs)e).DeviceName;
+			else if (e is clr_CteApi.HoldCallRespEventArgs) data = ((clr_CteApi.HoldCallRespEventArgs)e).HoldType;
+			else if (e is clr_CteApi.QueryCallRespEventArgs) data = ((clr_CteApi.QueryCallRespEventArgs)e).QueryCallInfo;
+			else if (e is clr_CteApi.QueryDeviceRespEventArgs) data = ((clr_CteApi.QueryDeviceRespEventArgs)e).DeviceInfo;
+
+			if (de != null && e.RetCode == clr_CteApi.clr_CteError.ms_OKAY)
+			{
+				lock (_devicesById)
+				{
+					_devicesById[device_id] = item.Args.BcmDeviceNotifications;
+				}
+			}
+
+			try
+			{
+				_reply(item, e.RetCode, device_id, ce != null ? ce.CallId : -1, data);
+			}
+			catch (Exception exc)
+			{
+				ApplicationLog<LogCategories>.WriteEntry("A handler of the reply to " + item + " failed: " + exc,
+					LogDetailLevel.Medium, LogCategories.ServiceBug, 0, System.Diagnostics.EventLogEntryType.Error);
+			}
+		}
+
+		private void _onSwitchInfo(object sender, clr_CteApi.QuerySwitchInfoRespEventArgs e)
+		{
+			if (e.RetCode == clr_CteApi.clr_CteError.ms_OKAY)
+				_switchInfo = e.SwitchInfo;
+		}
+
+		private IBcmDeviceNotifications _device(int device_id)
+		{
+			IBcmDeviceNotifications d;
+			lock (_devicesById)
+			{
+				_devicesById.TryGetValue(device_id, out d);
+			}
+			return d;
+		}
+
+		private delegate void Indication(IBcmDeviceNotifications device);
+
+		private void _indicate(int device_id, Indication indication)
+		{
+			IBcmDeviceNotifications d = _device(device_id);
+			if (d == null)
+				return;
+			try
+			{
+				indication(d);
+			}
+			catch (Exception exc)
+			{
+				ApplicationLog<LogCategories>.WriteEntry("A handler of an indication for device " + d.Extension + " failed: " + exc,
+					LogDetailLevel.Medium, LogCategories.ServiceBug, 0, System.Diagnostics.EventLogEntryType.Error);
+			}
+		}
+
+		private void _onOriginated(object sender, clr_CteApi.CteCPReasonAndCallInfoEventArgs e) { _indicate(e.DeviceId, d => d.OnOriginated(e)); }
+		private void _onOffered(object sender, clr_CteApi.CPOfferedEventArgs e) { _indicate(e.DeviceId, d => d.OnOffered(e)); }
+		private void _onConnected(object sender, clr_CteApi.CteCPReasonEventArgs e) { _indicate(e.DeviceId, d => d.OnConnected(e)); }
+		private void _onDisconnect(object sender, clr_CteApi.CteCPReasonEventArgs e) { _indicate(e.DeviceId, d => d.OnDisconnect(e)); }
+		private void _onHold(object sender, clr_CteApi.CteCPCallIdEventArgs e) { _indicate(e.DeviceId, d => d.OnHold(e)); }
+		private void _onUnhold(object sender, clr_CteApi.CteCPCallIdEventArgs e) { _indicate(e.DeviceId, d => d.OnUnhold(e)); }
+		private void _onTransferImmed(object sender, clr_CteApi.CteCPTwoCallIdEventArgs e) { _indicate(e.DeviceId, d => d.OnTransferImmed(e)); }
+		private void _onCallForward(object sender, clr_CteApi.CPCallForwardEventArgs e) { _indicate(e.DeviceId, d => d.OnCallForward(e)); }
+		private void _onFarEndStatus(object sender, clr_CteApi.CteCPReasonAndCallDnEventArgs e) { _indicate(e.DeviceId, d => d.OnFarEndStatus(e)); }
+		private void _onDoNotDisturb(object sender, clr_CteApi.CteDevStateEventArgs e) { _indicate(e.DeviceId, d => d.OnDeviceDoNotDisturb(e)); }
+		private void _onEnableCallForward(object sender, clr_CteApi.CteDevDnEventArgs e) { _indicate(e.DeviceId, d => d.OnDeviceEnableCallForward(e)); }
+		private void _onDisableCallForward(object sender, clr_CteApi.CteDeviceEventArgsBase e) { _indicate(e.DeviceId, d => d.OnDeviceDisableCallForward(e)); }
+
+		#endregion
+
+		#region Devices and state
+
+		/// <summary>
+		/// The client list check: the devices are authorized for this user once the list is
+		/// known to be configured.
+		/// </summary>
+		private void _handleClassListFinished(object sender, EventArgs e)
+		{
+			if (sender != _classList || !_connected)
+				return;
+			if (_classList.ClientListIsConfigured != true)
+			{
+				_disconnect();
+				_fail(LancteServiceError.NoPermissions);
+				return;
+			}
+			_syncDevices();
+			_lastInitializationError = LancteServiceError.NoError;
+			_setApiState(ServiceAPIState.Operating);
+			_setStatus(ServiceAvailabilityStatus.Available);
+		}
+
+		private List<string> _configuredExtensions()
+		{
+			List<string> result = new List<string>();
+			foreach (string ext in _section.Extensions)
+			{
+				if (!string.IsNullOrEmpty(ext) && !result.Contains(ext.Trim()))
+					result.Add(ext.Trim());
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Settings may change the extensions on any thread, and replace the whole list at once;
+		/// the device list follows on the main thread.
+		/// </summary>
+		private void _handleExtensionsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			_mainThreadDispatcher.BeginInvoke(new ThreadStart(delegate()
+			{
+				if (_status == ServiceAvailabilityStatus.Available)
+					_syncDevices();
+			}));
+		}
+
+		/// <summary>
+		/// One device per configured extension: devices of extensions no longer configured are
+		/// closed and removed, new extensions get a device.
+		/// </summary>
+		private void _syncDevices()
+		{
+			List<string> wanted = _configuredExtensions();
+			List<BcmDevice> removed = new List<BcmDevice>();
+			List<BcmDevice> added = new List<BcmDevice>();
+			lock (_devices)
+			{
+				foreach (BcmDevice d in _devices.ToArray())
+				{
+					if (!wanted.Contains(d.Extension))
+					{
+						_devices.Remove(d);
+						removed.Add(d);
+					}
+				}
+				foreach (string ext in wanted)
+				{
+					if (!_devices.Exists(delegate(BcmDevice d) { return d.Extension == ext; }))
+					{
+						BcmDevice d = new BcmDevice(this, ext, _classList != null && _classList.ClientListIsConfigured == true);
+						_devices.Add(d);
+						added.Add(d);
+					}
+				}
+			}
+			foreach (BcmDevice d in removed)
+			{
+				d.Close();
+				_fireBcmDeviceListChanged(d, BcmDeviceListOperation.Removed);
+			}
+			foreach (BcmDevice d in added)
+				_fireBcmDeviceListChanged(d, BcmDeviceListOperation.Added);
+		}
+
+		private void _fireBcmDeviceListChanged(BcmDevice device, BcmDeviceListOperation operation)
+		{
+			if (BcmDeviceListChanged != null)
+				BcmDeviceListChanged(this, new BcmDeviceEventArgs(device, operation));
+		}
+
+		private void _disconnect()
+		{
+			if (_classList != null)
+			{
+				_classList.Finished -= _handleClassListFinished;
+				_classList.Close();
+				_classList = null;
+			}
+			if (_connected)
+			{
+				_connected = false;
+				_hookApi(false);
+				clr_CteApi.CteApiProvider.Instance.Disconnect();
+			}
+			lock (_queue)
+			{
+				_queue.Clear();
+			}
+			lock (_sent)
+			{
+				_sent.Clear();
+				_toggledMonitors.Clear();
+			}
+			lock (_devicesById)
+			{
+				_devicesById.Clear();
+			}
+		}
+
+		/// <summary>
+		/// Initialization failed: the service stays Unavailable, and says so again, so that the
+		/// host takes it offline and retries.
+		/// </summary>
+		private void _fail(LancteServiceError error)
+		{
+			_lastInitializationError = error;
+			_setApiState(ServiceAPIState.Faulted);
+			_setStatus(ServiceAvailabilityStatus.Unavailable);
+		}
+
+		private void _setStatus(ServiceAvailabilityStatus status)
+		{
+			ServiceAvailabilityStatus old_status = _status;
+			_status = status;
+			if (ServiceAvailabilityChanged != null)
+				ServiceAvailabilityChanged(this, old_status, status);
+		}
+
+		private void _setApiState(ServiceAPIState state)
+		{
+			ServiceAPIState old_state = _apiState;
+			_apiState = state;
+			if (old_state != state && ServiceAPIStateChanged != null)
+				ServiceAPIStateChanged(this, old_state, state);
+		}
+
+		#endregion
 	}
 
 	#endregion

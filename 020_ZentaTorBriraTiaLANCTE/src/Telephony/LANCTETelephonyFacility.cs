@@ -10,7 +10,6 @@ using ZentaTor.BriraTia.Model;
 using ZentaTor.BriraTia.LANCTE.Service;
 using ZentaTor.BriraTia.LANCTE.Telephony.Events;
 using ZentaTor.BriraTia.Model.Error;
-using ZentaTor.BriraTia.Model.Events;
 using ZentaTor.BriraTia.Model.Contacts;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;

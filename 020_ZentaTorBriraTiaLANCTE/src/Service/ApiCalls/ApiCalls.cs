@@ -7,16 +7,6 @@ using clr_CteApi;
 namespace ZentaTor.BriraTia.LANCTE.Service.ApiCalls
 {
     /// <summary>
-    /// Callback surface that every request argument carries, so a handler can ask the device to
-    /// refresh its monitor status or skip pending toggle requests.
-    /// </summary>
-    public interface IBcmDeviceNotifications
-    {
-        void RefreshMonitorDeviceStatus();
-        void SkipToggleMonitorDeviceStatusRequests();
-    }
-
-    /// <summary>
     /// Base of the typed request arguments; it only guarantees a non-null notification target and a
     /// readable ToString for logging.
     /// </summary>
