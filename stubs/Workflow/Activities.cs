@@ -12,6 +12,9 @@ namespace System.Workflow.Activities
 {
     public class SequenceActivity : CompositeActivity { }
 
+    /// <summary>The root of a sequential workflow: runs its children in order, then closes the workflow.</summary>
+    public class SequentialWorkflowActivity : SequenceActivity { }
+
     public sealed class EventDrivenActivity : CompositeActivity { }
 
     public sealed class StateInitializationActivity : CompositeActivity { }
@@ -383,12 +386,6 @@ namespace System.Workflow.Activities
         public Guid InstanceId { get; private set; }
 
         public WorkflowInstance WorkflowInstance { get { return _runtime.GetWorkflow(InstanceId); } }
-
-        /// <summary>Queues an item to the named queue of the instance (the callers' short form of WorkflowInstance.EnqueueItem).</summary>
-        public void EnqueueItem(IComparable queueName, object item)
-        {
-            WorkflowInstance.EnqueueItem(queueName, item, null, null);
-        }
     }
 }
 

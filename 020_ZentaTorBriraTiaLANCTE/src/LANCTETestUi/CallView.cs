@@ -79,6 +79,10 @@ namespace ZentaTor.BriraTia.LANCTE.LANCTETestUi
         {
         }
 
+        void _handleSendDtmf(object sender, EventArgs e)
+        {
+        }
+
         void _handleUnpark(object sender, EventArgs e)
         {
         }
@@ -123,6 +127,8 @@ namespace ZentaTor.BriraTia.LANCTE.LANCTETestUi
             _capabilityHandlers.Add(TelephonyCapability.Park, new EventHandler(_handlePark));
             _capabilityHandlers.Add(TelephonyCapability.Unhold, new EventHandler(_handleUnhold));
             _capabilityHandlers.Add(TelephonyCapability.Unpark, new EventHandler(_handleUnpark));
+            _capabilityHandlers.Add(TelephonyCapability.SendDtmf, new EventHandler(_handleSendDtmf));
+            _capabilityHandlers.Add(TelephonyCapability.Transfer, new EventHandler(_handleBlindTransfer));
             _updateContextMenu();
         }
 

@@ -447,9 +447,9 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 
         /// <summary>
         /// Starts a device transaction and remembers which workflow queue waits for its outcome.
-        /// The handle's id picks the path. A negative id means the request already succeeded
-        /// synchronously. int.MaxValue means it was never started. Any other id is a real
-        /// transaction that completes later through the Terminated event.
+        /// The handle's id picks the path. A negative id means the request failed at once.
+        /// int.MaxValue means it finished synchronously (or needed no request). Any other id is a
+        /// real transaction that completes later through the Terminated event.
         /// </summary>
         private void _startTransaction(ITransactionHandle transaction_handle, IComparable queue_name)
         {
@@ -459,25 +459,23 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
                 // dispatcher, so the enqueue runs after this call returns.
                 if(transaction_handle.TransactionId < 0)
                 {
-                    // asynchronous requests always return synchronously! see the BcmDevice
-                    // methods exposed on this item to note that the transaction_id returned
-                    // is always negative, which means synchronous success
+                    // the request could not be placed (TransactionHandle.FailedTransactionHandle)
                     _mainThreadDispatcher.BeginInvoke(new ThreadStart(delegate()
                     {
-                        // fire a success event on the workflow
-                        _workflowInstance.EnqueueItem(queue_name, new AsyncCallEventArgs(false));
+                        // fire a failure event on the workflow
+                        _workflowInstance.WorkflowInstance.EnqueueItem(queue_name, new AsyncCallEventArgs(false), null, null);
                     }));
                 }
                 else if (transaction_handle.TransactionId == int.MaxValue)
                 {
-                    // synchronous request failure - the transaction
-                    // was never started (see the way BcmDevice returns
-                    // a TransactionHandle instance on the MonitorDevice*
-                    // methods, this is the case here)
+                    // synchronous success - nothing needed to be sent
+                    // (see the Finished/Ignored/Unnecessary handles
+                    // BcmDevice returns, e.g. from Release and
+                    // TerminateDialtoneCall)
                     _mainThreadDispatcher.BeginInvoke(new ThreadStart(delegate()
                     {
-                        // fire a failure event on the workflow
-                        _workflowInstance.EnqueueItem(queue_name, new AsyncCallEventArgs(true));
+                        // fire a success event on the workflow
+                        _workflowInstance.WorkflowInstance.EnqueueItem(queue_name, new AsyncCallEventArgs(true), null, null);
                     }));
                 }
                 else if (!_transactionMap.ContainsKey(transaction_handle.TransactionId))
@@ -504,7 +502,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
             {
                 if (_transactionMap.ContainsKey(transaction_id))
                 {
-                    _workflowInstance.EnqueueItem(_transactionMap[transaction_id], new AsyncCallEventArgs(success));
+                    _workflowInstance.WorkflowInstance.EnqueueItem(_transactionMap[transaction_id], new AsyncCallEventArgs(success), null, null);
                     _transactionMap.Remove(transaction_id);
                     result = true;
                 }

@@ -189,7 +189,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 					LANCTECall.CreateAsIncomingAlerting(_wfRuntime, _service.MainThreadDispatcher, dev, e.CallId);
 				else
 				{
-					CallDirection call_direction = e.CallInfo.CallKind.Inbound ? CallDirection.Inbound : CallDirection.Outbound;
+					CallDirection call_direction = e.CallInfo.CallKind.Inbound ? CallDirection.Incoming : CallDirection.Outgoing;
 					LANCTECall.CreateAsActive(_wfRuntime, _service.MainThreadDispatcher, dev, e.CallId, call_direction);
 				}
 			}

@@ -39,8 +39,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
             }
         }
         /// <summary>
-        /// Despite the name, the entry is left in the bag; repeated calls with the same key return
-        /// the same object.
+        /// Takes the entry out of the bag; a second call with the same key gets default(T).
         /// </summary>
         public T RemoveObject<T>(string key)
         {
@@ -60,6 +59,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
                         // A type mismatch throws here; a value type T paired with a null entry
                         // cannot occur because nulls are never stored.
                         o = (T)_storage[key];
+                        _storage.Remove(key);
                     }
                     else
                     {

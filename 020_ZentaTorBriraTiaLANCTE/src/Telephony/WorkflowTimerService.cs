@@ -96,9 +96,8 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
             {
                 /// Get the instance and use it to raise an event.
                 WorkflowInstance instance = _workflowRuntime.GetWorkflow( instance_id );
-                // A zero duration enqueues null rather than a timeout event args object, so
-                // listeners must accept both.
-                instance.EnqueueItem( queue_name, null, null, null );
+                // A zero duration times out at once.
+                instance.EnqueueItem( queue_name, new AsyncCallEventArgsTimeout(), null, null );
             }
             
         }

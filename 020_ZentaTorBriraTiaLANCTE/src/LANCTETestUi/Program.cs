@@ -1,0 +1,13 @@
+namespace ZentaTor.BriraTia.LANCTE.LANCTETestUi
+{
+    using System;
+    using System.Windows.Forms;
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new LANCTETestUIForm());
+        }
+    }
+}
