@@ -51,6 +51,9 @@ namespace ZentaTor.BriraTia.LANCTE
         /// <summary>
         /// Represents an INFO type of event and is used for logging informational anomalies that occur during normal system operation.
         /// </summary>
-        Info = 6
+        Info = 6,
+
+        // Other names the code uses for these categories.
+        APPLICATION = ServiceBug, Startup = ServiceBug, Other = FacilityFailure, Telephony = Info, UiActionSourceLANCTE = Info
     }
 }

@@ -158,7 +158,7 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 			// user's contact.
 			if ( !newContact.Equals( _myContact ) )
 			{
-				_myContact.ProviderFunctions.AssignFrom( newContact );
+				( (IContact)_myContact ).ProviderFunctions.AssignFrom( newContact );
 			}
 		}
 
@@ -351,7 +351,7 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 				// a) we want to monitor it (we're adding it to the contact list - e.Operation == ListOperation.Add), or
 				// b) something else in the contact list is monitoring it.
 
-				bool monitoringDesired = ( e.Operation == ListOperation.Add );
+				bool monitoringDesired = ( e.Operation == ListOperation.Added );
 
 				if ( !monitoringDesired )
 				{
@@ -367,7 +367,7 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 			}
 
 			// Then refresh / merge the connect list
-			if ( e.Operation == ListOperation.Add )
+			if ( e.Operation == ListOperation.Added )
 			{
 				// Add/Change
 				var tempContactList = new List<IContact>();
@@ -376,7 +376,7 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 				MergeContactsIntoList( tempContactList, true, false );
 			}
 			else
-				if ( e.Operation == ListOperation.Remove )
+				if ( e.Operation == ListOperation.Removed )
 				{
 					// Remove
 					MonitoredContacts.Remove( e.Item );

@@ -396,7 +396,12 @@ namespace ZentaTor.BriraTia.LANCTE.Service
         /// <summary>
         /// (5) service didn't give us any permissions for available devices
         /// </summary>
-        NoPermissionsForAvailableDevices = 5
+        NoPermissionsForAvailableDevices = 5,
+
+        /// <summary>
+        /// (6) no extension is configured in the settings
+        /// </summary>
+        NoConfiguredLines = 6
     };
 
 

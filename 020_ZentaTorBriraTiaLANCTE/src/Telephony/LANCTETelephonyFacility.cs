@@ -726,7 +726,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 			}
 			catch (Exception ex)
 			{
-				new PhoneStarModelException("Could not make call because an invalid local extension has been specified. Please refer to the inner exception for more details.", ex);
+				throw new PhoneStarModelException("Could not make call because an invalid local extension has been specified. Please refer to the inner exception for more details.", ex);
 			}
 			return LANCTECall.CreateAsOutgoingAndDial(_wfRuntime, _service.MainThreadDispatcher, bd, -1, remote_ext);
 		}
