@@ -363,9 +363,12 @@ namespace System.Workflow.Activities
                 _queueName = queue_name;
             }
 
-            // Throws to the raiser when the instance is unknown or ended, as WF3 does.
+            // Throws to the raiser when the instance is unknown or ended, as WF3 does. A stopped
+            // runtime leaves the event to the other runtimes the same service was added to.
             void OnRaised(object sender, ExternalDataEventArgs e)
             {
+                if (!_owner.Runtime.IsStarted)
+                    return;
                 _owner.Runtime.GetWorkflow(e.InstanceId).EnqueueItem(_queueName,
                     new ExternalEventMessage { Sender = sender, Args = e }, null, null);
             }
