@@ -1036,6 +1036,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 			IBcmDeviceNotifications device = a.BcmDeviceNotifications;
 			clr_CteApi.clr_CteError code = clr_CteApi.clr_CteError.me_NOT_REGISTERED;
 			uint t = 0;
+			bool skipped = false;
 
 			// The reply may arrive on the API's thread before the request returns, so it waits
 			// for this lock until the request is on record.
@@ -1069,7 +1070,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 							{
 								// Nothing to change: answered as skipped without asking the BCM.
 								code = clr_CteApi.clr_CteError.ms_OKAY;
-								item = null;
+								skipped = true;
 								break;
 							}
 							item.TogglesOff = held;
@@ -1077,12 +1078,12 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 							break;
 					}
 				}
-				if (item != null && code == clr_CteApi.clr_CteError.ms_OKAY)
+				if (!skipped && code == clr_CteApi.clr_CteError.ms_OKAY)
 					_sent[t] = item;
 			}
 
-			if (item == null)
-				device.ToggleDeviceMonitorStatusResponseHandler(new ToggleMonitorDeviceStatusResponseArgs(code, (int)0, true, device.MonitorDeviceId));
+			if (skipped)
+				device.ToggleDeviceMonitorStatusResponseHandler(new ToggleMonitorDeviceStatusResponseArgs(code, item.TransactionId, true, device.MonitorDeviceId));
 			else if (code != clr_CteApi.clr_CteError.ms_OKAY)
 				_reply(item, code, -1, a is CallArgsWithCallId ? ((CallArgsWithCallId)a).CallId : -1, null);
 		}
