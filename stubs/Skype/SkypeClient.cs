@@ -166,9 +166,10 @@ namespace SkypeClient
                         }
                     }
                 }
+                // Signing out or quitting empties the list without reporting each contact as removed.
                 if (user == null)
                     contacts.Clear();
-                foreach (ClientContact c in contacts.Values)
+                else foreach (ClientContact c in contacts.Values)
                 {
                     ClientContact old;
                     if (!_contacts.TryGetValue(c.SigninName, out old))
@@ -177,7 +178,7 @@ namespace SkypeClient
                         contactEvents.Add(new KeyValuePair<EventHandler<ClientContactEventArgs>, ClientContact>(ContactChanged, c));
                 }
                 foreach (ClientContact old in _contacts.Values)
-                    if (!contacts.ContainsKey(old.SigninName))
+                    if (user != null && !contacts.ContainsKey(old.SigninName))
                         contactEvents.Add(new KeyValuePair<EventHandler<ClientContactEventArgs>, ClientContact>(ContactRemoved, old));
                 _contacts = contacts;
                 CurrentUser = user;
