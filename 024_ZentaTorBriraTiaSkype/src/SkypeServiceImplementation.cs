@@ -33,18 +33,14 @@ namespace ZentaTor.BriraTia.Skype {
          }
       }
 
-      /// <summary>
-      /// The status is left at its starting value, so that the first Initialize that finds no
-      /// signed-in client reports the change to Unavailable the host's retry timer waits for.
-      /// </summary>
       public SkypeServiceImplementation(Dispatcher AMainThreadDispatcher)
          : base(AMainThreadDispatcher) {
-         APIState = ServiceAPIState.Unattempted;
       }
 
       /// <summary>
-      /// Attaches to the running client. Available only while it is signed in; called again by
-      /// the host every retry interval while it is not.
+      /// Attaches to the running client. Available only while it is signed in. No running client
+      /// faults the API state, which sends the host's node offline to call this again every retry
+      /// interval.
       /// </summary>
       public override void Initialize() {
          if (_client == null) {
@@ -57,7 +53,7 @@ namespace ZentaTor.BriraTia.Skype {
                _client.MyStatusChanged += _OnMyStatusChangedHandler;
             }
          }
-         APIState = _client != null ? ServiceAPIState.Operating : ServiceAPIState.Failed;
+         APIState = _client != null ? ServiceAPIState.Operating : ServiceAPIState.Faulted;
          Status = _client != null && _client.SignedIn ? ServiceAvailabilityStatus.Available : ServiceAvailabilityStatus.Unavailable;
       }
 
@@ -188,7 +184,7 @@ namespace ZentaTor.BriraTia.Skype {
          _onMainThread(client, () => {
                if (!client.IsRunning) {
                   _detach();
-                  APIState = ServiceAPIState.Failed;
+                  APIState = ServiceAPIState.Faulted;
                }
                Status = client.SignedIn ? ServiceAvailabilityStatus.Available : ServiceAvailabilityStatus.Unavailable;
             });

@@ -10,6 +10,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
         Root,
         LanCte,
         OUTLOOK,
-        cptMSN
+        cptMSN,
+        Skype
     }
 }

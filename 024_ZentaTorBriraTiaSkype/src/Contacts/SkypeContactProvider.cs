@@ -222,13 +222,13 @@ namespace ZentaTor.BriraTia.Skype.Contacts
 		/// </summary>
 		private void _contactDirectory_ContactsToDisplayChanged(object sender, ListEventArgs<IContact> e)
 		{
-			if (e.Operation == ListOperation.Add)
+			if (e.Operation == ListOperation.Added)
 			{
 				List<IContact> icontacts = new List<IContact>();
 				icontacts.Add(e.Item);
 				MergeContactsIntoList(icontacts, true, false);
 			}
-			else if (e.Operation == ListOperation.Remove)
+			else if (e.Operation == ListOperation.Removed)
 			{
 				MonitoredContacts.Remove(e.Item);
 				OnContactListUpdated();
