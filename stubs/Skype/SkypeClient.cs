@@ -16,7 +16,7 @@ using System.Threading;
 
 namespace SkypeClient
 {
-    public enum ClientStatus { Unknown, Offline, Online, Away, NotAvailable, DoNotDisturb, Invisible, SkypeMe, Busy }
+    public enum ClientStatus { Unknown, Offline, Online, Away, NotAvailable, DoNotDisturb, Invisible, Busy }
 
     public class ClientContact
     {
