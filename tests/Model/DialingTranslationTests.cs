@@ -69,7 +69,7 @@ namespace ZentaTor.Tests.Model
             ModelThread.Run(d =>
             {
                 var doc = "<phonenumbers><overridetable>"
-                    + "<Item><phonenumberid><number>201</number><contact provider=\"Skype\">x</contact></phonenumberid><override>1</override></Item>"
+                    + "<Item><phonenumberid><number>201</number><contact provider=\"Nowhere\">x</contact></phonenumberid><override>1</override></Item>"
                     + "<Item><phonenumberid><number>202</number><contact provider=\"LanCte\">y</contact></phonenumberid><override>2</override></Item>"
                     + "</overridetable></phonenumbers>";
                 File.WriteAllText(OverridesFile, doc);
