@@ -11,12 +11,6 @@ namespace ZentaTor.BriraTia.UI.Forms
     /// </summary>
     public class UserNotificationPopupManager
     {
-        public PositionEnum Position
-        {
-            get { return _position; }
-            set { _position = value; }
-        }
-
         /// <summary>
         /// Shows a toast with a title and a body. It fades after timeout_ms milliseconds; zero
         /// keeps it until it is clicked or closed.
