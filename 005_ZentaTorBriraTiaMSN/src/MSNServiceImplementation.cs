@@ -65,7 +65,7 @@ namespace ZentaTor.BriraTia.MSN {
 
       public MSNServiceImplementation(Dispatcher AMainThreadDispatcher)
          : base(AMainThreadDispatcher) {
-         APIState = ServiceAPIState.Unattempted;
+         APIState = ServiceAPIState.ApiUnknownState;
          Status = ServiceAvailabilityStatus.Unavailable;
       }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.MSN.Types;
+using ZentaTor.BriraTia.MSN.Contacts.Events;
 using ZentaTor.BriraTia.Model.Error;
 using ZentaTor.BriraTia.Utils.EventArgs;
 using ZentaTor.BriraTia.LogUtils;
@@ -49,24 +50,24 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 			// the service does not supply gets no entry.
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphHome))
 			{
-				IMPhoneContactEntry entry = new IMPhoneContactEntryBase(
+				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
 					contact,
 					msnContact.PhoneNumbers[MSNPhoneType.msnphHome],
-					PhoneNumberType.pntHome);
+					PhoneNumberType.phnHome);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphWork))
 			{
-				IMPhoneContactEntry entry = new IMPhoneContactEntryBase(
+				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
 				contact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphWork],
-				PhoneNumberType.pntWork);
+				PhoneNumberType.phnWork);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphMobile))
 			{
-				IMSMSContactEntry entry = new IMSMSContactEntryBase(
+				IIMSMSContactEntry entry = new IMSMSContactEntryBase(
 				contact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphMobile],
-				PhoneNumberType.pntMobile);
+				PhoneNumberType.phnMobile);
 			}
 
 			MSNContactEntry contactEntry = new MSNContactEntry(contact, msnContact.SigninName);
@@ -92,24 +93,24 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphHome))
 			{
-				IMPhoneContactEntry entry = new IMPhoneContactEntryBase(
+				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphHome],
-				PhoneNumberType.pntHome);
+				PhoneNumberType.phnHome);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphWork))
 			{
-				IMPhoneContactEntry entry = new IMPhoneContactEntryBase(
+				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphWork],
-				PhoneNumberType.pntWork);
+				PhoneNumberType.phnWork);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphMobile))
 			{
-				IMSMSContactEntry entry = new IMSMSContactEntryBase(
+				IIMSMSContactEntry entry = new IMSMSContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphMobile],
-				PhoneNumberType.pntMobile);
+				PhoneNumberType.phnMobile);
 			}
 
 			MSNContactEntry contactEntry =
@@ -165,7 +166,7 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 			ParentService.ContactRemoved += new MSNContactRemoved(_ContactRemovedHandler);
 			ParentService.ContactAdded += new MSNContactAdded(_ContactAddedHandler);
 
-			if (ParentService.Status == ServiceAvailabilityStatus.AVAILABLE)
+			if (ParentService.Status == ServiceAvailabilityStatus.Available)
 			{
 				_AcquireAllContacts();
 			}
@@ -212,11 +213,11 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 		/// </summary>
 		override protected void ParentService_AvailabilityStatusChanged(ServiceAvailabilityStatus old_status, ServiceAvailabilityStatus new_status)
 		{
-			if (old_status == ServiceAvailabilityStatus.AVAILABLE && new_status == ServiceAvailabilityStatus.UNAVAILABLE)
+			if (old_status == ServiceAvailabilityStatus.Available && new_status == ServiceAvailabilityStatus.Unavailable)
 			{
 				_myContact.Entries.Clear();
 			}
-			else if (old_status == ServiceAvailabilityStatus.UNAVAILABLE && new_status == ServiceAvailabilityStatus.AVAILABLE)
+			else if (old_status == ServiceAvailabilityStatus.Unavailable && new_status == ServiceAvailabilityStatus.Available)
 			{
 				// The new entry attaches itself to _myContact, so the loop below also sees it.
 				IMSNServicePresenceContactEntry pce = new MSNServicePresenceContactEntry 
@@ -340,13 +341,13 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 		/// </summary>
 		private void _contactDirectory_ContactsToDisplayChanged(object sender, ListEventArgs<IContact> e)
 		{
-			if (e.Operation == ListOperation.loAdd)
+			if (e.Operation == ListOperation.Added)
 			{
 				List<IContact> icontacts = new List<IContact>();
 				icontacts.Add(e.Item);
 				MergeContactsIntoList(icontacts, true, false);
 			}
-			else if (e.Operation == ListOperation.loRemove)
+			else if (e.Operation == ListOperation.Removed)
 			{
 				MonitoredContacts.Remove(e.Item);
 				OnContactListUpdated();

@@ -28,8 +28,8 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 		/// </summary>
 		public void SetPresence(MSNPresence presence)
 		{
-			if (_service != null && _service.Status == Model.Services.ServiceAvailabilityStatus.AVAILABLE &&
-				_service.APIState == Model.Services.ServiceAPIState.sasConnected)
+			if (_service != null && _service.Status == Model.Services.ServiceAvailabilityStatus.Available &&
+				_service.APIState == Model.Services.ServiceAPIState.Operating)
 			{
 				_service.SetMyStatus(presence);
 			}

@@ -30,7 +30,7 @@ namespace ZentaTor.BriraTia.MSN.IM
 		/// </summary>
 		public void InitiateMessage(IEnumerable<IIMContactEntry> contacts, string shortMessage)
 		{
-			if (_msnService.Status == ServiceAvailabilityStatus.AVAILABLE && _msnService.APIState == ServiceAPIState.sasConnected)
+			if (_msnService.Status == ServiceAvailabilityStatus.Available && _msnService.APIState == ServiceAPIState.Operating)
 			{
 				List<string> Signins = new List<string>();
 				foreach (IContactEntry entry in contacts)
@@ -62,7 +62,7 @@ namespace ZentaTor.BriraTia.MSN.IM
 		/// </summary>
 		public bool Consumes(IContactEntry contact_entry)
 		{
-			return contact_entry is Contacts.IMSNContactEntry && Service.Status == ServiceAvailabilityStatus.AVAILABLE;
+			return contact_entry is Contacts.IMSNContactEntry && Service.Status == ServiceAvailabilityStatus.Available;
 		}
 
 		#endregion
