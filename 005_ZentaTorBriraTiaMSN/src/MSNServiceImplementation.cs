@@ -69,6 +69,73 @@ namespace ZentaTor.BriraTia.MSN {
          Status = ServiceAvailabilityStatus.Unavailable;
       }
 
+      #region - IThirdPartyService Members -
+      /// <summary>
+      /// Connects to the messenger and hooks its events. A messenger that is not installed
+      /// (E_CLS_NOT_REGISTERED) leaves the API Faulted, one that cannot be reached leaves it
+      /// Faulting, and the service stays Unavailable. Once connected, the service is Available
+      /// while the user is signed in and follows the sign-in and sign-out events.
+      /// </summary>
+      public override void Initialize() {
+         if (_messenger != null) {
+            UnInitialize();
+         }
+
+         try {
+            _messenger = new Messenger();
+         } catch (COMException exc) {
+            bool notInstalled = (uint)exc.ErrorCode == E_CLS_NOT_REGISTERED;
+            InTouchApplicationLog.WriteEntry((notInstalled ? "Messenger is not installed: " : "Cannot connect to Messenger: ") + exc.Message,
+                                             LogDetailLevel.Normal,
+                                             InTouchLogCategory.MSN_Startups_and_teardowns,
+                                             0,
+                                             EventLogEntryType.Warning);
+            APIState = notInstalled ? ServiceAPIState.Faulted : ServiceAPIState.Faulting;
+            Status = ServiceAvailabilityStatus.Unavailable;
+            return;
+         }
+
+         _messenger.OnSignin += _OnSigninHandler;
+         _messenger.OnSignout += _OnSignoutHandler;
+         _messenger.OnContactListAdd += _OnContactListAddHandler;
+         _messenger.OnContactListRemove += _OnContactListRemoveHandler;
+         _messenger.OnContactStatusChange += _OnContactStatusChangeHandler;
+         _messenger.OnContactPhoneChange += _OnContactPhoneChangeHandler;
+         _messenger.OnMyStatusChange += _OnMyStatusChangeHandler;
+         _messenger.OnAppShutdown += _OnAppShutdownHandler;
+         _initialised = true;
+         APIState = ServiceAPIState.Operating;
+
+         MSNPresence myStatus = GetMyStatus();
+         if (myStatus != MSNPresence.msnpOffline && myStatus != MSNPresence.msnpUnknown) {
+            _OnSigninHandler((int)S_OK);
+         }
+      }
+
+      /// <summary>
+      /// Unhooks and releases the messenger; the service is Unavailable until the next Initialize.
+      /// </summary>
+      public override void UnInitialize() {
+         _initialised = false;
+         if (_messenger != null) {
+            _messenger.OnSignin -= _OnSigninHandler;
+            _messenger.OnSignout -= _OnSignoutHandler;
+            _messenger.OnContactListAdd -= _OnContactListAddHandler;
+            _messenger.OnContactListRemove -= _OnContactListRemoveHandler;
+            _messenger.OnContactStatusChange -= _OnContactStatusChangeHandler;
+            _messenger.OnContactPhoneChange -= _OnContactPhoneChangeHandler;
+            _messenger.OnMyStatusChange -= _OnMyStatusChangeHandler;
+            _messenger.OnAppShutdown -= _OnAppShutdownHandler;
+            if (Marshal.IsComObject(_messenger)) {
+               Marshal.ReleaseComObject(_messenger);
+            }
+            _messenger = null;
+         }
+         Status = ServiceAvailabilityStatus.Unavailable;
+         APIState = ServiceAPIState.ApiUnknownState;
+      }
+      #endregion - IThirdPartyService Members -
+
       #region - Public methods -
       /// <summary>
       /// Runs on its own thread, started by _OnAppShutdownHandler. The one-second pause gives the
@@ -148,7 +215,7 @@ namespace ZentaTor.BriraTia.MSN {
             IMSNMessengerContact pContact = _messenger.GetContact(signinName.Trim(), _messenger.MyServiceId) as IMSNMessengerContact;
             IMSNMessengerConversationWnd conversation = (IMSNMessengerConversationWnd)_messenger.InstantMessage(pContact);
 
-            if (pContact != null) {
+            if (pContact != null && Marshal.IsComObject(pContact)) {
                Marshal.ReleaseComObject(pContact);
             }
 
@@ -161,7 +228,7 @@ namespace ZentaTor.BriraTia.MSN {
                      pAdditionalContact = _messenger.GetContact(contactID.Trim(), _messenger.MyServiceId) as IMSNMessengerContact;
                      conversation.AddContact(pAdditionalContact);
 
-                     if (pAdditionalContact != null) {
+                     if (pAdditionalContact != null && Marshal.IsComObject(pAdditionalContact)) {
                         Marshal.ReleaseComObject(pAdditionalContact);
                      }
                   } catch (Exception exc) {
@@ -174,7 +241,7 @@ namespace ZentaTor.BriraTia.MSN {
                }
             }
 
-            if (conversation != null) {
+            if (conversation != null && Marshal.IsComObject(conversation)) {
                Marshal.ReleaseComObject(conversation);
             }
          } catch (Exception exc) {
@@ -259,7 +326,7 @@ namespace ZentaTor.BriraTia.MSN {
             IMSNMessengerContact pContact = _messenger.GetContact(signinName, _messenger.MyServiceId) as IMSNMessengerContact;
             MISTATUS retVal = pContact.Status;
 
-            if (pContact != null) {
+            if (pContact != null && Marshal.IsComObject(pContact)) {
                Marshal.ReleaseComObject(pContact);
             }
 
@@ -283,7 +350,7 @@ namespace ZentaTor.BriraTia.MSN {
             IMSNMessengerContact pContact = _messenger.GetContact(signinName, _messenger.MyServiceId) as IMSNMessengerContact;
             MSNIntermediateContact retVal = MSNContactToMSNIntermediateContact(pContact);
 
-            if (pContact != null) {
+            if (pContact != null && Marshal.IsComObject(pContact)) {
                Marshal.ReleaseComObject(pContact);
             }
 
@@ -311,7 +378,7 @@ namespace ZentaTor.BriraTia.MSN {
             retVal.Add(MSNContactToMSNIntermediateContact(c));
          }
 
-         if (pContacts != null) {
+         if (pContacts != null && Marshal.IsComObject(pContacts)) {
             Marshal.ReleaseComObject(pContacts);
          }
 
@@ -362,7 +429,7 @@ namespace ZentaTor.BriraTia.MSN {
 
          // Released even when hr is a failure code, because the callback hands over a reference
          // either way.
-         if (pContact != null) {
+         if (pContact != null && Marshal.IsComObject(pContact)) {
             Marshal.ReleaseComObject(pContact);
          }
       }
@@ -390,7 +457,7 @@ namespace ZentaTor.BriraTia.MSN {
             }
          }
 
-         if (pContact != null) {
+         if (pContact != null && Marshal.IsComObject(pContact)) {
             Marshal.ReleaseComObject(pContact);
          }
       }
@@ -415,7 +482,7 @@ namespace ZentaTor.BriraTia.MSN {
             throw new PhoneStarModelException("MSNService: MainThreadDispatcher is NULL");
          }
 
-         if (pContact != null) {
+         if (pContact != null && Marshal.IsComObject(pContact)) {
             Marshal.ReleaseComObject(pContact);
          }
       }
@@ -441,7 +508,7 @@ namespace ZentaTor.BriraTia.MSN {
             }
          }
 
-         if (pContact != null) {
+         if (pContact != null && Marshal.IsComObject(pContact)) {
             Marshal.ReleaseComObject(pContact);
          }
       }
