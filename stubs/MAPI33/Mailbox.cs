@@ -224,6 +224,11 @@ namespace OutlookStandIn
             var item = new MbObject { Kind = MbKind.Message, Parent = folder, Id = folder.Id + "/" + Guid.NewGuid().ToString("N").Substring(0, 12) };
             item.Element = ElementOf(messageClass);
             item.Props[0x001A] = messageClass;
+            if (item.Element == "appointment")
+            {
+                item.Props[FriendlyId("Recurring")] = false;
+                item.Props[FriendlyId("BusyStatus")] = 2;
+            }
             return item;
         }
 
@@ -414,6 +419,12 @@ namespace OutlookStandIn
             if (o.Kind == MbKind.Message && !o.Props.ContainsKey(0x001A))
             {
                 o.Props[0x001A] = o.Element == "contact" ? "IPM.Contact" : o.Element == "appointment" ? "IPM.Appointment" : "IPM.Note";
+            }
+            if (o.Element == "appointment")
+            {
+                // As Outlook does, every appointment carries its recurring flag and busy status (default busy).
+                if (!o.Props.ContainsKey(FriendlyId("Recurring"))) o.Props[FriendlyId("Recurring")] = false;
+                if (!o.Props.ContainsKey(FriendlyId("BusyStatus"))) o.Props[FriendlyId("BusyStatus")] = 2;
             }
             if (o.Kind == MbKind.Folder || o.Kind == MbKind.Store || o.Kind == MbKind.AddressBook)
             {

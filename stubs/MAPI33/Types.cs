@@ -6,18 +6,18 @@ using System.Text;
 
 namespace MAPI33
 {
-    public enum Error
+    public enum Error : uint
     {
         Success = 0, OK = 0, SUCCESS = 0, eSuccess = 0, NoError = 0,
         S_ERRORSRETURNED = 0x00040380,
         WARNING_NO_MORE_DATA_AVAILABLE = 0x00040381,
-        CallFailed = unchecked((int)0x80004005),
-        NoSupport = unchecked((int)0x80040102),
-        NotFound = unchecked((int)0x8004010F),
-        InvalidEntryId = unchecked((int)0x80040107),
-        LogonFailed = unchecked((int)0x80040111),
-        TooComplex = unchecked((int)0x80040117),
-        InvalidParameter = unchecked((int)0x80070057),
+        CallFailed = 0x80004005,
+        NoSupport = 0x80040102,
+        NotFound = 0x8004010F,
+        InvalidEntryId = 0x80040107,
+        LogonFailed = 0x80040111,
+        TooComplex = 0x80040117,
+        InvalidParameter = 0x80070057,
     }
 
     public enum TagTypes
