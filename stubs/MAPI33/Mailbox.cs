@@ -414,7 +414,7 @@ namespace OutlookStandIn
                 string n = a.Name.LocalName;
                 KeyValuePair<int, string> f;
                 if (_byFriendly.TryGetValue(n, out f)) o.Props[f.Key] = Parse(a.Value, f.Value);
-                else o.Attributes[n] = a.Value;
+                else if (n != "id") o.Attributes[n] = a.Value;
             }
             if (o.Kind == MbKind.Message && !o.Props.ContainsKey(0x001A))
             {
@@ -508,7 +508,7 @@ namespace OutlookStandIn
 
         static string Format(object v)
         {
-            if (v is DateTime) return ((DateTime)v).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+            if (v is DateTime) return ((DateTime)v).ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFFZ", CultureInfo.InvariantCulture);
             if (v is byte[]) return string.Concat(((byte[])v).Select(x => x.ToString("X2")));
             if (v is string[]) return string.Join(", ", (string[])v);
             if (v is bool) return (bool)v ? "true" : "false";
@@ -519,7 +519,7 @@ namespace OutlookStandIn
         {
             var e = new XElement(o.Element);
             if (o.Kind != MbKind.Mailbox) e.Add(new XAttribute("id", o.Id));
-            foreach (var a in o.Attributes) if (a.Key != "id") e.Add(new XAttribute(a.Key, a.Value));
+            foreach (var a in o.Attributes) e.Add(new XAttribute(a.Key, a.Value));
             var extra = new List<XElement>();
             foreach (var p in o.Props)
             {

@@ -397,10 +397,8 @@ namespace MAPI33
         }
     }
 
-    public class IMAPISession : IUnknown
+    public class IMAPISession : MAPISession
     {
-        [Flags] public enum FLAGS { None = 0, MAPI_DIALOG = 0x8 }
-
         /// <summary>The session behind a pointer from Marshal.GetIUnknownForObject(namespace.MAPIOBJECT).</summary>
         public static explicit operator IMAPISession(IntPtr unknown) { return (IMAPISession)Marshal.GetObjectForIUnknown(unknown); }
 
@@ -427,11 +425,6 @@ namespace MAPI33
         }
 
         public Error OpenEntry(ENTRYID entry, Guid iid, MAPISession.FLAGS flags, ref MAPI.TYPE type, ref IUnknown unknown)
-        {
-            return MAPI.Open(Box, entry, out type, out unknown);
-        }
-
-        public Error OpenEntry(ENTRYID entry, Guid iid, FLAGS flags, ref MAPI.TYPE type, ref IUnknown unknown)
         {
             return MAPI.Open(Box, entry, out type, out unknown);
         }

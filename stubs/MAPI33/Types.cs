@@ -86,7 +86,7 @@ namespace MAPI33
     }
 
     // Flag holders.
-    public static class MAPISession { [Flags] public enum FLAGS { None = 0, NONE = 0, BestAccess = 0x10, BEST_ACCESS = 0x10, NO_MAIL = 0x8000, EXTENDED = 0x20 } }
+    public abstract class MAPISession : IUnknown { [Flags] public enum FLAGS { None = 0, NONE = 0, MAPI_DIALOG = 0x8, BestAccess = 0x10, BEST_ACCESS = 0x10, NO_MAIL = 0x8000, EXTENDED = 0x20 } }
     public static class MAPITable
     {
         [Flags] public enum FLAGS { None = 0, NONE = 0, BG_OK = 0x20, TBL_ASYNC = 0x1, SYNC = 0 }

@@ -38,7 +38,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Shows inspector windows; set by the OUTLOOK program (null: items open without a window).</summary>
         public static Action<Inspector> ShowInspector;
 
-        internal readonly Mailbox Box = Mailbox.Open();
+        public readonly Mailbox Box = Mailbox.Open();
 
         public string Version { get { return "12.0.0.0"; } }
 
