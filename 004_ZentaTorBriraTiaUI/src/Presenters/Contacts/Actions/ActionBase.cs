@@ -19,7 +19,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions {
 	using Utils.Timers;
 
     //abstract class
-    public abstract class ActionBase {
+    public abstract class ActionBase : IAction {
         // fields
         private IFacility _facility;
         /// <summary>

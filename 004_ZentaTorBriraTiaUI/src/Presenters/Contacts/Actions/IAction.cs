@@ -1,0 +1,7 @@
+namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions
+{
+    public interface IAction
+    {
+        void Invoke();
+    }
+}
