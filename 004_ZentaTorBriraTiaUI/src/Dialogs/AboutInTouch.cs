@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using ZentaTor.BriraTia.Conf;
-using ZentaTor.BriraTia.Properties;
 
 namespace ZentaTor.BriraTia.UI.Dialogs
 {

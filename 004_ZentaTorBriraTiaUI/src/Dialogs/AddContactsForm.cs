@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using ZentaTor.Localization;
-using ZentaTor.BriraTia.UI.Common;
 
 namespace ZentaTor.BriraTia.UI.Dialogs
 {

@@ -3,7 +3,6 @@ namespace ZentaTor.BriraTia.UI.Presenters {
 	using LANCTE.Error;
     using LANCTE.Telephony;
     using LANCTE.Telephony.Events;
-    using LANCTE.Telephony.Utils;
     using Localization;
     using Model.Contacts;
     using Model.Facilities;

@@ -50,7 +50,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Calls
             _contactLabel.AutoEllipsis = true;
             _toolTip.SetToolTip(_contactLabel, lang["UI_CallViewContactNameHint"]);
 
-            Panel top = new Panel();
+            System.Windows.Forms.Panel top = new System.Windows.Forms.Panel();
             top.Dock = DockStyle.Top;
             top.Height = 18;
             top.Controls.Add(_contactLabel);

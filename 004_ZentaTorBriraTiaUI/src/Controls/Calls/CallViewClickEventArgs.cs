@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using ZentaTor.Localization;
 
 using ZentaTor.BriraTia.Utils;
-using ZentaTor.BriraTia.Model.Calls;
-using CommonGUIcontrols.SkinableLabel;
 
 
 namespace ZentaTor.BriraTia.UI.Controls.Calls

@@ -45,7 +45,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Search
 
         private void _updateHint()
         {
-            _hintLabel.Visible = _textBox.Enabled && !_textBox.Focused && string.IsNullOrEmpty(_textBox.Text);
+            _hintLabel.Visible = !_textBox.Focused && string.IsNullOrEmpty(_textBox.Text);
         }
 
         /// <summary>

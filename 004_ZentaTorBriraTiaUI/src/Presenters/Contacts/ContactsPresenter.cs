@@ -6,23 +6,11 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.UI.Controls.Contacts;
 using ZentaTor.BriraTia.UI.Controls.ContextMenu;
 using ZentaTor.BriraTia.Host;
-using ZentaTor.Utilities;
-using ZentaTor.LogUtils;
 using ZentaTor.BriraTia.UI.Controls;
-using ZentaTor.Conf;
-using UCSoftwarePhone;
-using ZentaTor.BriraTia.Model.Advanced;
-using ChannelType = ZentaTor.BriraTia.Model.Advanced.ChannelType;
-using ZentaTor.BriraTia.UI.Presenters.History;
-using ZentaTor.BriraTia.UI.Presenters.Calls;
 using Microsoft.Office.Interop.Outlook;
 using ThirdParty = ZentaTor.BriraTia.Model.Contacts.ThirdParty;
-using ZentaTor.Search;
-using ZentaTor.BriraTia.UI.Controls.Windows;
 using ZentaTor.Localization;
 using ZentaTor.BriraTia.Model;
-using ZentaTor.BriraTia.UI.Controls.Dialogs;
-using ZentaTor.BriraTia.UI.Presenters.Management;
 using Outlook = Microsoft.Office.Interop.Outlook;
 #endregion
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using ZentaTor.Localization;
-using ZentaTor.Skins;
 
 using ZentaTor.BriraTia.UI.Error;
 using ZentaTor.BriraTia.UI.Controls.Contacts;

@@ -7,7 +7,6 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Drawing;
 using ZentaTor.BriraTia.Utils;
 using ZentaTor.BriraTia.UI.Presenters.Contacts.Events;
-using ZentaTor.BriraTia.UI.Controls.Presence;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.Localization;
 using ZentaTor.BriraTia.Outlook.Contacts.Presence;

@@ -8,13 +8,11 @@ using ZentaTor.BriraTia.Utils;
 using ZentaTor.BriraTia.Model;
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.UI.Controls.ContextMenu;
-using ZentaTor.BriraTia.UI.Presenters.MediaMenuButton;
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Model.MissedCalls;
 using ZentaTor.Localization;
 using System.Diagnostics;
 using ZentaTor.BriraTia.Model.Patterns;
-using ZentaTor.BriraTia.Model.Calls;
 
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 {

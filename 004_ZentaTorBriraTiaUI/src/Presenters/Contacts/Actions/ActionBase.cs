@@ -2,7 +2,6 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions {
 	using Localization;
 	using LANCTE.Telephony;
 	using LANCTE.Telephony.Events;
-	using LANCTE.Telephony.Utils;
 	using Model.Contacts;
 	using Model.Facilities;
 	using Outlook.Email;

@@ -4,29 +4,17 @@ using System.Linq;
 
 using ZentaTor.BriraTia.UI.Error;
 using ZentaTor.BriraTia.UI.Controls;
-using ZentaTor.BriraTia.UI.Controls.Reference;
 
 using ZentaTor.BriraTia.Host;
-using ZentaTor.BriraTia.Host.Providers;
 
 using ZentaTor.BriraTia.Model;
-using ZentaTor.BriraTia.Model.Controls;
-using ZentaTor.BriraTia.Model.Directories;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.Model.Configuration;
 
 using ZentaTor.BriraTia.Skype;
-using ZentaTor.BriraTia.Skype.API;
 using ZentaTor.BriraTia.Skype.Contacts;
-using ZentaTor.BriraTia.Skype.Settings;
-using ZentaTor.BriraTia.Skype.Configuration;
-using ZentaTor.BriraTia.Skype.Settings.Currency;
 
 using ZentaTor.BriraTia.LANCTE;
-using ZentaTor.BriraTia.LANCTE.Directories;
-using ZentaTor.BriraTia.LANCTE.AMP.Entities;
 
-using ZentaTor.BriraTia.DirectoryService;
 
 
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions

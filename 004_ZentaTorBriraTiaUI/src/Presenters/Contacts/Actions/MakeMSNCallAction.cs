@@ -4,10 +4,8 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.MSN.Telephony;
 using ZentaTor.BriraTia.MSN.Contacts;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using ZentaTor.BriraTia.UI.Controls;
-using ZentaTor.BriraTia.UI.Controls.Reference;
 
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions
 {

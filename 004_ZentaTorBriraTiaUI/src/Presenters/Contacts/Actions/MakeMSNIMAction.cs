@@ -4,7 +4,6 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.MSN.IM;
 using ZentaTor.BriraTia.MSN.Contacts;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Outlook.Email;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using System.Collections.Generic;
 

@@ -6,11 +6,9 @@ using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Outlook.Scheduler;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using ZentaTor.BriraTia.UI.Dialogs;
 using ZentaTor.BriraTia.UI.Controls;
-using ZentaTor.BriraTia.UI.Controls.Reference;
 
 
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions

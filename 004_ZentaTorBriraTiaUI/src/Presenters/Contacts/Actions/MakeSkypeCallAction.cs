@@ -4,7 +4,6 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Skype.Telephony;
 using ZentaTor.BriraTia.Skype.Contacts;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions
 {

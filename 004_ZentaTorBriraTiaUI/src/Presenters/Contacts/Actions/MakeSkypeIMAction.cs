@@ -4,7 +4,6 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Skype.IM;
 using ZentaTor.BriraTia.Skype.Contacts;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using System.Collections.Generic;
 

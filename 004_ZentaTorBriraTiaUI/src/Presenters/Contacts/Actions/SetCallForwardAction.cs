@@ -2,7 +2,6 @@ using ZentaTor.BriraTia.LANCTE.Telephony;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Host;
 
-using ZentaTor.BriraTia.Model.Configuration;
 
 using ZentaTor.BriraTia.LogUtils;
 

@@ -1,13 +1,10 @@
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.Model.Configuration;
 
 using ZentaTor.BriraTia.LogUtils;
 
 using ZentaTor.BriraTia.UI.Dialogs;
 
-using ZentaTor.BriraTia.Skype.Facility_Strategy;
-using ZentaTor.BriraTia.Skype.Facility_Strategy.Dialogs;
 
 using System.Windows.Forms;
 
