@@ -13,6 +13,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Contacts
         private static readonly Color _hilightColor = Color.FromArgb(230, 238, 255);
         private bool _enableHilightOnHover = true;
         private bool _mouseOver;
+        private Color _normalBackColor;
 
         public EntryView()
         {
@@ -28,35 +29,36 @@ namespace ZentaTor.BriraTia.UI.Controls.Contacts
                 if (_enableHilightOnHover != value)
                 {
                     _enableHilightOnHover = value;
-                    Invalidate();
+                    if (!value)
+                        _restoreBackColor();
                 }
             }
         }
 
         protected override void OnMouseEnter(EventArgs e)
         {
-            _mouseOver = true;
-            Invalidate();
+            if (_enableHilightOnHover && !_mouseOver)
+            {
+                _mouseOver = true;
+                _normalBackColor = BackColor;
+                BackColor = _hilightColor;
+            }
             base.OnMouseEnter(e);
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            _mouseOver = false;
-            Invalidate();
+            _restoreBackColor();
             base.OnMouseLeave(e);
         }
 
-        protected override void OnPaint(PaintEventArgs e)
+        private void _restoreBackColor()
         {
-            if (_enableHilightOnHover && _mouseOver)
+            if (_mouseOver)
             {
-                using (Brush b = new SolidBrush(_hilightColor))
-                {
-                    e.Graphics.FillRectangle(b, ClientRectangle);
-                }
+                _mouseOver = false;
+                BackColor = _normalBackColor;
             }
-            base.OnPaint(e);
         }
     }
 }
