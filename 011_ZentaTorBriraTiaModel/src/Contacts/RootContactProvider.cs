@@ -254,7 +254,12 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 			MergeContactsIntoList(ANewContacts, true, true);
 
-			_resyncInProgress = false;
+			// A snapshot queued meanwhile is still to be applied, so the resync goes on until then.
+			lock(_resyncContacts_Queue)
+			{
+				if(_resyncContacts_Queue.Count == 0)
+					_resyncInProgress = false;
+			}
 
 			if(_childProviderContactListOperation_Queue.Count > 0)
 				_ChildListOperationsAreQueued();
