@@ -3,6 +3,9 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
+// The parts keep process-wide singletons (settings, language, timers, stand-in programs): one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZentaTor.Tests
 {
     /// <summary>
