@@ -8,6 +8,8 @@ using System.Windows.Forms;
 
 using AddinExpress.MSO;
 using ZentaTor.InTouch.InTouchPlugin.Adapters;
+using Office = Microsoft.Office.Core;
+using Outlook = Microsoft.Office.Interop.Outlook;
 namespace ZentaTor.InTouch.InTouchPlugin
 {
     /// <summary>
@@ -23,7 +25,7 @@ namespace ZentaTor.InTouch.InTouchPlugin
         /// <summary>
         /// Raised after context menu created, but before its items visible.
         /// </summary>
-        public event ZentaTor.BriraTia.UI.Controls.Misc.ItemContextMenu2007Delegate ContextMenuDisplay;
+        public event ItemContextMenu2007Delegate ContextMenuDisplay;
 
         /// <summary>
         /// Does nothing when there are no subscribers, so the context bar is never searched for or
@@ -244,6 +246,17 @@ namespace ZentaTor.InTouch.InTouchPlugin
         public OutlookExplorerEventArgs(Outlook.Explorer explorer)
         {
             _explorer = explorer;
+        }
+    }
+
+    public class OutlookInspectorEventArgs : EventArgs
+    {
+        private Outlook.Inspector _inspector;
+        public Outlook.Inspector Inspector { get { return _inspector; } }
+
+        public OutlookInspectorEventArgs(Outlook.Inspector inspector)
+        {
+            _inspector = inspector;
         }
     }
 }

@@ -28,8 +28,26 @@ namespace ZentaTor.InTouch.InTouchPlugin
 		/// in abnormal state, but not causing the 
 		/// addin to become unstable.
 		/// </summary>
-		NonCriticalError
+		NonCriticalError,
+
+		// Other names the plug-in uses for these categories.
+		SystemError = CriticalAddinError, Misc = NonCriticalError, UiPresenters = NonCriticalError
 	};
+
+	/// <summary>
+	/// Event ids of the plug-in's own log entries.
+	/// </summary>
+	public enum InTouchEventId
+	{
+		RuntimeErrorId = (int)InTouchEventIdOperation.UnexpectedException
+	}
+
+	/// <summary>
+	/// Thrown when the plug-in's adapters or presenters are used out of turn.
+	/// </summary>
+	public class InTouchPluginException : System.Exception
+	{
+	}
 
 	/// <summary>
 	/// Dispatch interface for Outlook Application events, bound by this GUID; members are matched

@@ -8,6 +8,6 @@ namespace ZentaTor.InTouch.InTouchPlugin
 	/// Handler shape for item context menus, taking the command bar and the current selection.
 	/// </summary>
 	public delegate void ItemContextMenu2007Delegate(Microsoft.Office.Core.CommandBar commandBar, Microsoft.Office.Interop.Outlook.Selection selection);
-	public delegate void ContextMenuCloseDelegate(Outlook.OlContextMenu contextMenu);
+	public delegate void ContextMenuCloseDelegate(OlContextMenu contextMenu);
 
 }

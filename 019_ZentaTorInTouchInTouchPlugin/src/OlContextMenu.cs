@@ -1,3 +1,5 @@
+using Outlook = Microsoft.Office.Interop.Outlook;
+
 namespace ZentaTor.InTouch.InTouchPlugin
 {
     /// <summary>

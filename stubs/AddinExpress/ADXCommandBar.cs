@@ -1,5 +1,5 @@
 // Stands in for Add-in Express's command bar components (AddinExpress.MSO): ADXCommandBar, the Outlook
-// explorer and inspector command bars, their control collections, buttons and popups. A bar is
+// explorer and inspector command bars, the context menu, their control collections, buttons and popups. A bar is
 // designed once and "connected" to each window's Office CommandBars: it then creates an Office bar
 // with the same controls there, passes property changes on (only to CommandBarsObj's window when the
 // module names one) and turns Office clicks into the component's Click.
@@ -161,6 +161,19 @@ namespace AddinExpress.MSO
         public ADXOlInspectorItemTypes ItemTypes { get; set; }
     }
 
+    /// <summary>A context menu's command bar; its controls are shown when the menu opens.</summary>
+    public class ADXContextMenu : ADXCommandBar
+    {
+        public ADXContextMenu()
+        {
+        }
+
+        public ADXContextMenu(IContainer container)
+            : base(container)
+        {
+        }
+    }
+
     public abstract class ADXBaseControlCollection : IEnumerable<ADXCommandBarControl>
     {
         private readonly List<ADXCommandBarControl> _items = new List<ADXCommandBarControl>();
@@ -193,6 +206,20 @@ namespace AddinExpress.MSO
             control.ControlTag = controlTag;
             control.Temporary = temporary;
             return Insert(control, before >= 1 && before <= _items.Count ? before - 1 : _items.Count);
+        }
+
+        /// <summary>Removes every control, also from each window it is connected to.</summary>
+        public void Clear()
+        {
+            foreach (ADXCommandBarControl control in _items)
+            {
+                foreach (KeyValuePair<Office.CommandBars, Office.CommandBarControl> instance in control._instances.ToList())
+                {
+                    instance.Value.Delete(true);
+                    control.Forget(instance.Key);
+                }
+            }
+            _items.Clear();
         }
 
         public ADXCommandBarControl GetControlByControlTag(string controlTag, bool recursive)

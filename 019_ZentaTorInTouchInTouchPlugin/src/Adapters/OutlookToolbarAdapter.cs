@@ -83,7 +83,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
             {
                 // Releases the COM reference taken in BeforeUpdate; without it Outlook keeps the
                 // command bars object alive.
-                Marshal.ReleaseComObject(_module.CommandBarsObj);
+                if (Marshal.IsComObject(_module.CommandBarsObj)) Marshal.ReleaseComObject(_module.CommandBarsObj);
                 _module.CommandBarsObj = null;
             }
         }

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using AddinExpress.MSO;
 using Utils = ZentaTor.BriraTia.Utils;
 using Microsoft.Win32;
-using OutlookInTouch;
 using ZentaTor.BriraTia;
 using ZentaTor.BriraTia.LogUtils;
 using System.Windows.Forms;

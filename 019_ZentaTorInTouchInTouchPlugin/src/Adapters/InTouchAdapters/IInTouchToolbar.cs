@@ -1,5 +1,5 @@
 using System.Drawing;
-using ZentaTor.InTouch.InTouchPlugin.Adapters.OutlookAdapters;
+using Office = Microsoft.Office.Core;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 {

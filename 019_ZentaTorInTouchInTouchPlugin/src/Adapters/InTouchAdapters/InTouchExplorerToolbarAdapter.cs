@@ -3,7 +3,6 @@ using Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using ZentaTor.Localization;
 
-using Res = ZentaTor.InTouch.InTouchPlugin.Properties.Resources;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 {

@@ -3,7 +3,6 @@ using ZentaTor.Localization;
 using Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 
-using Res = ZentaTor.InTouch.InTouchPlugin.Properties.Resources;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 {

@@ -2,7 +2,6 @@ using System;
 using AddinExpress.MSO;
 using ZentaTor.Localization;
 
-using Res = ZentaTor.InTouch.InTouchPlugin.Properties.Resources;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 {

@@ -58,7 +58,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                     contact = _getContactFromSelection(selection);
                     // The selection came from the event arguments and has been read, so its
                     // reference is released here rather than left for the garbage collector.
-                    Marshal.ReleaseComObject(selection);
+                    if (Marshal.IsComObject(selection)) Marshal.ReleaseComObject(selection);
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             {
                 if (current_selection != null)
                 {
-                    Marshal.ReleaseComObject(current_selection);
+                    if (Marshal.IsComObject(current_selection)) Marshal.ReleaseComObject(current_selection);
                 }
             }
 
@@ -209,7 +209,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                     object element = (Object)(current_selection.Item(1));
                     contact = _contactLookup.Lookup(element);
                     // The item taken from the selection is released once it has been looked up.
-                    Marshal.ReleaseComObject(element);
+                    if (Marshal.IsComObject(element)) Marshal.ReleaseComObject(element);
                 }
             }
 

@@ -1,5 +1,6 @@
 using AddinExpress.MSO;
 using ZentaTor.BriraTia.Model.Contacts;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 {
@@ -13,7 +14,6 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
     /// </summary>
     public delegate AddinExpress.MSO.ADXCommandBar GetToolbarFromExplorerDelegate(Outlook.Explorer Explorer);
     public delegate AddinExpress.MSO.ADXRibbonTab GetRibbonFromInspectorDelegate(Outlook.Inspector Inspector);
-    public delegate void AddInExpressPresenterFindContactEventArgsDelegate(IContact Contact);
 
     /// <summary>
     /// One entry per contact action, in the same order as the toolbar menus.

@@ -8,7 +8,6 @@ using ZentaTor.BriraTia.LANCTE.Telephony;
 using ZentaTor.Localization;
 
 using ZentaTor.BriraTia.Host;
-using ZentaTor.BriraTia.LANCTE.Telephony.Presence;
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Model;
 using ZentaTor.BriraTia.Model.Contacts;
@@ -360,7 +359,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         {
             if (_explorer != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(this._explorer);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(this._explorer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(this._explorer);
 
                 _explorer = null;
             }

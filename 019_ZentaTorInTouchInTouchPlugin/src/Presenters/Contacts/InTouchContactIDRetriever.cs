@@ -89,7 +89,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
                   Marshal.Release(session_unknownForObject);
               }
               // Releases the runtime wrapper for the Session object obtained above.
-              Marshal.ReleaseComObject(session);
+              if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
             }
           }
         }

@@ -1,11 +1,9 @@
 using System;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using Office = Microsoft.Office.Interop.Office;
+using Office = Microsoft.Office.Core;
 using System.Windows.Forms;
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.UI.Presenters.Model;
-using ZentaTor.BriraTia.UI.Presenters.Model.Events;
 using ZentaTor.InTouch.InTouchPlugin.Adapters;
 using ZentaTor.Localization;
 using ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters;

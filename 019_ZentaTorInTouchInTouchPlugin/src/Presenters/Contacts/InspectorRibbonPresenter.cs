@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Office = Microsoft.Office.Interop.Office;
+using Office = Microsoft.Office.Core;
 using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using ZentaTor.BriraTia.UI.Presenters.Model;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Model.Facilities;
 using System.Runtime.InteropServices;
-using ZentaTor.BriraTia.UI.Presenters.Model.Events;
 using ZentaTor.InTouch.InTouchPlugin.Adapters;
 using ZentaTor.Localization;
-using ZentaTor.BriraTia.Model.Contacts.Entries;
 using ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters;
 using ZentaTor.BriraTia.UI.Controls.ImageMaps;
 using ZentaTor.BriraTia.LogUtils;
@@ -95,11 +92,11 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 
             // Each menu adapter must be a distinct object, because Dictionary.Add throws on a
             // duplicate key.
-            this._facilityByMenu.Add(this._inspectorRibbonAdapter.CallMenu, FacilityType.Support_Voice);
-            this._facilityByMenu.Add(this._inspectorRibbonAdapter.IMMenu, FacilityType.Support_Im);
-            this._facilityByMenu.Add(this._inspectorRibbonAdapter.EmailMenu, FacilityType.Support_Email);
-            this._facilityByMenu.Add(this._inspectorRibbonAdapter.SMSMenu, FacilityType.Support_Sms);
-            this._facilityByMenu.Add(this._inspectorRibbonAdapter.SchedulerMenu, FacilityType.Support_Schedule);
+            this._facilityByMenu.Add(this._inspectorRibbonAdapter.CallMenu, FacilityType.Telephony);
+            this._facilityByMenu.Add(this._inspectorRibbonAdapter.IMMenu, FacilityType.InstantMessaging);
+            this._facilityByMenu.Add(this._inspectorRibbonAdapter.EmailMenu, FacilityType.Email);
+            this._facilityByMenu.Add(this._inspectorRibbonAdapter.SMSMenu, FacilityType.SMS);
+            this._facilityByMenu.Add(this._inspectorRibbonAdapter.SchedulerMenu, FacilityType.Scheduler);
 
             
 
@@ -112,7 +109,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         /// </summary>
         ~InspectorRibbonPresenter()
         {
-            Marshal.ReleaseComObject(this._inspector);
+            if (Marshal.IsComObject(this._inspector)) Marshal.ReleaseComObject(this._inspector);
         }
         #endregion
 
@@ -291,7 +288,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                 {
                     // Only the local CommandBars reference is released here. The inspector itself
                     // is kept.
-                    Marshal.ReleaseComObject(command_bars);
+                    if (Marshal.IsComObject(command_bars)) Marshal.ReleaseComObject(command_bars);
                 }
             }
         }
@@ -386,7 +383,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                     this._contact = null;
                 }
 
-                Marshal.ReleaseComObject(this._inspector);
+                if (Marshal.IsComObject(this._inspector)) Marshal.ReleaseComObject(this._inspector);
 
                 GC.SuppressFinalize(this);
 

@@ -36,7 +36,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             if (_inspector != null)
             {
                 // The field is nulled after release, which makes a second Dispose call do nothing.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(_inspector);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(_inspector)) System.Runtime.InteropServices.Marshal.ReleaseComObject(_inspector);
 
                 _inspector = null;
             }

@@ -9,7 +9,7 @@ using ZentaTor.BriraTia.Model.Facilities;
 using ZentaTor.BriraTia.UI.Presenters.Contacts.Actions;
 
 using AddinExpress.MSO;
-using Office = Microsoft.Office.Interop.Office;
+using Office = Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {

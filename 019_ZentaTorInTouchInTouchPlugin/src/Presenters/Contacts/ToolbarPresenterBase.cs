@@ -133,7 +133,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 
         private void _updateImEntries(IEnumerable<ModelActionPair> contact_entries_by_type)
         {
-            _updateMenuWithEntries(FacilityType.IM, _inTouchToolbar.IMMenu, contact_entries_by_type);
+            _updateMenuWithEntries(FacilityType.InstantMessaging, _inTouchToolbar.IMMenu, contact_entries_by_type);
         }
 
         private void _updateEmailEntries(IEnumerable<ModelActionPair> contact_entries_by_type)
@@ -233,13 +233,15 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             _skypePresencePresenter.PresenceImageUpdated += new EventHandler<UpdatePresenceEventArgs>(_handleSkypePresenceUpdate);
 
             _toolbarUpdateDelegates.Add(FacilityType.Email, this._updateEmailEntries);
-            _toolbarUpdateDelegates.Add(FacilityType.IM, this._updateImEntries);
+            _toolbarUpdateDelegates.Add(FacilityType.InstantMessaging, this._updateImEntries);
             _toolbarUpdateDelegates.Add(FacilityType.Scheduler, this._updateSchedulerEntries);
             _toolbarUpdateDelegates.Add(FacilityType.SMS, this._updateSmsEntries);
             _toolbarUpdateDelegates.Add(FacilityType.Telephony, this._updateTelephonyEntries);
-            // Chat has no menu, so its entry does nothing. It still has to exist because
+            // Chat, Teleconference and Licensing have no menu, so their entries do nothing. It still has to exist because
             // _updateToolbar looks up every enum value.
             _toolbarUpdateDelegates.Add(FacilityType.Chat, (contact_entries_by_type) => { });
+            _toolbarUpdateDelegates.Add(FacilityType.Teleconference, (contact_entries_by_type) => { });
+            _toolbarUpdateDelegates.Add(FacilityType.Licensing, (contact_entries_by_type) => { });
 
             LanguageManager.Instance.LanguageChanged += this._HandleLanguageChanged;
 
@@ -249,7 +251,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             {
                 // If the service cannot be found, _inhibit stays true until an initialization
                 // event clears it.
-                _inhibit = lancte_service.Status != ServiceAvailabilityStatus.Up;
+                _inhibit = lancte_service.Status != ServiceAvailabilityStatus.Available;
             }
 
             model.InitializationActivity += _HandleInitializationActivity;
@@ -451,9 +453,9 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         /// </summary>
         private void _HandleInitializationActivity(object sender, InitializationActivityEventArgs e)
         {
-            if (e.AffectedNode.Application.ServiceType == ServiceType.LancteTelephony)
+            if (e.AffectedNode.Application.ServiceType == ServiceType.LANCTE)
             {
-                if (e.AffectedNode.Application.Service.Status == ServiceAvailabilityStatus.Fault)
+                if (e.AffectedNode.Application.Service.Status == ServiceAvailabilityStatus.Unavailable)
                 {
                     this.Update(null);
 
