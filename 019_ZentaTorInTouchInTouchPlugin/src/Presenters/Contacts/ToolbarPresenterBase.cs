@@ -237,7 +237,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             _toolbarUpdateDelegates.Add(FacilityType.Scheduler, this._updateSchedulerEntries);
             _toolbarUpdateDelegates.Add(FacilityType.SMS, this._updateSmsEntries);
             _toolbarUpdateDelegates.Add(FacilityType.Telephony, this._updateTelephonyEntries);
-            // Chat, Teleconference and Licensing have no menu, so their entries do nothing. It still has to exist because
+            // Chat, Teleconference and Licensing have no menu, so their entries do nothing. They still have to exist because
             // _updateToolbar looks up every enum value.
             _toolbarUpdateDelegates.Add(FacilityType.Chat, (contact_entries_by_type) => { });
             _toolbarUpdateDelegates.Add(FacilityType.Teleconference, (contact_entries_by_type) => { });
