@@ -4,6 +4,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using OutlookStandIn;
 
@@ -12,6 +15,15 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlItemType { olMailItem = 0, olAppointmentItem = 1, olContactItem = 2 }
 
     public enum OlBusyStatus { olFree = 0, olTentative = 1, olBusy = 2, olOutOfOffice = 3 }
+
+    public enum OlContextMenu
+    {
+        olItemContextMenu = 0, olViewContextMenu = 1, olFolderContextMenu = 2,
+        olAttachmentContextMenu = 3, olStoreContextMenu = 4, olShortcutContextMenu = 5
+    }
+
+    /// <summary>The pages of Outlook's Options dialog (named by add-in delegates only).</summary>
+    public interface PropertyPages { }
 
     public delegate void ItemEvents_10_WriteEventHandler(ref bool Cancel);
     public delegate void ItemEvents_10_AfterWriteEventHandler();
@@ -29,9 +41,15 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Application : _Application { }
 
-    /// <summary>The running Outlook: one per process, over the mailbox the setting names.</summary>
-    public class ApplicationClass : Application
+    /// <summary>The running Outlook: one per process, over the mailbox the setting names. Add-ins
+    /// advise its application events connection point (IConnectionPointContainer); the OUTLOOK program
+    /// raises the item context menu through it.</summary>
+    public class ApplicationClass : Application, IConnectionPointContainer
     {
+        /// <summary>IID of Outlook's ApplicationEvents_11 dispatch interface.</summary>
+        static readonly Guid ApplicationEventsId = new Guid("0006302C-0000-0000-C000-000000000046");
+        readonly EventsConnectionPoint _events = new EventsConnectionPoint();
+
         internal static readonly List<Explorer> ExplorerList = new List<Explorer>();
         internal static readonly List<Inspector> InspectorList = new List<Inspector>();
 
@@ -40,7 +58,28 @@ namespace Microsoft.Office.Interop.Outlook
 
         public readonly Mailbox Box = Mailbox.Open();
 
-        public string Version { get { return "12.0.0.0"; } }
+        /// <summary>The version reported to add-ins; the OUTLOOK program can set it (11.0 is Outlook 2003).</summary>
+        public string Version { get; set; } = "12.0.0.0";
+
+        public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
+        {
+            if (riid != ApplicationEventsId) throw new COMException("No such connection point.", unchecked((int)0x80040200));
+            ppCP = _events;
+        }
+
+        public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum) { throw new NotImplementedException(); }
+
+        /// <summary>The item context menu is about to show: each sink's ItemContextMenuDisplay (DispId 0xFB41).</summary>
+        public void RaiseItemContextMenuDisplay(Microsoft.Office.Core.CommandBar commandBar, Selection selection)
+        {
+            _events.Invoke(0xFB41, commandBar, selection);
+        }
+
+        /// <summary>A context menu closed: each sink's ContextMenuClose (DispId 0xFBA6).</summary>
+        public void RaiseContextMenuClose(OlContextMenu contextMenu)
+        {
+            _events.Invoke(0xFBA6, contextMenu);
+        }
 
         /// <summary>A new item for the default store's folder of its kind (Inbox for mail).</summary>
         public object CreateItem(OlItemType ItemType)
@@ -52,11 +91,41 @@ namespace Microsoft.Office.Interop.Outlook
 
         public NameSpace GetNamespace(string Type) { return new NameSpaceClass(this); }
 
-        public object ActiveWindow() { return (object)ActiveInspector() ?? ActiveExplorer(); }
+        /// <summary>The window the user last activated; set by the OUTLOOK program.</summary>
+        public static object ActiveWindowValue;
+
+        public object ActiveWindow() { return ActiveWindowValue ?? (object)ActiveInspector() ?? ActiveExplorer(); }
 
         public Explorer ActiveExplorer() { lock (ExplorerList) return ExplorerList.LastOrDefault(); }
 
         public Inspector ActiveInspector() { lock (InspectorList) return InspectorList.LastOrDefault(); }
+    }
+
+    /// <summary>The application events connection point: calls advised sinks by DispId, as IDispatch::Invoke does.</summary>
+    class EventsConnectionPoint : IConnectionPoint
+    {
+        readonly Dictionary<int, object> _sinks = new Dictionary<int, object>();
+        int _next;
+
+        public void Advise(object pUnkSink, out int pdwCookie) { lock (_sinks) _sinks[pdwCookie = ++_next] = pUnkSink; }
+
+        public void Unadvise(int dwCookie) { lock (_sinks) _sinks.Remove(dwCookie); }
+
+        public void Invoke(int dispId, params object[] args)
+        {
+            object[] sinks;
+            lock (_sinks) sinks = _sinks.Values.ToArray();
+            foreach (object sink in sinks)
+            {
+                MethodInfo method = sink.GetType().GetInterfaces().SelectMany(i => i.GetMethods())
+                    .FirstOrDefault(m => m.GetCustomAttributes(typeof(DispIdAttribute), false).Cast<DispIdAttribute>().Any(d => d.Value == dispId));
+                if (method != null) method.Invoke(sink, args);
+            }
+        }
+
+        public void GetConnectionInterface(out Guid pIID) { throw new NotImplementedException(); }
+        public void GetConnectionPointContainer(out IConnectionPointContainer ppCPC) { throw new NotImplementedException(); }
+        public void EnumConnections(out IEnumConnections ppEnum) { throw new NotImplementedException(); }
     }
 
     public interface NameSpace
@@ -412,6 +481,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string Caption { get; private set; }
 
+        /// <summary>The window's toolbars and menus, drawn by the OUTLOOK program.</summary>
+        public Microsoft.Office.Core.CommandBars CommandBars { get; } = new Microsoft.Office.Core.CommandBars();
+
         public Selection Selection { get { return new Selection(_selected().ToList()); } }
 
         public void Close() { lock (ApplicationClass.ExplorerList) ApplicationClass.ExplorerList.Remove(this); }
@@ -425,6 +497,9 @@ namespace Microsoft.Office.Interop.Outlook
         internal Inspector(OutlookItem item) { CurrentItem = item; }
 
         public object CurrentItem { get; private set; }
+
+        /// <summary>The window's toolbars, drawn by the OUTLOOK program.</summary>
+        public Microsoft.Office.Core.CommandBars CommandBars { get; } = new Microsoft.Office.Core.CommandBars();
 
         public string Caption { get { return ((OutlookItem)CurrentItem).Subject ?? CurrentItem.GetType().Name; } }
     }
