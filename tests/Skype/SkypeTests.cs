@@ -12,6 +12,7 @@ using ZentaTor.BriraTia.Skype.Contacts;
 using ZentaTor.BriraTia.Skype.IM;
 using ZentaTor.BriraTia.Skype.Telephony;
 using ZentaTor.BriraTia.Skype.Types;
+using ZentaTor.Tests.Model;
 
 namespace ZentaTor.Tests.Skype
 {
@@ -101,6 +102,9 @@ namespace ZentaTor.Tests.Skype
         public void MakesASkypeOutCallToAPhoneNumberEntry()
         {
             Start(SignedIn);
+            // The first phone entry makes the shared dialing translation manager, tied to its thread's dispatcher:
+            // let that be the model thread the other tests pump, as the program makes it on its main thread.
+            ModelThread.Run(d => PhoneNumberContactEntry.DialingTranslationManager.GetType());
             var someone = new UnassociatedContact(_provider, "someone");
             var number = new PhoneNumberContactEntry(someone, "+44 (20) 7946-0000");
             Assert.True(_telephony.Consumes(number));
