@@ -536,10 +536,11 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 
                 bool known = _endTransaction(e.Success, e.TransactionId);
 
-                // Only errors from transactions this call started are recorded.
+                // Only errors from failed transactions this call started are recorded (a step
+                // that succeeds with a warning, e.g. me_ALREADY_MONITORED, is none).
                 // CTE_FEATURE_ACTIVATION_DENIED is not treated as an error, so LastError keeps its
                 // earlier value.
-                if (known && ((e.ReturnCode != clr_CteError.CTE_NO_ERROR) && (e.ReturnCode != clr_CteError.CTE_FEATURE_ACTIVATION_DENIED)))
+                if (known && !e.Success && ((e.ReturnCode != clr_CteError.CTE_NO_ERROR) && (e.ReturnCode != clr_CteError.CTE_FEATURE_ACTIVATION_DENIED)))
                 {
                     this._lastError = e.ReturnCode;
                 }
