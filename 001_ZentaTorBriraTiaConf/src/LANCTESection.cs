@@ -271,6 +271,8 @@ namespace ZentaTor.BriraTia.Conf
             // The destination gets its own dictionary, so later edits to either side's forward
             // targets do not show up in the other.
             dest_obj._forwardTargets = new Dictionary<string, string>(_forwardTargets);
+            dest_obj._voicemailNumber = _voicemailNumber;
+            dest_obj._bcmIpAddress = _bcmIpAddress;
         }
         #endregion
 

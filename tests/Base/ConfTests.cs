@@ -23,6 +23,7 @@ namespace ZentaTor.Tests.Base
             lancte.ForwardTargets["300"] = "Reception";
             ((LanguageSection)config).ActiveLanguage = LanguageId.Italian;
             config.Save();
+            Assert.False(config.Modified);
 
             lancte.Extensions.Clear();
             lancte.BcmIpAddress = "";
