@@ -135,6 +135,8 @@ namespace ZentaTor.BriraTia.LANCTE.LANCTETestUi
 
             _contactProvider = new LANCTEContactProvider(_service);
             _facility = new LANCTETelephonyFacility(_service);
+            // As the host joins them: the user's own lines are monitored for the contact provider.
+            _contactProvider.MyContactFacility = _facility;
             _facility.CallListChanged += new EventHandler<LANCTECallEventArgs>(_facility_CallListChanged);
 
             // Gives the facility a default local extension, so a call can be made before a line is
