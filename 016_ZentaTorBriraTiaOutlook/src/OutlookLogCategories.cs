@@ -10,7 +10,14 @@ namespace ZentaTor.BriraTia.Outlook{
 		Critical_error = 0,
 		Startups_and_teardowns,
 		Noncritical_error,
-		Debug
+		Debug,
+		// Subject areas, numbered after the severities.
+		ContactManagement,
+		MessageStoreManagement,
+		OutlookGeneral,
+		Feature,
+		// Other names the files use for the severities.
+		CAT_ERROR = Critical_error, CAT_ERROR_TOLERABLE = Noncritical_error, CAT_INTERNAL = Debug
 		
 	}
 }

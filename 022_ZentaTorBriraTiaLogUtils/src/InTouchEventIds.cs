@@ -38,7 +38,8 @@ namespace ZentaTor.BriraTia.LogUtils
         UnhandledProgramError = UnexpectedException, UnknownError = UnexpectedException, ExceptionError = UnexpectedException,
         ExceptionHandling = UnexpectedException, INTOUCH_EXCEPTIONAL = UnexpectedException, UIException = UnexpectedException,
         ApplicationErrors = UnexpectedException, Error = UnexpectedException, Error2 = UnexpectedException,
-        Failure = UnexpectedException, ThreadError = UnexpectedException, OperationError = UnexpectedException
+        Failure = UnexpectedException, ThreadError = UnexpectedException, OperationError = UnexpectedException,
+        StandardOperation = Unspecified
     }
 
     public class InTouchEventIds

@@ -76,6 +76,7 @@ namespace ZentaTor.BriraTia.LogUtils
         ContactProvider = Model_contact_provider, ContactTreeLoader = Model_contact_provider, Services = Model_service,
         Administration = Outlook, Data = Outlook, OutlookPhoneStarPlugIn = Outlook, OutlookEngine = Outlook_service,
         OutlookMessageStore = Outlook_service, OutlookMailHandler = Outlook_facility, Calendar = Outlook_calendar_mining,
+        OutlookContactsModel = Outlook_contact_provider,
         LACTE = LanCte, General = LanCte, Service = LanCte_service, Contact = LanCte_contact_provider,
         TelephonyFacility = LanCte_facility, Telephony_Call = LanCte_facility, UiActionSourceLANCTE = LanCte_facility,
         MSN_Noncritical_error = MSN, iteMSNService = MSN_service, MSN_Startups_and_teardowns = MSN_service,

@@ -14,6 +14,6 @@ namespace ZentaTor.BriraTia.LogUtils
         Error = Basic, ldError = Basic, INTOUCH_EXCEPTIONAL = Basic, ContactDevAndZentaTorSupport = Basic,
         High = Extended, Verbose = Extended, VeryVerbose = Extended, Debug = Extended, Debug3 = Extended, Detail = Extended,
         DetailLevel2 = Extended, Level_2 = Extended, MaximumDetail = Extended, ExtendedInformationMessages = Extended,
-        LogTimingPerformance = Extended
+        LogTimingPerformance = Extended, All = Extended, Some = Basic
     }
 }

@@ -1,10 +1,11 @@
 using System;
-using ZentaTor.BriraTia.Outlook.Reflection;
 using ZentaTor.BriraTia.Outlook.Errors;
 using System.Diagnostics;
 using ZentaTor.BriraTia.LogUtils;
 using MAPI33;
-using Outlook;
+using MapiTypes = MAPI33.MapiTypes;
+using MapiRestrictions = MAPI33.MapiRestrictions;
+using Microsoft.Office.Interop.Outlook;
 
 namespace ZentaTor.BriraTia.Outlook.CalendarMining
 {
@@ -636,7 +637,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
 		    // Free/busy messages are matched by email address; FindRow moves the cursor onto the
 		    // first match, so QueryRows reads that row.
-		    var tags = MAPIConstants.PR_FREEBUSY_EMA;
+		    var tags = OOMCalendarEntry.PR_FREEBUSY_EMAIL_ADDRESS;
 		    var restriction = new MapiRestrictions.Compare(tags, MapiRestrictions.Compare.TYPES.EQ,
 				    new MapiTypes.MapiString(tags, emailaddress));
 
@@ -787,12 +788,12 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 		    // read the monthly free/busy blocks of the Free/Busy message
 		    Tags[] taglist =
 				    {
-					    MAPIConstants.PR_FREEBUSY_MONTH_TENTATIVE,
-					    MAPIConstants.PR_FREEBUSY_MONTH_TENTATIVE_DATA,
-					    MAPIConstants.PR_FREEBUSY_MONTH_BUSY,
-					    MAPIConstants.PR_FREEBUSY_MONTH_BUSY_DATA,
-					    MAPIConstants.PR_FREEBUSY_MONTH_OUT_OF_OFFICE,
-					    MAPIConstants.PR_FREEBUSY_MONTH_OUT_OF_OFFICE_DATA,
+					    OOMCalendarEntry.PR_FREEBUSY_TENTITATIVE_MONTHS,
+					    OOMCalendarEntry.PR_FREEBUSY_TENTITATIVE_EVENTS,
+					    OOMCalendarEntry.PR_FREEBUSY_BUSY_MONTHS,
+					    OOMCalendarEntry.PR_FREEBUSY_BUSY_EVENTS,
+					    OOMCalendarEntry.PR_FREEBUSY_OOO_MONTHS,
+					    OOMCalendarEntry.PR_FREEBUSY_OOO_EVENTS,
 				    };
 
 		    MapiTypes.Value[] FreeBusyInfo;
@@ -831,7 +832,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
             WriteEntry("ExtractFreeBusy", EventLogEntryType.Information);
 		    try
 		    {
-			    global::Outlook.Recipient recipient = nameSpace.GetRecipientFromID(entryId);
+			    global::Microsoft.Office.Interop.Outlook.Recipient recipient = nameSpace.GetRecipientFromID(entryId);
 			    recipient.Resolve();
 			    // Only resolved recipients whose address entry is of type "EX" are asked for
 			    // free/busy; others are left without a result.

@@ -1,6 +1,6 @@
 using MAPI33;
 
-namespace ZentaTor.BriraTia.Outlook.CalendarMining
+namespace ZentaTor.BriraTia.Outlook
 {
     internal class MAPINamedPropTags
     {

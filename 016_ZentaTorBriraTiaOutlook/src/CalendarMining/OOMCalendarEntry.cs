@@ -5,7 +5,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 {
     using MAPI33;
     using MAPI33.MapiTypes;
-    using Outlook = global::Outlook;
+    using Outlook = global::Microsoft.Office.Interop.Outlook;
 
     /// <summary>
     /// Calendar Entry

@@ -1,7 +1,6 @@
 namespace ZentaTor.BriraTia.Outlook.Contacts
 {
     using ZentaTor.BriraTia.Model.Contacts;
-    using ZentaTor.BriraTia.Model.WebData;
     using ZentaTor.BriraTia.Model;
 
     /// <summary>

@@ -122,7 +122,7 @@ using ZentaTor.BriraTia.Outlook.Contacts.Types;
         /// </summary>
         private void _handleIncludedContactsOperation(object sender, ListEventArgs<IContact> e)
         {
-            if (e.Operation == ListOperation.Add)
+            if (e.Operation == ListOperation.Added)
             {
                 ParentService.Include(_table, MAPI33.ENTRYID.Create(e.Item.UniqueIdentifier));
             }

@@ -4,18 +4,13 @@ using System.Linq;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Outlook.Service;
 using ZentaTor.BriraTia.Outlook.Engine;
-using ZentaTor.BriraTia.Outlook.Contacts.CalendarMining;
 using MAPI33;
 using ZentaTor.BriraTia.Outlook.Contacts.Events;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.Outlook.Contacts.Presence;
 using ZentaTor.BriraTia.LogUtils;
-using ZentaTor.BriraTia.Outlook.Utils;
 using ZentaTor.BriraTia.Outlook.Contacts.Types;
-using ZentaTor.BriraTia.Outlook.COM.Contacts.Entry;
 using System.Threading;
-using ZentaTor.BriraTia.Outlook.COM.Contacts.Fields;
-using ZentaTor.BriraTia.Outlook.Definitions.MAPI;
 using ZentaTor.BriraTia.Model.Error;
 
 namespace ZentaTor.BriraTia.Outlook.Contacts
@@ -233,10 +228,10 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
             }
             
 
-            // Only the PRESENT to AVAILABLE move clears the user's entries and the contact list.
-            // Other moves away from PRESENT only clear the directories below.
-            if (old_status == ServiceAvailabilityStatus.PRESENT &&
-                new_status == ServiceAvailabilityStatus.AVAILABLE)
+            // Only the Available to Unavailable move clears the user's entries and the contact list.
+            // Other moves away from Available only clear the directories below.
+            if (old_status == ServiceAvailabilityStatus.Available &&
+                new_status == ServiceAvailabilityStatus.Unavailable)
             {
                 // we left
                 _myContact.Entries.Clear();
@@ -244,8 +239,8 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
                 base.Contacts.Clear();
 
             }
-            else if (old_status == ServiceAvailabilityStatus.AVAILABLE &&
-                     new_status == ServiceAvailabilityStatus.PRESENT)
+            else if (old_status == ServiceAvailabilityStatus.Unavailable &&
+                     new_status == ServiceAvailabilityStatus.Available)
             {
                 // we are present, add the current user's presence entry
                 OutlookIntermediateContact currentUser;
@@ -257,8 +252,8 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
 
             }
 
-            // Directories exist only while the service is PRESENT; every other state empties them.
-            if (new_status == ServiceAvailabilityStatus.PRESENT)
+            // Directories exist only while the service is Available; every other state empties them.
+            if (new_status == ServiceAvailabilityStatus.Available)
                 UpdateContactDirectories();
             else
                 ContactDirectories.Clear();

@@ -6,13 +6,7 @@ using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Outlook.Contacts.Types;
 using ZentaTor.BriraTia.Outlook.Contacts.Presence;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.Outlook.Contacts.CalendarMining;
 using System.Linq.Expressions;
-using ZentaTor.BriraTia.Outlook.COM.Contacts.Fields;
-using ZentaTor.BriraTia.Outlook.COM.Definitions;
-using ZentaTor.BriraTia.Outlook.Contacts.ContactProcessing;
-using ZentaTor.BriraTia.Outlook.Definitions.MAPI;
-using ZentaTor.BriraTia.Outlook.Utils;
 
 namespace ZentaTor.BriraTia.Outlook.Contacts
 {

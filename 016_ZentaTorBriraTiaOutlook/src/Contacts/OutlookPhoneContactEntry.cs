@@ -1,7 +1,6 @@
 using System;
 using ZentaTor.BriraTia.Outlook.Contacts.Types;
 using ZentaTor.BriraTia.Model.Contacts;
-using ZentaTor.BriraTia.Utils.Strings;
 using ZentaTor.BriraTia.Model.Patterns;
 using ZentaTor.BriraTia.Outlook.Contacts.Patterns;
 

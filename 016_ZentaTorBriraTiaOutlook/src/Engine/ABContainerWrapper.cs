@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MAPI33;
 using MAPI33.MapiRestrictions;
 using MAPI33.MapiTypes;
-using MAPI33.Properties;
 using System.Windows.Threading;
 
 namespace ZentaTor.BriraTia.Outlook.Engine

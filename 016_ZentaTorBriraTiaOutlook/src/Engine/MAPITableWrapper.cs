@@ -31,6 +31,12 @@ namespace ZentaTor.BriraTia.Outlook.Engine
         /// </summary>
         const int BATCH_SIZE = 500;
 
+        /// <summary>Columns the service reads from the stores table and from the rows: the entry id, the
+        /// default-store flag, and the folder row's long-term entry id (its column 20).</summary>
+        public const Tags PR_ENTRYID = Tags.PR_ENTRYID;
+        public const Tags PR_DEFAULT_STORE = Tags.PR_DEFAULT_STORE;
+        public const Tags PR_CONTAINER_ENTRYID = Tags.PR_LONGTERM_ENTRYID_FROM_TABLE;
+
         private bool _disposed = false;
         private bool _initialised = false;
 

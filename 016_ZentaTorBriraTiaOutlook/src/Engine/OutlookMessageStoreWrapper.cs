@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using MAPI33;
+using MapiTypes = MAPI33.MapiTypes;
+using MapiNotifications = MAPI33.MapiNotifications;
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Outlook.Engine.Events;
 
@@ -290,7 +292,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
         /// Subscribes to store-wide delete and move notifications. If Advise fails, _connection
         /// stays 0 so Dispose skips Unadvise.
         /// </summary>
-        public OutlookMessageStoreWrapper(global::Outlook.NameSpace nameSpace, IMAPISession session, IMsgStore messagestore, ENTRYID storeid, string storeName, bool DefaultStore, OOMFolderWrapperContactWorkRequestEvent addContactWorkRequest, OOMFolderWrapperContactWorkRequestEvent modifyContactWorkRequest, OOMFolderWrapperWorkRequestEvent deleteContactWorkRequest)
+        public OutlookMessageStoreWrapper(global::Microsoft.Office.Interop.Outlook.NameSpace nameSpace, IMAPISession session, IMsgStore messagestore, ENTRYID storeid, string storeName, bool DefaultStore, OOMFolderWrapperContactWorkRequestEvent addContactWorkRequest, OOMFolderWrapperContactWorkRequestEvent modifyContactWorkRequest, OOMFolderWrapperWorkRequestEvent deleteContactWorkRequest)
         {
             _addContactWorkRequest = addContactWorkRequest;
             _modifyContactWorkRequest = modifyContactWorkRequest;
@@ -546,7 +548,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
             Search
         }
         #endregion
-        private global::Outlook.NameSpace _namespace;
+        private global::Microsoft.Office.Interop.Outlook.NameSpace _namespace;
 
         private IMAPISession _session;
     }

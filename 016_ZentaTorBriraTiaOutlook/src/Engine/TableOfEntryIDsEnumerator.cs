@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using MAPI33;
-using __MAPI33__INTERNALS__;
+using MapiTypes = MAPI33.MapiTypes;
 using ZentaTor.BriraTia.Outlook.Errors;
 
 using InTouchLog = ZentaTor.BriraTia.LogUtils.InTouchApplicationLog;

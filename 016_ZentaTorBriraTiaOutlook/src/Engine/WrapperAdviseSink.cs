@@ -1,5 +1,4 @@
 using ZentaTor.BriraTia.LogUtils;
-using MAPI33 = MAPINet.MAPI33;
 
 namespace ZentaTor.BriraTia.Outlook.Engine
 {

@@ -3,7 +3,6 @@ using System;
 using ZentaTor.BriraTia.Model.Error;
 
 using Outlook_Interop = Microsoft.Office.Interop.Outlook;
-using MAPI33 = MAPINet.MAPI33;
 
 namespace ZentaTor.BriraTia.Outlook.Errors
 {

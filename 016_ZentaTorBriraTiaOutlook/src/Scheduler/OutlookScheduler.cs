@@ -28,7 +28,7 @@ namespace ZentaTor.BriraTia.Outlook.Scheduler
         /// </summary>
         public bool Consumes(IContactEntry contact_entry)
         {
-            return (contact_entry is IPhoneNumberContactEntry) && Service.Status == ServiceAvailabilityStatus.running;
+            return (contact_entry is IPhoneNumberContactEntry) && Service.Status == ServiceAvailabilityStatus.Available;
         }
 
         public IThirdPartyService Service

@@ -2,7 +2,6 @@ namespace ZentaTor.BriraTia.Outlook.Service
 {
     using System;
     using System.Collections.Generic;
-    using ZentaTor.BriraTia.Model.CTI;
     using ZentaTor.BriraTia.Model.Services;
     using ZentaTor.BriraTia.Model.Contacts;
     using ZentaTor.BriraTia.Outlook.Contacts;
@@ -99,7 +98,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
         /// <summary>
         /// Sets the running Outlook application instance the service will use.
         /// </summary>
-        void SetOutlookApp(global::Outlook._Application outlook_app);
+        void SetOutlookApp(global::Microsoft.Office.Interop.Outlook._Application outlook_app);
         void ShowContact(MAPI33.ENTRYID entryid);
     }
 }

@@ -7,7 +7,6 @@ namespace ZentaTor.BriraTia.Outlook.Service
     using System.Threading;
     using System.Runtime.InteropServices;
     using MAPI33;
-    using __MAPI33__INTERNALS__;
     using MapiTypes = MAPI33.MapiTypes;
     using ZentaTor.BriraTia.Model.Error;
     using ZentaTor.BriraTia.Model.Contacts;
@@ -26,17 +25,17 @@ namespace ZentaTor.BriraTia.Outlook.Service
     using ZentaTor.BriraTia.Utils.Timers;
 
     using System.Windows;
-    using _AppointmentItem = global::Outlook._AppointmentItem;
-    using _ContactItem = global::Outlook._ContactItem;
-    using OlBusyStatus = global::Outlook.OlBusyStatus;
-    using OlItemType = global::Outlook.OlItemType;
-    using _Application = global::Outlook._Application;
-    using _MailItem = global::Outlook._MailItem;
-    using MailItem = global::Outlook.MailItem;
-    using NameSpace = global::Outlook.NameSpace;
-    using ContactItem = global::Outlook.ContactItem;
-    using MAPIFolder = global::Outlook.MAPIFolder;
-    using Items = global::Outlook.Items;
+    using _AppointmentItem = global::Microsoft.Office.Interop.Outlook._AppointmentItem;
+    using _ContactItem = global::Microsoft.Office.Interop.Outlook._ContactItem;
+    using OlBusyStatus = global::Microsoft.Office.Interop.Outlook.OlBusyStatus;
+    using OlItemType = global::Microsoft.Office.Interop.Outlook.OlItemType;
+    using _Application = global::Microsoft.Office.Interop.Outlook._Application;
+    using _MailItem = global::Microsoft.Office.Interop.Outlook._MailItem;
+    using MailItem = global::Microsoft.Office.Interop.Outlook.MailItem;
+    using NameSpace = global::Microsoft.Office.Interop.Outlook.NameSpace;
+    using ContactItem = global::Microsoft.Office.Interop.Outlook.ContactItem;
+    using MAPIFolder = global::Microsoft.Office.Interop.Outlook.MAPIFolder;
+    using Items = global::Microsoft.Office.Interop.Outlook.Items;
 
     internal class OutlookService : ThirdPartyServiceBase, IOutlookService, ITimeoutable
     {
@@ -279,7 +278,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                     this.APIState = ServiceAPIState.Faulting;
                 }
                 this.APIState = ServiceAPIState.Faulted;
-                this.Status = ServiceAvailabilityStatus.Int_Unavailable;
+                this.Status = ServiceAvailabilityStatus.Unavailable;
             }
 
             this._workerThread = null;
@@ -1336,7 +1335,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                     //Get the MAPI message from the outlook message
                     iunknown = Marshal.GetIUnknownForObject(newitem.MAPIOBJECT);
                     IMessage message = (IMessage)iunknown;
-                    Marshal.ReleaseComObject(newitem);
+                    if (newitem != null && Marshal.IsComObject(newitem)) Marshal.ReleaseComObject(newitem);
                     newitem = null;
 
                     using (message)
@@ -1373,7 +1372,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                             hr = message.SetProps(PropVals, out problems);
                             if (hr == Error.Success)
                             {
-                                if ((problems == null) || (problems.Length > 0))
+                                if ((problems == null) || (problems.Length == 0))
                                 {
                                     //Save the message to Outlook
                                     hr = message.SaveChanges(0);
@@ -2012,7 +2011,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 Process[] processes = Process.GetProcessesByName("OUTLOOK");
                 if (0 == processes.Length)
                 {
-                    this.Status = ServiceAvailabilityStatus.Int_Unavailable;
+                    this.Status = ServiceAvailabilityStatus.Unavailable;
                     //Outlook service is unavailable
                     this.APIState = ServiceAPIState.Faulting;
                     InTouchApplicationLog.WriteCriticalEntry("Outlook service is transitioned to the faulting state because Outlook process is not running!",
@@ -2527,7 +2526,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
         {
             if (workingoffline)
             {
-                this.Status = ServiceAvailabilityStatus.Int_Unavailable;
+                this.Status = ServiceAvailabilityStatus.Unavailable;
             }
             else
             {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using MAPI33 = MAPINet.MAPI33;
-using MAPINet;
 using Outlook_Interop = Microsoft.Office.Interop.Outlook;
 
 using ZentaTor.BriraTia.LogUtils;
@@ -10,7 +8,6 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Outlook.Contacts;
 using ZentaTor.BriraTia.Outlook.Contacts.Events;
 
-using ZentaTor.BriraTia.Outlook.Engine.EnumeratorStrategies;
 using ZentaTor.BriraTia.Outlook.Engine.Events;
 
 using ZentaTor.Localization;

@@ -1,6 +1,4 @@
-using MAPI33 = MAPINet.MAPI33;
 using Outlook_Interop = Microsoft.Office.Interop.Outlook;
-using MAPINet;
 
 using ZentaTor.BriraTia.Outlook.Contacts;
 using ZentaTor.BriraTia.Outlook.Contacts.Events;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using MAPI33 = MAPINet.MAPI33;
 using Outlook_Interop = Microsoft.Office.Interop.Outlook;
-using MAPINet;
 
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Model.Error;
@@ -13,7 +11,6 @@ using ZentaTor.Localization;
 using System.Windows.Threading;
 
 using ZentaTor.BriraTia.Outlook.Contacts.Events;
-using ZentaTor.BriraTia.Outlook.Events;
 
 namespace ZentaTor.BriraTia.Outlook.Engine.WorkItems
 {

@@ -1,7 +1,5 @@
 using System;
 
-using MAPI33 = MAPINet.MAPI33;
-using MAPINet;
 
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Model.Error;
