@@ -375,7 +375,7 @@ namespace MAPI33
                 if (gal != null)
                 {
                     list.Add(new Value[] { new MapiBinary(Tags.PR_ENTRYID, gal.EntryID), new MapiUnicode(Tags.PR_DISPLAY_NAME_W, gal.Attr("name") ?? ""),
-                        new MapiError(Tags.PR_STORE_ENTRYID, Error.NotFound), new MapiError(PR_CONTAB_FOLDER_ENTRYID, Error.NotFound) });
+                        Missing(Tags.PR_STORE_ENTRYID), Missing(PR_CONTAB_FOLDER_ENTRYID) });
                 }
                 foreach (MbObject store in Box.Stores.Where(s => Box.CurrentUser != null && s.Attr("owner") == Box.CurrentUser.Id))
                 {
@@ -395,6 +395,9 @@ namespace MAPI33
         {
             return MAPI.Open(Box, entry, out type, out unknown);
         }
+
+        /// <summary>A column the row lacks: as in MAPI, its tag carries the error type.</summary>
+        static MapiError Missing(Tags tag) { return new MapiError((Tags)(((uint)tag & 0xFFFF0000) | (uint)TagTypes.Error), Error.NotFound); }
     }
 
     public class IMAPISession : MAPISession

@@ -11,6 +11,12 @@ namespace ZentaTor.BriraTia.Outlook.Contacts.Presence
         NotStarted =1,
         Finished = 2,
         Busy = 3,
-        Away = 4
+        Away = 4,
+        // States the other parts show or weigh; the calendar mining here does not produce them.
+        Tentative = 5,
+        Unknown = 6,
+        Offline = 7,
+        Working_Elsewhere = 8,
+        CallingInTouch = 9
     }
 }
