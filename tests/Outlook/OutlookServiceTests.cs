@@ -10,6 +10,7 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.Outlook;
 using ZentaTor.BriraTia.Outlook.Contacts;
+using ZentaTor.BriraTia.Outlook.Contacts.Presence;
 using ZentaTor.BriraTia.Outlook.Contacts.Types;
 using ZentaTor.BriraTia.Outlook.Email;
 using ZentaTor.BriraTia.Outlook.Scheduler;
@@ -43,12 +44,13 @@ namespace ZentaTor.Tests.Outlook
     <user id='me' DisplayName='Mia Mayer' GivenName='Mia' Surname='Mayer' BusinessPhone='+44 20 7946 0001' MobilePhone='+44 7700 900001' SmtpAddress='mia@example.com'/>
     <user id='ann' DisplayName='Ann Archer' GivenName='Ann' Surname='Archer' BusinessPhone='+44 20 7946 0002' SmtpAddress='ann@example.com'/>
     <user id='ben' DisplayName='Ben Brook' GivenName='Ben' Surname='Brook' BusinessPhone='+44 20 7946 0003' SmtpAddress='ben@example.com'/>
+    <user id='abe' DisplayName='Abe Adams' GivenName='Abe' Surname='Adams' BusinessPhone='+44 20 7946 0004' SmtpAddress='abe@example.com'/>
   </addressbook>
   <store id='me-store' name='Mailbox - Mia Mayer' owner='me' default='true'>
     <folder name='Inbox' kind='inbox'/>
     <folder name='Contacts' kind='contacts'>
-      <contact DisplayName='Bob Baker' GivenName='Bob' Surname='Baker' BusinessPhone='+44 20 7946 0101' HomePhone='+44 20 7946 0102' MobilePhone='+44 7700 900101' Email1='bob@example.com'/>
-      <contact DisplayName='Carol Cole' GivenName='Carol' Surname='Cole' BusinessPhone='+44 20 7946 0201'/>
+      <contact id='bob' DisplayName='Bob Baker' GivenName='Bob' Surname='Baker' BusinessPhone='+44 20 7946 0101' HomePhone='+44 20 7946 0102' MobilePhone='+44 7700 900101' Email1='bob@example.com'/>
+      <contact id='carol' DisplayName='Carol Cole' GivenName='Carol' Surname='Cole' BusinessPhone='+44 20 7946 0201'/>
     </folder>
     <folder name='Calendar' kind='calendar'>
       <appointment Subject='Planning' Start='" + At(now.AddMinutes(-30)) + "' End='" + At(now.AddMinutes(30)) + @"' BusyStatus='2'/>
@@ -56,7 +58,12 @@ namespace ZentaTor.Tests.Outlook
   </store>
   <store id='ann-store' name='Mailbox - Ann Archer' owner='ann'>
     <folder name='Calendar' kind='calendar'>
-      <appointment Subject='Away day' Start='" + At(now.AddHours(-1)) + "' End='" + At(now.AddHours(1)) + @"' BusyStatus='3'/>
+      <appointment Subject='Review' Start='" + At(now.AddHours(-1)) + "' End='" + At(now.AddHours(1)) + @"' BusyStatus='2'/>
+    </folder>
+  </store>
+  <store id='ben-store' name='Mailbox - Ben Brook' owner='ben'>
+    <folder name='Calendar' kind='calendar' readable='false'>
+      <appointment Subject='Site visit' Start='" + At(now.AddHours(-1)) + "' End='" + At(now.AddHours(1)) + @"' BusyStatus='2'/>
     </folder>
   </store>
 </mailbox>");
@@ -102,6 +109,7 @@ namespace ZentaTor.Tests.Outlook
                 ol.Provider = new OutlookContactProvider(ol.Service);
                 ol.App = new OL.ApplicationClass();
                 ol.Provider.Initialize();
+                ol.Service.MiningInterval = TimeSpan.FromSeconds(1);
                 ol.Service.SetOutlookApp(ol.App);
                 ol.Service.Initialize();
                 try { body(ol); }
@@ -171,5 +179,187 @@ namespace ZentaTor.Tests.Outlook
                 Assert.Contains(users, c => c.Name.DisplayName == "Ann Archer");
             });
         }
-    }
+    
+        /// <summary>Changes the mailbox file as Outlook would on the user's edit.</summary>
+        private void EditMailbox(Action<System.Xml.Linq.XDocument> edit)
+        {
+            var doc = System.Xml.Linq.XDocument.Load(_mailbox);
+            edit(doc);
+            System.Threading.Thread.Sleep(1100);
+            doc.Save(_mailbox);
+        }
+
+        private static System.Xml.Linq.XElement ById(System.Xml.Linq.XDocument doc, string id)
+        {
+            return doc.Descendants().Single(e => (string)e.Attribute("id") == id);
+        }
+
+        private static OL.OutlookItem Opened(Ol ol)
+        {
+            OL.Inspector inspector = null;
+            Assert.True(TestEnvironment.PumpUntil(() => (inspector = ol.App.ActiveInspector()) != null));
+            return (OL.OutlookItem)inspector.CurrentItem;
+        }
+
+        private static IContact Included(Ol ol, ContactDirectoryBase directory, string name)
+        {
+            IContact contact = Browse(directory).Single(c => c.Name.DisplayName == name);
+            directory.Include(contact);
+            Assert.True(TestEnvironment.PumpUntil(() => ol.P.GetContactByUniqueID(contact.UniqueIdentifier) != null));
+            return ol.P.GetContactByUniqueID(contact.UniqueIdentifier);
+        }
+
+        [Fact]
+        public void ChangesInTheMailboxReachTheProvider()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var folder = Directory(ol, "Contacts");
+                IContact bob = Included(ol, folder, "Bob Baker");
+
+                EditMailbox(doc => ById(doc, "bob").SetAttributeValue("BusinessPhone", "+44 20 7946 0999"));
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)bob).Entries.OfType<IPhoneNumberContactEntry>().Any(e => e.RawPhoneNumber == "+44 20 7946 0999")));
+
+                EditMailbox(doc => ById(doc, "carol").Parent.Add(new System.Xml.Linq.XElement("contact", new System.Xml.Linq.XAttribute("id", "dan"), new System.Xml.Linq.XAttribute("DisplayName", "Dan Dale"))));
+                Assert.True(TestEnvironment.PumpUntil(() => folder.Count == 3));
+                Assert.Contains(Browse(folder), c => c.Name.DisplayName == "Dan Dale");
+
+                EditMailbox(doc => ById(doc, "bob").Remove());
+                Assert.True(TestEnvironment.PumpUntil(() => ol.P.GetContactByUniqueID(bob.UniqueIdentifier) == null));
+            });
+        }
+
+        [Fact]
+        public void SearchesFolderByNamePrefixAndAddressBookByAnr()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var folder = Directory(ol, "Contacts");
+                folder.SearchTerm = "car";
+                Assert.True(TestEnvironment.PumpUntil(() => folder.Count == 1));
+                Assert.Equal("Carol Cole", Browse(folder).Single().Name.DisplayName);
+
+                var gal = Directory(ol, "Global Address List");
+                gal.SearchTerm = "arch";
+                Assert.True(TestEnvironment.PumpUntil(() => gal.Count == 1));
+                Assert.Equal("Ann Archer", Browse(gal).Single().Name.DisplayName);
+            });
+        }
+
+        [Fact]
+        public void TooComplexSearchFails()
+        {
+            EditMailbox(doc => doc.Root.Element("addressbook").SetAttributeValue("searchLimit", "1"));
+            StartOutlook();
+            Run(ol =>
+            {
+                var gal = Directory(ol, "Global Address List");
+                ContactDirectorySearchFailedArgs failed = null;
+                gal.SearchFailed += (s, e) => failed = e;
+                gal.SearchTerm = "a";
+                Assert.True(TestEnvironment.PumpUntil(() => failed != null));
+                Assert.Equal("a", failed.SearchString);
+            });
+        }
+
+        [Fact]
+        public void ShowsAContact()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var folder = Directory(ol, "Contacts");
+                IContact bob = Included(ol, folder, "Bob Baker");
+                folder.EditContact(bob);
+                var item = Opened(ol) as OL.ContactItem;
+                Assert.Equal("Bob Baker", item.FullName);
+            });
+        }
+
+        [Fact]
+        public void CreatesANewContact()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var folder = Directory(ol, "Contacts");
+                folder.CreateContact();
+                var item = (OL.ContactItem)Opened(ol);
+                item.FirstName = "Eve";
+                item.LastName = "Evans";
+                item.MobileTelephoneNumber = "+44 7700 900555";
+                item.Save();
+                Assert.True(TestEnvironment.PumpUntil(() => ol.P.Contacts.Any(c => c.Name.DisplayName == "Eve Evans")));
+                Assert.Contains("Eve Evans", File.ReadAllText(_mailbox));
+            });
+        }
+
+        [Fact]
+        public void WritesAnEmailToContacts()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var bob = (IUnassociatedContact)Browse(Directory(ol, "Contacts")).Single(c => c.Name.DisplayName == "Bob Baker");
+                var ann = (IUnassociatedContact)Browse(Directory(ol, "Global Address List")).Single(c => c.Name.DisplayName == "Ann Archer");
+                ol.Email.InitiateMessage(bob.Entries.OfType<IEmailContactEntry>().Concat(ann.Entries.OfType<IEmailContactEntry>()));
+                var mail = (OL.MailItem)Opened(ol);
+                Assert.Equal(2, mail.Recipients.Count);
+                Assert.Equal("bob@example.com", mail.Recipients[1].Name);
+            });
+        }
+
+        [Fact]
+        public void SchedulesACallBackReminder()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                IContact bob = Included(ol, Directory(ol, "Contacts"), "Bob Baker");
+                var phone = ((IUnassociatedContact)bob).Entries.OfType<IPhoneNumberContactEntry>().First(e => e.RawPhoneNumber == "+44 20 7946 0101");
+                Assert.True(ol.Scheduler.Consumes(phone));
+                ol.Scheduler.Schedule(new[] { new KeyValuePair<IContact, IPhoneNumberContactEntry>(bob, phone) }, DateTime.Now.AddHours(2), "Call Bob back", "");
+                Assert.True(TestEnvironment.PumpUntil(() => File.ReadAllText(_mailbox).Contains("InTouchContactName")));
+                var saved = System.Xml.Linq.XDocument.Load(_mailbox).Descendants("appointment").Single(a => (string)a.Attribute("Subject") == "Call Bob back");
+                Assert.Equal("me-store/Calendar", (string)saved.Parent.Attribute("id"));
+                Assert.Equal(new[] { bob.UniqueIdentifier, "+44 20 7946 0101", "Bob Baker" },
+                    new[] { "InTouchContact", "InTouchContactEntry", "InTouchContactName" }.Select(n => saved.Elements("prop").Single(e => (string)e.Attribute("name") == n).Value));
+            });
+        }
+
+        [Fact]
+        public void MeetingsGivePresence()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                var gal = Directory(ol, "Global Address List");
+                var ann = (OutlookContact)Included(ol, gal, "Ann Archer");
+                var ben = (OutlookContact)Included(ol, gal, "Ben Brook");
+                ol.Service.AddContactForCalendarMining(ann.EntryID);
+                ol.Service.AddContactForCalendarMining(ben.EntryID);
+                Func<IContact, OutlookPresenceEnumeration?> presence = c =>
+                    ((IUnassociatedContact)c).Entries.OfType<IOutlookPresenceContactEntry>().Select(e => (OutlookPresenceEnumeration?)e.Presence).FirstOrDefault();
+                Assert.True(TestEnvironment.PumpUntil(() => presence(ann) == OutlookPresenceEnumeration.Busy, 15000));
+                Assert.True(TestEnvironment.PumpUntil(() => presence(ben) == OutlookPresenceEnumeration.Busy, 15000));
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)ol.P.MyContact).Entries.OfType<IOutlookServicePresenceContactEntry>().Any(e => e.Presence == OutlookPresenceEnumeration.Busy), 15000));
+            });
+        }
+
+        [Fact]
+        public void FindsTheCurrentUser()
+        {
+            StartOutlook();
+            Run(ol =>
+            {
+                OutlookIntermediateContact user = null;
+                Assert.True(TestEnvironment.PumpUntil(() => { ol.Service.GetCurrentUser(out user); return user != null; }, 10000));
+                Assert.Equal("Mia Mayer", user.DISPLAY_NAME);
+                Assert.Equal("+44 20 7946 0001", user.PhoneNumbers[OutlookPhoneType.BUSINESS_TELEPHONE_NUMBER]);
+                Assert.Equal("+44 7700 900001", user.SMSPhoneNumbers[OutlookSMSType.MOBILE_TELEPHONE_NUMBER]);
+            });
+        }
+}
 }
