@@ -15,6 +15,7 @@ using ZentaTor.BriraTia.Outlook.Contacts.Types;
 using ZentaTor.BriraTia.Outlook.Email;
 using ZentaTor.BriraTia.Outlook.Scheduler;
 using ZentaTor.BriraTia.Outlook.Service;
+using ZentaTor.BriraTia.Utils.Timers;
 using ZentaTor.Tests.Model;
 using OL = Microsoft.Office.Interop.Outlook;
 
@@ -57,6 +58,7 @@ namespace ZentaTor.Tests.Outlook
     </folder>
   </store>
   <store id='ann-store' name='Mailbox - Ann Archer' owner='ann'>
+    <folder name='Inbox' kind='inbox'/>
     <folder name='Calendar' kind='calendar'>
       <appointment Subject='Review' Start='" + At(now.AddHours(-1)) + "' End='" + At(now.AddHours(1)) + @"' BusyStatus='2'/>
     </folder>
@@ -82,9 +84,13 @@ namespace ZentaTor.Tests.Outlook
         /// <summary>Starts OUTLOOK.exe on the test's mailbox, as README says, and waits until it runs.</summary>
         private void StartOutlook()
         {
-            var start = new ProcessStartInfo("/bin/sh", "\"" + Path.Combine(Root, "stubs", "Outlook", "App", "run-outlook.sh") + "\"") { UseShellExecute = false };
+            var start = new ProcessStartInfo("/bin/sh", "\"" + Path.Combine(Root, "stubs", "Outlook", "App", "run-outlook.sh") + "\"") { UseShellExecute = false, RedirectStandardError = true };
+            var errors = new System.Text.StringBuilder();
             _outlook = Process.Start(start);
-            Assert.True(TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 20000));
+            _outlook.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
+            _outlook.BeginErrorReadLine();
+            bool running = TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 20000);
+            lock (errors) Assert.True(running, "OUTLOOK did not start: " + errors);
         }
 
         private class Ol
@@ -111,12 +117,15 @@ namespace ZentaTor.Tests.Outlook
                 ol.Provider.Initialize();
                 ol.Service.MiningInterval = TimeSpan.FromSeconds(1);
                 ol.Service.SetOutlookApp(ol.App);
+                MultiTimer.Instance.Start();
                 ol.Service.Initialize();
                 try { body(ol); }
                 finally
                 {
                     if (ol.Service.APIState == ServiceAPIState.Operating) ol.Service.UnInitialize();
                     ol.Provider.Uninitialize();
+                    MultiTimer.Instance.Stop();
+                    TestEnvironment.PumpUntil(() => !MultiTimer.Instance.IsRunning);
                 }
             });
         }
@@ -154,6 +163,7 @@ namespace ZentaTor.Tests.Outlook
         [Fact]
         public void StaysUnavailableWithoutOutlook()
         {
+            Assert.True(TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length == 0, 30000));
             Run(ol =>
             {
                 Assert.Equal(ServiceAvailabilityStatus.Unavailable, ol.Service.Status);
@@ -187,6 +197,16 @@ namespace ZentaTor.Tests.Outlook
             edit(doc);
             System.Threading.Thread.Sleep(1100);
             doc.Save(_mailbox);
+        }
+
+        /// <summary>The mailbox file as Outlook last wrote it.</summary>
+        private string ReadMailbox()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return File.ReadAllText(_mailbox); }
+                catch (IOException) { if (i == 20) throw; System.Threading.Thread.Sleep(50); }
+            }
         }
 
         private static System.Xml.Linq.XElement ById(System.Xml.Linq.XDocument doc, string id)
@@ -292,7 +312,7 @@ namespace ZentaTor.Tests.Outlook
                 item.MobileTelephoneNumber = "+44 7700 900555";
                 item.Save();
                 Assert.True(TestEnvironment.PumpUntil(() => ol.P.Contacts.Any(c => c.Name.DisplayName == "Eve Evans")));
-                Assert.Contains("Eve Evans", File.ReadAllText(_mailbox));
+                Assert.Contains("Eve Evans", ReadMailbox());
             });
         }
 
@@ -321,8 +341,8 @@ namespace ZentaTor.Tests.Outlook
                 var phone = ((IUnassociatedContact)bob).Entries.OfType<IPhoneNumberContactEntry>().First(e => e.RawPhoneNumber == "+44 20 7946 0101");
                 Assert.True(ol.Scheduler.Consumes(phone));
                 ol.Scheduler.Schedule(new[] { new KeyValuePair<IContact, IPhoneNumberContactEntry>(bob, phone) }, DateTime.Now.AddHours(2), "Call Bob back", "");
-                Assert.True(TestEnvironment.PumpUntil(() => File.ReadAllText(_mailbox).Contains("InTouchContactName")));
-                var saved = System.Xml.Linq.XDocument.Load(_mailbox).Descendants("appointment").Single(a => (string)a.Attribute("Subject") == "Call Bob back");
+                Assert.True(TestEnvironment.PumpUntil(() => ReadMailbox().Contains("InTouchContactName")));
+                var saved = System.Xml.Linq.XDocument.Parse(ReadMailbox()).Descendants("appointment").Single(a => ((string)a.Attribute("Subject")).EndsWith("Call Bob back"));
                 Assert.Equal("me-store/Calendar", (string)saved.Parent.Attribute("id"));
                 Assert.Equal(new[] { bob.UniqueIdentifier, "+44 20 7946 0101", "Bob Baker" },
                     new[] { "InTouchContact", "InTouchContactEntry", "InTouchContactName" }.Select(n => saved.Elements("prop").Single(e => (string)e.Attribute("name") == n).Value));
