@@ -89,8 +89,8 @@ namespace ZentaTor.Tests.Outlook
             _outlook = Process.Start(start);
             _outlook.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
             _outlook.BeginErrorReadLine();
-            bool running = TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 20000);
-            lock (errors) Assert.True(running, "OUTLOOK did not start: " + errors);
+            bool running = TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 60000);
+            lock (errors) Assert.True(running, "OUTLOOK did not start (exited: " + _outlook.HasExited + "): " + errors);
         }
 
         private class Ol
