@@ -2005,7 +2005,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
             if (null == this._workerThread)
             {
                 // The state is set to Faulted before the process check, so a failed check leaves
-                // the service Faulting and Int_Unavailable with no worker started.
+                // the service Faulting and Unavailable with no worker started.
                 this.APIState = ServiceAPIState.Faulted;
                 //Check if Outlook process is started!
                 Process[] processes = Process.GetProcessesByName("OUTLOOK");
