@@ -10,6 +10,9 @@ namespace ZentaTor.BriraTia.Host
 	public enum HostLogCategories : Int16
 	{
 		ServiceInitializationError = 0,
-		Trace = 1
+		Trace = 1,
+		HostConstruction = 2,
+		MainThread = 3,
+		Startup = 4
 	}
 }

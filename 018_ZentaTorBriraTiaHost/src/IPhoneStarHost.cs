@@ -5,7 +5,7 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Model.Facilities;
 using ZentaTor.BriraTia.Model.MissedCalls;
 using ZentaTor.BriraTia.Model.Services;
-using Outlook;
+using Microsoft.Office.Interop.Outlook;
 using System.Collections.Generic;
 using System.Windows.Threading;
 
@@ -54,7 +54,7 @@ namespace ZentaTor.BriraTia.Host
         /// <summary>
         /// Hands the host the running client application object.
         /// </summary>
-        void SetOutlookApp(Outlook._Application outlook_app);
+        void SetOutlookApp(_Application outlook_app);
 
         event ServiceAPIStateChanged ServiceFaulting;
         event EventHandler<InitializationActivityEventArgs> InitializationActivity;

@@ -22,7 +22,7 @@ using ZentaTor.BriraTia.Utils;
 using ZentaTor.BriraTia.LANCTE.Telephony;
 using ZentaTor.BriraTia.Utils.Timers;
 using ZentaTor.BriraTia.Model.Facilities;
-using Outlook;
+using Microsoft.Office.Interop.Outlook;
 
 namespace ZentaTor.BriraTia.Host
 {
@@ -144,7 +144,7 @@ namespace ZentaTor.BriraTia.Host
                     node.StateChanged += _handleDependencyNodeStateChanged;
 
                     // Missed calls listener for the phone system...
-                    if (node.Application.ServiceType == ServiceType.PhoneSystem)
+                    if (node.Application.ServiceType == ServiceType.LANCTE)
                     {
                         LANCTETelephonyFacility lanctePhonesys =
                             node.Application.GetFacilityByClrType<LANCTETelephonyFacility>();
@@ -337,7 +337,7 @@ namespace ZentaTor.BriraTia.Host
                 {
                     // A failure to create the Outlook application is only logged; Outlook nodes
                     // then receive whatever _outlookApp holds, possibly null.
-                    _outlookApp = new global::Outlook.ApplicationClass();
+                    _outlookApp = new ApplicationClass();
                 }
                 catch (Exception ex)
                 {

@@ -73,16 +73,16 @@ namespace ZentaTor.BriraTia.Host
         private IUnassociatedContact _skypePresenceContact;
         private IUnassociatedContact _msnPresenceContact;
         private enum PresenceControllerState { Idle, Busy, Away, Phone };
-        private MSNPresence _msnPresence = MSNPresence.Offline;
+        private MSNPresence _msnPresence = MSNPresence.msnpOffline;
         private SkypeUserPresence _skypePresence = SkypeUserPresence.Unknown;
         /// <summary>
         /// Saved statuses in this list are treated as nothing worth restoring and block pushing to
         /// MSN.
         /// </summary>
         private List<MSNPresence> _msnIgnore = new List<MSNPresence>(
-            new MSNPresence[] { MSNPresence.Offline,
-                                MSNPresence.Invisible,
-                                MSNPresence.Hidden });
+            new MSNPresence[] { MSNPresence.msnpOffline,
+                                MSNPresence.msnpInvisible,
+                                MSNPresence.msnpUnknown });
         /// <summary>
         /// Same rule for Skype; DoNotDisturb is included, so a saved DoNotDisturb is dropped and
         /// never restored.
@@ -96,7 +96,7 @@ namespace ZentaTor.BriraTia.Host
         /// A saved Busy is turned into Online before pushing.
         /// </summary>
         private List<MSNPresence> _msnSquash = new List<MSNPresence>(
-            new MSNPresence[] { MSNPresence.Busy });
+            new MSNPresence[] { MSNPresence.msnpBusy });
 
         /// <summary>
         /// Saves the current IM status first, then picks the single highest-priority entry across
@@ -139,20 +139,20 @@ namespace ZentaTor.BriraTia.Host
                 {
                     case PresenceControllerState.Phone:
                         _active = true;
-                        _setMSNPresence(MSNPresence.BusyIdle);
+                        _setMSNPresence(MSNPresence.msnpOnThePhone);
                         _setSkypePresence(SkypeUserPresence.DoNotDisturb);
 
                         break;
 
                     case PresenceControllerState.Away:
                         _active = true;
-                        _setMSNPresence(MSNPresence.Away);
+                        _setMSNPresence(MSNPresence.msnpAway);
                         _setSkypePresence(SkypeUserPresence.Away);
                         break;
 
                     case PresenceControllerState.Busy:
                         _active = true;
-                        _setMSNPresence(MSNPresence.OnThePhone);
+                        _setMSNPresence(MSNPresence.msnpBusy);
                         _setSkypePresence(SkypeUserPresence.DoNotDisturb);
                         break;
 
@@ -170,12 +170,12 @@ namespace ZentaTor.BriraTia.Host
         /// </summary>
         private void _savePresence()
         {
-            if (_msnPresence == MSNPresence.Offline)
+            if (_msnPresence == MSNPresence.msnpOffline)
             {
                 _msnPresence = _getMSNPresence();
                 if (_msnIgnore.Contains(_msnPresence))
                 {
-                    _msnPresence = MSNPresence.Offline;
+                    _msnPresence = MSNPresence.msnpOffline;
                 }
             }
             if (_skypePresence == SkypeUserPresence.Unknown)
@@ -198,11 +198,11 @@ namespace ZentaTor.BriraTia.Host
             {
                 // Either we have no corisponding MSN Contact Entry, or we're 
                 // Offline, so we have no idea what to do...
-                case MSNPresence.Offline:
+                case MSNPresence.msnpOffline:
                     break;
 
                 // Don't make strong assertions that conflict with MSN
-                case MSNPresence.Invisible:
+                case MSNPresence.msnpInvisible:
                     break;
 
                 default:
@@ -219,7 +219,7 @@ namespace ZentaTor.BriraTia.Host
             {
                 _setSkypePresence(_skypePresence);
             }
-            _msnPresence = MSNPresence.Offline;
+            _msnPresence = MSNPresence.msnpOffline;
             _skypePresence = SkypeUserPresence.Unknown;
         }
 
@@ -228,7 +228,7 @@ namespace ZentaTor.BriraTia.Host
         /// </summary>
         private MSNPresence _getMSNPresence()
         {
-            MSNPresence result = MSNPresence.Offline;
+            MSNPresence result = MSNPresence.msnpOffline;
 
             foreach (IContactEntry ientry in _msnPresenceContact.Entries)
             {
@@ -254,7 +254,7 @@ namespace ZentaTor.BriraTia.Host
             {
                 if (_msnSquash.Contains(_msnPresence))
                 {
-                    _msnPresence = MSNPresence.Online;
+                    _msnPresence = MSNPresence.msnpOnline;
                 }
                 foreach (IContactEntry entry in _msnPresenceContact.Entries)
                 {
@@ -264,7 +264,7 @@ namespace ZentaTor.BriraTia.Host
                     {
                         msnEntry.SetPresence(presence);
                         // A hidden entry keeps its reported status after SetPresence.
-                        if (msnEntry.Presence != MSNPresence.Hidden)
+                        if (msnEntry.Presence != MSNPresence.msnpUnknown)
                         {
                             msnEntry.Presence = presence;
                         }
@@ -382,7 +382,7 @@ namespace ZentaTor.BriraTia.Host
         {
             if (!_active)
             {
-                _msnPresence = MSNPresence.Offline;
+                _msnPresence = MSNPresence.msnpOffline;
             }
         }
 

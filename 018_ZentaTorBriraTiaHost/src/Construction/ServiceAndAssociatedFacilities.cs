@@ -127,8 +127,8 @@ namespace ZentaTor.BriraTia.Host.Construction
             IContactProvider contact_provider)
         {
             // The throw happens only when all three checks are true, so a null service alone
-            // passes; _contactProvider is still unset at this point.
-            if (service == null && facilities == null && _contactProvider == null)
+            // passes.
+            if (service == null && facilities == null && contact_provider == null)
                 throw new NullReferenceException();
 
             _service = service;

@@ -3,7 +3,7 @@ namespace ZentaTor.BriraTia.Host.HostConfiguration
     using ZentaTor.BriraTia.Host.Construction;
     using ZentaTor.BriraTia.Outlook.Service;
     using Dispatcher = System.Windows.Threading.Dispatcher;
-    using OL = global::Outlook;
+    using OL = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Tree node for the Outlook service; the Outlook application object must be supplied through
     /// SetOutlookApp before initialization runs.

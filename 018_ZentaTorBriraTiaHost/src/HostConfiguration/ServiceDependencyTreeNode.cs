@@ -79,7 +79,7 @@ namespace ZentaTor.BriraTia.Host.HostConfiguration
 		{
 			// An API failure is treated like going from available to unavailable, reusing the
 			// offline and waiting logic; other API states are ignored.
-			if(new_state == ServiceAPIState.Failed)
+			if(new_state == ServiceAPIState.Faulted)
 				_currentState.OnServiceStateChanged(ServiceAvailabilityStatus.Available, ServiceAvailabilityStatus.Unavailable);
 		}
 		#endregion
