@@ -10,7 +10,6 @@ using ZentaTor.BriraTia.Model;
 using ZentaTor.BriraTia.LANCTE.Service;
 using ZentaTor.BriraTia.LANCTE.Telephony.Events;
 using ZentaTor.BriraTia.Model.Error;
-using ZentaTor.BriraTia.Model.Events;
 using ZentaTor.BriraTia.Model.Contacts;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;
@@ -189,7 +188,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 					LANCTECall.CreateAsIncomingAlerting(_wfRuntime, _service.MainThreadDispatcher, dev, e.CallId);
 				else
 				{
-					CallDirection call_direction = e.CallInfo.CallKind.Inbound ? CallDirection.Inbound : CallDirection.Outbound;
+					CallDirection call_direction = e.CallInfo.CallKind.Inbound ? CallDirection.Incoming : CallDirection.Outgoing;
 					LANCTECall.CreateAsActive(_wfRuntime, _service.MainThreadDispatcher, dev, e.CallId, call_direction);
 				}
 			}
@@ -727,7 +726,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 			}
 			catch (Exception ex)
 			{
-				new PhoneStarModelException("Could not make call because an invalid local extension has been specified. Please refer to the inner exception for more details.", ex);
+				throw new PhoneStarModelException("Could not make call because an invalid local extension has been specified. Please refer to the inner exception for more details.", ex);
 			}
 			return LANCTECall.CreateAsOutgoingAndDial(_wfRuntime, _service.MainThreadDispatcher, bd, -1, remote_ext);
 		}
