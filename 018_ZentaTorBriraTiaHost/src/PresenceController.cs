@@ -315,7 +315,7 @@ namespace ZentaTor.BriraTia.Host
 
         private BcmDevicePresenceState _getBCMPresence()
         {
-            BcmDevicePresenceState result = BcmDevicePresenceState.PresenceOnHook;
+            BcmDevicePresenceState result = BcmDevicePresenceState.Idle;
 
             foreach (IContactEntry ientry in _telephonyPresenceContact.Entries)
             {
@@ -359,7 +359,7 @@ namespace ZentaTor.BriraTia.Host
                     if (mtg.PresenceState > result)
                     {
                         result = mtg.PresenceState;
-                        if (result == OutlookPresenceEnumeration.Out_of_Office)
+                        if (result == OutlookPresenceEnumeration.Away)
                         {
                             break;
                         }
@@ -398,31 +398,31 @@ namespace ZentaTor.BriraTia.Host
                 // (1), which outranks ringing, held or dialing calls (2 to 4). Everything from 5
                 // up maps to Idle. For example, Busy (1) with OnHook (8) gives Busy.
                 _presEntryWeightMap = new Dictionary<object, KeyValuePair<int, PresenceControllerState>>();
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Out_of_Office,
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Away,
                     new KeyValuePair<int, PresenceControllerState>(0, PresenceControllerState.Away));
 
                 _presEntryWeightMap.Add(OutlookPresenceEnumeration.Busy,
                     new KeyValuePair<int, PresenceControllerState>(1, PresenceControllerState.Busy));
 
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceInRingGround,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Ringing,
                     new KeyValuePair<int, PresenceControllerState>(2, PresenceControllerState.Phone));
 
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceSuspended,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.CallWait,
                     new KeyValuePair<int, PresenceControllerState>(3, PresenceControllerState.Phone));
 
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceConnectedDial,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.OnCall,
                     new KeyValuePair<int, PresenceControllerState>(4, PresenceControllerState.Phone));
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceConnectedMute,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.DoNotDisturb,
                     new KeyValuePair<int, PresenceControllerState>(5, PresenceControllerState.Idle));
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceQueueActive,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Forwarded,
                     new KeyValuePair<int, PresenceControllerState>(6, PresenceControllerState.Idle));
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceOutCall,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Unavailable,
                     new KeyValuePair<int, PresenceControllerState>(7, PresenceControllerState.Idle));
-                _presEntryWeightMap.Add(BcmDevicePresenceState.PresenceOnHook,
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Idle,
                     new KeyValuePair<int, PresenceControllerState>(8, PresenceControllerState.Idle));
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Working_Elsewhere,
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Finished,
                     new KeyValuePair<int, PresenceControllerState>(9, PresenceControllerState.Idle));
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Tentative,
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.NotStarted,
                     new KeyValuePair<int, PresenceControllerState>(10, PresenceControllerState.Idle)); 
                 _presEntryWeightMap.Add(OutlookPresenceEnumeration.Free,
                     new KeyValuePair<int, PresenceControllerState>(11, PresenceControllerState.Idle));
