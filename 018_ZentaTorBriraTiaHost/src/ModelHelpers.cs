@@ -70,7 +70,7 @@ namespace ZentaTor.BriraTia.Host
                     {
                     // Equality is decided by the entry's two-argument Equals with the pair being
                     // compared.
-                    if ( tmp [ i ].Equals ( tmp [ i ], tmp [ j ] ) )
+                    if ( ( ( System.Collections.IEqualityComparer ) tmp [ i ] ).Equals ( tmp [ i ], tmp [ j ] ) )
                         {
                         tmp.RemoveAt ( j );
                         }
