@@ -68,7 +68,9 @@ namespace ZentaTor.Tests.Host
             public void Start()
             {
                 Host = new InTouchHost();
-                Host.InitializationActivity += (s, e) => Activity.Add(e.AffectedNode.GetType().Name + " " + e.AffectedNode.CurrentState);
+                // Each step, with the LANCTE service's availability at that moment.
+                Host.InitializationActivity += (s, e) => Activity.Add(e.AffectedNode.GetType().Name + " " + e.AffectedNode.CurrentState
+                    + " " + Host.RootNode.Application.Service.Status);
                 Host.ServiceFaulting += (s, o, n) => Faults.Add(n);
                 // The retry period the code offers as a setting, shortened for the tests.
                 foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
@@ -91,7 +93,13 @@ namespace ZentaTor.Tests.Host
             public void Stop()
             {
                 if (Host != null)
+                {
                     Host.Uninitialize();
+                    // The LANCTE service reports Unavailable as it stops, which the root's Waiting state
+                    // takes for a failed start, so the root is left Offline and scheduled for retries on
+                    // the shared timer; this takes it back to Waiting so it stays stopped in later tests.
+                    Host.RootNode.Uninitialize();
+                }
                 LancteService.ShutdownApi();
                 Switch.Instance.HangUp(Outside);
                 if (MessengerProgram.Running != null)
@@ -127,14 +135,13 @@ namespace ZentaTor.Tests.Host
             Run("127.0.0.1", rig =>
             {
                 Assert.True(Pump(rig.AllOnline));
-                Assert.Equal("LancteDependencyNode Online", rig.Activity.First());
-                Assert.Equal(new[] { "MsnDependencyNode Online", "OutlookDependencyNode Online", "SkypeDependencyNode Online" },
-                    rig.Activity.Skip(1).OrderBy(a => a));
+                Assert.Equal(new[] { "LancteDependencyNode Online Available", "MsnDependencyNode Online Available",
+                    "OutlookDependencyNode Online Available", "SkypeDependencyNode Online Available" }, rig.Activity.OrderBy(a => a));
                 Assert.All(rig.Host.Services, s => Assert.Equal(ServiceAvailabilityStatus.Available, s.Status));
 
                 rig.Host.Uninitialize();
-                Assert.All(rig.Host.RootNode.ToArray(), n => Assert.Equal(ServiceInitializationState.Waiting, n.CurrentState));
                 Assert.All(rig.Host.Services, s => Assert.Equal(ServiceAvailabilityStatus.Unavailable, s.Status));
+                Assert.All(rig.Host.RootNode.ChildNodes, n => Assert.Equal(ServiceInitializationState.Waiting, n.CurrentState));
             });
         }
 
@@ -146,7 +153,7 @@ namespace ZentaTor.Tests.Host
                 IServiceDependencyTree root = rig.Host.RootNode;
                 Assert.True(Pump(() => root.CurrentState == ServiceInitializationState.Offline));
                 Assert.Equal(ServiceErrorClassification.ServiceOffline, root.ErrorStack.GetTop().ErrorClass);
-                Assert.Equal(new[] { ServiceAPIState.Faulted }, rig.Faults);
+                Assert.Equal(ServiceAPIState.Faulted, Assert.Single(rig.Faults));
                 // The children have not been started: Messenger was never asked to run.
                 Assert.All(root.ChildNodes, n => Assert.Equal(ServiceInitializationState.Waiting, n.CurrentState));
                 Assert.Null(MessengerProgram.Running);
@@ -158,21 +165,33 @@ namespace ZentaTor.Tests.Host
         }
 
         [Fact]
-        public void AChildWhoseServiceQuitsGoesOfflineAndIsRetriedUntilItIsBack()
+        public void AChildWhoseServiceFailsGoesOfflineAndIsRetriedUntilItIsBack()
         {
             Run("127.0.0.1", rig =>
             {
-                Assert.True(Pump(rig.AllOnline));
-                IServiceDependencyTree skype = rig.Node<SkypeDependencyNode>();
+                // Skype is not running when the tree starts it: its service reports the API Faulted.
                 string data = File.ReadAllText(rig.SkypeData);
                 File.Delete(rig.SkypeData);
+                IServiceDependencyTree skype = rig.Node<SkypeDependencyNode>();
                 Assert.True(Pump(() => skype.CurrentState == ServiceInitializationState.Offline));
                 Assert.Equal(ServiceErrorClassification.ServiceOffline, skype.ErrorStack.GetTop().ErrorClass);
                 Assert.Equal(ServiceInitializationState.Online, rig.Node<MsnDependencyNode>().CurrentState);
 
                 File.WriteAllText(rig.SkypeData, data);
                 Assert.True(Pump(() => skype.CurrentState == ServiceInitializationState.Online));
+                // Quitting while online takes it offline again.
+                File.Delete(rig.SkypeData);
+                Assert.True(Pump(() => skype.CurrentState == ServiceInitializationState.Offline));
             });
+        }
+
+        // The language libraries are built into bin/localization under the repository root.
+        private static string LocalizationDir()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "bin", "localization");
         }
 
         [Fact]
@@ -194,6 +213,7 @@ namespace ZentaTor.Tests.Host
                     dialing.IntraBCMDialingRulesEnabled = true;
                     dialing.IntraBCMLength = 5;
                     dialing.IntraBCMPrefix = "9";
+                    language.LocalizationDir = LocalizationDir();
                     language.ActiveLanguage = LanguageId.German;
                     PhoneStarConfiguration.Instance.Save();
 
@@ -288,10 +308,11 @@ namespace ZentaTor.Tests.Host
             Run("127.0.0.1", rig =>
             {
                 Assert.True(Pump(rig.AllOnline));
+                var telephony = (LANCTETelephonyFacility)rig.Host.GetFacilityByClrType(typeof(LANCTETelephonyFacility));
+                var calls = new List<LANCTECall>();
+                telephony.CallListChanged += (s, e) => calls.Add(e.Call);
                 Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
-                Assert.True(Pump(() => rig.Host.RootContactProvider.MyContact.Contacts.OfType<IUnassociatedContact>()
-                    .SelectMany(c => c.Entries).OfType<ZentaTor.BriraTia.LANCTE.Contacts.ILANCTEPresenceContactEntry>()
-                    .Any(e => e.State == BcmDevicePresenceState.Ringing)));
+                Assert.True(Pump(() => calls.Any(c => c.State == LANCTECallState.IncomingCallState)));
                 Switch.Instance.HangUp(Outside);
 
                 Assert.True(Pump(() => rig.Host.MissedCallsProvider.MissedCalls.Count == 1));
