@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Process = System.Diagnostics.Process;
+using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;
 using System.IO;
 using System.Linq;
 using BcmSwitch;
@@ -48,6 +50,7 @@ namespace ZentaTor.Tests.Host
             public readonly List<string> Activity = new List<string>();
             public readonly List<ServiceAPIState> Faults = new List<ServiceAPIState>();
             public InTouchHost Host;
+            private Process _outlook;
 
             public string SkypeData { get { return Path.Combine(Dir, "skype.txt"); } }
 
@@ -60,6 +63,7 @@ namespace ZentaTor.Tests.Host
                 Environment.SetEnvironmentVariable(Switch.DialPlanSetting, Path.Combine(Dir, "dialplan.txt"));
                 Environment.SetEnvironmentVariable(MessengerProgram.DataFileSetting, Path.Combine(Dir, "msn.txt"));
                 Environment.SetEnvironmentVariable(Client.DataFileSetting, SkypeData);
+                Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(Dir, "mailbox.xml"));
                 Lancte.Extensions.Clear();
                 Lancte.Extensions.Add("4050");
                 Lancte.BcmIpAddress = switch_address;
@@ -75,6 +79,9 @@ namespace ZentaTor.Tests.Host
                 // The retry period the code offers as a setting, shortened for the tests.
                 foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                     node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
+                // Outlook runs (stubs/Outlook/App/run-outlook.sh starts the OUTLOOK program on the mailbox).
+                _outlook = Process.Start(new ProcessStartInfo("/bin/sh", "\"" + Path.Combine(LocalizationDir(), "..", "..", "stubs", "Outlook", "App", "run-outlook.sh") + "\"") { UseShellExecute = false });
+                Assert.True(Pump(() => Process.GetProcessesByName("OUTLOOK").Length > 0));
                 Host.SetOutlookApp(new ApplicationClass());
                 LancteService.StartupApi();
                 Host.Initialize();
@@ -88,6 +95,12 @@ namespace ZentaTor.Tests.Host
             public bool AllOnline()
             {
                 return Host.RootNode.ToArray().All(n => n.CurrentState == ServiceInitializationState.Online);
+            }
+
+            /// <summary>The phone, Messenger and Skype nodes online (the jobs that do not need Outlook).</summary>
+            public bool PhoneAndMessengersOnline()
+            {
+                return Host.RootNode.ToArray().All(n => n is OutlookDependencyNode || n.CurrentState == ServiceInitializationState.Online);
             }
 
             public void Stop()
@@ -104,6 +117,11 @@ namespace ZentaTor.Tests.Host
                 Switch.Instance.HangUp(Outside);
                 if (MessengerProgram.Running != null)
                     MessengerProgram.Running.Exit();
+                if (_outlook != null && !_outlook.HasExited)
+                {
+                    _outlook.Kill();
+                    _outlook.WaitForExit(5000);
+                }
             }
         }
 
@@ -159,7 +177,7 @@ namespace ZentaTor.Tests.Host
                 Assert.Null(MessengerProgram.Running);
 
                 rig.Lancte.BcmIpAddress = "127.0.0.1";
-                Assert.True(Pump(rig.AllOnline));
+                Assert.True(Pump(rig.PhoneAndMessengersOnline));
                 Assert.NotNull(MessengerProgram.Running);
             });
         }
@@ -262,7 +280,7 @@ namespace ZentaTor.Tests.Host
         {
             Run("127.0.0.1", rig =>
             {
-                Assert.True(Pump(rig.AllOnline));
+                Assert.True(Pump(rig.PhoneAndMessengersOnline));
                 Messenger messenger = new Messenger();
                 Client skype = Client.Attach();
                 Assert.True(Pump(() => rig.Host.RootContactProvider.MyContact.Contacts.Count() == 4));
@@ -307,7 +325,7 @@ namespace ZentaTor.Tests.Host
         {
             Run("127.0.0.1", rig =>
             {
-                Assert.True(Pump(rig.AllOnline));
+                Assert.True(Pump(rig.PhoneAndMessengersOnline));
                 var telephony = (LANCTETelephonyFacility)rig.Host.GetFacilityByClrType(typeof(LANCTETelephonyFacility));
                 var calls = new List<LANCTECall>();
                 telephony.CallListChanged += (s, e) => calls.Add(e.Call);
