@@ -50,8 +50,8 @@ namespace ZentaTor.BriraTia.UI.Presenters
             // Calls that end up Aborted or Failed are unsubscribed, and every other call is
             // subscribed. A call reported more than once in a live state gets the handler added
             // again each time.
-            if (e.Call.State == LANCTECallState.Aborted ||
-                e.Call.State == LANCTECallState.Failed)
+            if (e.Call.State == LANCTECallState.ClosedState ||
+                e.Call.State == LANCTECallState.TerminatedCallState)
             {
                 e.Call.StateChanged -= _call_StateChanged;
             }

@@ -72,7 +72,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
         {
             // Clearing every stored error makes later language changes redraw the grid instead of
             // an old error.
-            _lastLANCTEError = LancteServiceError.None;
+            _lastLANCTEError = LancteServiceError.NoError;
             _lastLANCTEErrorValid = false;
             _lastDependencyNodeError = null;
             _decorator.Controls.Clear();
@@ -93,19 +93,19 @@ namespace ZentaTor.BriraTia.UI.Presenters
             // Error values with no case here leave the message empty.
             switch (error)
             {
-                case LancteServiceError.ConnectionLost:
+                case LancteServiceError.BcmConnectionFailure:
                     mex = _lang["InTouchPlugin_Panel_ConnectionLost"];
                     break;
-                case LancteServiceError.LANCTEError:
+                case LancteServiceError.CteApiCorrupted:
                     mex = _lang["InTouchPlugin_Panel_LANCTEError"];
                     break;
-                case LancteServiceError.None:
+                case LancteServiceError.NoError:
                     mex = _lang["InTouchPlugin_Panel_Disabled"];
                     break;
                 case LancteServiceError.NoConfiguredLines:
                     mex = _lang["Lancte_No_Configured_Lines"];
                     break;
-                case LancteServiceError.NoAvailableConfiguredLines:
+                case LancteServiceError.NoPermissionsForAvailableDevices:
                     mex = _lang["Lancte_No_Available_Configured_Lines"];
                     break;
                 case LancteServiceError.NoLicence:
@@ -135,7 +135,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                     mex = _lang["InTouchPlugin_Panel_NoLicence"];
                     break;
 
-                case ServiceErrorClassification.CriticalError:
+                case ServiceErrorClassification.UnhandledException:
                     mex = _lang["InTouchPlugin_Panel_Critical"];
                     break;
             }
@@ -199,11 +199,11 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private void _handleServiceInitializationActivity(object sender, InitializationActivityEventArgs e)
         {
             // Activity from nodes of any other service type is ignored.
-            if (e.AffectedNode.Application.ServiceType == ZentaTor.BriraTia.Model.Services.ServiceType.Telephony)
+            if (e.AffectedNode.Application.ServiceType == ZentaTor.BriraTia.Model.Services.ServiceType.LANCTE)
             {
                 switch (e.AffectedNode.CurrentState)
                 {
-                    case ServiceInitializationState.FullyInitialized:
+                    case ServiceInitializationState.Online:
                         _showGrid();
                         // This is set only after _showGrid has run, so a language change made
                         // after this point redraws the grid.
@@ -220,7 +220,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                                 // the LANCTE service itself, so its last initialisation error is
                                 // shown. This assumes the node's service is an ILANCTEService, or
                                 // the cast throws.
-                                if (error.ErrorClass == ServiceErrorClassification.NoError)
+                                if (error.ErrorClass == ServiceErrorClassification.ServiceOffline)
                                 {
                                     _showErrorMessage(
                                         ((ILANCTEService)e.AffectedNode.Application.Service).LastInitializationError

@@ -43,7 +43,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
             List<CallViewPresenter> _holding = new List<CallViewPresenter>();
             foreach (CallViewPresenter _cpr in _callViewPresenterList.Values)
             {
-                if (_cpr.Call.State != LANCTECallState.Dropped)
+                if (_cpr.Call.State != LANCTECallState.TerminatedCallState)
                 {
                     _holding.Add(_cpr);
                 }
@@ -53,7 +53,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private void _callListUpdated(object sender, LANCTECallEventArgs e)
         {
             // Calls not yet initialized or already completed get no panel.
-            if (e.Call.State != LANCTECallState.Uninitialized && e.Call.State != LANCTECallState.Completed)
+            if (e.Call.State != LANCTECallState.InitialState && e.Call.State != LANCTECallState.ClosedState)
             {
                 CallView _view = new CallView();
                 CallViewPresenter _cpr = new CallViewPresenter(e.Call, _view, _model);

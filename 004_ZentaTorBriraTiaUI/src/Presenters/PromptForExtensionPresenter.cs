@@ -127,7 +127,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
             {
                 // Bulk UpdatedAllDevices notifications never trigger a selection; only other list
                 // operations do.
-                if (e.ListOperatoin != BcmDeviceListOperation.UpdatedAllDevices)
+                if (e.ListOperatoin != BcmDeviceListOperation.PermissionChanged)
                 {
                     _selectExtensionsToUse(false);     
                 }
@@ -159,13 +159,13 @@ namespace ZentaTor.BriraTia.UI.Presenters
                     _model.GetServiceByType(typeof(ILANCTEService)) as ILANCTEService;
 
                 LANCTESection lan_cte_section =
-                    PhoneStarConfiguration.Instance;
+                    (LANCTESection)PhoneStarConfiguration.Instance;
 
                 LANCTETelephonyFacility facility = null;
                 // Only the first LANCTETelephonyFacility found is updated.
                 foreach (
                     IFacility telephony_facility in
-                        _model.GetFacilitiesByServiceType(ServiceType.Telephony))
+                        _model.GetFacilitiesByServiceType(ServiceType.LANCTE))
                 {
                     if (telephony_facility is LANCTETelephonyFacility)
                     {
@@ -245,7 +245,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                                             // The Outlook primary number is used only as the
                                             // dialog's preselection, and only when its trimmed
                                             // value is exactly one of the server extensions.
-                                            if (outlook_contact.PhoneNumbers.TryGetValue(OutlookPhoneType.PrimaryTelephone, out phone_number_in_outlook))
+                                            if (outlook_contact.PhoneNumbers.TryGetValue(OutlookPhoneType.PRIMARY_TELEPHONE_NUMBER, out phone_number_in_outlook))
                                             {
                                                 phone_number_in_outlook = phone_number_in_outlook.Trim();
                                                 if (lan_cte_extensions.Contains(phone_number_in_outlook))
@@ -457,7 +457,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                     // known, so no change event is awaited. For example, a 4-character number sets
                     // the flag now, while a 12-character one waits for the event. A missing
                     // contact or number also waits.
-                    if (outlook_contact.PhoneNumbers.TryGetValue(OutlookPhoneType.PrimaryTelephone, out phone_number_in_outlook) &&
+                    if (outlook_contact.PhoneNumbers.TryGetValue(OutlookPhoneType.PRIMARY_TELEPHONE_NUMBER, out phone_number_in_outlook) &&
                         phone_number_in_outlook.Trim().Length <= 6)
                     {
                             outlook_available = false;

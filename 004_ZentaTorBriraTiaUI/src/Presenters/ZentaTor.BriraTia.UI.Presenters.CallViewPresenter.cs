@@ -76,16 +76,16 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                 _view.ErrorInfo = ErrorMessages.LocalizedCteErrorMessage(Call.LastError, true);
             }
             switch (e.NewState) {
-                case LANCTECallState.Connected:
+                case LANCTECallState.ActiveCallState:
                     _view.Icon = CallStateIcons.InCall;
                     break;
-                case LANCTECallState.Held:
-                case LANCTECallState.RemoteHeld:
+                case LANCTECallState.HeldCallState:
+                case LANCTECallState.OutgoingHeldCallState:
                     _view.Icon = CallStateIcons.Hold;
                     break;
                 // Idle is shown with the ringing icon as well.
-                case LANCTECallState.Idle:
-                case LANCTECallState.Ringing:
+                case LANCTECallState.InitialState:
+                case LANCTECallState.IncomingCallState:
                     _view.Icon = CallStateIcons.Ringing;
                     break;
                 default:
@@ -93,15 +93,15 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                     break;
             }
             // _call.State could be changed [Held/Remoteheld] to [Connected] => switching display
-            if (e.NewState == LANCTECallState.Connected && e.OldState != LANCTECallState.Connected
-                && e.OldState != LANCTECallState.Held) {
+            if (e.NewState == LANCTECallState.ActiveCallState && e.OldState != LANCTECallState.ActiveCallState
+                && e.OldState != LANCTECallState.HeldCallState) {
                 _callStartedTime = DateTime.Now;
                 MultiTimer.Instance.ScheduleObject(_durationUpdateTimeoutable, new TimerCounter(1000));
             }
             // A Disconnected followed by Finished must close only once, so the Finished after
             // Disconnected is skipped.
-            if (e.NewState == LANCTECallState.Disconnected || e.NewState == LANCTECallState.Finished) {
-                if (e.NewState != LANCTECallState.Finished || e.OldState != LANCTECallState.Disconnected) {
+            if (e.NewState == LANCTECallState.TerminatedCallState || e.NewState == LANCTECallState.ClosedState) {
+                if (e.NewState != LANCTECallState.ClosedState || e.OldState != LANCTECallState.TerminatedCallState) {
                     _unSubscribeFromCallEvents();
                     MultiTimer.Instance.UnScheduleObject(_durationUpdateTimeoutable);
                     if (Closed != null) {
@@ -142,7 +142,7 @@ namespace ZentaTor.BriraTia.UI.Presenters {
             _view.CallBackAvailable = callBackAvailable;
             // While held, the hold button acts as unhold, so it follows the Unhold capability
             // instead.
-            if (e.NewState == LANCTECallState.Held) {
+            if (e.NewState == LANCTECallState.HeldCallState) {
                 _view.Held = true;
                 _view.HoldAvailable = ((callsCapabilities & TelephonyCapability.Unhold) != 0);
             } else {
@@ -265,7 +265,7 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                     }
                     break;
                 case CallViewButtonsEnum.cvbHold:
-                    if (Call.State == LANCTECallState.Held) {
+                    if (Call.State == LANCTECallState.HeldCallState) {
                         Call.Unhold();
                     } else {
                         Call.Hold();
@@ -273,12 +273,12 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                     break;
                 case CallViewButtonsEnum.cvbHangup:
                     // Hanging up a call that has already ended is skipped.
-                    if (Call.State != LANCTECallState.Finished && Call.State != LANCTECallState.Disconnected) {
+                    if (Call.State != LANCTECallState.ClosedState && Call.State != LANCTECallState.TerminatedCallState) {
                         Call.Hangup();
                     }
                     break;
                 case CallViewButtonsEnum.cvbAnswer:
-                    if (Call.State == LANCTECallState.Ringing) {
+                    if (Call.State == LANCTECallState.IncomingCallState) {
                         Call.Answer();
                     }
                     break;
@@ -330,9 +330,9 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                     retValName = callNumberTrimmed;
                 } else if (_IsPageCall(ACall)) {
                     retValName = LanguageManager.Instance.CurrentLanguage["UI_TelephonyPageCall"];
-                } else if (Call.Direction == CallDirection.Inbound) {
+                } else if (Call.Direction == CallDirection.Incoming) {
                     retValName = LanguageManager.Instance.CurrentLanguage["UI_TelephonyIncomingCall"];
-                } else if (Call.Direction == CallDirection.Outbound) {
+                } else if (Call.Direction == CallDirection.Outgoing) {
                     retValName = LanguageManager.Instance.CurrentLanguage["UI_TelephonyOutgoingCall"];
                 } else {
                     retValName = LanguageManager.Instance.CurrentLanguage["UI_TelephonyConferencedCall"];
@@ -372,7 +372,7 @@ namespace ZentaTor.BriraTia.UI.Presenters {
         }
 
         private void _holdClick(object sender, EventArgs e) {
-            if (Call.State == LANCTECallState.Held) {
+            if (Call.State == LANCTECallState.HeldCallState) {
                 Call.Unhold();
             } else {
                 Call.Hold();
@@ -380,7 +380,7 @@ namespace ZentaTor.BriraTia.UI.Presenters {
         }
 
         private void _answerClick(object sender, EventArgs e) {
-            if (Call.State == LANCTECallState.Ringing) {
+            if (Call.State == LANCTECallState.IncomingCallState) {
                 // When the call is not ringing this handler hangs up instead.
                 Call.Answer();
             } else {

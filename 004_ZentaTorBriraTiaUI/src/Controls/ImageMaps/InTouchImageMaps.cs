@@ -32,80 +32,83 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         /// </summary>
         private void _initialiseImageMaps()
         {
-            msnImageMap.Add(MSNPresence.msnAway, 
+            msnImageMap.Add(MSNPresence.msnpAway, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnAway, "UI_MSNPresenceAwayHint"));
-            msnImageMap.Add(MSNPresence.msnBeRightBack, 
+            msnImageMap.Add(MSNPresence.msnpBeRightBack, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnBeRightBack, "UI_MSNPresenceBRBHint"));
-            msnImageMap.Add(MSNPresence.msnBusy, 
+            msnImageMap.Add(MSNPresence.msnpBusy, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnBusy, "UI_MSNPresenceBusyHint"));
-            msnImageMap.Add(MSNPresence.msnIdle, 
+            msnImageMap.Add(MSNPresence.msnpIdle, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnIdle, "UI_MSNPresenceIdleHint"));
-            msnImageMap.Add(MSNPresence.msnInvisible, 
+            msnImageMap.Add(MSNPresence.msnpInvisible, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnAppearOffline, "UI_MSNPresenceInvisibleHint"));
             // The offline-like states from here to msnDisconnecting all share the offline icon and
             // the offline hint key. The tooltip therefore does not tell them apart.
-            msnImageMap.Add(MSNPresence.msnOffline, 
+            msnImageMap.Add(MSNPresence.msnpOffline, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceOfflineHint"));
-            msnImageMap.Add(MSNPresence.msnAppearOffline,
+            msnImageMap.Add(MSNPresence.msnpLocalFindingServer,
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceOfflineHint"));
-            msnImageMap.Add(MSNPresence.msnHiddenFromList,
+            msnImageMap.Add(MSNPresence.msnpLocalConnectingToServer,
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceOfflineHint"));
-            msnImageMap.Add(MSNPresence.msnBlocked,
+            msnImageMap.Add(MSNPresence.msnpLocalSynchronisingWithServer,
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceOfflineHint"));
-            msnImageMap.Add(MSNPresence.msnDisconnecting,
+            msnImageMap.Add(MSNPresence.msnpLocalDisconnectingFromServer,
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceOfflineHint"));
-            msnImageMap.Add(MSNPresence.msnOnline, 
+            msnImageMap.Add(MSNPresence.msnpOnline, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOnline, "UI_MSNPresenceOnlineHint"));
-            msnImageMap.Add(MSNPresence.msnOnThePhone, 
+            msnImageMap.Add(MSNPresence.msnpOnThePhone, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnInACall, "UI_MSNPresenceOnThePhoneHint"));
-            msnImageMap.Add(MSNPresence.msnOutToLunch, 
+            msnImageMap.Add(MSNPresence.msnpOutToLunch, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOutToLunch, "UI_MSNPresenceOutToLunchHint"));
             // This state uses the offline icon but its own "unknown" hint key.
-            msnImageMap.Add(MSNPresence.msnUnknowImpossibleInTheory, 
+            msnImageMap.Add(MSNPresence.msnpUnknown, 
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.msnOffline, "UI_MSNPresenceUnknownHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeAway, 
+            skypeImageMap.Add(SkypeUserPresence.Away, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeAway, "UI_SkypePresenceAwayHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeDoNotDisturb, 
+            skypeImageMap.Add(SkypeUserPresence.DoNotDisturb, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeDoNotDisturb, "UI_SkypePresenceDNDHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeDown,
+            skypeImageMap.Add(SkypeUserPresence.Down,
                 new KeyValuePair<Image, string>(
                     (Image)InTouchImageMapResources.skypeOffline, "UI_SkypePresenceOfflineHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeNotAvailable, 
+            skypeImageMap.Add(SkypeUserPresence.NotAvailable, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeAway, "UI_SkypePresenceNotAvailableHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeOffline, 
+            skypeImageMap.Add(SkypeUserPresence.Offline, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeOffline, "UI_SkypePresenceOfflineHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeOnline, 
+            skypeImageMap.Add(SkypeUserPresence.Hidden,
+                new KeyValuePair<Image,string>(
+                    (Image)InTouchImageMapResources.skypeOffline, "UI_SkypePresenceOfflineHint"));
+            skypeImageMap.Add(SkypeUserPresence.Online, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeOnline, "UI_SkypePresenceOnlineHint"));
             // SkypeMe is the only Skype state shown with the skypeAvailable icon rather than
             // skypeOnline.
-            skypeImageMap.Add(SkypeUserPresence.skypeSkypeMe, 
+            skypeImageMap.Add(SkypeUserPresence.SkypeMe, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeAvailable, "UI_SkypePresenceSkypeMeHint"));
             // skypeUnknown is shown as offline. skypeUnknownImpossibleInTheory below gets the
             // question-mark icon, so the two unknowns look different.
-            skypeImageMap.Add(SkypeUserPresence.skypeUnknown, 
+            skypeImageMap.Add(SkypeUserPresence.Unknown, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeOffline, "UI_SkypePresenceOfflineHint"));
-            skypeImageMap.Add(SkypeUserPresence.skypeUnknownImpossibleInTheory, 
+            skypeImageMap.Add(SkypeUserPresence.UnknownImpossibleInTheory, 
                 new KeyValuePair<Image,string>(
                     (Image)InTouchImageMapResources.skypeQuestion, "UI_SkypePresenceUnknownHint"));
 
@@ -128,12 +131,12 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
                         InTouchImageMapResources.blue32), "UI_OutlookPresenceFreeHint"));
             // Offline and Unknown reuse the Free images and the Free hint key. A contact with no
             // calendar data therefore looks available.
-            outlookImageMap.Add(OutlookPresenceEnumeration.Offline,
+            outlookImageMap.Add(OutlookPresenceEnumeration.Finished,
                 new KeyValuePair<ImageGroup, string>(
                     new ImageGroup(
                         InTouchImageMapResources.blue8,
                         InTouchImageMapResources.blue32), "UI_OutlookPresenceFreeHint"));
-            outlookImageMap.Add(OutlookPresenceEnumeration.Unknown, 
+            outlookImageMap.Add(OutlookPresenceEnumeration.NotStarted, 
                 new KeyValuePair<ImageGroup,string>(
                     new ImageGroup(
                         InTouchImageMapResources.blue8, 
@@ -142,12 +145,12 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
             // Untinted phone table. It serves Free, Offline and Unknown calendar states, and it is
             // the only table the phone-only GetImage and GetHintID overloads read. Every entry
             // here and in the two tables below uses BLFMode.blfSolid.
-            telephonyImageMap.Add(BcmDevicePresenceState.CallWaiting,
+            telephonyImageMap.Add(BcmDevicePresenceState.CallWait,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup,BLFMode>(
                         new ImageGroup(InTouchImageMapResources.blueBusy8, 
                             InTouchImageMapResources.blueBusy32), BLFMode.blfSolid), "UI_TelephonyPresenceCallWaitHint"));
-            telephonyImageMap.Add(BcmDevicePresenceState.Dnd,
+            telephonyImageMap.Add(BcmDevicePresenceState.DoNotDisturb,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.blueDND8,
@@ -157,12 +160,6 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.blueIdle8,
                             InTouchImageMapResources.blueIdle32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
-            // Init is shown with the Idle icon and the Idle hint.
-            telephonyImageMap.Add(BcmDevicePresenceState.Init, 
-                new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
-                new KeyValuePair<ImageGroup, BLFMode>(
-                    new ImageGroup(InTouchImageMapResources.blueIdle8,
-                        InTouchImageMapResources.blueIdle32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
             telephonyImageMap.Add(BcmDevicePresenceState.OnCall,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
@@ -181,12 +178,12 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
 
             // Same phone states drawn in the Busy calendar tint. It must hold the same keys as
             // telephonyImageMap, or the combined GetImage throws for the missing state.
-            telephonyImageMapBusy.Add(BcmDevicePresenceState.CallWaiting,
+            telephonyImageMapBusy.Add(BcmDevicePresenceState.CallWait,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.yellowBusy8,
                             InTouchImageMapResources.yellowBusy32), BLFMode.blfSolid), "UI_TelephonyPresenceCallWaitHint"));
-            telephonyImageMapBusy.Add(BcmDevicePresenceState.Dnd,
+            telephonyImageMapBusy.Add(BcmDevicePresenceState.DoNotDisturb,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.yellowDND8,
@@ -196,11 +193,6 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.yellowIdle8,
                             InTouchImageMapResources.yellowIdle32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
-            telephonyImageMapBusy.Add(BcmDevicePresenceState.Init,
-                new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
-                new KeyValuePair<ImageGroup, BLFMode>(
-                    new ImageGroup(InTouchImageMapResources.yellowIdle8,
-                        InTouchImageMapResources.yellowIdle32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
             telephonyImageMapBusy.Add(BcmDevicePresenceState.OnCall,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
@@ -219,12 +211,12 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
 
             // Away tint uses the plain black icon for every phone state, so the line state is not
             // visible. Only the hint keys still differ.
-            telephonyImageMapAway.Add(BcmDevicePresenceState.CallWaiting,
+            telephonyImageMapAway.Add(BcmDevicePresenceState.CallWait,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.black8,
                             InTouchImageMapResources.black32), BLFMode.blfSolid), "UI_TelephonyPresenceCallWaitHint"));
-            telephonyImageMapAway.Add(BcmDevicePresenceState.Dnd,
+            telephonyImageMapAway.Add(BcmDevicePresenceState.DoNotDisturb,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.black8,
@@ -234,11 +226,6 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
                     new KeyValuePair<ImageGroup, BLFMode>(
                         new ImageGroup(InTouchImageMapResources.black8,
                             InTouchImageMapResources.black32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
-            telephonyImageMapAway.Add(BcmDevicePresenceState.Init,
-                new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
-                new KeyValuePair<ImageGroup, BLFMode>(
-                    new ImageGroup(InTouchImageMapResources.black8,
-                        InTouchImageMapResources.black32), BLFMode.blfSolid), "UI_TelephonyPresenceIdleHint"));
             telephonyImageMapAway.Add(BcmDevicePresenceState.OnCall,
                     new KeyValuePair<KeyValuePair<ImageGroup, BLFMode>, string>(
                     new KeyValuePair<ImageGroup, BLFMode>(
@@ -261,8 +248,8 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
             lookupTable.Add(OutlookPresenceEnumeration.Away, telephonyImageMapAway);
             lookupTable.Add(OutlookPresenceEnumeration.Busy, telephonyImageMapBusy);
             lookupTable.Add(OutlookPresenceEnumeration.Free, telephonyImageMap);
-            lookupTable.Add(OutlookPresenceEnumeration.Offline, telephonyImageMap);
-            lookupTable.Add(OutlookPresenceEnumeration.Unknown, telephonyImageMap);
+            lookupTable.Add(OutlookPresenceEnumeration.Finished, telephonyImageMap);
+            lookupTable.Add(OutlookPresenceEnumeration.NotStarted, telephonyImageMap);
             
             // These keys are exact service names. GetHint compares against the same literals, so
             // renaming one means changing both places.
@@ -414,27 +401,25 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         {
             switch (SkypePresence)
             {
-                case SkypePresence.skyUnknown:
-                    return SkypeUserPresence.skypeUnknownImpossibleInTheory;
-                case SkypePresence.skyOffline:
-                    return SkypeUserPresence.skypeOffline;
-                case SkypePresence.skyOnline:
-                    return SkypeUserPresence.skypeOnline;
-                case SkypePresence.skyAway:
-                    return SkypeUserPresence.skypeAway;
-                case SkypePresence.skyNotAvailable:
-                    return SkypeUserPresence.skypeNotAvailable;
-                case SkypePresence.skyDND:
-                    return SkypeUserPresence.skypeDoNotDisturb;
+                case SkypePresence.Unknown:
+                    return SkypeUserPresence.UnknownImpossibleInTheory;
+                case SkypePresence.Offline:
+                    return SkypeUserPresence.Offline;
+                case SkypePresence.Online:
+                    return SkypeUserPresence.Online;
+                case SkypePresence.Away:
+                    return SkypeUserPresence.Away;
+                case SkypePresence.NotAvailable:
+                    return SkypeUserPresence.NotAvailable;
+                case SkypePresence.DoNotDisturb:
+                    return SkypeUserPresence.DoNotDisturb;
                 // Invisible is shown as plain offline, the same as skyOffline.
-                case SkypePresence.skyInvisible:
-                    return SkypeUserPresence.skypeOffline;
-                case SkypePresence.skySkypeMe:
-                    return SkypeUserPresence.skypeSkypeMe;
+                case SkypePresence.Invisible:
+                    return SkypeUserPresence.Offline;
                 // Values outside the listed cases fall back to the question-mark entry rather than
                 // throwing.
                 default:
-                    return SkypeUserPresence.skypeUnknownImpossibleInTheory;
+                    return SkypeUserPresence.UnknownImpossibleInTheory;
             }
         }
 
@@ -473,19 +458,19 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         {
             switch (facility_type)
             {
-                case Model.Facilities.FacilityType.Call:
+                case Model.Facilities.FacilityType.Telephony:
                     if (serviceName == "LAN-CTE") return String.Format("Make BCM call to {0}", text);
                     if (serviceName == "Skype") return String.Format("Make Skype call to {0}", text);
                     if (serviceName == "Windows Live Messenger") return String.Format("Make MSN call to {0}", text);
                     break;
-                case Model.Facilities.FacilityType.InstantMessage:
+                case Model.Facilities.FacilityType.InstantMessaging:
                     if (serviceName == "Skype") return String.Format("Send Skype message to {0}", text);
                     if (serviceName == "Windows Live Messenger") return String.Format("Send MSN message to {0}", text);
                     break;
                 // The mail and scheduling hints ignore serviceName.
-                case Model.Facilities.FacilityType.MailMessage:
+                case Model.Facilities.FacilityType.Email:
                     return String.Format("Compose new e-mail for {0}", text);
-                case Model.Facilities.FacilityType.Meeting:
+                case Model.Facilities.FacilityType.Scheduler:
                     return String.Format("Schedule a call to {0}", text);
             }
 

@@ -56,7 +56,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                         {
                             // The first online facility that consumes any entry is enough. Both
                             // loops stop there, so each type is added at most once.
-                            if (facility.Service.Status == ServiceAvailabilityStatus.ONLINE && facility.Consumes(c))
+                            if (facility.Service.Status == ServiceAvailabilityStatus.Available && facility.Consumes(c))
                             {
                                 hasActions = true;
                                 break;
@@ -162,13 +162,13 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                 case FacilityType.Email:
                     return Resources.Email;
                 case FacilityType.InstantMessaging:
-                    return InTouchImageMaps.Instance.GetImage(MSN.Types.MSNPresence.Online);
+                    return InTouchImageMaps.Instance.GetImage(MSN.Types.MSNPresence.msnpOnline);
                 case FacilityType.Scheduler:
                     return Resources.Scheduler;
                 case FacilityType.Telephony:
-                    return global::ZentaTor.BriraTia.Resources.Telephony;
+                    return Resources.Telephony;
                 default:
-                    return global::ZentaTor.BriraTia.Resources.Blank;
+                    return Resources.Blank;
             }
         }
 

@@ -150,7 +150,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 			// tried before Skype, then phone, e-mail and meeting.
 			FacilityType[]	possible_actions_order = new FacilityType[]
  			{
- 				FacilityType.Lync, FacilityType.Skype, FacilityType.Phone, FacilityType.Email, FacilityType.Meeting,
+ 				FacilityType.InstantMessaging, FacilityType.Telephony, FacilityType.Email, FacilityType.Scheduler,
  			};
 			foreach (FacilityType facility in possible_actions_order)
 			{

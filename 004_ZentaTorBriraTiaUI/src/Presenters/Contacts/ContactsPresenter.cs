@@ -8,7 +8,6 @@ using ZentaTor.BriraTia.UI.Controls.ContextMenu;
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.UI.Controls;
 using Microsoft.Office.Interop.Outlook;
-using ThirdParty = ZentaTor.BriraTia.Model.Contacts.ThirdParty;
 using ZentaTor.Localization;
 using ZentaTor.BriraTia.Model;
 using Outlook = Microsoft.Office.Interop.Outlook;

@@ -37,11 +37,11 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             _ctxMenu.ImageList = new ImageList();
             _ctxMenu.ImageList.ImageSize = new Size(16, 16);
             _ctxMenu.ImageList.ColorDepth = ColorDepth.Depth32Bit;
-            _ctxMenu.ImageList.Images.Add(ServiceType.Email.ToString(), Resources.Outlook);
-            _ctxMenu.ImageList.Images.Add(ServiceType.IM.ToString(), Resources.MSN);
+            _ctxMenu.ImageList.Images.Add(ServiceType.Outlook.ToString(), Resources.Outlook);
+            _ctxMenu.ImageList.Images.Add(ServiceType.MSN.ToString(), Resources.MSN);
             _ctxMenu.ImageList.Images.Add(ServiceType.Skype.ToString(), Resources.Skype);
             _ctxMenu.ImageList.Images.Add(ServiceType.SMS.ToString(), Resources.SMS);
-            _ctxMenu.ImageList.Images.Add(ServiceType.Telephony.ToString(), Resources.Telephony);
+            _ctxMenu.ImageList.Images.Add(ServiceType.LANCTE.ToString(), Resources.Telephony);
             _ctxMenu.ImageList.Images.Add("manage" ,Resources.Manage);
             _ctxMenu.GroupImageAlign = eGroupImageAlign.Normal;
             // Only the horizontal padding changes; the existing vertical padding is kept.
@@ -105,10 +105,10 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
         private static void _initServiceTypeToLocalisationKeyDict()
         {
-            _serviceTypeToLocalisationKey.Add(ServiceType.Telephony, "InTouchPlugin_OptsLANCTECaption");
+            _serviceTypeToLocalisationKey.Add(ServiceType.LANCTE, "InTouchPlugin_OptsLANCTECaption");
             _serviceTypeToLocalisationKey.Add(ServiceType.Skype, "UI_CallViewSkypeButton");
-            _serviceTypeToLocalisationKey.Add(ServiceType.IM, "UI_CallViewMSNButton");
-            _serviceTypeToLocalisationKey.Add(ServiceType.Email, "Outlook_ServiceFriendlyName");
+            _serviceTypeToLocalisationKey.Add(ServiceType.MSN, "UI_CallViewMSNButton");
+            _serviceTypeToLocalisationKey.Add(ServiceType.Outlook, "Outlook_ServiceFriendlyName");
             _serviceTypeToLocalisationKey.Add(ServiceType.SMS, "UI_SMSCaption");
         }
 

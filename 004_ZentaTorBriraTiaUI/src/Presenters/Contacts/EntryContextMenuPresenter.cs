@@ -44,7 +44,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 			        IEnumerable<IFacility> facilities = Model.GetFacilitiesByServiceType(serviceType);
 			        foreach (IFacility f in facilities)
 			        {
-			            if (f.Service.Status		== ServiceAvailabilityStatus.InService && f.Consumes(_entryPresenter.Entry))
+			            if (f.Service.Status		== ServiceAvailabilityStatus.Available && f.Consumes(_entryPresenter.Entry))
 			            {
 			                b					= true;
 			                break;
@@ -68,7 +68,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
 		private void _createMenuItems()
 		{
-			LanguageBase lm					= LanguageManager.Instance.CurrentLanguage;
+			ILanguage lm					= LanguageManager.Instance.CurrentLanguage;
 
 			try
 			{

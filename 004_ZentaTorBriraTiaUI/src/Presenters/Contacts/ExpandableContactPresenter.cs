@@ -168,7 +168,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
         IList<IContactEntry> ADisplayedEntries,
         IList<IContactEntry> ANonDisplayedEntries)
         {
-            ILanguageProvider lang = LanguageManager.Instance.CurrentLanguage;
+            ILanguage lang = LanguageManager.Instance.CurrentLanguage;
 
             if (_view == null)
             {

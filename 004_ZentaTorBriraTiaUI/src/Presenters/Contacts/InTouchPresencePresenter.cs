@@ -209,7 +209,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             
             if (priorityEntryOutlook != null)
             {
-                if (priorityEntryOutlook.Presence == OutlookPresenceEnumeration.Busy || priorityEntryOutlook.Presence == OutlookPresenceEnumeration.OutOfOffice)
+                if (priorityEntryOutlook.Presence == OutlookPresenceEnumeration.Busy || priorityEntryOutlook.Presence == OutlookPresenceEnumeration.Away)
                 {
 
                     // For Busy or OutOfOffice with meetings, the hint shows when the latest
@@ -286,13 +286,13 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             this._is8bit = is8bit;
             // The off icon is the Unknown calendar image, used for the dark phase of blink and
             // flash.
-            this._offPresenceIcon = InTouchImageMaps.Instance.GetImage(OutlookPresenceEnumeration.Unknown, this._is8bit);
+            this._offPresenceIcon = InTouchImageMaps.Instance.GetImage(OutlookPresenceEnumeration.NotStarted, this._is8bit);
         }
 
         public InTouchPresencePresenter()
         {
             this._is8bit = false;
-            this._offPresenceIcon = InTouchImageMaps.Instance.GetImage(OutlookPresenceEnumeration.Unknown, this._is8bit);
+            this._offPresenceIcon = InTouchImageMaps.Instance.GetImage(OutlookPresenceEnumeration.NotStarted, this._is8bit);
         }
 
 
@@ -314,24 +314,24 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                 _presEntryWeightMap = new Dictionary<Object, int>();
 
                 //LANC entries
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_ASSIGNED, 0);
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_ALERTING, 1);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.OnCall, 0);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Ringing, 1);
 
                 //Outlok entries
                 _presEntryWeightMap.Add(OutlookPresenceEnumeration.Busy, 2);
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.OutOfOffice, 3);
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Away, 3);
 
                 // Second group of LANC entries
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_HOLD, 4);
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_QCALL, 5);
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_FORWARD, 6);
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_IDLE, 7);
-                _presEntryWeightMap.Add(BcmDevicePresenceState.STATE_UNKNOWN, 8);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.DoNotDisturb, 4);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.CallWait, 5);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Forwarded, 6);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Idle, 7);
+                _presEntryWeightMap.Add(BcmDevicePresenceState.Unavailable, 8);
 
                 //Second group of Outlook
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Tentative, 9);
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Finished, 9);
                 _presEntryWeightMap.Add(OutlookPresenceEnumeration.Free, 10);
-                _presEntryWeightMap.Add(OutlookPresenceEnumeration.Unknown, 11);
+                _presEntryWeightMap.Add(OutlookPresenceEnumeration.NotStarted, 11);
             }
 
             public void Visit(IOutlookPresenceContactEntry entry)

@@ -120,11 +120,9 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
             FacilityType[] lPreferredFacilityOrder = 
             {
-                FacilityType.CommunicationEngine,
-                FacilityType.Skype,
-                FacilityType.MicrosoftOutlook,
-                FacilityType.LotusNotes,
-                FacilityType.Local,
+                FacilityType.Telephony,
+                FacilityType.InstantMessaging,
+                FacilityType.Email,
             };
 
             // Only the first facility with any available action is used, and only its first

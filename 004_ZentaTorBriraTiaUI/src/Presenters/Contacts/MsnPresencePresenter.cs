@@ -49,7 +49,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
             IMSNPresenceContactEntry priorityEntry = prioritizer.PriorityEntry as IMSNPresenceContactEntry;
             // NotAvailable and an empty entry list both leave the image null.
-            if (priorityEntry != null && priorityEntry.Presence != MSNPresence.NotAvailable)
+            if (priorityEntry != null && priorityEntry.Presence != MSNPresence.msnpUnknown)
             {
                 newValue = InTouchImageMaps.Instance.GetImage(priorityEntry.Presence);
             }
@@ -79,7 +79,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                 prioritizer.Visit(entry);
             }
             IMSNPresenceContactEntry priorityEntry = prioritizer.PriorityEntry as IMSNPresenceContactEntry;
-            if (priorityEntry != null && priorityEntry.Presence != MSNPresence.NotAvailable)
+            if (priorityEntry != null && priorityEntry.Presence != MSNPresence.msnpUnknown)
             {
                 hintText = _lang[InTouchImageMaps.Instance.GetHintID(priorityEntry.Presence)];
             }
@@ -113,20 +113,16 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             {
                 _presEntryWeightMap = new Dictionary<Object, int>();
 
-                _presEntryWeightMap.Add(MSNPresence.Online, 0);
-                _presEntryWeightMap.Add(MSNPresence.Busy, 1);
-                _presEntryWeightMap.Add(MSNPresence.Away, 2);
-                _presEntryWeightMap.Add(MSNPresence.AppearOffline, 3);
-                _presEntryWeightMap.Add(MSNPresence.BeRightBack, 4);
-                _presEntryWeightMap.Add(MSNPresence.OnThePhone, 5);
-                _presEntryWeightMap.Add(MSNPresence.Idle, 6);
-                _presEntryWeightMap.Add(MSNPresence.Related, 7);
-                _presEntryWeightMap.Add(MSNPresence.CallMe, 8);
-                _presEntryWeightMap.Add(MSNPresence.Offline, 9);
-                _presEntryWeightMap.Add(MSNPresence.Blocked, 10);
-                _presEntryWeightMap.Add(MSNPresence.Gone, 11);
-                _presEntryWeightMap.Add(MSNPresence.Unknown, 12);
-                _presEntryWeightMap.Add(MSNPresence.NotAvailable, 13);
+                _presEntryWeightMap.Add(MSNPresence.msnpOnline, 0);
+                _presEntryWeightMap.Add(MSNPresence.msnpBusy, 1);
+                _presEntryWeightMap.Add(MSNPresence.msnpAway, 2);
+                _presEntryWeightMap.Add(MSNPresence.msnpInvisible, 3);
+                _presEntryWeightMap.Add(MSNPresence.msnpBeRightBack, 4);
+                _presEntryWeightMap.Add(MSNPresence.msnpOnThePhone, 5);
+                _presEntryWeightMap.Add(MSNPresence.msnpIdle, 6);
+                _presEntryWeightMap.Add(MSNPresence.msnpOutToLunch, 7);
+                _presEntryWeightMap.Add(MSNPresence.msnpOffline, 9);
+                _presEntryWeightMap.Add(MSNPresence.msnpUnknown, 13);
             }
 
             public void Visit(IMSNPresenceContactEntry entry)

@@ -58,7 +58,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 		public override void UpdateView()
 		{
 			base.UpdateView();
-			LanguageBase lm			= LanguageManager.Instance.CurrentLanguage;
+			ILanguage lm			= LanguageManager.Instance.CurrentLanguage;
 
 			string caption			= lm[Entry.EntryTitle_LocalizationID];
 			View.FieldLabel			= caption;

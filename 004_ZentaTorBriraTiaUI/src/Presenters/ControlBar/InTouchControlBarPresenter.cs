@@ -65,7 +65,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
                     if (entry is IMSNServicePresenceContactEntry)
                     {
                         IMSNServicePresenceContactEntry msn_entry = entry as IMSNServicePresenceContactEntry;
-                        if (msn_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Error)
+                        if (msn_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Faulted)
                         {
                             _controlBar.MSNHint = _lang[InTouchImageMaps.Instance.GetHintID(msn_entry.Presence)];
                             _controlBar.MSNImage = InTouchImageMaps.Instance.GetImage(msn_entry.Presence);
@@ -80,7 +80,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
                     else if (entry is ISkypeServicePresenceContactEntry)
                     {
                         ISkypeServicePresenceContactEntry skype_entry = entry as ISkypeServicePresenceContactEntry;
-                        if (skype_entry.APIState != Model.Services.ServiceAPIState.Error)
+                        if (skype_entry.APIState != Model.Services.ServiceAPIState.Faulted)
                         {
                             _controlBar.SkypeHint = _lang[InTouchImageMaps.Instance.GetHintID(skype_entry.Presence)];
                             _controlBar.SkypeImage = InTouchImageMaps.Instance.GetImage(skype_entry.Presence);
@@ -95,7 +95,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
                     else if (entry is ILANCTEServicePresenceContactEntry)
                     {
                         ILANCTEServicePresenceContactEntry lan_entry = entry as ILANCTEServicePresenceContactEntry;
-                        if (lan_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Error)
+                        if (lan_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Faulted)
                         {
                             if (lan_entry.Status == Model.Services.ServiceAvailabilityStatus.Available)
                             {
@@ -143,13 +143,13 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
                             }
                         }
 
-                        if (outlook_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Error)
+                        if (outlook_entry.APIState != ZentaTor.BriraTia.Model.Services.ServiceAPIState.Faulted)
                         {
                             // The hint carries a finish time only when busy and at least one
                             // meeting exists; the loop below finds when the run of back-to-back
                             // meetings ends.
                             if ((outlook_entry.Presence == OutlookPresenceEnumeration.Busy ||
-                                outlook_entry.Presence == OutlookPresenceEnumeration.CallingInTouch) &&
+                                outlook_entry.Presence == OutlookPresenceEnumeration.Away) &&
                                 (outlook_entry.Meetings.Length > 0))
                             {
                                 DateTime moment = DateTime.Now;
@@ -318,7 +318,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
 
                 case ButtonEnum.btnHelp:
                     {
-                        LanguageSection s = PhoneStarConfiguration.Instance;
+                        LanguageSection s = (LanguageSection)PhoneStarConfiguration.Instance;
                         AssemblyHelpPair pair = s[LanguageManager.Instance.CurrentLanguage.LanguageId];
                         string relative_real_path = pair.HelpFile;
 

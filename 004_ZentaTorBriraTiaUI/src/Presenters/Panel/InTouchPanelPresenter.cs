@@ -464,7 +464,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             // until an initialization event enables them.
             if (tp != null)
             {
-                if (tp.Status == ServiceAvailabilityStatus.Online)
+                if (tp.Status == ServiceAvailabilityStatus.Available)
                 {
                     _panel.MissedCallsButton.Enabled = true;
                     _panel.AddContactsButton.Enabled = true;
@@ -482,9 +482,9 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
         {
             // Only activity for third-party services changes the panel. Other services leave the
             // enabled state as it is.
-            if (e.AffectedNode.Application.ServiceType == ServiceType.ThirdPartyServices)
+            if (e.AffectedNode.Application.ServiceType == ServiceType.LANCTE)
             {
-                if (e.AffectedNode.Application.Service.Status == ServiceAvailabilityStatus.Online)
+                if (e.AffectedNode.Application.Service.Status == ServiceAvailabilityStatus.Available)
                 {
                     SetPanelItemsEnabled(true);
                     _panel.SearchTextBox.Enabled = true;

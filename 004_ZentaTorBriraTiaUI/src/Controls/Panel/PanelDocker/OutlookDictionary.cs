@@ -110,12 +110,12 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker {
 		}
 	}
 
-	public class OutlookExplorerDictionary<TValue> : OutlookWindowDictionary<global::Outlook.Explorer, TValue> where TValue : class {
+	public class OutlookExplorerDictionary<TValue> : OutlookWindowDictionary<global::Microsoft.Office.Interop.Outlook.Explorer, TValue> where TValue : class {
 		public OutlookExplorerDictionary() {
 		}
 	}
 
-	public class OutlookInspectorDictionary<TValue> : OutlookWindowDictionary<global::Outlook.Inspector, TValue> where TValue : class {
+	public class OutlookInspectorDictionary<TValue> : OutlookWindowDictionary<global::Microsoft.Office.Interop.Outlook.Inspector, TValue> where TValue : class {
 		public OutlookInspectorDictionary() {
 		}
 	}

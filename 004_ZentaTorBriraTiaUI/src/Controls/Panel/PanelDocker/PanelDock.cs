@@ -50,7 +50,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker
         /// Attempts to dock the sidebar in the given explorer
         /// </summary>
         /// <returns>A new sidebar instance if successfull, otherwise null</returns>
-        public static PanelDock CreateDocking(global::Outlook.Explorer AExplorer, EmbeddedUserControl ASideBarControl)
+        public static PanelDock CreateDocking(global::Microsoft.Office.Interop.Outlook.Explorer AExplorer, EmbeddedUserControl ASideBarControl)
         {
             // Returns null for a null explorer, a duplicate explorer, or a failed Dock; only the
             // first two are logged here.
@@ -81,7 +81,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker
         }
 
 		// remove a docking
-		public static void RemoveDocking(global::Outlook.Explorer explorer) 
+		public static void RemoveDocking(global::Microsoft.Office.Interop.Outlook.Explorer explorer) 
 		{
 			if (explorer != null) 
 			{
@@ -105,7 +105,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker
 
         #region Instance Methods
 
-        protected virtual bool Dock(global::Outlook.Explorer AExplorer, EmbeddedUserControl ASideBarControl)
+        protected virtual bool Dock(global::Microsoft.Office.Interop.Outlook.Explorer AExplorer, EmbeddedUserControl ASideBarControl)
         {
             // These checks run outside the try below, so they throw to the caller instead of
             // returning false.

@@ -13,6 +13,21 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts.Actions
 
         #region ActionBase overrides
 
+        protected override string OnGetLocalizedActionDescription()
+        {
+            ISkypeContactEntry skype_entry = this.ContactEntry as ISkypeContactEntry;
+            IPhoneNumberContactEntry phone_entry = this.ContactEntry as IPhoneNumberContactEntry;
+            if (skype_entry != null && phone_entry == null)
+            {
+                return string.Format(Lang["Action_Description_IDMakeSkypeCall"], skype_entry.SigninName);
+            }
+            else if (phone_entry != null)
+            {
+                return string.Format(Lang["Action_Description_IDMakeSkypeOutCall"], phone_entry.DialablePhoneNumber);
+            }
+            return Lang["action_description_error"];
+        }
+
         /// <summary>
         /// An entry that is both a Skype entry and a phone entry goes out as a SkypeOut call to the
         /// number, not as a Skype-to-Skype call.
