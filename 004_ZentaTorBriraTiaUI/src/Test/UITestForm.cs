@@ -196,19 +196,12 @@ namespace ZentaTor.BriraTia.UI.Test
             Model.Services.ServiceAvailabilityStatus new_status)
         {
             // Initialize is enabled only when not running, and Uninitialize only when operational.
-            // During initialization neither is enabled, and any other status leaves both as they
-            // are.
-            if (new_status == Model.Services.ServiceAvailabilityStatus.UNDER_INITIALIZATION)
-            {
-                _initButton.Enabled = false;
-                _uninitiButton.Enabled = false;
-            }
-            else if (new_status == Model.Services.ServiceAvailabilityStatus.NOT_RUNNING)
+            if (new_status == Model.Services.ServiceAvailabilityStatus.Unavailable)
             {
                 _initButton.Enabled = true;
                 _uninitiButton.Enabled = false;
             }
-            else if (new_status == Model.Services.ServiceAvailabilityStatus.OPERATIONAL)
+            else if (new_status == Model.Services.ServiceAvailabilityStatus.Available)
             {
                 _initButton.Enabled = false;
                 _uninitiButton.Enabled = true;
@@ -218,7 +211,7 @@ namespace ZentaTor.BriraTia.UI.Test
             // while operational.
             _extensionToUseComboBox.Items.Clear();
             _callForwardExtensionComboBox.Items.Clear();
-            _miscGroupBox.Enabled = new_status == Model.Services.ServiceAvailabilityStatus.OPERATIONAL;
+            _miscGroupBox.Enabled = new_status == Model.Services.ServiceAvailabilityStatus.Available;
 
             LANCTETelephonyFacility _lancte_fac
                 = _model.GetFacilityByClrType(typeof(LANCTETelephonyFacility)) as LANCTETelephonyFacility;
@@ -249,10 +242,10 @@ namespace ZentaTor.BriraTia.UI.Test
             // Only Service-type nodes toggle the panel buttons, which stay enabled exactly while
             // that service is operational.
             if (e.AffectedNode.Application.ServiceType
-            == Model.Services.ServiceType.Service)
+            == Model.Services.ServiceType.LANCTE)
             {
                 if (e.AffectedNode.Application.Service.Status
-                == Model.Services.ServiceAvailabilityStatus.OPERATIONAL)
+                == Model.Services.ServiceAvailabilityStatus.Available)
                 {
                     _inTouchPanel.AddContactsButton.Enabled = true;
                     _inTouchPanel.MissedCallsButton.Enabled = true;
