@@ -131,6 +131,8 @@ namespace ZentaTor.BriraTia.UI.Forms
 			this.Location = _startLocation;
 			// The form is shown without activation and made topmost (-1 is HWND_TOPMOST), so an
 			// incoming call does not take focus from the window in use.
+			try
+			{
 			NativeMethods.ShowWindow( this.Handle, NativeMethods.SW_SHOWNOACTIVATE );
 			NativeMethods.SetWindowPos(
 				this.Handle,
@@ -140,6 +142,13 @@ namespace ZentaTor.BriraTia.UI.Forms
 				this.Width,
 				this.Height,
 				NativeMethods.SWP_NOACTIVATE );
+			}
+			catch ( Exception e ) when ( e is EntryPointNotFoundException || e is DllNotFoundException )
+			{
+				// No user32 (Mono): the form's own topmost show.
+				this.TopMost = true;
+				this.Show();
+			}
 			_animTimer.Start();
 		}
 
