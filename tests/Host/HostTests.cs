@@ -50,7 +50,6 @@ namespace ZentaTor.Tests.Host
             public readonly List<string> Activity = new List<string>();
             public readonly List<ServiceAPIState> Faults = new List<ServiceAPIState>();
             public InTouchHost Host;
-            private Process _outlook;
 
             public string SkypeData { get { return Path.Combine(Dir, "skype.txt"); } }
 
@@ -80,8 +79,7 @@ namespace ZentaTor.Tests.Host
                 foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                     node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
                 // Outlook runs (stubs/Outlook/App/run-outlook.sh starts the OUTLOOK program on the mailbox).
-                _outlook = Process.Start(new ProcessStartInfo("/bin/sh", "\"" + Path.Combine(LocalizationDir(), "..", "..", "stubs", "Outlook", "App", "run-outlook.sh") + "\"") { UseShellExecute = false });
-                Assert.True(Pump(() => Process.GetProcessesByName("OUTLOOK").Length > 0));
+                Assert.True(TestEnvironment.StartOutlook());
                 Host.SetOutlookApp(new ApplicationClass());
                 LancteService.StartupApi();
                 Host.Initialize();
@@ -117,11 +115,7 @@ namespace ZentaTor.Tests.Host
                 Switch.Instance.HangUp(Outside);
                 if (MessengerProgram.Running != null)
                     MessengerProgram.Running.Exit();
-                if (_outlook != null && !_outlook.HasExited)
-                {
-                    _outlook.Kill();
-                    _outlook.WaitForExit(5000);
-                }
+                TestEnvironment.StopOutlook();
             }
         }
 

@@ -29,11 +29,8 @@ namespace ZentaTor.Tests.Outlook
     [Collection("Settings")]
     public class OutlookServiceTests : IDisposable
     {
-        private static readonly string Root = RootOf(Path.GetDirectoryName(new Uri(typeof(OutlookServiceTests).Assembly.CodeBase).LocalPath));
 
-        private static string RootOf(string dir) { return System.IO.Directory.Exists(Path.Combine(dir, "stubs")) ? dir : RootOf(Path.GetDirectoryName(dir)); }
         private readonly string _mailbox = Path.Combine(TestEnvironment.AppData, "mailbox-" + Guid.NewGuid().ToString("N") + ".xml");
-        private Process _outlook;
 
         private static string At(DateTime t) { return t.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture); }
 
@@ -74,23 +71,13 @@ namespace ZentaTor.Tests.Outlook
 
         public void Dispose()
         {
-            if (_outlook != null && !_outlook.HasExited)
-            {
-                _outlook.Kill();
-                _outlook.WaitForExit(5000);
-            }
+            TestEnvironment.StopOutlook();
         }
 
         /// <summary>Starts OUTLOOK.exe on the test's mailbox, as README says, and waits until it runs.</summary>
         private void StartOutlook()
         {
-            var start = new ProcessStartInfo("/bin/sh", "\"" + Path.Combine(Root, "stubs", "Outlook", "App", "run-outlook.sh") + "\"") { UseShellExecute = false, RedirectStandardError = true };
-            var errors = new System.Text.StringBuilder();
-            _outlook = Process.Start(start);
-            _outlook.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
-            _outlook.BeginErrorReadLine();
-            bool running = TestEnvironment.PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 60000);
-            lock (errors) Assert.True(running, "OUTLOOK did not start (exited: " + _outlook.HasExited + "): " + errors);
+            Assert.True(TestEnvironment.StartOutlook(), "OUTLOOK did not start");
         }
 
         private class Ol
