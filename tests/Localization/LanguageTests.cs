@@ -31,6 +31,19 @@ namespace ZentaTor.Tests.Localization
         }
 
         [Fact]
+        public void EveryPhraseOfTheDictionaryKeyListHasItsEnglishText()
+        {
+            // 007's Dictionary.Designer.cs lists the keys by name, one property each.
+            Type keys = Type.GetType("ZentaTor.BriraTia.ItalianLocalization.Dictionary, Language(it-IT)")
+                ?? System.Reflection.Assembly.LoadFrom(Path.Combine(BuiltLocalizationDir(), "Language(it-IT).dll")).GetType("ZentaTor.BriraTia.ItalianLocalization.Dictionary");
+            var missing = new System.Collections.Generic.List<string>();
+            foreach (var key in keys.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                if (key.PropertyType == typeof(string) && LanguageManager.Instance.DefaultLanguage[key.Name] == "???")
+                    missing.Add(key.Name);
+            Assert.Empty(missing);
+        }
+
+        [Fact]
         public void CountedPhraseTakesTheOneFormForOne()
         {
             ILanguage lang = LanguageManager.Instance.DefaultLanguage;
