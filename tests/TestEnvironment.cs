@@ -7,6 +7,12 @@ using System.Windows.Forms;
 // The parts keep process-wide singletons (settings, language, timers, stand-in programs): one test at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace ZentaTor.Tests
 {
     /// <summary>
@@ -23,6 +29,10 @@ namespace ZentaTor.Tests
             Directory.CreateDirectory(AppData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
         }
+
+        /// <summary>Sets the folder as the test assembly loads, before any test can touch the configuration.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize() { }
 
         public static string SettingsDir
         {
@@ -41,24 +51,44 @@ namespace ZentaTor.Tests
             }
         }
 
+        private static Process _outlook;
+
         /// <summary>
         /// Starts OUTLOOK as run-outlook.sh does, detached from this process: Mono names its own child processes
         /// by their path, so only a detached one is found by the name OUTLOOK, as the Outlook service looks for it.
+        /// Waits for this one (other checkouts may run an OUTLOOK of their own) through /proc, not a Process:
+        /// Mono keeps the name it first read for a process while any Process object holds it, so one taken
+        /// before the exec would hide OUTLOOK from the service.
         /// </summary>
         public static bool StartOutlook()
         {
             string script = Path.Combine(Root, "stubs", "Outlook", "App", "run-outlook.sh");
-            Process.Start(new ProcessStartInfo("/bin/sh", "-c '\"" + script + "\" >/dev/null 2>&1 &'") { UseShellExecute = false }).WaitForExit();
-            return PumpUntil(() => Process.GetProcessesByName("OUTLOOK").Length > 0, 60000);
+            int pid;
+            using (var sh = Process.Start(new ProcessStartInfo("/bin/sh", "-c '\"" + script + "\" >/dev/null 2>&1 & echo $!'")
+                { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                pid = int.Parse(sh.StandardOutput.ReadLine());
+                sh.WaitForExit();
+            }
+            bool started = PumpUntil(() =>
+            {
+                try { return File.ReadAllText("/proc/" + pid + "/comm").Trim() == "OUTLOOK"; }
+                catch (IOException) { return false; }
+            }, 60000);
+            if (started)
+                _outlook = Process.GetProcessById(pid);
+            return started;
         }
 
+        /// <summary>Stops the OUTLOOK this process started, if it runs.</summary>
         public static void StopOutlook()
         {
-            foreach (Process outlook in Process.GetProcessesByName("OUTLOOK"))
-            {
-                outlook.Kill();
-                outlook.WaitForExit(5000);
-            }
+            if (_outlook == null)
+                return;
+            try { _outlook.Kill(); }
+            catch (InvalidOperationException) { }
+            _outlook.WaitForExit(5000);
+            _outlook = null;
         }
 
         public static bool PumpUntil(Func<bool> condition, int timeoutMs = 5000)

@@ -8,8 +8,6 @@ namespace ZentaTor.Tests.Base
     [Collection("Settings")]
     public class ConfTests
     {
-        static ConfTests() { var dir = TestEnvironment.SettingsDir; }
-
         [Fact]
         public void SectionsAreSavedAndReadBack()
         {

@@ -9,8 +9,6 @@ namespace ZentaTor.Tests.Localization
     [Collection("Settings")]
     public class LanguageTests : IDisposable
     {
-        // The test settings folder is set before the configuration is first read.
-        static readonly string SettingsDir = TestEnvironment.SettingsDir;
         static readonly LanguageSection Section = (LanguageSection)PhoneStarConfiguration.Instance;
 
         // The language libraries are built into bin/localization under the repository root.

@@ -20,7 +20,6 @@ namespace ZentaTor.Tests.Model
 
         static ModelThread()
         {
-            var dir = TestEnvironment.SettingsDir;
             var thread = new Thread(() => { foreach (var a in _work.GetConsumingEnumerable()) a(); });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
