@@ -20,6 +20,7 @@ using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.Model.Facilities;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.MSN.Contacts;
+using ZentaTor.BriraTia.Outlook.Service;
 using ZentaTor.BriraTia.Skype.Contacts;
 using ZentaTor.Localization;
 using ZentaTor.Tests.Model;
@@ -78,6 +79,8 @@ namespace ZentaTor.Tests.Host
                 // The retry period the code offers as a setting, shortened for the tests.
                 foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                     node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
+                // So is the calendar mining period (five minutes).
+                ((IOutlookService)Node<OutlookDependencyNode>().Application.Service).MiningInterval = TimeSpan.FromSeconds(1);
                 // Outlook runs (stubs/Outlook/App/run-outlook.sh starts the OUTLOOK program on the mailbox).
                 Assert.True(TestEnvironment.StartOutlook());
                 Host.SetOutlookApp(new ApplicationClass());
@@ -147,8 +150,11 @@ namespace ZentaTor.Tests.Host
             Run("127.0.0.1", rig =>
             {
                 Assert.True(Pump(rig.AllOnline));
+                // The Outlook service reports its API Faulted as each start begins (before it looks for the
+                // OUTLOOK process), which takes its node offline until the service is available.
                 Assert.Equal(new[] { "LancteDependencyNode Online Available", "MsnDependencyNode Online Available",
-                    "OutlookDependencyNode Online Available", "SkypeDependencyNode Online Available" }, rig.Activity.OrderBy(a => a));
+                    "OutlookDependencyNode Offline Available", "OutlookDependencyNode Online Available",
+                    "SkypeDependencyNode Online Available" }, rig.Activity.OrderBy(a => a));
                 Assert.All(rig.Host.Services, s => Assert.Equal(ServiceAvailabilityStatus.Available, s.Status));
 
                 rig.Host.Uninitialize();
