@@ -163,13 +163,17 @@ namespace OutlookStandIn
             if (!File.Exists(path))
             {
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                // OUTLOOK and the programs beside it may create the file at the same moment: it appears whole or not at all.
+                string temp = TempFor(path);
                 new XDocument(new XElement("mailbox", new XAttribute("user", "me"),
                     new XElement("addressbook", new XAttribute("name", "Global Address List"),
                         new XElement("user", new XAttribute("id", "me"), new XAttribute("DisplayName", Environment.UserName))),
                     new XElement("store", new XAttribute("id", "me-store"), new XAttribute("name", "Mailbox"), new XAttribute("owner", "me"), new XAttribute("default", "true"),
                         new XElement("folder", new XAttribute("name", "Inbox"), new XAttribute("kind", "inbox")),
                         new XElement("folder", new XAttribute("name", "Contacts"), new XAttribute("kind", "contacts")),
-                        new XElement("folder", new XAttribute("name", "Calendar"), new XAttribute("kind", "calendar"))))).Save(path);
+                        new XElement("folder", new XAttribute("name", "Calendar"), new XAttribute("kind", "calendar"))))).Save(temp);
+                try { File.Move(temp, path); }
+                catch (IOException) { File.Delete(temp); }
             }
             Load(false);
             _watch = new Timer(_ => { try { Load(true); } catch (IOException) { } catch (System.Xml.XmlException) { } }, null, 500, 500);
@@ -541,12 +545,17 @@ namespace OutlookStandIn
             return e;
         }
 
+        static string TempFor(string path)
+        {
+            return path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+        }
+
         void Write()
         {
-            string temp = Path + ".tmp";
+            // Replaced in one step, so another process never reads a half-written file.
+            string temp = TempFor(Path);
             new XDocument(WriteElement(Root)).Save(temp);
-            File.Copy(temp, Path, true);
-            File.Delete(temp);
+            File.Replace(temp, Path, null);
             _stamp = File.GetLastWriteTimeUtc(Path);
         }
         #endregion
