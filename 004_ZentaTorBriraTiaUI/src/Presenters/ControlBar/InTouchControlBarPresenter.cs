@@ -229,12 +229,18 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
 
 
         /// <summary>
-        /// The self contact has changed.
+        /// The self contact has changed. Changes can arrive on a service's own thread, so the
+        /// indicators are updated on the control bar's thread.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void _myContact_Changed(object sender, EventArgs e)
         {
+            if (_controlBar.InvokeRequired)
+            {
+                _controlBar.BeginInvoke(new EventHandler(_myContact_Changed), sender, e);
+                return;
+            }
             _updateIndicatorsFromContact();
         }
 
