@@ -465,7 +465,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public interface _Explorer { Selection Selection { get; } string Caption { get; } }
+    public interface _Explorer { Selection Selection { get; } string Caption { get; } Microsoft.Office.Core.CommandBars CommandBars { get; } }
 
     /// <summary>A main window of Outlook; the OUTLOOK program registers its window's explorer.</summary>
     public class Explorer : _Explorer
@@ -489,7 +489,7 @@ namespace Microsoft.Office.Interop.Outlook
         public void Close() { lock (ApplicationClass.ExplorerList) ApplicationClass.ExplorerList.Remove(this); }
     }
 
-    public interface _Inspector { object CurrentItem { get; } }
+    public interface _Inspector { object CurrentItem { get; } Microsoft.Office.Core.CommandBars CommandBars { get; } }
 
     /// <summary>The window of one item.</summary>
     public class Inspector : _Inspector

@@ -394,13 +394,13 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters
 							string.IsNullOrEmpty(_options.txtReplyMobile.Text) && 
 							(user.SMSPhoneNumbers.Count > 0))
 					{
-						_options.txtReplyMobile.Text = user.SMSPhoneNumbers[OutlookSMSType.Mobile];
+						_options.txtReplyMobile.Text = user.SMSPhoneNumbers[OutlookSMSType.MOBILE_TELEPHONE_NUMBER];
 					}
 					if (String.IsNullOrEmpty(_httpSection.ReplyEmail) && 
 							string.IsNullOrEmpty(_options.txtReplyEmail.Text) &&
 							(user.EmailAddresses.Count > 0))
 					{
-						_options.txtReplyEmail.Text = user.EmailAddresses[OutlookEmailType.DefaultEmail];
+						_options.txtReplyEmail.Text = user.EmailAddresses[OutlookEmailType.Email1];
 					}
 				}
 			}

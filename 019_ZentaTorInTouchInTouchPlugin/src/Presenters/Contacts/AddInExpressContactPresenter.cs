@@ -88,7 +88,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         {
             if (_actionMap.ContainsKey(button))
             {
-                _actionMap[button]();
+                _actionMap[button].Invoke();
             }
         }
 
@@ -110,11 +110,11 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         /// <summary>
         /// These may be null; check them before use.
         /// </summary>
-        protected List<ActionBase> TelephonyActions { get { return GetListByFacility(FacilityType.TELEPHONY); } }
-        protected List<ActionBase> IMActions { get { return GetListByFacility(FacilityType.ONLINE_A_V); } }
-        protected List<ActionBase> EmailActions { get { return GetListByFacility(FacilityType.EMAIL); } }
+        protected List<ActionBase> TelephonyActions { get { return GetListByFacility(FacilityType.Telephony); } }
+        protected List<ActionBase> IMActions { get { return GetListByFacility(FacilityType.InstantMessaging); } }
+        protected List<ActionBase> EmailActions { get { return GetListByFacility(FacilityType.Email); } }
         protected List<ActionBase> SMSActions { get { return GetListByFacility(FacilityType.SMS); } }
-        protected List<ActionBase> ScheduleActions { get { return GetListByFacility(FacilityType.SCHEDULE); } }
+        protected List<ActionBase> ScheduleActions { get { return GetListByFacility(FacilityType.Scheduler); } }
 
         #endregion
 
@@ -259,7 +259,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         {
             if (_popupactions.ContainsKey(sender as ADXCommandBarButton))
             {
-                _popupactions[sender as ADXCommandBarButton]();
+                _popupactions[sender as ADXCommandBarButton].Invoke();
             }
         }
 

@@ -237,21 +237,21 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                             Dictionary<OutlookEmailType, String> emails = new Dictionary<OutlookEmailType, String>();
 
 
-                            phones.Add(OutlookPhoneType.AssistedTelephoneNumber, ci.AssistantTelephoneNumber);
-                            phones.Add(OutlookPhoneType.BusinessTelephoneNumber, ci.BusinessTelephoneNumber);
-                            phones.Add(OutlookPhoneType.Business2TelephoneNumber, ci.Business2TelephoneNumber);
-                            phones.Add(OutlookPhoneType.CarTelephoneNumber, ci.CarTelephoneNumber);
-                            phones.Add(OutlookPhoneType.CompanyMainTelephoneNumber, ci.CompanyMainTelephoneNumber);
-                            phones.Add(OutlookPhoneType.HomeTelephoneNumber, ci.HomeTelephoneNumber);
-                            phones.Add(OutlookPhoneType.HomeTelephoneNumber2, ci.Home2TelephoneNumber);
-                            phones.Add(OutlookPhoneType.OtherTelephoneNumber, ci.OtherTelephoneNumber);
-                            phones.Add(OutlookPhoneType.PrimaryTelephoneNumber, ci.PrimaryTelephoneNumber);
+                            phones.Add(OutlookPhoneType.ASSISTANT_TELEPHONE_NUMBER, ci.AssistantTelephoneNumber);
+                            phones.Add(OutlookPhoneType.BUSINESS_TELEPHONE_NUMBER, ci.BusinessTelephoneNumber);
+                            phones.Add(OutlookPhoneType.BUSINESS2_TELEPHONE_NUMBER, ci.Business2TelephoneNumber);
+                            phones.Add(OutlookPhoneType.CAR_TELEPHONE_NUMBER, ci.CarTelephoneNumber);
+                            phones.Add(OutlookPhoneType.COMPANY_MAIN_PHONE_NUMBER, ci.CompanyMainTelephoneNumber);
+                            phones.Add(OutlookPhoneType.HOME_TELEPHONE_NUMBER, ci.HomeTelephoneNumber);
+                            phones.Add(OutlookPhoneType.HOME2_TELEPHONE_NUMBER, ci.Home2TelephoneNumber);
+                            phones.Add(OutlookPhoneType.OTHER_TELEPHONE_NUMBER, ci.OtherTelephoneNumber);
+                            phones.Add(OutlookPhoneType.PRIMARY_TELEPHONE_NUMBER, ci.PrimaryTelephoneNumber);
 
-                            smses.Add(OutlookSMSType.CellTelephoneNumber, ci.MobileTelephoneNumber);
+                            smses.Add(OutlookSMSType.MOBILE_TELEPHONE_NUMBER, ci.MobileTelephoneNumber);
 
-                            emails.Add(OutlookEmailType.EmailAddress1, ci.Email1Address);
-                            emails.Add(OutlookEmailType.EmailAddress2, ci.Email2Address);
-                            emails.Add(OutlookEmailType.EmailAddress3, ci.Email3Address);
+                            emails.Add(OutlookEmailType.Email1, ci.Email1Address);
+                            emails.Add(OutlookEmailType.Email2, ci.Email2Address);
+                            emails.Add(OutlookEmailType.Email3, ci.Email3Address);
 
                             foreach (KeyValuePair<OutlookPhoneType, String> phone in phones)
                             {

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Globalization;
 
 using MAPI33;
+using MapiTypes = MAPI33.MapiTypes;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
