@@ -1,31 +1,155 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using AddinExpress.MSO;
+using BcmSwitch;
 using Microsoft.Office.Interop.Outlook;
+using MSNMessengerAPI;
+using SkypeClient;
 using Xunit;
+using ZentaTor.BriraTia.Conf;
+using ZentaTor.BriraTia.Host;
+using ZentaTor.BriraTia.Host.HostConfiguration;
+using ZentaTor.BriraTia.Model.Contacts;
+using ZentaTor.BriraTia.LANCTE.Telephony;
+using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.InTouch.InTouchPlugin;
+using ZentaTor.Tests;
+using ZentaTor.Tests.Model;
+using Application = System.Windows.Forms.Application;
+using Office = Microsoft.Office.Core;
 
 namespace Tests.Plugin
 {
     /// <summary>
     /// The add-in as Outlook runs it: registered through its COM registration functions, loaded from the
-    /// registration by the Add-in Express stand-in for the Outlook stand-in application, started and stopped.
+    /// registration by the Add-in Express stand-in for an Outlook object model application (2007, or 2003 with
+    /// Version 11), started with the stand-ins running (switch, Messenger, Skype, OUTLOOK on the mailbox), its
+    /// windows' command bars and ribbon clicked as the OUTLOOK program clicks them, and stopped.
     /// </summary>
+    [Collection("Host")]
     public class AddinTests : IDisposable
     {
-        private readonly string _addins = Path.Combine(Path.GetTempPath(), "addins-" + Guid.NewGuid());
-        private readonly string _entry;
+        private const string Outside = "0555123456";
+        private readonly string _dir = Path.Combine(TestEnvironment.AppData, "addin-" + Guid.NewGuid().ToString("N"));
+        private readonly LANCTESection _lancte = (LANCTESection)PhoneStarConfiguration.Instance;
+        private string _entry;
+
+        private ApplicationClass _app;
+        private AddinModule _module;
+        private Explorer _explorer;
+        private readonly List<object> _selected = new List<object>();
+        private ContactItem _bob;
+        private IPhoneStarHost _host;
 
         public AddinTests()
         {
-            ADXAddinModule.AddinsFolder = _addins;
-            _entry = Path.Combine(_addins, "InTouchPlugin.AddinModule.xml");
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(Path.Combine(_dir, "dialplan.txt"), "4050;Me\n4051;Bob\n5095;Desk;auto\n");
+            File.WriteAllText(Path.Combine(_dir, "msn.txt"), "me@example.com|Me|ONLINE\nbob@example.com|Bob|AWAY\n");
+            File.WriteAllText(Path.Combine(_dir, "skype.txt"), "user me Online Me\ncontact bob Away Bob\n");
+            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, Path.Combine(_dir, "dialplan.txt"));
+            Environment.SetEnvironmentVariable(MessengerProgram.DataFileSetting, Path.Combine(_dir, "msn.txt"));
+            Environment.SetEnvironmentVariable(Client.DataFileSetting, Path.Combine(_dir, "skype.txt"));
+            Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(_dir, "mailbox.xml"));
+            _lancte.Extensions.Clear();
+            _lancte.Extensions.Add("4050");
+            _lancte.BcmIpAddress = "127.0.0.1";
+            ADXAddinModule.AddinsFolder = Path.Combine(_dir, "addins");
+            _entry = Path.Combine(ADXAddinModule.AddinsFolder, "InTouchPlugin.AddinModule.xml");
         }
 
         public void Dispose()
         {
-            if (Directory.Exists(_addins)) Directory.Delete(_addins, true);
+            TestEnvironment.StopOutlook();
+        }
+
+        /// <summary>Outlook starts with the add-in registered and the contact Bob in its mailbox; the body runs once
+        /// the phone system is up and the user's device known; Outlook then closes.</summary>
+        private void Run(string version, Action body)
+        {
+            Assert.True(TestEnvironment.StartOutlook());
+            ModelThread.Run(d =>
+            {
+                ADXAddinModule.RegisterAssembly(typeof(AddinModule).Assembly.Location, false);
+                _app = new ApplicationClass { Version = version };
+                _bob = (ContactItem)_app.CreateItem(OlItemType.olContactItem);
+                _bob.FirstName = "Bob";
+                _bob.LastName = "Baker";
+                _bob.BusinessTelephoneNumber = "4051";
+                _bob.Email1Address = "bob@example.com";
+                _bob.Save();
+                _explorer = new Explorer("Contacts", () => _selected);
+                _module = ADXAddinModule.LoadRegistered(_app).OfType<AddinModule>().Single();
+                try
+                {
+                    _module.FireStartupComplete();
+                    _host = InTouchSystemPresenter.Instance.Host;
+                    foreach (IServiceDependencyTree node in _host.RootNode.ToArray())
+                        node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
+                    Assert.True(Pump(() => Telephony.GetBcmDevice(new PhoneNumberContactEntry(null, "4050")) != null));
+                    body();
+                }
+                finally
+                {
+                    _module.FireExplorerClose(_explorer);
+                    _module.FireBeginShutdown();
+                    _explorer.Close();
+                    if (_host != null)
+                        _host.RootNode.Uninitialize();
+                    foreach (Inspector i in new[] { _app.ActiveInspector() }.Where(i => i != null))
+                        ((OutlookItem)i.CurrentItem).CloseInspector();
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        f.Dispose();
+                    Switch.Instance.HangUp(Outside);
+                    Switch.Instance.HangUp("4050");
+                    if (MessengerProgram.Running != null)
+                        MessengerProgram.Running.Exit();
+                }
+            });
+        }
+
+        private static bool Pump(Func<bool> condition)
+        {
+            return TestEnvironment.PumpUntil(condition, 15000);
+        }
+
+        private LANCTETelephonyFacility Telephony
+        {
+            get { return (LANCTETelephonyFacility)_host.GetFacilityByClrType(typeof(LANCTETelephonyFacility)); }
+        }
+
+        private static IEnumerable<Office.CommandBarControl> All(IEnumerable<Office.CommandBarControl> controls)
+        {
+            foreach (Office.CommandBarControl c in controls)
+            {
+                yield return c;
+                var popup = c as Office.CommandBarPopup;
+                if (popup != null)
+                    foreach (Office.CommandBarControl inner in All(popup.Controls.Cast<Office.CommandBarControl>()))
+                        yield return inner;
+            }
+        }
+
+        private static Office.CommandBarButton Button(Office.CommandBars bars, string caption)
+        {
+            return All(bars.SelectMany(b => b.Controls.Cast<Office.CommandBarControl>()))
+                .OfType<Office.CommandBarButton>().FirstOrDefault(c => c.Visible && c.Enabled && c.Caption == caption);
+        }
+
+        private void Select(object item)
+        {
+            _selected.Clear();
+            _selected.Add(item);
+            _module.FireExplorerSelectionChange(_explorer);
+        }
+
+        /// <summary>Bob's extension rings: the call that the add-in placed from the user's phone reached it.</summary>
+        private static bool BobRings()
+        {
+            return Switch.Instance.Answer("4051") == 0;
         }
 
         [Fact]
@@ -39,26 +163,17 @@ namespace Tests.Plugin
         }
 
         [Fact]
-        public void TheRegisteredAddinStartsWithOutlookPutsItsToolbarOnTheExplorerAndStopsWithOutlook()
+        public void TheRegisteredAddinStartsItsServicesWithOutlookAndStopsThemWithIt()
         {
-            ADXAddinModule.RegisterAssembly(typeof(AddinModule).Assembly.Location, false);
-            var app = new ApplicationClass();
-            var explorer = new Explorer("Inbox", () => new object[0]);
-            try
+            IPhoneStarHost host = null;
+            Run("12.0", () =>
             {
-                AddinModule module = ADXAddinModule.LoadRegistered(app).OfType<AddinModule>().Single();
-                module.FireStartupComplete();
-                Assert.NotNull(InTouchSystemPresenter.Instance.Host);
-                Assert.Contains(explorer.CommandBars, bar => bar.Controls.Count > 0);
-
-                module.FireExplorerClose(explorer);
-                module.FireBeginShutdown();
-                Assert.Null(InTouchSystemPresenter.Instance.Host);
-            }
-            finally
-            {
-                explorer.Close();
-            }
+                host = _host;
+                Assert.True(Pump(() => host.Services.All(s => s.Status == ServiceAvailabilityStatus.Available)));
+                Assert.Contains(_explorer.CommandBars, bar => bar.Name == "InTouch" && bar.Controls.Count > 0);
+            });
+            Assert.Null(InTouchSystemPresenter.Instance.Host);
+            Assert.All(host.Services, s => Assert.Equal(ServiceAvailabilityStatus.Unavailable, s.Status));
         }
     }
 }

@@ -862,7 +862,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 
 		public string InternalServiceName
 		{
-			get { return "LANCTE"; }
+			get { return "LAN-CTE"; }
 		}
 
 		public event ServiceAvailabilityStatusChanged ServiceAvailabilityChanged;

@@ -3,7 +3,7 @@
 // (Display) show in their own window.
 // It also plays Outlook's part for add-ins (through the Add-in Express stand-in): it loads the registered
 // add-ins and raises their start, shows each window's command bars (and an inspector's ribbon tabs when the
-// reported version is 12 or later) as clickable buttons, raises explorer selection, inspector and item
+// reported version is 12 or later) as clickable buttons, shows or hides the explorer's toolbars (View > Toolbars), raises explorer selection, inspector and item
 // context menu events, shows the add-ins' options pages (Tools > Options) and raises their shutdown.
 // Options: /register [dll] or /unregister [dll] runs the add-in assembly's COM registration functions
 // (default: InTouchPlugin.dll beside OUTLOOK.exe) and exits; /version:11.0 reports Outlook 2003.
@@ -122,6 +122,18 @@ namespace OutlookStandIn.App
             var tools = new ToolStripMenuItem("Tools");
             tools.DropDownItems.Add("Options...", null, (s, e) => ShowOptions());
             menu.Items.Add(tools);
+            // View > Toolbars shows or hides each toolbar of the window, as Outlook's does.
+            var view = new ToolStripMenuItem("View");
+            var toolbars = new ToolStripMenuItem("Toolbars");
+            toolbars.DropDownItems.Add("");
+            toolbars.DropDownOpening += (s, e) =>
+            {
+                toolbars.DropDownItems.Clear();
+                foreach (Office.CommandBar bar in _explorer.CommandBars.Where(b => b.Name != "Context Menu"))
+                    toolbars.DropDownItems.Add(new ToolStripMenuItem(bar.Name, null, (s2, e2) => bar.Visible = !bar.Visible) { Checked = bar.Visible });
+            };
+            view.DropDownItems.Add(toolbars);
+            menu.Items.Insert(0, view);
             Controls.Add(menu);
             _folders.AfterSelect += (s, e) => ShowFolder();
             _items.DoubleClick += (s, e) => { foreach (OutlookItem i in Selected()) i.Display(false); };
