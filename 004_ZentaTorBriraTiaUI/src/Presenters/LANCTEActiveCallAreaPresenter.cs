@@ -52,8 +52,8 @@ namespace ZentaTor.BriraTia.UI.Presenters
 
         private void _callListUpdated(object sender, LANCTECallEventArgs e)
         {
-            // Calls not yet initialized or already completed get no panel.
-            if (e.Call.State != LANCTECallState.InitialState && e.Call.State != LANCTECallState.ClosedState)
+            // Calls already completed get no panel; a new call is listed in its initial state.
+            if (e.Call.State != LANCTECallState.ClosedState)
             {
                 CallView _view = new CallView();
                 CallViewPresenter _cpr = new CallViewPresenter(e.Call, _view, _model);

@@ -1028,7 +1028,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 
             // Capabilities per state. Held calls only offer Unhold, and incoming calls offer
             // Answer and Hangup.
-            _capabilitiesMap.Add(LANCTECallState.OutgoingCallState, new TelephonyCapability[] { TelephonyCapability.SendDtmf });
+            _capabilitiesMap.Add(LANCTECallState.OutgoingCallState, new TelephonyCapability[] { TelephonyCapability.SendDtmf, TelephonyCapability.Hangup });
             _capabilitiesMap.Add(LANCTECallState.IncomingCallState,
                     new TelephonyCapability[] { TelephonyCapability.Answer, TelephonyCapability.Hangup });
             _capabilitiesMap.Add(LANCTECallState.HeldCallState, new TelephonyCapability[] { TelephonyCapability.Unhold });
@@ -1038,7 +1038,8 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
                 TelephonyCapability.Park, 
                 TelephonyCapability.SendDtmf,
                 TelephonyCapability.Transfer, 
-                TelephonyCapability.Hold }
+                TelephonyCapability.Hold,
+                TelephonyCapability.Hangup }
                                 );
         }
 

@@ -1,0 +1,41 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+using ZentaTor.BriraTia.UI.Controls.Calls;
+
+namespace ZentaTor.Tests.UI
+{
+    /// <summary>The dial box and the active call area of the UI test program's panel.</summary>
+    [Collection("Host")]
+    public class CallAreaTests
+    {
+        private static void Type(UIRig rig, string text)
+        {
+            foreach (char c in text)
+                UIRig.Raise(rig.Panel.DialNumberTextBox.TextBox, "OnKeyPress", new KeyPressEventArgs(c));
+        }
+
+        [Fact]
+        public void DialedNumberShowsItsCallInTheAreaAndHangUpEndsIt()
+        {
+            UIRig.Run(rig =>
+            {
+                Assert.False(rig.Panel.DialButton.Enabled);
+                Type(rig, "5095");
+                Assert.True(UIRig.Pump(() => rig.Panel.DialNumberTextBox.Enabled), "dial box enabled");
+                Assert.True(rig.Panel.DialButton.Enabled);
+                rig.Panel.DialButton.PerformClick();
+                Assert.Equal("", rig.Panel.DialNumberTextBox.Text);
+
+                CallView view = null;
+                Assert.True(UIRig.Pump(() => (view = UIRig.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
+                    && view.Icon == CallStateIcons.InCall && view.HangupAvailable), view == null ? "no view" : view.Icon + " " + view.HangupAvailable + " " + view.ErrorInfo);
+                Assert.True(UIRig.Pump(() => view.Duration > TimeSpan.Zero, 3000), "duration");
+                ((Button)typeof(CallView).GetField("_hangupButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view)).PerformClick();
+                Assert.True(UIRig.Pump(() => !UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any()));
+            });
+        }
+    }
+}
