@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using ZentaTor.BriraTia.LANCTE.Error;
 using ZentaTor.BriraTia.UI.Controls.Calls;
 
 namespace ZentaTor.Tests.UI
@@ -18,13 +19,14 @@ namespace ZentaTor.Tests.UI
         }
 
         [Fact]
-        public void DialedNumberShowsItsCallInTheAreaAndHangUpEndsIt()
+        public void DialedNumberShowsItsCallInTheAreaHangUpEndsItAndAnUnknownNumberIsRefused()
         {
             UIRig.Run(rig =>
             {
+                // Nothing typed: the dial button stays off.
                 Assert.False(rig.Panel.DialButton.Enabled);
                 Type(rig, "5095");
-                Assert.True(UIRig.Pump(() => rig.Panel.DialNumberTextBox.Enabled), "dial box enabled");
+                Assert.True(rig.Panel.DialNumberTextBox.Enabled);
                 Assert.True(rig.Panel.DialButton.Enabled);
                 rig.Panel.DialButton.PerformClick();
                 Assert.Equal("", rig.Panel.DialNumberTextBox.Text);
@@ -35,6 +37,11 @@ namespace ZentaTor.Tests.UI
                 Assert.True(UIRig.Pump(() => view.Duration > TimeSpan.Zero, 3000), "duration");
                 ((Button)typeof(CallView).GetField("_hangupButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view)).PerformClick();
                 Assert.True(UIRig.Pump(() => !UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any()));
+
+                Type(rig, "9999");
+                rig.Panel.DialButton.PerformClick();
+                string refused = ErrorMessages.LocalizedCteErrorMessage(clr_CteApi.clr_CteError.CteError_BAD_DN, true);
+                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ErrorInfo == refused)));
             });
         }
     }
