@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using BcmSwitch;
@@ -15,6 +16,10 @@ using ZentaTor.BriraTia.Host.HostConfiguration;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.LANCTE.Telephony;
 using ZentaTor.BriraTia.Model.Services;
+using ZentaTor.BriraTia.UI.Dialogs;
+using ZentaTor.BriraTia.UI.Forms;
+using ZentaTor.InTouch.InTouchPlugin.Options;
+using ZentaTor.Localization;
 using ZentaTor.InTouch.InTouchPlugin;
 using ZentaTor.Tests;
 using ZentaTor.Tests.Model;
@@ -53,6 +58,11 @@ namespace Tests.Plugin
             Environment.SetEnvironmentVariable(Switch.DialPlanSetting, Path.Combine(_dir, "dialplan.txt"));
             Environment.SetEnvironmentVariable(MessengerProgram.DataFileSetting, Path.Combine(_dir, "msn.txt"));
             Environment.SetEnvironmentVariable(Client.DataFileSetting, Path.Combine(_dir, "skype.txt"));
+            // Written before OUTLOOK and the add-in's Outlook application both open it.
+            File.WriteAllText(Path.Combine(_dir, "mailbox.xml"), "<mailbox user='me'><addressbook name='Global Address List'>"
+                + "<user id='me' DisplayName='Mia Mayer' BusinessPhone='4050' SmtpAddress='me@example.com'/></addressbook>"
+                + "<store id='s' name='Mailbox - Mia Mayer' owner='me' default='true'><folder name='Inbox' kind='inbox'/>"
+                + "<folder name='Contacts' kind='contacts'/><folder name='Calendar' kind='calendar'/></store></mailbox>");
             Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(_dir, "mailbox.xml"));
             _lancte.Extensions.Clear();
             _lancte.Extensions.Add("4050");
@@ -174,6 +184,183 @@ namespace Tests.Plugin
             });
             Assert.Null(InTouchSystemPresenter.Instance.Host);
             Assert.All(host.Services, s => Assert.Equal(ServiceAvailabilityStatus.Unavailable, s.Status));
+        }
+
+
+        private static string Captions(Office.CommandBars bars)
+        {
+            return string.Join(" | ", All(bars.SelectMany(b => b.Controls.Cast<Office.CommandBarControl>())).Where(c => c.Visible)
+                .Select(c => c.Caption + (c.Enabled ? "" : "(off)")));
+        }
+
+        /// <summary>Answers the next dialog of type T as the user does: fills it in, then presses the button given
+        /// (by default its OK button).</summary>
+        private static void WhenShown<T>(Action<T> fill, Func<T, Button> press = null) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Dispose();
+                fill(form);
+                (press != null ? press(form) : Controls(form).OfType<Button>().First(b => b.DialogResult == DialogResult.OK)).PerformClick();
+            };
+            timer.Start();
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
+        private static bool Shown<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().Any();
+        }
+
+        private Inspector OpenBob()
+        {
+            _bob.Display(false);
+            Inspector inspector = _app.ActiveInspector();
+            _module.FireNewInspector(inspector, "Contacts");
+            _module.FireInspectorActivate(inspector, "Contacts");
+            return inspector;
+        }
+
+        [Fact]
+        public void ExplorerToolbarShowsTheSelectedContactAndItsCallEmailAndReminderRun()
+        {
+            Run("12.0", () =>
+            {
+                Select(_bob);
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Send e-mail to bob@example.com") != null), Captions(_explorer.CommandBars));
+                Assert.Contains(All(_explorer.CommandBars["InTouch"].Controls.Cast<Office.CommandBarControl>()), c => c.Caption == "Bob Baker");
+
+                Button(_explorer.CommandBars, "Call Business: 4051").Execute();
+                Assert.True(Pump(BobRings));
+
+                Button(_explorer.CommandBars, "Send e-mail to bob@example.com").Execute();
+                var mail = (MailItem)_app.ActiveInspector().CurrentItem;
+                Assert.Equal("bob@example.com", mail.Recipients[1].Name);
+
+                string subject = null;
+                WhenShown<CallBackDialog>(f => { Controls(f).OfType<RadioButton>().First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                    f => Controls(f).OfType<Button>().First(b => b.Text == "Schedule"));
+                Button(_explorer.CommandBars, "Schedule a call to 4051").Execute();
+                Assert.True(Pump(() => subject != null && File.ReadAllText(Path.Combine(_dir, "mailbox.xml")).Contains(subject)));
+            });
+        }
+
+        [Fact]
+        public void ExplorerToolbarSetsDoNotDisturbAndForwardsToTheNumberGivenInTheDialog()
+        {
+            Run("12.0", () =>
+            {
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Do not disturb") != null));
+                Button(_explorer.CommandBars, "Do not disturb").Execute();
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Do not disturb").State == Office.MsoButtonState.msoButtonDown));
+                Button(_explorer.CommandBars, "Do not disturb").Execute();
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Do not disturb").State == Office.MsoButtonState.msoButtonUp));
+
+                bool forwarded = false;
+                Telephony.GetBcmDevice(new PhoneNumberContactEntry(null, "4050")).EnableCallForwardEvent += (s, e) => forwarded = true;
+                WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4051");
+                Button(_explorer.CommandBars, "Forward to other number...").Execute();
+                Assert.True(Pump(() => forwarded));
+                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.True(Pump(BobRings));
+            });
+        }
+
+        [Fact]
+        public void AForwardTheSwitchRefusesShowsABalloon()
+        {
+            Run("12.0", () =>
+            {
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Forward to other number...") != null));
+                WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4999");
+                Button(_explorer.CommandBars, "Forward to other number...").Execute();
+                Assert.True(Pump(Shown<UserNotificationPopup>));
+                Assert.Equal(LanguageManager.Instance.CurrentLanguage["BalloonNotification_ForwardBadDn_Title"],
+                    Application.OpenForms.OfType<UserNotificationPopup>().Single().Title);
+            });
+        }
+
+        [Fact]
+        public void InspectorToolbarOfAnOpenContactCallsIt2003()
+        {
+            Run("11.0", () =>
+            {
+                Inspector inspector = OpenBob();
+                Assert.True(Pump(() => Button(inspector.CommandBars, "Call Business: 4051") != null), Captions(inspector.CommandBars));
+                Button(inspector.CommandBars, "Call Business: 4051").Execute();
+                Assert.True(Pump(BobRings));
+            });
+        }
+
+        [Fact]
+        public void InspectorRibbonMenuOfAnOpenContactCallsIt2007()
+        {
+            Run("12.0", () =>
+            {
+                Inspector inspector = OpenBob();
+                Func<IEnumerable<ADXRibbonCustomControl>, IEnumerable<ADXRibbonCustomControl>> flat = null;
+                flat = cs => cs.Where(c => c.Visible).SelectMany(c => new[] { c }.Concat(c is ADXRibbonMenu ? flat(((ADXRibbonMenu)c).CreateMenu(inspector))
+                    : c is ADXRibbonContainerControl ? flat(((ADXRibbonContainerControl)c).Controls) : new ADXRibbonCustomControl[0]));
+                Func<ADXRibbonButton> call = () => flat(_module.RibbonTabs).OfType<ADXRibbonButton>().FirstOrDefault(b => b.Caption == "Call Business: 4051");
+                Assert.True(Pump(() => call() != null), string.Join(" | ", flat(_module.RibbonTabs).Select(c => c.Caption)));
+                call().Click(inspector);
+                Assert.True(Pump(BobRings));
+            });
+        }
+
+        [Fact]
+        public void ContextMenuOfTheSelectedContactOffersItsCall2003()
+        {
+            Run("11.0", () =>
+            {
+                Assert.True(Pump(() => Button(_explorer.CommandBars, "Do not disturb") != null));
+                Select(_bob);
+                // As Outlook 2003 shows its item context menu: the "Context Menu" bar's update, then the bar shows.
+                Office.CommandBar menu = _explorer.CommandBars.Add("Context Menu", Office.MsoBarPosition.msoBarTop, false, true);
+                _explorer.CommandBars.RaiseOnUpdate();
+                menu.Visible = true;
+                Office.CommandBarButton call = All(menu.Controls.Cast<Office.CommandBarControl>()).OfType<Office.CommandBarButton>()
+                    .FirstOrDefault(c => c.Caption == "Call Business: 4051");
+                Assert.True(call != null, string.Join(" | ", All(menu.Controls.Cast<Office.CommandBarControl>()).Select(c => c.Caption)));
+                call.Execute();
+                Assert.True(Pump(BobRings));
+            });
+        }
+
+        [Fact]
+        public void ContextMenuOfTheSelectedContactOffersItsCall2007()
+        {
+            Run("12.0", () =>
+            {
+                Select(_bob);
+                Office.CommandBar menu = new Office.CommandBars().Add("Context Menu", Office.MsoBarPosition.msoBarTop, false, true);
+                _app.RaiseItemContextMenuDisplay(menu, _explorer.Selection);
+                Office.CommandBarButton call = All(menu.Controls.Cast<Office.CommandBarControl>()).OfType<Office.CommandBarButton>()
+                    .FirstOrDefault(c => c.Caption == "Call Business: 4051");
+                Assert.True(call != null, string.Join(" | ", All(menu.Controls.Cast<Office.CommandBarControl>()).Select(c => c.Caption)));
+                call.Execute();
+                Assert.True(Pump(BobRings));
+                _app.RaiseContextMenuClose(Microsoft.Office.Interop.Outlook.OlContextMenu.olItemContextMenu);
+                Assert.Equal(0, menu.Controls.Count);
+            });
+        }
+
+        [Fact]
+        public void AnIncomingCallPopsUpTheNotification()
+        {
+            Run("12.0", () =>
+            {
+                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.True(Pump(Shown<IncomingCallPopup>));
+            });
         }
     }
 }
