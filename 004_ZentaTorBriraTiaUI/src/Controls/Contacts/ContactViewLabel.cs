@@ -12,7 +12,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Contacts
     /// </summary>
     public class ContactViewLabel : UserControl
     {
-        private string _text;
+        private string _text = "";
 
         private System.Drawing.Rectangle _dragBoxFromMouseDown = Rectangle.Empty;
 
