@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZentaTor.BriraTia.Model.Contacts;
@@ -40,6 +42,61 @@ namespace ZentaTor.Tests.UI
                 UIRig.MenuItem(lang["UI_ContextMenu_ResetPhoneNumber"]).PerformClick();
                 Assert.True(UIRig.Pump(() => !bob.Contact.Contacts.SelectMany(c => c.Entries).OfType<IPhoneNumberContactEntry>().Any(e => e.IsOverridden)));
                 Assert.True(UIRig.Pump(() => entry.FieldText == "4051"), entry.FieldText);
+            });
+        }
+    
+        /// <summary>When a dialog of that type opens (modally, in its own loop), sets it up and presses its accept button.</summary>
+        private static void WhenOpen<T>(Action<T> fill) where T : Form
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (form == null || !form.Visible)
+                    return;
+                timer.Dispose();
+                fill(form);
+                ((Button)form.AcceptButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void ContactsAreMadePrimeAssociatedRenamedSplitAndRemovedFromTheirMenu()
+        {
+            UIRig.Run(rig =>
+            {
+                ILanguage lang = LanguageManager.Instance.CurrentLanguage;
+                ContactPresenter bob = rig.Include("Bob");
+                ContactPresenter carol = rig.Include("Carol");
+                Assert.True(UIRig.Pump(() => bob.View != null && carol.View != null));
+                UIRig.Click(bob.View, MouseButtons.Right);
+                UIRig.MenuItem(lang["UI_ContextMenu_MakeContactPrime"]).PerformClick();
+                Assert.True(UIRig.Pump(() => rig.Row("Bob").Contact.PrimeSortIndex >= 0));
+
+                // Carol dropped on Bob: the association dialog, confirmed, joins them into one row.
+                object dragged = Activator.CreateInstance(typeof(ContactPresenter).GetNestedType("DraggedContact", BindingFlags.NonPublic), carol.Contact);
+                WhenOpen<AssociateContactsForm>(f => { });
+                UIRig.Raise(bob.View, "OnDragDrop", new DragEventArgs(new DataObject(dragged), 0, 5, 5, DragDropEffects.Link, DragDropEffects.Link));
+                ContactPresenter joined = null;
+                Assert.True(UIRig.Pump(() => (joined = rig.Rows<ContactPresenter>().FirstOrDefault(p => p.Contact.ContactCount == 2)) != null && joined.View != null));
+
+                UIRig.Click(joined.View, MouseButtons.Right);
+                WhenOpen<RenameContactAssociationForm>(f => UIRig.All<TextBox>(f).First(t => t.Name == "_textBoxAlias").Text = "Team");
+                UIRig.MenuItem(lang["UI_ContextMenu_RenameContactAssociation"]).PerformClick();
+                Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Any(p => p.Contact.ContactCount == 2 && p.Contact.Name.DisplayName.Contains("Team"))));
+
+                joined = rig.Row("Team");
+                Assert.True(UIRig.Pump(() => joined.View != null));
+                UIRig.Click(joined.View, MouseButtons.Right);
+                UIRig.MenuItem(lang["UI_ContextMenu_SplitContactAssociation"]).PerformClick();
+                Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count(p => p.Contact.ContactCount <= 1) == 2 && rig.Rows<ContactPresenter>().Count() == 2));
+
+                bob = rig.Row("Bob");
+                Assert.True(UIRig.Pump(() => bob.View != null));
+                UIRig.Click(bob.View, MouseButtons.Right);
+                UIRig.MenuItem(lang["UI_ContextMenu_RemoveContactFromInTouch"]).PerformClick();
+                Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count() == 1 && !rig.Directory("Contacts (").IsIncluded(bob.Contact)));
             });
         }
     }
