@@ -97,6 +97,9 @@ namespace ZentaTor.Tests.UI
             if (MessengerProgram.Running != null)
                 MessengerProgram.Running.Exit();
             TestEnvironment.StopOutlook();
+            // The closed test windows' views stay subscribed to process-wide events (language, calls) that later
+            // tests raise from their own threads.
+            Control.CheckForIllegalCrossThreadCalls = false;
         }
 
         public Button Button(string text)
