@@ -206,10 +206,7 @@ namespace ZentaTor.Tests.Host
         // The language libraries are built into bin/localization under the repository root.
         private static string LocalizationDir()
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "bin", "localization");
+            return Path.Combine(TestEnvironment.Root, "bin", "localization");
         }
 
         [Fact]

@@ -14,10 +14,7 @@ namespace ZentaTor.Tests.Localization
         // The language libraries are built into bin/localization under the repository root.
         static string BuiltLocalizationDir()
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "bin", "localization");
+            return Path.Combine(TestEnvironment.Root, "bin", "localization");
         }
 
         public LanguageTests() { Section.LocalizationDir = BuiltLocalizationDir(); }
