@@ -429,6 +429,7 @@ namespace OutlookStandIn
                 // As Outlook does, every appointment carries its recurring flag and busy status (default busy).
                 if (!o.Props.ContainsKey(FriendlyId("Recurring"))) o.Props[FriendlyId("Recurring")] = false;
                 if (!o.Props.ContainsKey(FriendlyId("BusyStatus"))) o.Props[FriendlyId("BusyStatus")] = 2;
+                if (o.Attr("Recurrence") != null) Recur(o);
             }
             if (o.Kind == MbKind.Folder || o.Kind == MbKind.Store || o.Kind == MbKind.AddressBook)
             {
@@ -447,6 +448,45 @@ namespace OutlookStandIn
                 index++;
             }
             return o;
+        }
+
+        static readonly string[] _recurrences = { "daily", "weekly", "monthly", "yearly" };
+
+        /// <summary>
+        /// A recurring appointment written plainly: Recurrence="daily|weekly|monthly|yearly", Interval (days,
+        /// weeks or months; default 1), Days (weekly: e.g. "Monday,Thursday"; default Start's day), DayOfMonth
+        /// (monthly, yearly; default Start's day), RecurrenceStart/RecurrenceEnd (default Start's day / no end);
+        /// Start and End are the first occurrence's. From these it gets what Outlook keeps: the recurring flag,
+        /// the recurrence type and the recurrence blob (PidLidAppointmentRecur, little-endian).
+        /// </summary>
+        static void Recur(MbObject o)
+        {
+            int type = Array.IndexOf(_recurrences, o.Attr("Recurrence").ToLowerInvariant()) + 1;
+            DateTime first = ((o.Get(FriendlyId("Start")) as DateTime?) ?? DateTime.UtcNow).ToLocalTime();
+            uint interval = uint.Parse(o.Attr("Interval") ?? "1", CultureInfo.InvariantCulture);
+            uint days = 0;
+            foreach (string d in (o.Attr("Days") ?? first.DayOfWeek.ToString()).Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                days |= 1u << (int)(DayOfWeek)Enum.Parse(typeof(DayOfWeek), d, true);
+            if (!o.Props.ContainsKey(FriendlyId("RecurrenceStart"))) o.Props[FriendlyId("RecurrenceStart")] = first.Date.ToUniversalTime();
+            if (!o.Props.ContainsKey(FriendlyId("RecurrenceEnd"))) o.Props[FriendlyId("RecurrenceEnd")] = new DateTime(4500, 8, 31, 23, 59, 0, DateTimeKind.Utc);
+            Func<string, uint> minutes = n => (uint)(((DateTime)o.Get(FriendlyId(n))).ToLocalTime().Date - new DateTime(1601, 1, 1)).TotalMinutes;
+            var blob = new MemoryStream();
+            var w = new BinaryWriter(blob);
+            w.Write((ushort)0x3004); w.Write((ushort)0x3004); // reader and writer version
+            w.Write((ushort)(0x2009 + type)); // frequency: 0x200A daily .. 0x200D yearly
+            w.Write((ushort)(type == 1 ? 0 : type == 2 ? 1 : 2)); // pattern: by day, by week, by day of month
+            w.Write((ushort)0); // Gregorian calendar
+            w.Write((uint)(new DateTime(2001, first.Month, 1) - new DateTime(2001, 1, 1)).TotalMinutes); // the month (yearly)
+            w.Write(type == 1 ? interval * 1440 : type == 4 ? 12u : interval); // period: minutes (daily), weeks or months
+            w.Write(0u); // not sliding
+            if (type == 2) w.Write(days);
+            if (type > 2) w.Write(o.Attr("DayOfMonth") != null ? uint.Parse(o.Attr("DayOfMonth"), CultureInfo.InvariantCulture) : (uint)first.Day);
+            w.Write(0x2023u); w.Write(10u); w.Write(0u); // never ends, occurrence count, week starts on Sunday
+            w.Write(0u); w.Write(0u); // no deleted, no modified occurrences
+            w.Write(minutes("RecurrenceStart")); w.Write(minutes("RecurrenceEnd"));
+            o.Props[FriendlyId("Recurring")] = type > 0;
+            o.Props[FriendlyId("RecurrenceType")] = type;
+            o.Props[FriendlyId("RecurrencePattern")] = blob.ToArray();
         }
 
         // <prop tag="0x3A08001F">..</prop> or <prop set="{guid}" id="0x8501" | name=".." type="0x001F">..</prop>
@@ -529,7 +569,12 @@ namespace OutlookStandIn
             {
                 string friendly;
                 if ((o.Kind == MbKind.Folder || o.Kind == MbKind.Store || o.Kind == MbKind.AddressBook) && p.Key == 0x3001) continue;
-                if (_friendlyById.TryGetValue(p.Key, out friendly)) e.Add(new XAttribute(friendly, Format(p.Value)));
+                if (_friendlyById.TryGetValue(p.Key, out friendly))
+                {
+                    // A recurrence written plainly is written back the same way.
+                    if (o.Attr("Recurrence") == null || !(friendly == "Recurring" || friendly == "RecurrenceType" || friendly == "RecurrencePattern"))
+                        e.Add(new XAttribute(friendly, Format(p.Value)));
+                }
                 else if (p.Key < 0x8100) extra.Add(new XElement("prop", new XAttribute("tag", "0x" + ((p.Key << 16) | TypeOfValue(p.Value)).ToString("X8")), Format(p.Value)));
                 else
                 {

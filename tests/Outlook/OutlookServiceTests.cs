@@ -356,6 +356,33 @@ namespace ZentaTor.Tests.Outlook
         }
 
         [Fact]
+        public void RecurringMeetingsGivePresence()
+        {
+            // A weekly series that began a week ago, whose occurrence today covers now (within today).
+            DateTime now = DateTime.Now;
+            DateTime from = now.AddHours(-1) < now.Date ? now.Date : now.AddHours(-1);
+            DateTime to = now.AddHours(1).Date > now.Date ? now.Date.AddDays(1) : now.AddHours(1);
+            EditMailbox(doc =>
+            {
+                foreach (var a in doc.Descendants("appointment").Where(a => (string)a.Parent.Parent.Attribute("id") != "ben-store"))
+                {
+                    a.SetAttributeValue("Start", At(from.AddDays(-7)));
+                    a.SetAttributeValue("End", At(to.AddDays(-7)));
+                    a.SetAttributeValue("Recurrence", "weekly");
+                    a.SetAttributeValue("Days", now.DayOfWeek.ToString());
+                }
+            });
+            StartOutlook();
+            Run(ol =>
+            {
+                var ann = (OutlookContact)Included(ol, Directory(ol, "Global Address List"), "Ann Archer");
+                ol.Service.AddContactForCalendarMining(ann.EntryID);
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)ann).Entries.OfType<IOutlookPresenceContactEntry>().Any(e => e.Presence == OutlookPresenceEnumeration.Busy), 15000));
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)ol.P.MyContact).Entries.OfType<IOutlookServicePresenceContactEntry>().Any(e => e.Presence == OutlookPresenceEnumeration.Busy), 15000));
+            });
+        }
+
+        [Fact]
         public void FindsTheCurrentUser()
         {
             StartOutlook();
