@@ -142,6 +142,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
 
         private void _requestWorkThreadTermination(bool wait_for_termination)
         {
+            Thread worker = _workerThread;
             lock (_work_item_queue_critical_Section)
             {
                 // Both flags are set inside the lock before the pulse. A waiting worker then sees
@@ -154,7 +155,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
             if (wait_for_termination)
             {
                 // Join blocks the caller until _workerThreadProc has logged off and returned.
-                _workerThread.Join();
+                worker.Join();
             }
         }
 
