@@ -35,13 +35,38 @@ namespace ZentaTor.Tests.UI
                 Assert.True(UIRig.Pump(() => (view = UIRig.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
                     && view.Icon == CallStateIcons.InCall && view.HangupAvailable), view == null ? "no view" : view.Icon + " " + view.HangupAvailable + " " + view.ErrorInfo);
                 Assert.True(UIRig.Pump(() => view.Duration > TimeSpan.Zero, 3000), "duration");
-                ((Button)typeof(CallView).GetField("_hangupButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view)).PerformClick();
+                Press(view, "_hangupButton");
                 Assert.True(UIRig.Pump(() => !UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any()));
 
                 Type(rig, "9999");
                 rig.Panel.DialButton.PerformClick();
                 string refused = ErrorMessages.LocalizedCteErrorMessage(clr_CteApi.clr_CteError.CteError_BAD_DN, true);
                 Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ErrorInfo == refused)));
+            });
+        }
+
+        private static void Press(CallView view, string button)
+        {
+            ((Button)typeof(CallView).GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view)).PerformClick();
+        }
+
+        [Fact]
+        public void IncomingCallRingsInTheAreaIsAnsweredThereAndHeldAndUnheld()
+        {
+            UIRig.Run(rig =>
+            {
+                Assert.Equal(0, BcmSwitch.Switch.Instance.Call(UIRig.Outside, "4050"));
+                CallView view = null;
+                Assert.True(UIRig.Pump(() => (view = UIRig.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
+                    && view.Icon == CallStateIcons.Ringing && view.AnswerAvailable), view == null ? "no view" : view.Icon.ToString());
+                Assert.Contains(UIRig.Outside, view.ContactInfo);
+
+                Press(view, "_answerButton");
+                Assert.True(UIRig.Pump(() => view.Icon == CallStateIcons.InCall && !view.AnswerAvailable && view.HoldAvailable), view.Icon.ToString());
+                Press(view, "_holdButton");
+                Assert.True(UIRig.Pump(() => view.Icon == CallStateIcons.Hold && view.Held), view.Icon.ToString());
+                Press(view, "_holdButton");
+                Assert.True(UIRig.Pump(() => view.Icon == CallStateIcons.InCall && !view.Held), view.Icon.ToString());
             });
         }
     }

@@ -1,12 +1,19 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using MSNMessengerAPI;
+using SkypeClient;
 using Xunit;
+using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.UI.Controls.Calls;
+using ZentaTor.BriraTia.UI.Controls.Contacts;
+using ZentaTor.BriraTia.UI.Dialogs;
 using ZentaTor.BriraTia.UI.Presenters.Contacts;
 
 namespace ZentaTor.Tests.UI
 {
-    /// <summary>A contact's context menu in the panel.</summary>
+    /// <summary>A contact's context menu in the panel, its entries and their double-click.</summary>
     [Collection("Host")]
     public class ContactMenuTests
     {
@@ -28,6 +35,91 @@ namespace ZentaTor.Tests.UI
                 items.OfType<ToolStripMenuItem>().First().PerformClick();
                 Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob"))));
                 BcmSwitch.Switch.Instance.HangUp("4051");
+            });
+        }
+
+        [Fact]
+        public void DoubleClickExpandsAContactToItsEntriesAndRunsAnEntrysBestActionTheCall()
+        {
+            UIRig.Run(rig =>
+            {
+                ContactPresenter bob = rig.Include("Bob");
+                Assert.True(UIRig.Pump(() => bob.View != null));
+                Assert.Empty(UIRig.All<EntryView>(bob.View));
+                UIRig.Click(bob.View, MouseButtons.Left, true);
+                Assert.True(UIRig.Pump(() => UIRig.All<EntryView>(bob.View).Count() == 2));
+                PhoneNumberEntryView phone = UIRig.All<PhoneNumberEntryView>(bob.View).Single();
+                UIRig.Click(phone, MouseButtons.Left, true);
+                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob") && v.HangupAvailable)));
+                BcmSwitch.Switch.Instance.HangUp("4051");
+            });
+        }
+
+        /// <summary>Answers the next dialog of type T as the user does: fills it in, then presses its button.</summary>
+        private static void WhenShown<T>(Action<T> fill, Func<T, Button> press) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Dispose();
+                fill(form);
+                press(form).PerformClick();
+            };
+            timer.Start();
+        }
+
+        /// <summary>Puts a directory's contact in the panel for the body, with its row, and takes it out again (other
+        /// tests count the panel's rows).</summary>
+        private static void WithRowFrom(UIRig rig, string directory, string name, Action<ContactPresenter> body)
+        {
+            ContactPresenter[] before = rig.Rows<ContactPresenter>().ToArray();
+            ContactDirectoryBase dir = rig.Directory(directory);
+            IContact contact = rig.Find(dir, name);
+            dir.Include(contact);
+            dir.SaveIncludedContacts();
+            try
+            {
+                ContactPresenter row = null;
+                Assert.True(UIRig.Pump(() => (row = rig.Rows<ContactPresenter>().Except(before).FirstOrDefault()) != null && row.View != null), name);
+                body(row);
+            }
+            finally
+            {
+                dir.Exclude(contact);
+                dir.SaveIncludedContacts();
+            }
+        }
+
+        private static void RunMenuItem(Control view, string text)
+        {
+            UIRig.Click(view, MouseButtons.Right);
+            UIRig.MenuItem(text).PerformClick();
+        }
+
+        [Fact]
+        public void ContactMenuSendsMailSchedulesACallBackAndOpensInstantMessages()
+        {
+            UIRig.Run(rig =>
+            {
+                ContactPresenter bob = rig.Include("Bob");
+                Assert.True(UIRig.Pump(() => bob.View != null));
+                RunMenuItem(bob.View, "Send e-mail to bob@example.com");
+                var mail = (Microsoft.Office.Interop.Outlook.MailItem)new Microsoft.Office.Interop.Outlook.ApplicationClass().ActiveInspector().CurrentItem;
+                Assert.Equal("bob@example.com", mail.Recipients[1].Name);
+
+                string subject = null;
+                WhenShown<CallBackDialog>(f => { UIRig.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                    f => UIRig.All<Button>(f).First(b => b.Text == "Schedule"));
+                RunMenuItem(bob.View, "Schedule a call to 4051");
+                Assert.True(UIRig.Pump(() => subject != null && File.ReadAllText(Path.Combine(rig.Dir, "mailbox.xml")).Contains(subject)));
+
+                WithRowFrom(rig, "MSN", "Bob", row => RunMenuItem(row.View, "Send an instant message to bob@example.com"));
+                Assert.Equal(new[] { "bob@example.com" }, MessengerProgram.Running.Conversations.Single());
+                WithRowFrom(rig, "Skype", "Bob", row => RunMenuItem(row.View, "Send a Skype message to bobsky"));
+                Assert.Equal(new[] { "bobsky" }, Client.Attach().Chats.Single().Members);
             });
         }
     }

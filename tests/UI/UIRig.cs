@@ -130,8 +130,12 @@ namespace ZentaTor.Tests.UI
         {
             ContactDirectoryBase outlook = Directory("Contacts (");
             IContact contact = Find(outlook, name);
-            outlook.Include(contact);
-            outlook.SaveIncludedContacts();
+            // Included again (an earlier test's rig left it so), a contact is read anew and its entries replaced.
+            if (!outlook.IsIncluded(contact))
+            {
+                outlook.Include(contact);
+                outlook.SaveIncludedContacts();
+            }
             return Row(name);
         }
 
