@@ -35,7 +35,7 @@ namespace Tests.Plugin
     /// windows' command bars and ribbon clicked as the OUTLOOK program clicks them, and stopped.
     /// </summary>
     [Collection("Host")]
-    public class AddinTests : IDisposable
+    public partial class AddinTests : IDisposable
     {
         private const string Outside = "0555123456";
         private readonly string _dir = Path.Combine(TestEnvironment.AppData, "addin-" + Guid.NewGuid().ToString("N"));
