@@ -50,6 +50,7 @@ namespace Tests.Plugin
             return File.ReadAllText(Path.Combine(TestEnvironment.SettingsDir, PhoneStarConfiguration.FileName));
         }
 
+        /// <summary>Intra-company dialling off with no prefix, no voicemail number and no forward targets.</summary>
         private void ResetDialing()
         {
             _dialing.IntraBCMDialingRulesEnabled = false;
@@ -61,6 +62,7 @@ namespace Tests.Plugin
         [Fact]
         public void OptionsPageShowsTheSettingsAndApplySavesAndAppliesTheEdits()
         {
+            ResetDialing();
             _lancte.VoicemailNumber = "4090";
             Run("12.0", () =>
             {
@@ -106,6 +108,7 @@ namespace Tests.Plugin
         [Fact]
         public void OptionsPageRefusesAnIntraCompanyPrefixAndLengthTheSwitchCannotDial()
         {
+            ResetDialing();
             Run("12.0", () =>
             {
                 try
