@@ -104,6 +104,8 @@ namespace clr_CteApi
         /// <summary>The reply carries every part the query mask can ask for.</summary>
         public clr_CteError QueryDevice(ushort device_id, int query_mask, out uint transaction_id) { return _send((Session s, out uint t) => s.QueryDevice(device_id, out t), out transaction_id); }
         public clr_CteError QuerySwitchInfo(out uint transaction_id) { return _send((Session s, out uint t) => s.QuerySwitchInfo(out t), out transaction_id); }
+        /// <summary>The reply lists the BCM's devices (extension numbers) separated by commas.</summary>
+        public clr_CteError QueryDeviceListEx(out uint transaction_id) { return _send((Session s, out uint t) => s.QueryDeviceList(out t), out transaction_id); }
 
         #endregion
 
@@ -127,6 +129,7 @@ namespace clr_CteApi
         public event EventHandler<QueryCallRespEventArgs> Telephony_QueryCallResp;
         public event EventHandler<QueryDeviceRespEventArgs> Telephony_QueryDeviceResp;
         public event EventHandler<QuerySwitchInfoRespEventArgs> Telephony_QuerySwitchInfoResp;
+        public event EventHandler<DeviceListExRespEventArgs> Telephony_DeviceListExResp;
 
         public event EventHandler<CteCPReasonAndCallInfoEventArgs> CP_Originated;
         public event EventHandler<CPOfferedEventArgs> CP_Offered;
@@ -174,6 +177,7 @@ namespace clr_CteApi
                         case Request.QueryCall: _raise(Telephony_QueryCallResp, new QueryCallRespEventArgs(t, c, m.DeviceId, m.CallId, _queryCall(m.Call))); break;
                         case Request.QueryDevice: _raise(Telephony_QueryDeviceResp, new QueryDeviceRespEventArgs(t, c, m.DeviceId, _deviceInfo(m.Device))); break;
                         case Request.QuerySwitchInfo: _raise(Telephony_QuerySwitchInfoResp, new QuerySwitchInfoRespEventArgs(t, c, new sSwitchInfo { dnLength = m.DnLength })); break;
+                        case Request.QueryDeviceList: _raise(Telephony_DeviceListExResp, new DeviceListExRespEventArgs(t, c, string.Join(",", m.DeviceList ?? new string[0]))); break;
                     }
                     break;
                 case Kind.Originated: _raise(CP_Originated, new CteCPReasonAndCallInfoEventArgs(m.DeviceId, m.CallId, m.Reason, _callInfo(m.Call))); break;

@@ -6,7 +6,7 @@ namespace BcmSwitch
     public enum Kind { Reply, Originated, Offered, Connected, Disconnect, Hold, Unhold, TransferImmed, CallForward, FarEndStatus, DoNotDisturb, ForwardOn, ForwardOff, Shutdown }
 
     /// <summary>The request a reply answers.</summary>
-    public enum Request { Acquire, Release, MonitorDeviceBegin, MonitorDeviceEnd, MakeCall, AnswerCall, DisconnectCall, HoldCall, UnholdCall, RedirectCall, TransferCall, JoinCalls, SetDoNotDisturb, EnableCallForward, DisableCallForward, QueryCall, QueryDevice, QuerySwitchInfo }
+    public enum Request { Acquire, Release, MonitorDeviceBegin, MonitorDeviceEnd, MakeCall, AnswerCall, DisconnectCall, HoldCall, UnholdCall, RedirectCall, TransferCall, JoinCalls, SetDoNotDisturb, EnableCallForward, DisableCallForward, QueryCall, QueryDevice, QuerySwitchInfo, QueryDeviceList }
 
     /// <summary>Return codes of the client library (same numbers as the wrapper's error enum).</summary>
     public static class Code
@@ -61,5 +61,6 @@ namespace BcmSwitch
         public CallView Call;
         public DeviceView Device;
         public ushort DnLength;
+        public string[] DeviceList;
     }
 }

@@ -87,5 +87,6 @@ namespace BcmSwitch
         public ushort QueryCall(ushort device_id, ushort call_id, out uint tid) { return _switch.Run(this, Request.QueryCall, out tid, r => _switch.QueryCall(this, device_id, call_id, r)); }
         public ushort QueryDevice(ushort device_id, out uint tid) { return _switch.Run(this, Request.QueryDevice, out tid, r => _switch.QueryDevice(this, device_id, r)); }
         public ushort QuerySwitchInfo(out uint tid) { return _switch.Run(this, Request.QuerySwitchInfo, out tid, r => _switch.QuerySwitchInfo(r)); }
+        public ushort QueryDeviceList(out uint tid) { return _switch.Run(this, Request.QueryDeviceList, out tid, r => _switch.QueryDeviceList(r)); }
     }
 }

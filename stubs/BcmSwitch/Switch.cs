@@ -15,7 +15,7 @@ namespace BcmSwitch
     /// BCMSWITCH_DIALPLAN, the path of its dial plan file, lines "number;name;auto" ('#' starts a comment):
     /// numbers of up to DnLength digits are extensions, longer ones outside numbers; "auto" answers on ringing.
     /// A client adds its own extensions by acquiring or monitoring them. The far end is played through
-    /// Call, Answer and HangUp.
+    /// Call, Answer and HangUp; a switch that does not answer, through Unanswered.
     /// </summary>
     public sealed class Switch
     {
@@ -39,6 +39,9 @@ namespace BcmSwitch
         ushort _lastDeviceId, _lastCallId;
 
         Switch() { }
+
+        /// <summary>Requests of this kind get no reply and have no effect, as if the switch never got them.</summary>
+        public Request? Unanswered { get; set; }
 
         /// <summary>Connects a client at the given address; only the switch's own address answers.</summary>
         public ushort Connect(string address, Action<Message> sink, out Session session)
@@ -94,6 +97,8 @@ namespace BcmSwitch
                 if (!_sessions.Contains(s))
                     return Code.NOT_REGISTERED;
                 transaction_id = s.NextTransactionId();
+                if (request == Unanswered)
+                    return Code.OKAY;
                 Message reply = new Message { Kind = Kind.Reply, Request = request, TransactionId = transaction_id };
                 reply.Code = work(reply);
                 s.Post(reply);
@@ -341,6 +346,18 @@ namespace BcmSwitch
                 return code;
             Leg active = _legsOf(p).Find(l => l.Hold == HoldType.NotHeld && l.State != CallState.Offered);
             reply.Device = new DeviceView { DeviceId = p.DeviceId, Dn = p.Number, Name = p.Name, Dnd = p.Dnd, ActiveCallId = active == null ? NilCallId : active.Id };
+            return Code.OKAY;
+        }
+
+        /// <summary>Lists the switch's extensions, in number order.</summary>
+        internal ushort QueryDeviceList(Message reply)
+        {
+            List<string> dns = new List<string>();
+            foreach (Party p in _parties.Values)
+                if (p.IsExtension)
+                    dns.Add(p.Number);
+            dns.Sort(StringComparer.Ordinal);
+            reply.DeviceList = dns.ToArray();
             return Code.OKAY;
         }
 

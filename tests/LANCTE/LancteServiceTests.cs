@@ -104,6 +104,9 @@ namespace ZentaTor.Tests.LANCTE
         [InlineData("127.0.0.1", "", LancteServiceError.NoConfiguredLines)]
         public void FailedStartLeavesTheServiceUnavailableWithItsError(string address, string extension, LancteServiceError error)
         {
+            // Without an extension the devices are those of the switch's dial plan: here none.
+            string plan = Environment.GetEnvironmentVariable(Switch.DialPlanSetting);
+            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, null);
             ModelThread.Run(_ =>
             {
                 using (LancteRig rig = new LancteRig(address, extension.Length > 0 ? new[] { extension } : new string[0]))
@@ -114,6 +117,7 @@ namespace ZentaTor.Tests.LANCTE
                     Assert.Empty(rig.Service.BcmDevices);
                 }
             });
+            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, plan);
         }
 
         [Fact]

@@ -362,5 +362,28 @@ namespace Tests.Plugin
                 Assert.True(Pump(Shown<IncomingCallPopup>));
             });
         }
+
+        [Fact]
+        public void AtFirstStartWithNoExtensionThePromptOffersTheSwitchsExtensionsAndSavesTheChoice()
+        {
+            _lancte.Extensions.Clear();
+            PhoneStarConfiguration.Instance.Save();
+            string[] offered = null;
+            ModelThread.Run(_ => WhenShown<PromptForExtensionForm>(f =>
+            {
+                ComboBox box = Controls(f).OfType<ComboBox>().Single();
+                offered = box.Items.Cast<string>().ToArray();
+                box.SelectedItem = "4050";
+            }));
+            Run("12.0", () =>
+            {
+                Assert.True(Pump(() => Telephony.Extensions.Length > 0));
+                Assert.Equal(new[] { "4050", "4051", "5095" }, offered);
+                Assert.Equal(new[] { "4050" }, _lancte.Extensions.ToArray());
+                Assert.Contains("Number=\"4050\"", File.ReadAllText(Path.Combine(TestEnvironment.SettingsDir, "SettingsMain.xml")));
+                Telephony.MakeCall(new PhoneNumberContactEntry(null, "4050"), new PhoneNumberContactEntry(null, "4051"));
+                Assert.True(Pump(BobRings));
+            });
+        }
     }
 }

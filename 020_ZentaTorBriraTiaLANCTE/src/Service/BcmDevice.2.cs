@@ -399,7 +399,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
         NoPermissionsForAvailableDevices = 5,
 
         /// <summary>
-        /// (6) no extension is configured in the settings
+        /// (6) no extension is configured in the settings, and the BCM lists none
         /// </summary>
         NoConfiguredLines = 6
     };

@@ -802,6 +802,10 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		private LANCTESection _section;
 		private ConfiguredClassList _classList;
 		private bool _connected;
+		/// <summary>
+		/// The extensions the BCM lists; asked for only while no extension is configured.
+		/// </summary>
+		private List<string> _listedExtensions;
 
 		private readonly List<BcmDevice> _devices = new List<BcmDevice>();
 		private readonly PrioritizedQueue<WorkItem> _queue = new PrioritizedQueue<WorkItem>();
@@ -871,7 +875,9 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		/// <summary>
 		/// Connects to the BCM and asks whether this client may use it; the service becomes
 		/// Available, with one device per configured extension, once the answer arrives on the main
-		/// thread. A failure leaves it Unavailable with LastInitializationError set.
+		/// thread. With no extension configured (the first start) the devices are the extensions
+		/// the BCM lists, for the user to choose from. A failure leaves it Unavailable with
+		/// LastInitializationError set.
 		/// </summary>
 		public void Initialize()
 		{
@@ -883,12 +889,6 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 			{
 				_section = (LANCTESection)PhoneStarConfiguration.Instance;
 				((INotifyCollectionChanged)_section.Extensions).CollectionChanged += _handleExtensionsChanged;
-			}
-
-			if (_configuredExtensions().Count == 0)
-			{
-				_fail(LancteServiceError.NoConfiguredLines);
-				return;
 			}
 
 			clr_CteApi.clr_CteError code;
@@ -1168,6 +1168,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 				api.Telephony_QueryCallResp += _onReply;
 				api.Telephony_QueryDeviceResp += _onReply;
 				api.Telephony_QuerySwitchInfoResp += _onSwitchInfo;
+				api.Telephony_DeviceListExResp += _onDeviceList;
 				api.CP_Originated += _onOriginated;
 				api.CP_Offered += _onOffered;
 				api.CP_Connected += _onConnected;
@@ -1201,6 +1202,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 				api.Telephony_QueryCallResp -= _onReply;
 				api.Telephony_QueryDeviceResp -= _onReply;
 				api.Telephony_QuerySwitchInfoResp -= _onSwitchInfo;
+				api.Telephony_DeviceListExResp -= _onDeviceList;
 				api.CP_Originated -= _onOriginated;
 				api.CP_Offered -= _onOffered;
 				api.CP_Connected -= _onConnected;
@@ -1319,10 +1321,39 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 				_fail(LancteServiceError.NoPermissions);
 				return;
 			}
+			if (_configuredExtensions().Count == 0 && _listedExtensions == null)
+			{
+				uint tran_id;
+				clr_CteApi.CteApiProvider.Instance.QueryDeviceListEx(out tran_id);
+				return;
+			}
 			_syncDevices();
 			_lastInitializationError = LancteServiceError.NoError;
 			_setApiState(ServiceAPIState.Operating);
 			_setStatus(ServiceAvailabilityStatus.Available);
+		}
+
+		/// <summary>
+		/// The BCM's device list (on the API's thread); the start goes on with it on the main thread.
+		/// </summary>
+		private void _onDeviceList(object sender, clr_CteApi.DeviceListExRespEventArgs e)
+		{
+			List<string> listed = new List<string>();
+			if (e.RetCode == clr_CteApi.clr_CteError.ms_OKAY && e.DeviceList != null)
+				listed.AddRange(e.DeviceList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+			_mainThreadDispatcher.BeginInvoke(new ThreadStart(delegate()
+			{
+				if (_classList == null)
+					return;
+				if (listed.Count == 0)
+				{
+					_disconnect();
+					_fail(LancteServiceError.NoConfiguredLines);
+					return;
+				}
+				_listedExtensions = listed;
+				_handleClassListFinished(_classList, EventArgs.Empty);
+			}));
 		}
 
 		private List<string> _configuredExtensions()
@@ -1356,6 +1387,8 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		private void _syncDevices()
 		{
 			List<string> wanted = _configuredExtensions();
+			if (wanted.Count == 0 && _listedExtensions != null)
+				wanted = _listedExtensions;
 			List<BcmDevice> removed = new List<BcmDevice>();
 			List<BcmDevice> added = new List<BcmDevice>();
 			lock (_devices)
@@ -1401,6 +1434,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 				_classList.Close();
 				_classList = null;
 			}
+			_listedExtensions = null;
 			if (_connected)
 			{
 				_connected = false;
