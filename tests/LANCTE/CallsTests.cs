@@ -309,6 +309,23 @@ namespace ZentaTor.Tests.LANCTE
         }
 
         [Fact]
+        public void DialTheSwitchNeverAnswersTimesOutAndEndsTheCallWithATimeoutError()
+        {
+            Switch.Instance.Unanswered = Request.MakeCall;
+            try
+            {
+                ILANCTECall call = _f.OnMain(() => _f.Facility.MakeCall(CallsFixture.Number(CallsFixture.Mine), CallsFixture.Number(CallsFixture.Other)));
+                _endsAndCloses(call);
+                Assert.DoesNotContain(S.OutgoingCallState, _f.States[(LANCTECall)call]);
+                Assert.Equal(clr_CteError.me_RESPONSE_TIMEOUT, call.LastError);
+            }
+            finally
+            {
+                Switch.Instance.Unanswered = null;
+            }
+        }
+
+        [Fact]
         public void BusyFarEndIsTheCallsLastError()
         {
             Switch.Instance.Call(CallsFixture.Outside, CallsFixture.Other);
