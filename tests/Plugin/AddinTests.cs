@@ -15,6 +15,7 @@ using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.Host.HostConfiguration;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.LANCTE.Telephony;
+using ZentaTor.BriraTia.LANCTE.Service;
 using ZentaTor.BriraTia.Model.Services;
 using ZentaTor.BriraTia.UI.Dialogs;
 using ZentaTor.BriraTia.UI.Forms;
@@ -99,7 +100,8 @@ namespace Tests.Plugin
                     _host = InTouchSystemPresenter.Instance.Host;
                     foreach (IServiceDependencyTree node in _host.RootNode.ToArray())
                         node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
-                    Assert.True(Pump(() => Telephony.GetBcmDevice(new PhoneNumberContactEntry(null, "4050")) != null));
+                    // Monitored on the switch, so that the switch reports the device's calls to the add-in.
+                    Assert.True(Pump(() => { BcmDevice me = Telephony.GetBcmDevice(new PhoneNumberContactEntry(null, "4050")); return me != null && me.MonitorDeviceId > 0; }));
                     body();
                 }
                 finally
