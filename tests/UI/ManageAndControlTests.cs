@@ -1,11 +1,14 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using ZentaTor.BriraTia.Conf;
 using ZentaTor.BriraTia.Model.Contacts;
 using ZentaTor.BriraTia.UI.Controls;
 using ZentaTor.BriraTia.UI.Controls.Contacts;
+using ZentaTor.BriraTia.UI.Dialogs;
 using ZentaTor.BriraTia.UI.Presenters.Contacts;
 using ZentaTor.Localization;
 
@@ -45,18 +48,19 @@ namespace ZentaTor.Tests.UI
             });
         }
     
-        /// <summary>When a dialog of that type opens (modally, in its own loop), sets it up and presses its accept button.</summary>
-        private static void WhenOpen<T>(Action<T> fill) where T : Form
+        /// <summary>When a dialog of that type (and class name) opens (modally, in its own loop), sets it up and presses
+        /// its accept button, else its cancel button.</summary>
+        private static void WhenOpen<T>(Action<T> fill, string class_name = null) where T : Form
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => class_name == null || f.GetType().Name == class_name);
                 if (form == null || !form.Visible)
                     return;
                 timer.Dispose();
                 fill(form);
-                ((Button)form.AcceptButton).PerformClick();
+                ((Button)(form.AcceptButton ?? form.CancelButton)).PerformClick();
             };
             timer.Start();
         }
@@ -97,6 +101,29 @@ namespace ZentaTor.Tests.UI
                 UIRig.Click(bob.View, MouseButtons.Right);
                 UIRig.MenuItem(lang["UI_ContextMenu_RemoveContactFromInTouch"]).PerformClick();
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count() == 1 && !rig.Directory("Contacts (").IsIncluded(bob.Contact)));
+            });
+        }
+
+        [Fact]
+        public void ControlBarHelpShowsTheMissingFileMessageAndAboutsDiagnosticsExportToAFile()
+        {
+            UIRig.Run(rig =>
+            {
+                ILanguage lang = LanguageManager.Instance.CurrentLanguage;
+                Func<string, Button> bar = name => UIRig.All<Button>(rig.Panel.ControlBar).Single(b => b.Name == name);
+                string caption = null, message = null;
+                WhenOpen<Form>(box => { caption = box.Text; message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box); }, "MessageBoxForm");
+                bar("btnHelp").PerformClick();
+                Assert.Equal(lang["InTouchPlugin_ErrorDialogCaption"], caption);
+                Assert.StartsWith(lang["InTouchPlugin_MissingHelpFile"].Split('{')[0], message);
+                Assert.Contains(((LanguageSection)PhoneStarConfiguration.Instance)[lang.LanguageId].HelpFile, message);
+
+                string export = Path.Combine(rig.Dir, "diagnostics.txt");
+                WhenOpen<Form>(save => UIRig.All<ComboBox>(save).Single(c => c.Text == "InTouchDiagnostics.txt").Text = export, "DialogForm");
+                WhenOpen<DiagnosticsDialog>(d => UIRig.All<Button>(d).Single(b => b.Text == lang["UI_DiagnosticDialogExportCaption"]).PerformClick());
+                WhenOpen<AboutInTouch>(about => UIRig.All<Button>(about).Single(b => b.Name == "btnDiag").PerformClick());
+                bar("btnAbout").PerformClick();
+                Assert.Contains(rig.Host.RootNode.Application.Service.InternalServiceName + ": Online", File.ReadAllText(export));
             });
         }
     }
