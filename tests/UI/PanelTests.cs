@@ -2,8 +2,12 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
+using ZentaTor.BriraTia.Conf;
+using ZentaTor.BriraTia.Host.HostConfiguration;
+using ZentaTor.BriraTia.UI.Controls.Decorators;
 using ZentaTor.BriraTia.UI.Controls.Contacts;
 using ZentaTor.BriraTia.UI.Presenters.Contacts;
+using ZentaTor.Localization;
 
 namespace ZentaTor.Tests.UI
 {
@@ -26,6 +30,28 @@ namespace ZentaTor.Tests.UI
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count() == 1));
                 Assert.Contains("Carol", rig.Rows<ContactPresenter>().Single().Contact.Name.DisplayName);
             });
+        }
+
+        [Fact]
+        public void PanelShowsConnectingThenTheSwitchsErrorWhileItIsUnreachableAndTheListOnceItAnswers()
+        {
+            UIRig.Run(rig =>
+            {
+                ILanguage lang = LanguageManager.Instance.CurrentLanguage;
+                PrimeContactsDecorator decorator = rig.Panel.PrimeContactsDecorator;
+                Func<string> shown = () => decorator.Controls.OfType<ErrorView>().Select(v => v.Text).SingleOrDefault();
+                Assert.Equal(lang["InTouchPlugin_Panel_Connecting"], shown());
+
+                var lancte = (LANCTESection)PhoneStarConfiguration.Instance;
+                lancte.BcmIpAddress = "127.0.0.2";
+                rig.Button("Initialize").PerformClick();
+                Assert.True(UIRig.Pump(() => shown() == lang["InTouchPlugin_Panel_ConnectionLost"]), shown());
+                Assert.Equal(lang["InTouchPlugin_Title_Error"], decorator.Text);
+
+                lancte.BcmIpAddress = "127.0.0.1";
+                Assert.True(UIRig.Pump(() => decorator.Controls.Contains(rig.Panel.PrimeContactsGrid)), shown());
+                Assert.Equal(lang["InTouchPanel_Title_PrimeContacts"], decorator.Text);
+            }, false);
         }
     }
 }

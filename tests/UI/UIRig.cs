@@ -35,17 +35,18 @@ namespace ZentaTor.Tests.UI
 
         public string SkypeData { get { return Path.Combine(Dir, "skype.txt"); } }
 
-        public static void Run(Action<UIRig> body)
+        /// <param name="initialize">False: the window is left as it opens, Initialize not yet clicked.</param>
+        public static void Run(Action<UIRig> body, bool initialize = true)
         {
             ModelThread.Run(d =>
             {
                 var rig = new UIRig();
-                try { rig.Start(); body(rig); }
+                try { rig.Start(initialize); body(rig); }
                 finally { rig.Stop(); }
             });
         }
 
-        private void Start()
+        private void Start(bool initialize)
         {
             // As on Windows: a view touched from another thread throws (and is logged) instead of corrupting Mono's
             // WinForms.
@@ -81,6 +82,8 @@ namespace ZentaTor.Tests.UI
             Host = (IPhoneStarHost)typeof(UITestForm).GetField("_model", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
             foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                 node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
+            if (!initialize)
+                return;
             Button("Initialize").PerformClick();
             Assert.True(Pump(() => Host.RootNode.ToArray().All(n => n.CurrentState == ServiceInitializationState.Online)),
                 string.Join(", ", Host.RootNode.ToArray().Select(n => n.GetType().Name + " " + n.CurrentState)));
