@@ -78,14 +78,17 @@ namespace ZentaTor.BriraTia.Utils.Diagnostics
             s.AppendFormat("{0,-5} {1,-20} {2,-28} {3}\r\n", "---", "------------", "-------", "----");
             string version;
             string name;
+            string process_name;
             foreach (Process p in processes)
             {
                 version = "";
                 name = "";
-                // MainModule can throw for processes this one may not inspect; those rows get
-                // blank version and name.
+                process_name = "";
+                // MainModule can throw for processes this one may not inspect, and (under Mono) the
+                // name for one that has exited since the listing; those rows get blank fields.
                 try
                 {
+                    process_name = p.ProcessName;
                     ProcessModule m = p.MainModule;
                     string moduleName = m.ModuleName;
                     version = m.FileVersionInfo.ProductVersion;
@@ -94,7 +97,7 @@ namespace ZentaTor.BriraTia.Utils.Diagnostics
                 catch
                 {
                 }
-                s.AppendFormat("{0,-5} {1,-20} {2,-28} {3}\r\n", p.Id, p.ProcessName, version, name);
+                s.AppendFormat("{0,-5} {1,-20} {2,-28} {3}\r\n", p.Id, process_name, version, name);
             }
             s.Append("\r\n\r\n\r\n");
             return (s.ToString());
