@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using ZentaTor.BriraTia.Host;
 using ZentaTor.BriraTia.LANCTE.Service;
@@ -34,7 +33,6 @@ namespace ZentaTor.InTouch.InTouchPlugin
         private PromptForExtensionPresenter _extensionPrompt;
         private IncomingCallPopupManager _incomingCalls;
         private LANCTETelephonyFacility _lancteFacility;
-        private SynchronizationContext _uiContext;
         private InTouchOptionsPresenter _optionsPresenter;
         private bool _started;
 
@@ -76,7 +74,6 @@ namespace ZentaTor.InTouch.InTouchPlugin
 
         private void _handleStartupComplete(object sender, EventArgs e)
         {
-            _uiContext = SynchronizationContext.Current;
 
             _host = new InTouchHost();
             _host.SetOutlookApp(_module.OutlookApp);
@@ -161,22 +158,15 @@ namespace ZentaTor.InTouch.InTouchPlugin
             }
         }
 
-        /// <summary>A ringing incoming call pops up once, on Outlook's thread.</summary>
+        /// <summary>A ringing incoming call pops up once. The call list and state events come on the host's main
+        /// thread, which is Outlook's.</summary>
         private void _handleCallStateChanged(object sender, EventArgs e)
         {
             LANCTECall call = (LANCTECall)sender;
             if (call.State == LANCTECallState.IncomingCallState)
             {
                 call.StateChanged -= _handleCallStateChanged;
-                SendOrPostCallback show = delegate { _incomingCalls.NewCall(call.RemoteName, call.CallNumber); };
-                if (_uiContext != null)
-                {
-                    _uiContext.Post(show, null);
-                }
-                else
-                {
-                    show(null);
-                }
+                _incomingCalls.NewCall(call.RemoteName, call.CallNumber);
             }
         }
 
