@@ -71,28 +71,6 @@ namespace ZentaTor.Tests.UI
             timer.Start();
         }
 
-        /// <summary>Puts a directory's contact in the panel for the body, with its row, and takes it out again (other
-        /// tests count the panel's rows).</summary>
-        private static void WithRowFrom(UIRig rig, string directory, string name, Action<ContactPresenter> body)
-        {
-            ContactPresenter[] before = rig.Rows<ContactPresenter>().ToArray();
-            ContactDirectoryBase dir = rig.Directory(directory);
-            IContact contact = rig.Find(dir, name);
-            dir.Include(contact);
-            dir.SaveIncludedContacts();
-            try
-            {
-                ContactPresenter row = null;
-                Assert.True(UIRig.Pump(() => (row = rig.Rows<ContactPresenter>().Except(before).FirstOrDefault()) != null && row.View != null), name);
-                body(row);
-            }
-            finally
-            {
-                dir.Exclude(contact);
-                dir.SaveIncludedContacts();
-            }
-        }
-
         private static void RunMenuItem(Control view, string text)
         {
             UIRig.Click(view, MouseButtons.Right);
@@ -116,9 +94,9 @@ namespace ZentaTor.Tests.UI
                 RunMenuItem(bob.View, "Schedule a call to 4051");
                 Assert.True(UIRig.Pump(() => subject != null && File.ReadAllText(Path.Combine(rig.Dir, "mailbox.xml")).Contains(subject)));
 
-                WithRowFrom(rig, "MSN", "Bob", row => RunMenuItem(row.View, "Send an instant message to bob@example.com"));
+                rig.WithRowFrom("MSN", "Bob", row => RunMenuItem(row.View, "Send an instant message to bob@example.com"));
                 Assert.Equal(new[] { "bob@example.com" }, MessengerProgram.Running.Conversations.Single());
-                WithRowFrom(rig, "Skype", "Bob", row => RunMenuItem(row.View, "Send a Skype message to bobsky"));
+                rig.WithRowFrom("Skype", "Bob", row => RunMenuItem(row.View, "Send a Skype message to bobsky"));
                 Assert.Equal(new[] { "bobsky" }, Client.Attach().Chats.Single().Members);
             });
         }

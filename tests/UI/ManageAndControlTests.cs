@@ -66,7 +66,7 @@ namespace ZentaTor.Tests.UI
         }
 
         [Fact]
-        public void ContactsAreMadePrimeAssociatedRenamedSplitAndRemovedFromTheirMenu()
+        public void ContactsAreMadePrimeAssociatedRenamedSplitEditedAndRemovedFromTheirMenu()
         {
             UIRig.Run(rig =>
             {
@@ -98,6 +98,11 @@ namespace ZentaTor.Tests.UI
 
                 bob = rig.Row("Bob");
                 Assert.True(UIRig.Pump(() => bob.View != null));
+                UIRig.Click(bob.View, MouseButtons.Right);
+                UIRig.MenuItem(lang["UI_ContextMenu_EditContact"]).PerformClick();
+                var edited = (Microsoft.Office.Interop.Outlook.ContactItem)new Microsoft.Office.Interop.Outlook.ApplicationClass().ActiveInspector().CurrentItem;
+                Assert.Equal("Bob Baker", edited.FullName);
+
                 UIRig.Click(bob.View, MouseButtons.Right);
                 UIRig.MenuItem(lang["UI_ContextMenu_RemoveContactFromInTouch"]).PerformClick();
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count() == 1 && !rig.Directory("Contacts (").IsIncluded(bob.Contact)));

@@ -1,7 +1,18 @@
 using System;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using BcmSwitch;
+using Microsoft.Office.Interop.Outlook;
+using MSNMessengerAPI;
+using SkypeClient;
 using Xunit;
+using ZentaTor.BriraTia.LANCTE.Service;
+using ZentaTor.BriraTia.MSN.Types;
+using ZentaTor.BriraTia.Outlook.Contacts.Presence;
+using ZentaTor.BriraTia.Skype.Types;
+using ZentaTor.BriraTia.UI.Controls.ImageMaps;
 using ZentaTor.BriraTia.Conf;
 using ZentaTor.BriraTia.Host.HostConfiguration;
 using ZentaTor.BriraTia.UI.Controls.Decorators;
@@ -29,6 +40,49 @@ namespace ZentaTor.Tests.UI
                 Assert.Equal(2, rig.Rows<ContactPresenter>().Count());
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Count() == 1));
                 Assert.Contains("Carol", rig.Rows<ContactPresenter>().Single().Contact.Name.DisplayName);
+            });
+        }
+
+        /// <summary>Each source's row (switch, Messenger, Skype, the address book's calendar) shows its presence
+        /// image, and the next one once the source changes.</summary>
+        [Fact]
+        public void RowsShowEachSourcesPresenceAndFollowItsChanges()
+        {
+            UIRig.Run(rig =>
+            {
+                ILanguage lang = LanguageManager.Instance.CurrentLanguage;
+                InTouchImageMaps maps = InTouchImageMaps.Instance;
+                Action<string, string, Func<ExpandableContactView, Image>, Image, Action<ContactPresenter>, Image> shows = (directory, name, image, before, change, after) =>
+                    rig.WithRowFrom(directory, name, row =>
+                    {
+                        Assert.True(UIRig.Pump(() => image((ExpandableContactView)row.View) == before), name);
+                        change(row);
+                        // Made prime, the contact gets a new row.
+                        Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Any(p => p.Contact == row.Contact && p.View != null && image((ExpandableContactView)p.View) == after)), name);
+                    });
+
+                // The switch's devices are the settings' extensions: Bob's phone is watched too.
+                ((LANCTESection)PhoneStarConfiguration.Instance).Extensions.Add("4051");
+                shows(lang["LANCTE_ContactDirectory_Name"], "Bob", v => v.InTouchPresenceImage, maps.GetImage(BcmDevicePresenceState.Idle).Key,
+                    _ => Assert.Equal(0, Switch.Instance.Call(UIRig.Outside, "4051")), maps.GetImage(BcmDevicePresenceState.Ringing).Key);
+                shows("MSN", "Bob", v => v.MsnPresenceImage, maps.GetImage(MSNPresence.msnpAway),
+                    _ => MessengerProgram.Running.SetStatus("bob@example.com", MISTATUS.MISTATUS_BUSY), maps.GetImage(MSNPresence.msnpBusy));
+                shows("Skype", "Bob", v => v.SkypePresenceImage, maps.GetImage(SkypePresence.Away), _ =>
+                {
+                    File.WriteAllText(rig.SkypeData, File.ReadAllText(rig.SkypeData).Replace("bobsky Away", "bobsky DoNotDisturb"));
+                    Client.Attach().Reload();
+                }, maps.GetImage(SkypePresence.DoNotDisturb));
+                // The calendar is read for prime contacts of the address book only.
+                shows("Global Address List", "Mia", v => v.InTouchPresenceImage, null, row =>
+                {
+                    UIRig.Click(row.View, MouseButtons.Right);
+                    UIRig.MenuItem(lang["UI_ContextMenu_MakeContactPrime"]).PerformClick();
+                    var meeting = (AppointmentItem)new ApplicationClass().CreateItem(OlItemType.olAppointmentItem);
+                    meeting.Start = DateTime.Now.AddMinutes(-5);
+                    meeting.End = DateTime.Now.AddMinutes(30);
+                    meeting.BusyStatus = OlBusyStatus.olBusy;
+                    meeting.Save();
+                }, maps.GetImage(OutlookPresenceEnumeration.Busy));
             });
         }
 

@@ -82,6 +82,9 @@ namespace ZentaTor.Tests.UI
             Host = (IPhoneStarHost)typeof(UITestForm).GetField("_model", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
             foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                 node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
+            // The calendar mining period (five minutes), shortened for the tests.
+            ((ZentaTor.BriraTia.Outlook.Service.IOutlookService)Host.RootNode.ToArray().OfType<OutlookDependencyNode>().Single().Application.Service)
+                .MiningInterval = TimeSpan.FromSeconds(1);
             if (!initialize)
                 return;
             Button("Initialize").PerformClick();
@@ -140,6 +143,27 @@ namespace ZentaTor.Tests.UI
                 outlook.SaveIncludedContacts();
             }
             return Row(name);
+        }
+
+        /// <summary>Puts a directory's contact in the panel for the body, with its row, and takes it out again (other
+        /// tests count the panel's rows).</summary>
+        public void WithRowFrom(string directory, string name, Action<ContactPresenter> body)
+        {
+            ContactDirectoryBase dir = Directory(directory);
+            IContact contact = Find(dir, name);
+            dir.Include(contact);
+            dir.SaveIncludedContacts();
+            try
+            {
+                ContactPresenter row = null;
+                Assert.True(Pump(() => (row = Rows<ContactPresenter>().FirstOrDefault(p => p.Contact.Contacts.Any(c => c.UniqueIdentifier == contact.UniqueIdentifier))) != null && row.View != null), name);
+                body(row);
+            }
+            finally
+            {
+                dir.Exclude(contact);
+                dir.SaveIncludedContacts();
+            }
         }
 
         public IEnumerable<T> Rows<T>()
