@@ -59,6 +59,8 @@ namespace ZentaTor.Tests.UI
                         change(row);
                         // Made prime, the contact gets a new row.
                         Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Any(p => p.Contact == row.Contact && p.View != null && image((ExpandableContactView)p.View) == after)), name);
+                        // Normal again: a prime contact taken out stays prime in the saved settings, for later hosts.
+                        row.Contact.PrimeSortIndex = -1;
                     });
 
                 // The switch's devices are the settings' extensions: Bob's phone is watched too.
