@@ -279,8 +279,7 @@ namespace MAPI33
 
         public static readonly Guid IID = new Guid("00020306-0000-0000-C000-000000000046");
 
-        readonly Dictionary<uint, Action<MbChange>> _advises = new Dictionary<uint, Action<MbChange>>();
-        static int _nextConnection;
+        readonly Advises _advises = new Advises();
 
         public Error OpenEntry(ENTRYID entry, Guid iid, MsgStore.FLAGS flags, out MAPI.TYPE type, out IUnknown unknown)
         {
@@ -314,25 +313,12 @@ namespace MAPI33
                 sink.OnNotify(new NOTIFICATION[] { new ObjectDeleted {
                     EntryID = new ENTRYID(change.Object.EntryID), ParentID = new ENTRYID(change.Parent.EntryID) } });
             };
-            lock (_advises)
-            {
-                connection = (uint)System.Threading.Interlocked.Increment(ref _nextConnection);
-                _advises[connection] = handler;
-            }
-            Box.Changed += handler;
-            return Error.Success;
+            return _advises.Add(Box, handler, out connection);
         }
 
         public Error Unadvise(uint connection)
         {
-            Action<MbChange> handler;
-            lock (_advises)
-            {
-                if (!_advises.TryGetValue(connection, out handler)) return Error.NotFound;
-                _advises.Remove(connection);
-            }
-            Box.Changed -= handler;
-            return Error.Success;
+            return _advises.Remove(Box, connection);
         }
 
         public Error StoreLogoff(out MsgStore.FLAGS flags)
@@ -465,8 +451,7 @@ namespace MAPI33
         Restriction _restriction;
         List<MbObject> _view;
         int _position;
-        readonly Dictionary<uint, Action<MbChange>> _advises = new Dictionary<uint, Action<MbChange>>();
-        static int _nextConnection;
+        readonly Advises _advises = new Advises();
 
         internal IMAPITable(Mailbox box, Func<List<MbObject>> source, MbObject container, int limit)
         {
@@ -599,24 +584,41 @@ namespace MAPI33
                     TableEvent = change.Kind == MbChangeKind.Added ? TableModified.EventType.TABLE_ROW_ADDED
                         : change.Kind == MbChangeKind.Deleted ? TableModified.EventType.TABLE_ROW_DELETED : TableModified.EventType.TABLE_ROW_MODIFIED } });
             };
-            lock (_advises)
-            {
-                connection = (uint)System.Threading.Interlocked.Increment(ref _nextConnection);
-                _advises[connection] = handler;
-            }
-            Box.Changed += handler;
-            return Error.Success;
+            return _advises.Add(Box, handler, out connection);
         }
 
         public Error Unadvise(uint connection)
         {
-            Action<MbChange> handler;
-            lock (_advises)
+            return _advises.Remove(Box, connection);
+        }
+    }
+
+    /// <summary>The notifications an object has advised, by connection number, each a handler of the mailbox's changes.</summary>
+    sealed class Advises
+    {
+        readonly Dictionary<uint, Action<MbChange>> _handlers = new Dictionary<uint, Action<MbChange>>();
+        static int _nextConnection;
+
+        public Error Add(Mailbox box, Action<MbChange> handler, out uint connection)
+        {
+            lock (_handlers)
             {
-                if (!_advises.TryGetValue(connection, out handler)) return Error.NotFound;
-                _advises.Remove(connection);
+                connection = (uint)System.Threading.Interlocked.Increment(ref _nextConnection);
+                _handlers[connection] = handler;
             }
-            Box.Changed -= handler;
+            box.Changed += handler;
+            return Error.Success;
+        }
+
+        public Error Remove(Mailbox box, uint connection)
+        {
+            Action<MbChange> handler;
+            lock (_handlers)
+            {
+                if (!_handlers.TryGetValue(connection, out handler)) return Error.NotFound;
+                _handlers.Remove(connection);
+            }
+            box.Changed -= handler;
             return Error.Success;
         }
     }
