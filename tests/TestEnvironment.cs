@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -89,6 +91,29 @@ namespace ZentaTor.Tests
             catch (InvalidOperationException) { }
             _outlook.WaitForExit(5000);
             _outlook = null;
+        }
+
+        /// <summary>When a dialog of type T (and class name) opens, modally in its own loop, answers it as the user does:
+        /// fills it in, then presses the button given, else its accept button, its OK button or its cancel button.</summary>
+        public static void WhenShown<T>(Action<T> fill, Func<T, Button> press = null, string class_name = null) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (class_name == null || f.GetType().Name == class_name));
+                if (form == null)
+                    return;
+                timer.Dispose();
+                fill(form);
+                (press != null ? press(form) : (Button)form.AcceptButton
+                    ?? Controls(form).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.OK) ?? (Button)form.CancelButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        public static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
         }
 
         public static bool PumpUntil(Func<bool> condition, int timeoutMs = 5000)

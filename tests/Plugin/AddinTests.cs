@@ -195,28 +195,6 @@ namespace Tests.Plugin
                 .Select(c => c.Caption + (c.Enabled ? "" : "(off)")));
         }
 
-        /// <summary>Answers the next dialog of type T as the user does: fills it in, then presses the button given
-        /// (by default its OK button).</summary>
-        private static void WhenShown<T>(Action<T> fill, Func<T, Button> press = null) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null)
-                    return;
-                timer.Dispose();
-                fill(form);
-                (press != null ? press(form) : Controls(form).OfType<Button>().First(b => b.DialogResult == DialogResult.OK)).PerformClick();
-            };
-            timer.Start();
-        }
-
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
-        }
-
         private static bool Shown<T>() where T : Form
         {
             return Application.OpenForms.OfType<T>().Any();
@@ -248,8 +226,8 @@ namespace Tests.Plugin
                 Assert.Equal("bob@example.com", mail.Recipients[1].Name);
 
                 string subject = null;
-                WhenShown<CallBackDialog>(f => { Controls(f).OfType<RadioButton>().First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
-                    f => Controls(f).OfType<Button>().First(b => b.Text == "Schedule"));
+                TestEnvironment.WhenShown<CallBackDialog>(f => { TestEnvironment.Controls(f).OfType<RadioButton>().First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                    f => TestEnvironment.Controls(f).OfType<Button>().First(b => b.Text == "Schedule"));
                 Button(_explorer.CommandBars, "Schedule a call to 4051").Execute();
                 Assert.True(Pump(() => subject != null && File.ReadAllText(Path.Combine(_dir, "mailbox.xml")).Contains(subject)));
             });
@@ -268,7 +246,7 @@ namespace Tests.Plugin
 
                 bool forwarded = false;
                 Telephony.GetBcmDevice(new PhoneNumberContactEntry(null, "4050")).EnableCallForwardEvent += (s, e) => forwarded = true;
-                WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4051");
+                TestEnvironment.WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4051");
                 Button(_explorer.CommandBars, "Forward to other number...").Execute();
                 Assert.True(Pump(() => forwarded));
                 Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
@@ -282,7 +260,7 @@ namespace Tests.Plugin
             Run("12.0", () =>
             {
                 Assert.True(Pump(() => Button(_explorer.CommandBars, "Forward to other number...") != null));
-                WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4999");
+                TestEnvironment.WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4999");
                 Button(_explorer.CommandBars, "Forward to other number...").Execute();
                 Assert.True(Pump(Shown<UserNotificationPopup>));
                 Assert.Equal(LanguageManager.Instance.CurrentLanguage["BalloonNotification_ForwardBadDn_Title"],
@@ -371,9 +349,9 @@ namespace Tests.Plugin
             _lancte.Extensions.Clear();
             PhoneStarConfiguration.Instance.Save();
             string[] offered = null;
-            ModelThread.Run(_ => WhenShown<PromptForExtensionForm>(f =>
+            ModelThread.Run(_ => TestEnvironment.WhenShown<PromptForExtensionForm>(f =>
             {
-                ComboBox box = Controls(f).OfType<ComboBox>().Single();
+                ComboBox box = TestEnvironment.Controls(f).OfType<ComboBox>().Single();
                 offered = box.Items.Cast<string>().ToArray();
                 box.SelectedItem = "4050";
             }));

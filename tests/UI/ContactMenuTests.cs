@@ -55,22 +55,6 @@ namespace ZentaTor.Tests.UI
             });
         }
 
-        /// <summary>Answers the next dialog of type T as the user does: fills it in, then presses its button.</summary>
-        private static void WhenShown<T>(Action<T> fill, Func<T, Button> press) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null)
-                    return;
-                timer.Dispose();
-                fill(form);
-                press(form).PerformClick();
-            };
-            timer.Start();
-        }
-
         private static void RunMenuItem(Control view, string text)
         {
             UIRig.Click(view, MouseButtons.Right);
@@ -89,7 +73,7 @@ namespace ZentaTor.Tests.UI
                 Assert.Equal("bob@example.com", mail.Recipients[1].Name);
 
                 string subject = null;
-                WhenShown<CallBackDialog>(f => { UIRig.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                TestEnvironment.WhenShown<CallBackDialog>(f => { UIRig.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
                     f => UIRig.All<Button>(f).First(b => b.Text == "Schedule"));
                 RunMenuItem(bob.View, "Schedule a call to 4051");
                 Assert.True(UIRig.Pump(() => subject != null && File.ReadAllText(Path.Combine(rig.Dir, "mailbox.xml")).Contains(subject)));

@@ -48,23 +48,6 @@ namespace ZentaTor.Tests.UI
             });
         }
     
-        /// <summary>When a dialog of that type (and class name) opens (modally, in its own loop), sets it up and presses
-        /// its accept button, else its cancel button.</summary>
-        private static void WhenOpen<T>(Action<T> fill, string class_name = null) where T : Form
-        {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => class_name == null || f.GetType().Name == class_name);
-                if (form == null || !form.Visible)
-                    return;
-                timer.Dispose();
-                fill(form);
-                ((Button)(form.AcceptButton ?? form.CancelButton)).PerformClick();
-            };
-            timer.Start();
-        }
-
         [Fact]
         public void ContactsAreMadePrimeAssociatedRenamedSplitEditedAndRemovedFromTheirMenu()
         {
@@ -80,13 +63,13 @@ namespace ZentaTor.Tests.UI
 
                 // Carol dropped on Bob: the association dialog, confirmed, joins them into one row.
                 object dragged = Activator.CreateInstance(typeof(ContactPresenter).GetNestedType("DraggedContact", BindingFlags.NonPublic), carol.Contact);
-                WhenOpen<AssociateContactsForm>(f => { });
+                TestEnvironment.WhenShown<AssociateContactsForm>(f => { });
                 UIRig.Raise(bob.View, "OnDragDrop", new DragEventArgs(new DataObject(dragged), 0, 5, 5, DragDropEffects.Link, DragDropEffects.Link));
                 ContactPresenter joined = null;
                 Assert.True(UIRig.Pump(() => (joined = rig.Rows<ContactPresenter>().FirstOrDefault(p => p.Contact.ContactCount == 2)) != null && joined.View != null));
 
                 UIRig.Click(joined.View, MouseButtons.Right);
-                WhenOpen<RenameContactAssociationForm>(f => UIRig.All<TextBox>(f).First(t => t.Name == "_textBoxAlias").Text = "Team");
+                TestEnvironment.WhenShown<RenameContactAssociationForm>(f => UIRig.All<TextBox>(f).First(t => t.Name == "_textBoxAlias").Text = "Team");
                 UIRig.MenuItem(lang["UI_ContextMenu_RenameContactAssociation"]).PerformClick();
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Any(p => p.Contact.ContactCount == 2 && p.Contact.Name.DisplayName.Contains("Team"))));
 
@@ -117,16 +100,16 @@ namespace ZentaTor.Tests.UI
                 ILanguage lang = LanguageManager.Instance.CurrentLanguage;
                 Func<string, Button> bar = name => UIRig.All<Button>(rig.Panel.ControlBar).Single(b => b.Name == name);
                 string caption = null, message = null;
-                WhenOpen<Form>(box => { caption = box.Text; message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box); }, "MessageBoxForm");
+                TestEnvironment.WhenShown<Form>(box => { caption = box.Text; message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box); }, null, "MessageBoxForm");
                 bar("btnHelp").PerformClick();
                 Assert.Equal(lang["InTouchPlugin_ErrorDialogCaption"], caption);
                 Assert.StartsWith(lang["InTouchPlugin_MissingHelpFile"].Split('{')[0], message);
                 Assert.Contains(((LanguageSection)PhoneStarConfiguration.Instance)[lang.LanguageId].HelpFile, message);
 
                 string export = Path.Combine(rig.Dir, "diagnostics.txt");
-                WhenOpen<Form>(save => UIRig.All<ComboBox>(save).Single(c => c.Text == "InTouchDiagnostics.txt").Text = export, "DialogForm");
-                WhenOpen<DiagnosticsDialog>(d => UIRig.All<Button>(d).Single(b => b.Text == lang["UI_DiagnosticDialogExportCaption"]).PerformClick());
-                WhenOpen<AboutInTouch>(about => UIRig.All<Button>(about).Single(b => b.Name == "btnDiag").PerformClick());
+                TestEnvironment.WhenShown<Form>(save => UIRig.All<ComboBox>(save).Single(c => c.Text == "InTouchDiagnostics.txt").Text = export, null, "DialogForm");
+                TestEnvironment.WhenShown<DiagnosticsDialog>(d => UIRig.All<Button>(d).Single(b => b.Text == lang["UI_DiagnosticDialogExportCaption"]).PerformClick());
+                TestEnvironment.WhenShown<AboutInTouch>(about => UIRig.All<Button>(about).Single(b => b.Name == "btnDiag").PerformClick());
                 bar("btnAbout").PerformClick();
                 Assert.Contains(rig.Host.RootNode.Application.Service.InternalServiceName + ": Online", File.ReadAllText(export));
             });
