@@ -731,6 +731,11 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
             return _getCall(bcm_call_id);
         }
 
+        internal static LANCTECall GetCallByWorkflowInstanceId(Guid wf_id)
+        {
+            return _getCall(wf_id);
+        }
+
         public static event LANCTECallListChangedEventHandler CallListChanged;
 
         internal void DispatchAnswerEvent()

@@ -61,9 +61,9 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
                         /// Get the instance and use it to raise an event.                        
                         WorkflowInstance instance = _workflowRuntime.GetWorkflow( instance_id );
                         // The call whose step got no reply keeps that as its last error.
-                        foreach ( LANCTECall call in LANCTECall.AllCalls )
-                            if ( call.WorkflowInstance.InstanceId == instance_id )
-                                call.DispatchCallUpdate( clr_CteApi.clr_CteError.me_RESPONSE_TIMEOUT );
+                        LANCTECall call = LANCTECall.GetCallByWorkflowInstanceId( instance_id );
+                        if ( call != null )
+                            call.DispatchCallUpdate( clr_CteApi.clr_CteError.me_RESPONSE_TIMEOUT );
                         // The timeout event goes to the queue named by queue_name, so the waiting
                         // activity must listen on that same queue.
                         instance.EnqueueItem( queue_name, new AsyncCallEventArgsTimeout(), null, null );
