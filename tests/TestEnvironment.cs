@@ -106,14 +106,21 @@ namespace ZentaTor.Tests
                 timer.Dispose();
                 fill(form);
                 (press != null ? press(form) : (Button)form.AcceptButton
-                    ?? Controls(form).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.OK) ?? (Button)form.CancelButton).PerformClick();
+                    ?? All<Button>(form).FirstOrDefault(b => b.DialogResult == DialogResult.OK) ?? (Button)form.CancelButton).PerformClick();
             };
             timer.Start();
         }
 
-        public static IEnumerable<Control> Controls(Control parent)
+        /// <summary>The controls of type T below root, each before its own children.</summary>
+        public static IEnumerable<T> All<T>(Control root) where T : Control
         {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+            foreach (Control c in root.Controls)
+            {
+                if (c is T)
+                    yield return (T)c;
+                foreach (T t in All<T>(c))
+                    yield return t;
+            }
         }
 
         public static bool PumpUntil(Func<bool> condition, int timeoutMs = 5000)

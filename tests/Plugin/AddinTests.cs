@@ -226,8 +226,8 @@ namespace Tests.Plugin
                 Assert.Equal("bob@example.com", mail.Recipients[1].Name);
 
                 string subject = null;
-                TestEnvironment.WhenShown<CallBackDialog>(f => { TestEnvironment.Controls(f).OfType<RadioButton>().First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
-                    f => TestEnvironment.Controls(f).OfType<Button>().First(b => b.Text == "Schedule"));
+                TestEnvironment.WhenShown<CallBackDialog>(f => { TestEnvironment.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                    f => TestEnvironment.All<Button>(f).First(b => b.Text == "Schedule"));
                 Button(_explorer.CommandBars, "Schedule a call to 4051").Execute();
                 Assert.True(Pump(() => subject != null && File.ReadAllText(Path.Combine(_dir, "mailbox.xml")).Contains(subject)));
             });
@@ -351,7 +351,7 @@ namespace Tests.Plugin
             string[] offered = null;
             ModelThread.Run(_ => TestEnvironment.WhenShown<PromptForExtensionForm>(f =>
             {
-                ComboBox box = TestEnvironment.Controls(f).OfType<ComboBox>().Single();
+                ComboBox box = TestEnvironment.All<ComboBox>(f).Single();
                 offered = box.Items.Cast<string>().ToArray();
                 box.SelectedItem = "4050";
             }));

@@ -42,7 +42,7 @@ namespace Tests.Plugin
 
         private static T Find<T>(Control page, string name) where T : Control
         {
-            return (T)TestEnvironment.Controls(page).Single(c => c.Name == name);
+            return (T)TestEnvironment.All<Control>(page).Single(c => c.Name == name);
         }
 
         private static string SavedSettings()
@@ -79,7 +79,7 @@ namespace Tests.Plugin
 
                     Find<TextBox>(page, "txtVMNumber").Text = "4091";
                     Assert.True(changed);
-                    TestEnvironment.WhenShown<ForwardTargetsDialog>(f => TestEnvironment.Controls(f).OfType<DataGridView>().Single().Rows.Add("Desk", "5095"));
+                    TestEnvironment.WhenShown<ForwardTargetsDialog>(f => TestEnvironment.All<DataGridView>(f).Single().Rows.Add("Desk", "5095"));
                     Find<Button>(page, "btnForwardTargets").PerformClick();
                     Find<CheckBox>(page, "chkEnableIntraCompanyDialling").Checked = true;
                     Find<TextBox>(page, "txtIntraCompanyPrefix").Text = "9";

@@ -31,10 +31,10 @@ namespace ZentaTor.Tests.UI
                 CheckableContactPresenter carol = null;
                 Assert.True(UIRig.Pump(() => Rows(form).Count() == 1 && (carol = Rows(form).Single()).View != null));
                 Assert.Contains("Carol", carol.Contact.Name.DisplayName);
-                UIRig.All<CheckBox>(carol.View).Single().Checked = true;
+                TestEnvironment.All<CheckBox>(carol.View).Single().Checked = true;
                 rig.Row("Carol");
 
-                UIRig.All<Button>(form).Single(b => b.Text == LanguageManager.Instance.CurrentLanguage["UI_AddContact_NewContactCaption"]).PerformClick();
+                TestEnvironment.All<Button>(form).Single(b => b.Text == LanguageManager.Instance.CurrentLanguage["UI_AddContact_NewContactCaption"]).PerformClick();
                 var outlook = (ApplicationClass)typeof(InTouchHost).GetField("_outlookApp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rig.Host);
                 var created = (ContactItem)outlook.ActiveInspector().CurrentItem;
                 created.FirstName = "Dan";

@@ -32,16 +32,16 @@ namespace ZentaTor.Tests.UI
                 Assert.Equal("", rig.Panel.DialNumberTextBox.Text);
 
                 CallView view = null;
-                Assert.True(UIRig.Pump(() => (view = UIRig.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
+                Assert.True(UIRig.Pump(() => (view = TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
                     && view.Icon == CallStateIcons.InCall && view.HangupAvailable), view == null ? "no view" : view.Icon + " " + view.HangupAvailable + " " + view.ErrorInfo);
                 Assert.True(UIRig.Pump(() => view.Duration > TimeSpan.Zero, 3000), "duration");
                 Press(view, "_hangupButton");
-                Assert.True(UIRig.Pump(() => !UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any()));
+                Assert.True(UIRig.Pump(() => !TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).Any()));
 
                 Type(rig, "9999");
                 rig.Panel.DialButton.PerformClick();
                 string refused = ErrorMessages.LocalizedCteErrorMessage(clr_CteApi.clr_CteError.CteError_BAD_DN, true);
-                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ErrorInfo == refused)));
+                Assert.True(UIRig.Pump(() => TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ErrorInfo == refused)));
             });
         }
 
@@ -57,7 +57,7 @@ namespace ZentaTor.Tests.UI
             {
                 Assert.Equal(0, BcmSwitch.Switch.Instance.Call(UIRig.Outside, "4050"));
                 CallView view = null;
-                Assert.True(UIRig.Pump(() => (view = UIRig.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
+                Assert.True(UIRig.Pump(() => (view = TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
                     && view.Icon == CallStateIcons.Ringing && view.AnswerAvailable), view == null ? "no view" : view.Icon.ToString());
                 Assert.Contains(UIRig.Outside, view.ContactInfo);
 

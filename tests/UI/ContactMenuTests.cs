@@ -33,7 +33,7 @@ namespace ZentaTor.Tests.UI
 
                 // The first group's action, the call, runs: the call shows in the active call area.
                 items.OfType<ToolStripMenuItem>().First().PerformClick();
-                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob"))));
+                Assert.True(UIRig.Pump(() => TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob"))));
                 BcmSwitch.Switch.Instance.HangUp("4051");
             });
         }
@@ -45,12 +45,12 @@ namespace ZentaTor.Tests.UI
             {
                 ContactPresenter bob = rig.Include("Bob");
                 Assert.True(UIRig.Pump(() => bob.View != null));
-                Assert.Empty(UIRig.All<EntryView>(bob.View));
+                Assert.Empty(TestEnvironment.All<EntryView>(bob.View));
                 UIRig.Click(bob.View, MouseButtons.Left, true);
-                Assert.True(UIRig.Pump(() => UIRig.All<EntryView>(bob.View).Count() == 2));
-                PhoneNumberEntryView phone = UIRig.All<PhoneNumberEntryView>(bob.View).Single();
+                Assert.True(UIRig.Pump(() => TestEnvironment.All<EntryView>(bob.View).Count() == 2));
+                PhoneNumberEntryView phone = TestEnvironment.All<PhoneNumberEntryView>(bob.View).Single();
                 UIRig.Click(phone, MouseButtons.Left, true);
-                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob") && v.HangupAvailable)));
+                Assert.True(UIRig.Pump(() => TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).Any(v => v.ContactInfo.Contains("Bob") && v.HangupAvailable)));
                 BcmSwitch.Switch.Instance.HangUp("4051");
             });
         }
@@ -73,8 +73,8 @@ namespace ZentaTor.Tests.UI
                 Assert.Equal("bob@example.com", mail.Recipients[1].Name);
 
                 string subject = null;
-                TestEnvironment.WhenShown<CallBackDialog>(f => { UIRig.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
-                    f => UIRig.All<Button>(f).First(b => b.Text == "Schedule"));
+                TestEnvironment.WhenShown<CallBackDialog>(f => { TestEnvironment.All<RadioButton>(f).First(r => r.Text.StartsWith("Call back on")).Checked = true; subject = f.Subject; },
+                    f => TestEnvironment.All<Button>(f).First(b => b.Text == "Schedule"));
                 RunMenuItem(bob.View, "Schedule a call to 4051");
                 Assert.True(UIRig.Pump(() => subject != null && File.ReadAllText(Path.Combine(rig.Dir, "mailbox.xml")).Contains(subject)));
 

@@ -28,13 +28,13 @@ namespace ZentaTor.Tests.UI
                 Assert.True(UIRig.Pump(() => bob.View != null));
                 UIRig.Click(bob.View, MouseButtons.Left, true);
                 PhoneNumberEntryView entry = null;
-                Assert.True(UIRig.Pump(() => (entry = UIRig.All<PhoneNumberEntryView>(bob.View).FirstOrDefault(v => v.FieldText == "4051")) != null));
+                Assert.True(UIRig.Pump(() => (entry = TestEnvironment.All<PhoneNumberEntryView>(bob.View).FirstOrDefault(v => v.FieldText == "4051")) != null));
 
                 UIRig.Click(entry, MouseButtons.Right);
                 Assert.False(UIRig.MenuItem(lang["UI_ContextMenu_ResetPhoneNumber"]).Enabled);
                 UIRig.MenuItem(lang["UI_ContextMenu_EditPhoneNumber"]).PerformClick();
                 Assert.True(entry.EditMode);
-                PhoneNumberTextBox box = UIRig.All<PhoneNumberTextBox>(entry).Single();
+                PhoneNumberTextBox box = TestEnvironment.All<PhoneNumberTextBox>(entry).Single();
                 box.Text = "5095";
                 UIRig.Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Return));
                 Assert.False(entry.EditMode);
@@ -69,7 +69,7 @@ namespace ZentaTor.Tests.UI
                 Assert.True(UIRig.Pump(() => (joined = rig.Rows<ContactPresenter>().FirstOrDefault(p => p.Contact.ContactCount == 2)) != null && joined.View != null));
 
                 UIRig.Click(joined.View, MouseButtons.Right);
-                TestEnvironment.WhenShown<RenameContactAssociationForm>(f => UIRig.All<TextBox>(f).First(t => t.Name == "_textBoxAlias").Text = "Team");
+                TestEnvironment.WhenShown<RenameContactAssociationForm>(f => TestEnvironment.All<TextBox>(f).First(t => t.Name == "_textBoxAlias").Text = "Team");
                 UIRig.MenuItem(lang["UI_ContextMenu_RenameContactAssociation"]).PerformClick();
                 Assert.True(UIRig.Pump(() => rig.Rows<ContactPresenter>().Any(p => p.Contact.ContactCount == 2 && p.Contact.Name.DisplayName.Contains("Team"))));
 
@@ -98,7 +98,7 @@ namespace ZentaTor.Tests.UI
             UIRig.Run(rig =>
             {
                 ILanguage lang = LanguageManager.Instance.CurrentLanguage;
-                Func<string, Button> bar = name => UIRig.All<Button>(rig.Panel.ControlBar).Single(b => b.Name == name);
+                Func<string, Button> bar = name => TestEnvironment.All<Button>(rig.Panel.ControlBar).Single(b => b.Name == name);
                 string caption = null, message = null;
                 TestEnvironment.WhenShown<Form>(box => { caption = box.Text; message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box); }, null, "MessageBoxForm");
                 bar("btnHelp").PerformClick();
@@ -107,9 +107,9 @@ namespace ZentaTor.Tests.UI
                 Assert.Contains(((LanguageSection)PhoneStarConfiguration.Instance)[lang.LanguageId].HelpFile, message);
 
                 string export = Path.Combine(rig.Dir, "diagnostics.txt");
-                TestEnvironment.WhenShown<Form>(save => UIRig.All<ComboBox>(save).Single(c => c.Text == "InTouchDiagnostics.txt").Text = export, null, "DialogForm");
-                TestEnvironment.WhenShown<DiagnosticsDialog>(d => UIRig.All<Button>(d).Single(b => b.Text == lang["UI_DiagnosticDialogExportCaption"]).PerformClick());
-                TestEnvironment.WhenShown<AboutInTouch>(about => UIRig.All<Button>(about).Single(b => b.Name == "btnDiag").PerformClick());
+                TestEnvironment.WhenShown<Form>(save => TestEnvironment.All<ComboBox>(save).Single(c => c.Text == "InTouchDiagnostics.txt").Text = export, null, "DialogForm");
+                TestEnvironment.WhenShown<DiagnosticsDialog>(d => TestEnvironment.All<Button>(d).Single(b => b.Text == lang["UI_DiagnosticDialogExportCaption"]).PerformClick());
+                TestEnvironment.WhenShown<AboutInTouch>(about => TestEnvironment.All<Button>(about).Single(b => b.Name == "btnDiag").PerformClick());
                 bar("btnAbout").PerformClick();
                 Assert.Contains(rig.Host.RootNode.Application.Service.InternalServiceName + ": Online", File.ReadAllText(export));
             });

@@ -31,12 +31,12 @@ namespace ZentaTor.Tests.UI
                 Assert.Equal(UIRig.Outside, missed.MissedCall.RemoteNumber);
 
                 // Expanded, the missed call shows the caller's number; a double-click on it calls back.
-                CallView[] before = UIRig.All<CallView>(rig.Panel.ActiveCallArea).ToArray();
+                CallView[] before = TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).ToArray();
                 UIRig.Click(missed.View, MouseButtons.Left, true);
                 PhoneNumberEntryView number = null;
-                Assert.True(UIRig.Pump(() => (number = UIRig.All<PhoneNumberEntryView>(missed.View).SingleOrDefault()) != null));
+                Assert.True(UIRig.Pump(() => (number = TestEnvironment.All<PhoneNumberEntryView>(missed.View).SingleOrDefault()) != null));
                 UIRig.Click(number, MouseButtons.Left, true);
-                Assert.True(UIRig.Pump(() => UIRig.All<CallView>(rig.Panel.ActiveCallArea).Except(before)
+                Assert.True(UIRig.Pump(() => TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).Except(before)
                     .Any(v => v.ContactInfo.Contains(UIRig.Outside) && v.HangupAvailable)));
 
                 UIRig.Click(missed.View, MouseButtons.Right);

@@ -78,7 +78,7 @@ namespace ZentaTor.Tests.UI
 
             Form = new UITestForm();
             Form.Show();
-            Panel = All<InTouchPanel>(Form).Single();
+            Panel = TestEnvironment.All<InTouchPanel>(Form).Single();
             Host = (IPhoneStarHost)typeof(UITestForm).GetField("_model", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
             foreach (IServiceDependencyTree node in Host.RootNode.ToArray())
                 node.PeriodicInitializationInverval = TimeSpan.FromMilliseconds(300);
@@ -110,7 +110,7 @@ namespace ZentaTor.Tests.UI
 
         public Button Button(string text)
         {
-            return All<Button>(Form).Single(b => b.Text == text);
+            return TestEnvironment.All<Button>(Form).Single(b => b.Text == text);
         }
 
         /// <summary>The directory whose name starts so, as the add-contacts form lists it.</summary>
@@ -212,17 +212,6 @@ namespace ZentaTor.Tests.UI
         public static bool Pump(Func<bool> condition, int timeout_ms = 10000)
         {
             return TestEnvironment.PumpUntil(condition, timeout_ms);
-        }
-
-        public static IEnumerable<T> All<T>(Control root) where T : Control
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is T)
-                    yield return (T)c;
-                foreach (T t in All<T>(c))
-                    yield return t;
-            }
         }
     }
 }
