@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Threading;
 using BcmSwitch;
@@ -33,8 +34,20 @@ namespace ZentaTor.Tests.LANCTE
         public readonly List<ServiceAvailabilityStatus> Statuses = new List<ServiceAvailabilityStatus>();
         readonly string _address;
 
-        public LancteRig(string address, params string[] extensions)
+        /// <summary>The switch's dial plan for the rigs: the user (4050), two colleagues and a desk that answers.</summary>
+        public static readonly string Plan = Path.Combine(TestEnvironment.AppData, "lancte-dialplan.txt");
+
+        static LancteRig()
         {
+            File.WriteAllText(Plan, "4050;Mia Mayer\n4051;Bob Baker\n4052;Dan Diaz\n5095;Carol Cole;auto\n");
+        }
+
+        public LancteRig(string address, params string[] extensions) : this(Plan, address, extensions) { }
+
+        /// <param name="plan">The switch's dial plan file; null: none.</param>
+        public LancteRig(string plan, string address, string[] extensions)
+        {
+            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, plan);
             _address = Settings.BcmIpAddress;
             Settings.Extensions.Clear();
             foreach (string e in extensions)
@@ -82,15 +95,21 @@ namespace ZentaTor.Tests.LANCTE
     [Collection("Settings")]
     public class LancteServiceTests
     {
+        /// <summary>The devices are the switch's extensions and the configured ones (4060 is not in the dial plan);
+        /// the facility's lines stay the configured extensions.</summary>
         [Fact]
-        public void ServiceBecomesAvailableWithTheConfiguredExtensionsAsDevices()
+        public void ServiceListsTheSwitchsAndTheConfiguredExtensionsAndTheFacilityOnlyTheConfigured()
         {
             ModelThread.Run(_ =>
             {
-                using (LancteRig rig = new LancteRig("127.0.0.1", "4050", "4051"))
+                using (LancteRig rig = new LancteRig("127.0.0.1", "4050", "4060"))
                 {
-                    Assert.True(LancteRig.Pump(() => rig.Service.Status == ServiceAvailabilityStatus.Available));
-                    Assert.Equal(new[] { "4050", "4051" }, rig.Service.BcmDevices.Select(d => d.Extension).OrderBy(x => x));
+                    List<string> lines = new List<string>();
+                    rig.Telephony.BcmDeviceListChanged += (s, e) => lines.Add(e.BcmDevice.Extension);
+                    Assert.True(LancteRig.Pump(() => rig.Service.Status == ServiceAvailabilityStatus.Available && lines.Count == 2));
+                    Assert.Equal(new[] { "4050", "4051", "4052", "4060", "5095" }, rig.Service.BcmDevices.Select(d => d.Extension).OrderBy(x => x));
+                    Assert.True(rig.Service.BcmDevices.All(d => d.AuthorizedForThisUser));
+                    Assert.Equal(new[] { "4050", "4060" }, lines.OrderBy(x => x));
                     Assert.Equal(LancteServiceError.NoError, rig.Service.LastInitializationError);
                     Assert.Equal(ServiceAPIState.Operating, rig.Service.APIState);
                     Assert.True(LancteRig.Pump(() => rig.Service.SwitchInfo != null));
@@ -105,11 +124,9 @@ namespace ZentaTor.Tests.LANCTE
         public void FailedStartLeavesTheServiceUnavailableWithItsError(string address, string extension, LancteServiceError error)
         {
             // Without an extension the devices are those of the switch's dial plan: here none.
-            string plan = Environment.GetEnvironmentVariable(Switch.DialPlanSetting);
-            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, null);
             ModelThread.Run(_ =>
             {
-                using (LancteRig rig = new LancteRig(address, extension.Length > 0 ? new[] { extension } : new string[0]))
+                using (LancteRig rig = new LancteRig(null, address, extension.Length > 0 ? new[] { extension } : new string[0]))
                 {
                     LancteRig.Pump(() => rig.Statuses.Count > 0);
                     Assert.Equal(ServiceAvailabilityStatus.Unavailable, Assert.Single(rig.Statuses));
@@ -117,19 +134,25 @@ namespace ZentaTor.Tests.LANCTE
                     Assert.Empty(rig.Service.BcmDevices);
                 }
             });
-            Environment.SetEnvironmentVariable(Switch.DialPlanSetting, plan);
         }
 
+        /// <summary>A colleague's phone (4051, not the user's line): its presence follows, its calls are not the user's.</summary>
         [Fact]
-        public void PresenceFollowsAMonitoredExtension()
+        public void PresenceFollowsAColleaguesExtension()
         {
             ModelThread.Run(_ =>
             {
-                using (LancteRig rig = new LancteRig("127.0.0.1", "4050", "4051"))
+                using (LancteRig rig = new LancteRig("127.0.0.1", "4050"))
                 {
+                    List<LANCTECall> calls = new List<LANCTECall>();
+                    rig.Telephony.CallListChanged += (s, e) => calls.Add(e.Call);
                     Assert.True(LancteRig.Pump(() => rig.Service.Status == ServiceAvailabilityStatus.Available));
                     IBcmDevicePresence presence = rig.Device("4051").Presence;
-                    // The contact provider asks to monitor every listed extension.
+                    // Bob's contact put in the panel: the contact provider asks to monitor his phone.
+                    SinglePoolContactDirectory directory = ((IContactProvider)rig.Contacts).ContactDirectories.OfType<SinglePoolContactDirectory>().Single();
+                    IContact bob = null;
+                    Assert.True(LancteRig.Pump(() => (bob = directory.ContactPool.FirstOrDefault(c => c.UniqueIdentifier == "4051_Lancte")) != null));
+                    directory.Include(bob);
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Idle));
 
                     Assert.Equal(0, Switch.Instance.Call(LancteRig.Outside, "4051"));
@@ -140,6 +163,7 @@ namespace ZentaTor.Tests.LANCTE
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.CallWait));
                     Switch.Instance.HangUp("4051");
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Idle && !presence.Calls.Any()));
+                    Assert.Empty(calls);
 
                     presence.PresenceMonitoringIsDesired = false;
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Unavailable));
@@ -177,19 +201,23 @@ namespace ZentaTor.Tests.LANCTE
         {
             ModelThread.Run(_ =>
             {
-                using (LancteRig rig = new LancteRig("127.0.0.1", "4050", "4051"))
+                using (LancteRig rig = new LancteRig("127.0.0.1", "4050", "4060"))
                 {
                     SinglePoolContactDirectory directory = ((IContactProvider)rig.Contacts).ContactDirectories.OfType<SinglePoolContactDirectory>().Single();
                     Func<string[]> listed = () => directory.ContactPool.Select(c => c.UniqueIdentifier).OrderBy(x => x).ToArray();
-                    Assert.True(LancteRig.Pump(() => listed().SequenceEqual(new[] { "4050_Lancte", "4051_Lancte" })));
+                    Assert.True(LancteRig.Pump(() => listed().SequenceEqual(new[] { "4050_Lancte", "4051_Lancte", "4052_Lancte", "4060_Lancte", "5095_Lancte" })));
 
                     IUnassociatedContact contact = (IUnassociatedContact)directory.ContactPool.Single(c => c.UniqueIdentifier == "4051_Lancte");
                     Assert.Equal("4051", contact.Entries.OfType<IPhoneNumberContactEntry>().Single().RawPhoneNumber);
                     Assert.Same(rig.Device("4051").Presence, contact.Entries.OfType<LANCTEPresenceContactEntry>().Single().PresenceSource);
+                    // Named from the switch.
+                    Assert.True(LancteRig.Pump(() => contact.Name.DisplayName == "Bob Baker (4051)"), contact.Name.DisplayName);
 
-                    rig.Settings.Extensions.Add("4052");
-                    rig.Settings.Extensions.Remove("4051");
-                    Assert.True(LancteRig.Pump(() => listed().SequenceEqual(new[] { "4050_Lancte", "4052_Lancte" })));
+                    // A configured extension the switch does not list comes and goes with the settings; a listed one stays.
+                    rig.Settings.Extensions.Add("4061");
+                    rig.Settings.Extensions.Remove("4060");
+                    rig.Settings.Extensions.Remove("4050");
+                    Assert.True(LancteRig.Pump(() => listed().SequenceEqual(new[] { "4050_Lancte", "4051_Lancte", "4052_Lancte", "4061_Lancte", "5095_Lancte" })));
                 }
             });
         }

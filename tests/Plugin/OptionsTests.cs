@@ -72,6 +72,8 @@ namespace Tests.Plugin
                     bool changed = false;
                     ADXOlPropertyPage page = OpenOptions(() => changed = true);
                     Assert.Equal("4050", Find<ComboBox>(page, "cbxExtension").Text);
+                    // Any of the switch's extensions may be chosen.
+                    Assert.Equal(new[] { "4050", "4051", "5095" }, Find<ComboBox>(page, "cbxExtension").Items.Cast<string>().OrderBy(x => x));
                     Assert.Equal("4090", Find<TextBox>(page, "txtVMNumber").Text);
                     Assert.Equal("English (United States)", Find<ComboBox>(page, "cbxLang").Text);
                     Assert.False(Find<CheckBox>(page, "chkEnableIntraCompanyDialling").Checked);

@@ -743,8 +743,9 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 
 	/// <summary>
 	/// The LANCTE service: one connection through the CTE API to the BCM at the address the LANCTE
-	/// settings name, and one BcmDevice per configured extension. Each request returns a
-	/// transaction handle; Resume() queues it by priority (lowest number first) and sends it. The
+	/// settings name, and one BcmDevice per extension the BCM lists or the settings configure. Each
+	/// request returns a transaction handle; Resume() queues it by priority (lowest number first)
+	/// and sends it. The
 	/// reply, and every call-progress or device indication, comes back on the CTE API's thread and
 	/// is handed to the device it concerns.
 	/// </summary>
@@ -803,7 +804,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		private ConfiguredClassList _classList;
 		private bool _connected;
 		/// <summary>
-		/// The extensions the BCM lists; asked for only while no extension is configured.
+		/// The extensions the BCM lists, asked for once connected; null until they arrive.
 		/// </summary>
 		private List<string> _listedExtensions;
 
@@ -874,10 +875,10 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 
 		/// <summary>
 		/// Connects to the BCM and asks whether this client may use it; the service becomes
-		/// Available, with one device per configured extension, once the answer arrives on the main
-		/// thread. With no extension configured (the first start) the devices are the extensions
-		/// the BCM lists, for the user to choose from. A failure leaves it Unavailable with
-		/// LastInitializationError set.
+		/// Available once the answer and the BCM's device list arrive on the main thread, with one
+		/// device per extension the BCM lists and per configured extension; with no extension
+		/// configured (the first start) the user chooses among them. A failure leaves it Unavailable
+		/// with LastInitializationError set.
 		/// </summary>
 		public void Initialize()
 		{
@@ -1321,7 +1322,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 				_fail(LancteServiceError.NoPermissions);
 				return;
 			}
-			if (_configuredExtensions().Count == 0 && _listedExtensions == null)
+			if (_listedExtensions == null)
 			{
 				uint tran_id;
 				clr_CteApi.CteApiProvider.Instance.QueryDeviceListEx(out tran_id);
@@ -1345,7 +1346,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 			{
 				if (_classList == null)
 					return;
-				if (listed.Count == 0)
+				if (listed.Count == 0 && _configuredExtensions().Count == 0)
 				{
 					_disconnect();
 					_fail(LancteServiceError.NoConfiguredLines);
@@ -1381,14 +1382,17 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 		}
 
 		/// <summary>
-		/// One device per configured extension: devices of extensions no longer configured are
-		/// closed and removed, new extensions get a device.
+		/// One device per configured or listed extension: devices of extensions neither configured
+		/// nor listed any more are closed and removed, new extensions get a device.
 		/// </summary>
 		private void _syncDevices()
 		{
 			List<string> wanted = _configuredExtensions();
-			if (wanted.Count == 0 && _listedExtensions != null)
-				wanted = _listedExtensions;
+			foreach (string ext in _listedExtensions)
+			{
+				if (!wanted.Contains(ext))
+					wanted.Add(ext);
+			}
 			List<BcmDevice> removed = new List<BcmDevice>();
 			List<BcmDevice> added = new List<BcmDevice>();
 			lock (_devices)
