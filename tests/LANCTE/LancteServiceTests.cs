@@ -123,7 +123,7 @@ namespace ZentaTor.Tests.LANCTE
         [InlineData("127.0.0.1", "", LancteServiceError.NoConfiguredLines)]
         public void FailedStartLeavesTheServiceUnavailableWithItsError(string address, string extension, LancteServiceError error)
         {
-            // Without an extension the devices are those of the switch's dial plan: here none.
+            // No dial plan: the switch lists no extension, so without a configured one there is no device.
             ModelThread.Run(_ =>
             {
                 using (LancteRig rig = new LancteRig(null, address, extension.Length > 0 ? new[] { extension } : new string[0]))

@@ -63,9 +63,9 @@ namespace ZentaTor.Tests.UI
                         row.Contact.PrimeSortIndex = -1;
                     });
 
-                // Bob's phone is one of the switch's extensions, not the user's.
                 // The test window forwards to any extension of the switch.
                 Assert.Contains("4051", TestEnvironment.All<ComboBox>(rig.Form).Single(c => c.Name == "_callForwardExtensionComboBox").Items.Cast<string>());
+                // Bob's phone is one of the switch's extensions, not the user's.
                 shows(lang["LANCTE_ContactDirectory_Name"], "Bob", v => v.InTouchPresenceImage, maps.GetImage(BcmDevicePresenceState.Idle).Key,
                     _ => Assert.Equal(0, Switch.Instance.Call(UIRig.Outside, "4051")), maps.GetImage(BcmDevicePresenceState.Ringing).Key);
                 shows("MSN", "Bob", v => v.MsnPresenceImage, maps.GetImage(MSNPresence.msnpAway),

@@ -745,9 +745,8 @@ namespace ZentaTor.BriraTia.LANCTE.Service
 	/// The LANCTE service: one connection through the CTE API to the BCM at the address the LANCTE
 	/// settings name, and one BcmDevice per extension the BCM lists or the settings configure. Each
 	/// request returns a transaction handle; Resume() queues it by priority (lowest number first)
-	/// and sends it. The
-	/// reply, and every call-progress or device indication, comes back on the CTE API's thread and
-	/// is handed to the device it concerns.
+	/// and sends it. The reply, and every call-progress or device indication, comes back on the CTE
+	/// API's thread and is handed to the device it concerns.
 	/// </summary>
 	public class LancteService : ILANCTEService
 	{
