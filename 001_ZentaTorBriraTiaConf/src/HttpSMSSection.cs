@@ -168,12 +168,12 @@ namespace ZentaTor.BriraTia.Conf
             // Entries written by an earlier save are removed first so that saving twice does not
             // duplicate them.
             XmlNodeList replyTargetEntries = child_XML.GetElementsByTagName("TargetMap");
-            foreach (XmlElement replyTargetEntry in replyTargetEntries)
-                child_XML.RemoveChild(replyTargetEntry);
+            for (int i = replyTargetEntries.Count - 1; i >= 0; i--)
+                child_XML.RemoveChild(replyTargetEntries[i]);
 
             XmlNodeList urlDictionaryEntries = child_XML.GetElementsByTagName("URIDictionary");
-            foreach (XmlElement urlDictionaryEntry in urlDictionaryEntries)
-                child_XML.RemoveChild(urlDictionaryEntry);
+            for (int i = urlDictionaryEntries.Count - 1; i >= 0; i--)
+                child_XML.RemoveChild(urlDictionaryEntries[i]);
 
             XmlAttribute attribute = child_XML.GetAttributeNode("BaseURI");
             if (attribute != null)
