@@ -121,12 +121,11 @@ namespace ZentaTor.BriraTia.Conf
         protected override void Save(XmlElement xml_element)
         {
             XmlElement element = GetElement(xml_element);
-            // The node list is live: removing nodes while the foreach runs over it can skip every
-            // second element, so several old Extension entries may not all be removed.
+            // The node list is live, so old Extension entries are removed from the end backwards.
             XmlNodeList extensions = element.GetElementsByTagName("Extension");
-            foreach (XmlNode node in extensions)
+            for (int i = extensions.Count - 1; i >= 0; i--)
             {
-                element.RemoveChild(node);
+                element.RemoveChild(extensions[i]);
             }
             XmlAttribute vmailAttrDel = element.GetAttributeNode("VoiceMail");
             if (vmailAttrDel != null)
@@ -134,15 +133,15 @@ namespace ZentaTor.BriraTia.Conf
 
             // delete old forward targets and bcm address
             extensions = element.GetElementsByTagName("ForwardTarget");
-            foreach (XmlElement node in extensions)
+            for (int i = extensions.Count - 1; i >= 0; i--)
             {
-                element.RemoveChild(node);
+                element.RemoveChild(extensions[i]);
             }
 
             extensions = element.GetElementsByTagName("BcmAddress");
-            foreach (XmlElement node in extensions)
+            for (int i = extensions.Count - 1; i >= 0; i--)
             {
-                element.RemoveChild(node);
+                element.RemoveChild(extensions[i]);
             }
 
             // ---- file forward targets -----
