@@ -8,8 +8,8 @@ using System.Xml;
 namespace ZentaTor.BriraTia.Conf
 {
     /// <summary>
-    /// Save and Equals index by (LanguageId)0..Count-1, so they expect the keys to be these values
-    /// with no gaps from Default upward.
+    /// Save, Equals and CopyTo go over the keys present in the table, so the keys may have gaps
+    /// from Default upward.
     /// </summary>
     public enum LanguageId
     {
@@ -184,21 +184,18 @@ namespace ZentaTor.BriraTia.Conf
             }
             locdirAttr.Value = _localizationDir;
 
-            // Live node list: removing by index while the count shrinks skips every other element,
-            // so some old Assembly entries can survive, and Load will see them as duplicates.
+            // Live node list: removing from the end keeps the indices of the remaining elements valid.
             XmlNodeList nodeList = element.GetElementsByTagName("Assembly");
             if (nodeList != null)
             {
-                for (int i = 0; i < nodeList.Count; i++)
+                for (int i = nodeList.Count - 1; i >= 0; i--)
                 {
                     element.RemoveChild(nodeList[i]);
                 }
             }
-            for (int i = 0; i < _localizationAssemblies.Count; i++)
+            foreach (LanguageId key in _localizationAssemblies.Keys)
             {
-                // Looks keys up by enum position, so a table missing a lower LanguageId throws
-                // KeyNotFoundException here.
-                LanguageId key = (LanguageId)i;
+                // Goes over the keys present, so a table with gaps saves the entries it holds.
                 String fileName = _localizationAssemblies[key].AssemblyName;
                 String helpFile = _localizationAssemblies[key].HelpFile;
                 String fallbackHelpFile = _localizationAssemblies[key].FallbackHelpFile;
@@ -246,8 +243,8 @@ namespace ZentaTor.BriraTia.Conf
                 if ((obj_sec._localizationAssemblies.Count == _localizationAssemblies.Count) && (obj_sec._localizationDir == this._localizationDir))
                 {
                     _equals = true;
-                    for (int i = 0; i < obj_sec._localizationAssemblies.Count; i++)
-                        if (!ReferenceEquals(obj_sec._localizationAssemblies[(LanguageId)i], _localizationAssemblies[(LanguageId)i]))
+                    foreach (LanguageId key in _localizationAssemblies.Keys)
+                        if (!obj_sec._localizationAssemblies.ContainsKey(key) || !ReferenceEquals(obj_sec._localizationAssemblies[key], _localizationAssemblies[key]))
                         {
                             _equals = false;
                             break;
@@ -266,9 +263,9 @@ namespace ZentaTor.BriraTia.Conf
             dest_obj._localizationAssemblies.Clear();
             // Entries are shared by reference, not copied; this is what makes the reference
             // comparison in Equals hold after a copy.
-            for (int i = 0; i < _localizationAssemblies.Count; i++)
+            foreach (KeyValuePair<LanguageId, AssemblyHelpPair> pair in _localizationAssemblies)
             {
-                dest_obj._localizationAssemblies.Add((LanguageId)i, this._localizationAssemblies[(LanguageId)i]);
+                dest_obj._localizationAssemblies.Add(pair.Key, pair.Value);
             }
             dest_obj._activeLanguage = _activeLanguage;
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 using ZentaTor.BriraTia.Conf;
 
@@ -33,6 +34,31 @@ namespace ZentaTor.Tests.Base
             Assert.Equal(LanguageId.Italian, ((LanguageSection)config).ActiveLanguage);
             ((LanguageSection)config).ActiveLanguage = LanguageId.Default;
             config.Save();
+        }
+
+        [Fact]
+        public void AFileWithSomeLanguagesLoadsAndSavesThem()
+        {
+            var config = PhoneStarConfiguration.Instance;
+            var languages = (LanguageSection)config;
+            string file = Path.Combine(TestEnvironment.SettingsDir, PhoneStarConfiguration.FileName);
+            config.Save();
+            string saved = File.ReadAllText(file);
+            var doc = XDocument.Load(file);
+            doc.Descendants("Assembly").Where(a => (string)a.Attribute("LangId") != "Default" && (string)a.Attribute("LangId") != "German").Remove();
+            doc.Save(file);
+            try
+            {
+                config.Load();
+                Assert.Equal(new[] { LanguageId.Default, LanguageId.German }, languages.Languages.OrderBy(l => l).ToArray());
+                config.Save();
+                Assert.Equal(2, XDocument.Load(file).Descendants("Assembly").Count());
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+                config.Load();
+            }
         }
 
         [Fact]
