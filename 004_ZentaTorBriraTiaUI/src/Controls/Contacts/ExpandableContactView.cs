@@ -290,6 +290,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Contacts
         /// </summary>
         protected override void OnControlAdded(ControlEventArgs e)
             {
+            base.OnControlAdded(e);
             if (e.Control is EntryView)
                 {
                 this.SuspendLayout();
