@@ -89,7 +89,7 @@ namespace ZentaTor.BriraTia.UI.Controls
             if (!_isSingular(sw))
                 path.AddArc(sw, 90, 90);
 
-            path.AddLine(new Point(sw.X, sw.Y), new Point(nw.Left, nw.Bottom - 4));
+            path.AddLine(new Point(sw.X, sw.Y), new Point(nw.Left, _isSingular(nw) ? nw.Top : nw.Bottom - 4));
             return path;
         }
     }
