@@ -287,12 +287,12 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker
                 WindowsAPIImports.SetParent(_SideBarControl.Handle, IntPtr.Zero);
 
 				Rectangle rc = WindowsTools.GetParentRelWindowRect(_MessagePaneHandle, _MainWinHandle);
-
-				WindowsAPIImports.MoveWindow(
-					_MessagePaneHandle, 
-					rc.Left, rc.Top, //Left, Top, 
-					rc.Width + _SideBarControl.Width, rc.Height, // Width, Height, 
-					true);
+				if (_visible)
+					WindowsAPIImports.MoveWindow(
+						_MessagePaneHandle, 
+						rc.Left, rc.Top, //Left, Top, 
+						rc.Width + _SideBarControl.Width, rc.Height, // Width, Height, 
+						true);
 
                 // Cleared so Show and Hide throw afterwards, and Dock can run again on this
                 // object.
