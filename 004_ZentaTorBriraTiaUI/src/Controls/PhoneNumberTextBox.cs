@@ -109,8 +109,11 @@ namespace ZentaTor.BriraTia.UI.Controls
             string sCleanText = "";
             char checkChar;
             string sText = Text;
+            int caret = SelectionStart;
+            int cleanCaret = -1;
             for (int n = 0; n < sText.Length; n++)
             {
+                if (n == caret) cleanCaret = sCleanText.Length;
                 checkChar = sText[n];
                 if (Char.IsDigit(checkChar))
                 {
@@ -134,7 +137,9 @@ namespace ZentaTor.BriraTia.UI.Controls
             }
             // If this assignment raises TextChanged again, the text is already clean, so the
             // second pass leaves it unchanged.
+            if (cleanCaret < 0) cleanCaret = sCleanText.Length;
             Text = sCleanText;
+            SelectionStart = cleanCaret;
 
            base.OnTextChanged (e);
         }
