@@ -26,9 +26,9 @@ namespace ZentaTor.BriraTia.UI.Forms
 			// The newest call goes to index 0, so it takes slot 1 nearest the screen edge, and
 			// older popups move one slot outward.
 			_calls.Insert( 0, popup );
-			// The popup's slide corner is fixed here. The _update call that follows only changes
+			// The popup's slide corner is taken from Position here. The _update call that follows only changes
 			// its slot number.
-			popup.SlideIn( PositionEnum.locRight | PositionEnum.locTop );
+			popup.SlideIn( _position );
 			_update();
 		}
 
@@ -68,6 +68,6 @@ namespace ZentaTor.BriraTia.UI.Forms
 		}
 
 		private List<IncomingCallPopup> _calls;
-		private PositionEnum _position = PositionEnum.locRight | PositionEnum.locBottom;
+		private PositionEnum _position = PositionEnum.locRight | PositionEnum.locTop;
 	}
 }
