@@ -38,7 +38,7 @@ namespace ZentaTor.BriraTia.UI
         internal const uint WM_LBUTTONDBLCLK = 0x0203; 
         internal const uint WM_MOUSELEAVE = 0x02A3;
 
-        internal const uint WM_PRINT = 0x0307;
+        internal const uint WM_PRINT = 0x0317;
 
         /// <summary>
         /// Private message ranges start here. WM_USER + n is for a window class's own messages, and
