@@ -246,6 +246,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             {
                 throw new NullReferenceException();
             }
+            _view.Checked = false;
             OnViewObtained();
         }
 
