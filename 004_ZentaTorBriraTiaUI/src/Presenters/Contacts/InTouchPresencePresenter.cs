@@ -127,6 +127,8 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             ILANCTEPresenceContactEntry priorityEntryLanc = prioritizerLANC.PriorityEntry as ILANCTEPresenceContactEntry;
             IOutlookPresenceContactEntry priorityEntryOutlook = prioritizerOutlook.PriorityEntry as IOutlookPresenceContactEntry;
 
+            this._blfMode = priorityEntryLanc != null ? InTouchImageMaps.Instance.GetImage(priorityEntryLanc.State, this._is8bit).Value : BLFMode.blfSolid;
+
             // With both kinds the image map combines them; with one kind it uses that one; with
             // neither the icon becomes null.
             if (priorityEntryLanc != null && priorityEntryOutlook != null)
