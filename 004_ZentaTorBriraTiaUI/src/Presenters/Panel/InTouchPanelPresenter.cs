@@ -150,7 +150,14 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
                     _unfilteredMissedCalls.Remove(foundPresenter);
                     // The call is removed from the filtered list even when the current filter
                     // would not have matched it.
-                    _filteredMissedCalls.Remove(foundPresenter);
+                    foreach (MissedCallPresenter filteredPresenter in _filteredMissedCalls)
+                    {
+                        if (filteredPresenter.MissedCall == e.Item)
+                        {
+                            _filteredMissedCalls.Remove(filteredPresenter);
+                            break;
+                        }
+                    }
                 }
             }
         }
@@ -442,6 +449,9 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             // stops taking list updates.
             _searchEvent.TextChanged -= this._handleSearchTextChanged;
             _panel.MissedCallsButton.Click -= this._handleMissedCallsButtonClick;
+            _panel.AddContactsButton.Click -= this._handleAddContactsButton_Click;
+            _model.InitializationActivity -= this._handleInitializationActivity;
+            LanguageManager.Instance.LanguageChanged -= this._LanguageChangedHandler;
 
             _model.RootContactProvider.ContactListOperation -= this._handleContactAddedRemoved;
             _model.MissedCallsProvider.MissedCallListOperation -= this._handleMissedCallAddedRemoved;
