@@ -86,9 +86,8 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 
 			existingContact.Entries.Clear();
 
-			// Alias is set to the sign-in name here but to the friendly name when the contact is
-			// first created.
-			existingContact.Name.Alias = msnContact.SigninName;
+			// Alias is set to the friendly name here, as when the contact is first created.
+			existingContact.Name.Alias = msnContact.FriendlyName;
 			existingContact.Name.FirstName = msnContact.FriendlyName;
 
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphHome))
