@@ -519,11 +519,12 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 // see each step of the clear and refill.
                 _Contacts.BeginSuppressingChanges();
 
-                // The Changed handlers of the old subcontacts are unhooked before Clear; otherwise
-                // the old contacts would keep updating this one.
+                // The Changed and SortKeyChanged handlers of the old subcontacts are unhooked before
+                // Clear; otherwise the old contacts would keep updating this one.
                 foreach (IContact contact in _Contacts)
                 {
                     contact.Changed -= this.Handle_SomethingChanged;
+                    contact.ProviderFunctions.SortKeyChanged -= this.Handle_SomethingChanged;
                 }
                 _Contacts.Clear();
 
@@ -531,6 +532,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 {
                     _Contacts.Add(contact);
                     contact.Changed += this.Handle_SomethingChanged;
+                    contact.ProviderFunctions.SortKeyChanged += this.Handle_SomethingChanged;
                 }
 
                 _Contacts.EndSuppressingChanges();
