@@ -623,6 +623,8 @@ namespace ZentaTor.BriraTia.Model.Contacts
                             // write the same temp file; the lock already serialises them, so the
                             // id only keeps a stale leftover from clashing with a new write.
                             string tempName = CacheFileName + ".writing." + System.Threading.Thread.CurrentThread.ManagedThreadId.ToString("x");
+                            try
+                            {
                             TextWriter writer = new StreamWriter(tempName);
                             try
                             {
@@ -649,6 +651,18 @@ namespace ZentaTor.BriraTia.Model.Contacts
                             catch (IOException)
                             {
                                 File.Replace(tempName, CacheFileName, BackupCacheFileName);
+                            }
+                            }
+                            catch (Exception ex)
+                            {
+                                InTouchApplicationLog.WriteEntry("Unable to save contacts to cache file " + CacheFileName + ": " + ex.Message, LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.SaveContactsCache, EventLogEntryType.Warning);
+                                try
+                                {
+                                    File.Delete(tempName);
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
                         }
                     }
