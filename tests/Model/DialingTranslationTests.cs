@@ -93,6 +93,10 @@ namespace ZentaTor.Tests.Model
                 Assert.True(entry.MatchesPhoneNumber(new PhoneNumberContactEntry(contact, "(555) 1234")));
                 Assert.False(entry.MatchesPhoneNumber(new PhoneNumberContactEntry(contact, "555-9999")));
                 Assert.False(new PhoneNumberContactEntry(contact, "").MatchesPhoneNumber(entry));
+                // text with no digits has no canonical form, so it matches no other such text
+                var withheld = new PhoneNumberContactEntry(contact, "N/A");
+                Assert.False(withheld.MatchesPhoneNumber("Private"));
+                Assert.False(withheld.MatchesPhoneNumber(new PhoneNumberContactEntry(contact, "Private")));
             });
         }
     }

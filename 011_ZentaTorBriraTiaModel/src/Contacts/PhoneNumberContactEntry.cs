@@ -324,7 +324,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 {
                     // Falls back to comparing TAPI canonical forms, so differently formatted
                     // versions of the same number still match.
-                    retVal = (_dialingTranslationManager.GetFullCanonical(APhoneNumber) == FullCanonicalPhoneNumber);
+                    retVal = !string.IsNullOrEmpty(FullCanonicalPhoneNumber) && (_dialingTranslationManager.GetFullCanonical(APhoneNumber) == FullCanonicalPhoneNumber);
                 }
             }
 
@@ -339,7 +339,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 retVal = APhoneNumberContactEntry.RawPhoneNumber == RawPhoneNumber;
                 if (!retVal)
                 {
-                    retVal = APhoneNumberContactEntry.FullCanonicalPhoneNumber == FullCanonicalPhoneNumber;
+                    retVal = !string.IsNullOrEmpty(FullCanonicalPhoneNumber) && (APhoneNumberContactEntry.FullCanonicalPhoneNumber == FullCanonicalPhoneNumber);
                 }
             }
 
@@ -353,7 +353,12 @@ namespace ZentaTor.BriraTia.Model.Contacts
             Regex rgx = new Regex("[^0-9]");
             // Matching on the digits alone lets a search like "5551234" find "555-1234"; both the
             // formatted and the digits-only form are checked.
-            justTheDigits = rgx.Replace(Field, "");    
+            string field = Field;
+            if (field == null)
+            {
+                return false;
+            }
+            justTheDigits = rgx.Replace(field, "");    
 
             contains |= base.ContainsSubstring(ASearchString);
             contains |= justTheDigits.Contains(ASearchString);
@@ -449,9 +454,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
         protected override int GetContactEntryDetailsHash()
         {
-            // Reading Field here may trigger a dialing translation, and this hash is based on
-            // different fields than the raw-number hash of the base class.
-            return (this.Field + this.Type).GetHashCode();
+            // Uses the same fields as IsIdenticalTo (raw number and type) so that equal entries
+            // get equal hashes.
+            return (this.RawPhoneNumber + "_" + this.Type).GetHashCode();
         }
 
         private string _phoneTypeToLocalisationID(PhoneNumberType type)
