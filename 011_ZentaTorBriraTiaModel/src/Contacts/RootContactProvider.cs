@@ -564,6 +564,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				}
 				else
 				{
+					AmalgamatedContact existingAmalgamation;
+					if(!_resyncInProgress && _AmalgamatedContacts.TryGetValue(amalgamatedContact.UniqueIdentifier, out existingAmalgamation))
+						existingAmalgamation.Contacts.Remove(AContactToRemove);
 					ResyncChildContactIds(currentAssociationProviderIds);
 				}
 			}
@@ -909,6 +912,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		/// </summary>
 		protected virtual void ResyncChildContactIds(IEnumerable<string> AAffectedChildContactIds)
 		{
+			// While a full resync is running the live dictionaries are not available, so a new
+			// full resync is queued instead; it reads the current association rows.
+			if(_resyncInProgress)
+			{
+				ResyncContacts();
+				return;
+			}
 			List<IUnassociatedContact> unassociatedContactsToResync = new List<IUnassociatedContact>();
 			IContact unassociatedContact;
 
@@ -938,7 +948,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 		protected virtual void ResyncDeletedSingleAssociation(string ARemovedAssociationUniqueId, IEnumerable<string> AAffectedChildContactIds)
 		{
-			if(!String.IsNullOrEmpty(ARemovedAssociationUniqueId))
+			if(!String.IsNullOrEmpty(ARemovedAssociationUniqueId) && !_resyncInProgress)
 			{
 				AmalgamatedContact existingPrimeAssociation;
 				if(_AmalgamatedContacts.TryGetValue(ARemovedAssociationUniqueId, out existingPrimeAssociation))
@@ -953,7 +963,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 		protected virtual void ResyncSingleAssociation(string ANewAssociationUniqueId, bool AShouldBePrimeContact, string ARemovedAssociationUniqueId)
 		{
-			if(!String.IsNullOrEmpty(ARemovedAssociationUniqueId))
+			if(!String.IsNullOrEmpty(ARemovedAssociationUniqueId) && !_resyncInProgress)
 			{
 				AmalgamatedContact existingPrimeAssociation;
 				if(_AmalgamatedContacts.TryGetValue(ARemovedAssociationUniqueId, out existingPrimeAssociation))
@@ -966,15 +976,15 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			bool foundExisting = false;
 
 			AmalgamatedContact existingAssociation;
-			if(_AmalgamatedContacts.TryGetValue(ANewAssociationUniqueId, out existingAssociation))
+			if(!_resyncInProgress && _AmalgamatedContacts.TryGetValue(ANewAssociationUniqueId, out existingAssociation))
 			{
-				// Only the in-memory index is set here. The stored sort key is updated through
-				// OnContactListOperation when the contact is added to the list again.
+				// The in-memory index is set here. A prime key is also stored below; otherwise the
+				// stored sort key is updated through OnContactListOperation.
 				existingAssociation.PrimeSortIndex = AShouldBePrimeContact ? 1 : -1;
 				foundExisting = true;
 			}
 
-			if(!foundExisting)
+			if(!foundExisting || AShouldBePrimeContact)
 			{
 				lock(_PrimeContactSortKeys)
 				{
