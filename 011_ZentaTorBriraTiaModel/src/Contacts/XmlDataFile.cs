@@ -41,6 +41,11 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		private XmlDocument _ownerDocument; 
 
 		/// <summary>
+		/// Serialises save operations on the shared owner document
+		/// </summary>
+		private readonly object _saveLock = new object();
+
+		/// <summary>
 		/// dictionary of contact sections height the key equals the section sectionTag and the value is the section
 		/// </summary>
 		private Dictionary<string, IXmlDataFileSection> _SectionsByTag;
@@ -218,6 +223,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		/// </summary>
 		public void Save_Blocking(bool AForceFullUpdate)
 		{
+			lock (_saveLock)
 			try
 			{
 				XmlElement fileSectionsCollection = _ownerDocument[_rootTag];
