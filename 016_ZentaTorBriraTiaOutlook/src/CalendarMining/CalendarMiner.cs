@@ -136,7 +136,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 							    {
 								    WriteEntry("Unable to open message store: " + error, EventLogEntryType.Error);
 							    }
-							    return false;
+							    continue;
 						    }
 
 						    using (msgstore_as_unknown)
@@ -847,7 +847,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 				    int busy_index = 0;
 
 				    // the free/busy string holds one character per 5 minute slot
-				    busy_index = System.Convert.ToInt32(ts.TotalMinutes / 5);
+				    busy_index = (int)(ts.TotalMinutes / 5);
 
 				    int len = fb.Length;
 				    if ((busy_index >= 0) && (busy_index < len))
