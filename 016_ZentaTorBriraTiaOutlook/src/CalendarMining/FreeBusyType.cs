@@ -5,12 +5,12 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
     /// </summary>
     public enum FreeBusyType{
             Free    = 0,
-            Busy    = 1,
+            Busy    = 2,
             /// <summary>
             /// The numeric values match the cell values of the free/busy bit vector, so they must
             /// not be renumbered.
             /// </summary>
-            Tentative=2,
+            Tentative=1,
             /// <summary>
             /// The measurement is away, which is our meta entity.  We dont
             /// really 'mine' away info, we infer it from a lack of activity.  We make it a type
