@@ -11,6 +11,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 	{
 		private DaysOfWeek _OccursOn;
 		private uint _Interval;
+		private DayOfWeek _FirstDayOfWeek;
 		
 		#region Public Methods
 		public override bool OccursAt(DateTime DateTimeToCheck)
@@ -24,9 +25,10 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 				//if appointment occurs in this day -> aggree
 				if((this._OccursOn & CurrentDay) == CurrentDay)
 				{
-					TimeSpan timeSpan = DateTimeToCheck - this.AppointmentStartTime;
+					DateTime firstWeekStart = this.AppointmentStartTime.Date.AddDays(-(((int)this.AppointmentStartTime.DayOfWeek - (int)_FirstDayOfWeek + 7) % 7));
+					TimeSpan timeSpan = DateTimeToCheck - firstWeekStart;
 					int weeks = 0;
-					// Weeks are counted from the first start date; days here holds the quotient,
+					// Weeks are counted from the first day of the first start's week; days here holds the quotient,
 					// i.e. full weeks elapsed, e.g. 15 days gives 2.
 					int days = Math.DivRem(timeSpan.Days, 7, out weeks);
 					result = (days == 0) || (days % _Interval == 0);
@@ -48,7 +50,8 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 			uint interval = BitConverter.ToUInt32(recurrencedata.Value, 14);                
 			// Only the low byte of the mask is read; Sunday to Saturday fit in bits 0 to 6.
 			DaysOfWeek dayOfWeekMask = (DaysOfWeek)recurrencedata.Value[22];
-			pattern = new MAPIWeeklyRecurrencePattern(FirstStart, FirstEnd, RecurrenceEnd, 38, interval, dayOfWeekMask);
+			DayOfWeek firstDayOfWeek = (DayOfWeek)BitConverter.ToUInt32(recurrencedata.Value, 34);
+			pattern = new MAPIWeeklyRecurrencePattern(FirstStart, FirstEnd, RecurrenceEnd, 38, interval, dayOfWeekMask, firstDayOfWeek);
 
 			return pattern;
 		}
@@ -59,10 +62,11 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 		/// Constructor for weekly schedules
 		/// </summary>
 		public MAPIWeeklyRecurrencePattern(DateTime AppointmentStartTime, DateTime AppointmentEndTime, DateTime lastDay, int exceptionsOffset
-			, uint interval, DaysOfWeek occursOn) : base(AppointmentStartTime, AppointmentEndTime, lastDay, RecurrenceType.rtWeekly, exceptionsOffset)
+			, uint interval, DaysOfWeek occursOn, DayOfWeek firstDayOfWeek) : base(AppointmentStartTime, AppointmentEndTime, lastDay, RecurrenceType.rtWeekly, exceptionsOffset)
 		{
 			this._OccursOn = occursOn;
 			this._Interval = interval;
+			this._FirstDayOfWeek = firstDayOfWeek;
 		}
 		#endregion
 	}
