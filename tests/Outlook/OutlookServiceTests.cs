@@ -383,6 +383,30 @@ namespace ZentaTor.Tests.Outlook
         }
 
         [Fact]
+        public void RecurringMeetingsAcrossMidnightGivePresence()
+        {
+            // A daily series of 23-hour meetings that began a week ago: the occurrence that covers now
+            // runs across a midnight, whatever the time of day.
+            DateTime from = DateTime.Now.AddHours(-1).AddDays(-7);
+            EditMailbox(doc =>
+            {
+                foreach (var a in doc.Descendants("appointment").Where(a => (string)a.Parent.Parent.Attribute("id") != "ben-store"))
+                {
+                    a.SetAttributeValue("Start", At(from));
+                    a.SetAttributeValue("End", At(from.AddHours(23)));
+                    a.SetAttributeValue("Recurrence", "daily");
+                }
+            });
+            StartOutlook();
+            Run(ol =>
+            {
+                var ann = (OutlookContact)Included(ol, Directory(ol, "Global Address List"), "Ann Archer");
+                ol.Service.AddContactForCalendarMining(ann.EntryID);
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)ann).Entries.OfType<IOutlookPresenceContactEntry>().Any(e => e.Presence == OutlookPresenceEnumeration.Busy), 15000));
+            });
+        }
+
+        [Fact]
         public void FindsTheCurrentUser()
         {
             StartOutlook();

@@ -135,14 +135,22 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
                     if (null != the_pattern)
                     {
-                        if (true == the_pattern.OccursAt(calendar_time))
+                        // Just after midnight, an occurrence that crosses midnight began on the day before.
+                        DateTime occurrence_day = calendar_time.Date;
+                        bool due = the_pattern.OccursAt(calendar_time);
+                        if (!due && end.TimeOfDay != TimeSpan.Zero && end.TimeOfDay < start.TimeOfDay && calendar_time.TimeOfDay <= end.TimeOfDay)
+                        {
+                            occurrence_day = occurrence_day.AddDays(-1);
+                            due = the_pattern.OccursAt(occurrence_day + start.TimeOfDay);
+                        }
+                        if (due)
                         {
                             ret = true;
                             offset = the_pattern.ExceptionsOffset;
-                            // The occurrence is placed on the date being checked with the first
-                            // occurrence's time of day, so an occurrence that crosses midnight
-                            // does not get its real end date.
-                            expectedstarttime = calendar_time.Date + start.TimeOfDay;
+                            // The occurrence is placed on the day it began with the first
+                            // occurrence's time of day; an occurrence that crosses midnight
+                            // ends on the following day.
+                            expectedstarttime = occurrence_day + start.TimeOfDay;
 
                             // if the end time is set to midnight, this is really for an all-day event
                             // so set the end time to just something before midnight. This will make 
@@ -152,7 +160,11 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
                             
                             // Always add the full datetimes, because this may not be the day of the
                             // start or end dates.
-                            expectedendtime = calendar_time.Date + realend;
+                            expectedendtime = occurrence_day + realend;
+                            if (expectedendtime < expectedstarttime)
+                            {
+                                expectedendtime = expectedendtime.AddDays(1);
+                            }
                         }
                     }
                     return ret;

@@ -136,8 +136,9 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 
 			bool OccursInRange = DateTimeToCheck.Date >= AppointmentStartTime.Date
 				&& DateTimeToCheck.Date <= this.LastDay.Date;
+			// An end time of day before the start is on the next day, so the evening part matches.
 			bool OccursAtTime = DateTimeToCheck.TimeOfDay >= AppointmentStartTime.TimeOfDay
-				&& DateTimeToCheck.TimeOfDay <= EndTime;
+				&& (DateTimeToCheck.TimeOfDay <= EndTime || EndTime < AppointmentStartTime.TimeOfDay);
 
 			if (OccursInRange)
 				return OccursAtTime;
