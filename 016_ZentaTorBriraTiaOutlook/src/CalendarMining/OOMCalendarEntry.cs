@@ -116,7 +116,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
         public bool ShowAppointment()
         {
             bool Result = false;
-            if (_EntryID.Length > 0)
+            if (!string.IsNullOrEmpty(_EntryID))
             {
             }
             return Result;
@@ -300,8 +300,8 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
                 // Each event holds two 16-bit minute offsets from the start of the month, for the
                 // start and the end.
-                short start_offset = BitConverter.ToInt16(start_end, 0);
-                short end_offset = BitConverter.ToInt16(start_end, 2);
+                ushort start_offset = BitConverter.ToUInt16(start_end, 0);
+                ushort end_offset = BitConverter.ToUInt16(start_end, 2);
 
                 start = start.AddMinutes(start_offset);
                 start = start.ToLocalTime();
