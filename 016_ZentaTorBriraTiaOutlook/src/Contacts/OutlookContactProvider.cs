@@ -430,7 +430,7 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
             bool found = false;
             foreach (IContactEntry entry in _myContact.Entries)
             {
-                if (entry is IOutlookServicePresenceContactEntry)
+                if (entry is IOutlookServicePresenceContactEntry && e.CurrentUser != null)
                 {
                     (entry as IOutlookServicePresenceContactEntry).Meetings = e.CurrentUser.Presence;
                     found = true;
