@@ -162,7 +162,7 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
 
         protected override void Constructor(IUnassociatedContact AContact)
         {
-            _presence = OutlookPresenceEnumeration.Free;
+            _presence = _ExtractPresence(_meetings);
             base.Constructor(AContact);
         }
     }
