@@ -39,8 +39,8 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
 
 
         /// <summary>
-        /// Starts as NotStarted, not Free, until Meetings is first set; the presence-passing
-        /// constructor writes _meetings directly and leaves it that way.
+        /// Starts as NotStarted, not Free, until Meetings is first set or the presence-passing
+        /// constructor derives it from the given meetings.
         /// </summary>
         private OutlookPresenceEnumeration _presence = OutlookPresenceEnumeration.NotStarted;
         private IOutlookPresence[] _meetings = new IOutlookPresence[0];
@@ -94,9 +94,10 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
 		
         public OutlookServicePresenceContactEntry(IUnassociatedContact contact, IOutlookPresence[] presence)
         {
-            // The field is written directly, skipping the Meetings setter, so Presence stays
-            // NotStarted until the next update.
+            // The fields are written directly, skipping the Meetings setter, and Presence is
+            // derived from the given meetings.
             _meetings = presence;
+            _presence = _ExtractPresence(presence);
             Constructor(contact);
         }
 
