@@ -216,7 +216,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 		/// <summary>
 		/// Change notifications from the list are held back during the loop so the batch is
 		/// reported once. The event is then raised synchronously with the whole input, including
-		/// contacts that were already present, and it throws if there are no subscribers.
+		/// contacts that were already present, when there are subscribers.
 		/// </summary>
 		public void AddContacts(IEnumerable<OutlookIntermediateContact> contacts)
 		{
@@ -229,7 +229,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 				}
 			}
 			this._contacts.EndSuppressingChanges();
-			this.ContactsChanged(contacts, OutlookContactChangeType.Added);
+			if (this.ContactsChanged != null) this.ContactsChanged(contacts, OutlookContactChangeType.Added);
 		}
 		#endregion
 
@@ -290,7 +290,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
         /// <summary>
         /// The stored id that matches is the one removed and reported. The event is raised directly
-        /// on the calling thread with no null check.
+        /// on the calling thread when there are subscribers.
         /// </summary>
         public void RemoveContact(ENTRYID entry_id)
 		{
@@ -302,7 +302,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
                 List<OutlookIntermediateContact> contacts = new List<OutlookIntermediateContact>();
                 contacts.Add(new OutlookIntermediateContact(matched_id));
-                this.ContactsChanged(contacts, OutlookContactChangeType.Deleted);
+                if (this.ContactsChanged != null) this.ContactsChanged(contacts, OutlookContactChangeType.Deleted);
             }
 		}
 		#endregion
