@@ -48,6 +48,11 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
         private string _foldername;
         private bool _invalidating = false;
+        /// <summary>
+        /// Held while the buffer, count and position change or are read, so a refresh from a
+        /// change notification does not interleave with the worker thread's reads.
+        /// </summary>
+        private readonly object _tableLock = new object();
 
         /// <summary>
         /// To make threading easier, all results are produced in the main thread,
@@ -178,13 +183,16 @@ namespace ZentaTor.BriraTia.Outlook.Engine
         /// </summary>
         public bool Search(string search_value)
         {
-            if (_currentSearch != search_value)
+            lock (_tableLock)
             {
-                _currentSearch = search_value;
-                return _doSearch(search_value);
-            }
+                if (_currentSearch != search_value)
+                {
+                    _currentSearch = search_value;
+                    return _doSearch(search_value);
+                }
 
-            return false;
+                return false;
+            }
         }
 
         /// <summary>
@@ -284,25 +292,28 @@ namespace ZentaTor.BriraTia.Outlook.Engine
         {
             get
             {
-                if (!Initialised)
+                lock (_tableLock)
                 {
-                    throw new NotSupportedException("Must call initialise() before Current is available");
-                }
+                    if (!Initialised)
+                    {
+                        throw new NotSupportedException("Must call initialise() before Current is available");
+                    }
 
-                // Position is -1 when nothing is buffered, so an empty row is returned instead of
-                // indexing the buffer.
-                if (Position < 0)
-                {
-                    return new Value[0];
-                }
+                    // Position is -1 when nothing is buffered, so an empty row is returned instead of
+                    // indexing the buffer.
+                    if (Position < 0)
+                    {
+                        return new Value[0];
+                    }
 
-                Value[] result = new Value[_columncount];
+                    Value[] result = new Value[_columncount];
 
-                for (int i = 0; i < _columncount; i++)
-                {
-                    result[i] = _current[_internal_position, i];
+                    for (int i = 0; i < _columncount; i++)
+                    {
+                        result[i] = _current[_internal_position, i];
+                    }
+                    return result;
                 }
-                return result;
             }
         }
 
@@ -409,7 +420,10 @@ namespace ZentaTor.BriraTia.Outlook.Engine
                 {
                     _invalidating = true;
 
-                    _doSearch( _currentSearch );
+                    lock (_tableLock)
+                    {
+                        _doSearch( _currentSearch );
+                    }
                     
                     if (OnInvalidate != null)
                     {
@@ -494,43 +508,46 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
         public bool MoveTo(int new_position)
         {
-            if (!Initialised)
+            lock (_tableLock)
             {
-                throw new NotSupportedException("Can not move until initialised");
-            }
-            
-            // A move inside the buffered batch only changes the offset; there is no table call.
-            if (_positionIsInBuffer(new_position))
-            {
-                int seek = new_position - this.Position;                
-                _internal_position += seek;
-                return true;
-            }
-
-            int internal_seek;
-            int internal_new_position = this.Position;
-
-            // Stepping one row before the batch loads the previous batch and places the cursor on
-            // its last row. For example, at start 500 the move to 499 seeks 0 at offset 499; at
-            // start 200 the seek of -300 is clamped to 0 and the offset becomes 199.
-            if ((new_position == (_internal_start_index - 1)))//First record in batch.
-            {
-                internal_seek = (_internal_start_index - BATCH_SIZE);
-                internal_new_position = BATCH_SIZE - 1;
-                if (internal_seek < 0)
+                if (!Initialised)
                 {
-                    internal_new_position = internal_new_position + internal_seek; 
-                    internal_seek = 0;
+                    throw new NotSupportedException("Can not move until initialised");
                 }
-            }            
-            else
-            {
-                // Any other jump starts a new batch at the requested row, at offset 0.
-                internal_seek = new_position;
-                internal_new_position = 0;
-            }
+            
+                // A move inside the buffered batch only changes the offset; there is no table call.
+                if (_positionIsInBuffer(new_position))
+                {
+                    int seek = new_position - this.Position;                
+                    _internal_position += seek;
+                    return true;
+                }
 
-            return _readFromTable(internal_seek, internal_new_position);
+                int internal_seek;
+                int internal_new_position = this.Position;
+
+                // Stepping one row before the batch loads the previous batch and places the cursor on
+                // its last row. For example, at start 500 the move to 499 seeks 0 at offset 499; at
+                // start 200 the seek of -300 is clamped to 0 and the offset becomes 199.
+                if ((new_position == (_internal_start_index - 1)))//First record in batch.
+                {
+                    internal_seek = (_internal_start_index - BATCH_SIZE);
+                    internal_new_position = BATCH_SIZE - 1;
+                    if (internal_seek < 0)
+                    {
+                        internal_new_position = internal_new_position + internal_seek; 
+                        internal_seek = 0;
+                    }
+                }            
+                else
+                {
+                    // Any other jump starts a new batch at the requested row, at offset 0.
+                    internal_seek = new_position;
+                    internal_new_position = 0;
+                }
+
+                return _readFromTable(internal_seek, internal_new_position);
+            }
         }
 
         /// <summary>
