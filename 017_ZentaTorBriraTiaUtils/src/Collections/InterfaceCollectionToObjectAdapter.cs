@@ -61,12 +61,11 @@ namespace ZentaTor.BriraTia.Utils.Collections
         #region ICollection<TAdaptTo> Members
 
         /// <summary>
-        /// Counts every source item, including those the enumerator skips, so Count can exceed the
-        /// number of items enumerated.
+        /// Counts only the source items that are TAdaptTo, matching the number of items enumerated.
         /// </summary>
         public int Count
         {
-            get { return _Collection.Count; }
+            get { return CopiedList.Count; }
         }
 
         public bool IsReadOnly
@@ -81,7 +80,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
 
         public void CopyTo(TAdaptTo[] array, int arrayIndex)
         {
-            // Copies only the TAdaptTo items, so fewer than Count elements may be written.
+            // Copies only the TAdaptTo items, so exactly Count elements are written.
             CopiedList.CopyTo(array, arrayIndex);
         }
 
