@@ -59,7 +59,7 @@ namespace ZentaTor.BriraTia.Utils.Diagnostics
                 s.AppendFormat("| {0,-77} {1,-43} {2,-6} |\r\n", module.ModuleName.Trim(), version,
                     (module.FileVersionInfo.IsDebug ? " DEBUG" : ""));
                 // Addresses are printed in hexadecimal, padded to the widths of the header row.
-                s.AppendFormat("|   0x{0,-10:X} 0x{1,-11:X} {2,-48:S} {3,-50} |\r\n", module.BaseAddress, module.EntryPointAddress,
+                s.AppendFormat("|   0x{0,-10} 0x{1,-11} {2,-48:S} {3,-50} |\r\n", module.BaseAddress.ToString("X"), module.EntryPointAddress.ToString("X"),
                     name, prod_version);
                 s.AppendFormat("|   {0,-126} |\r\n", module.FileName.Trim());
 
@@ -133,9 +133,17 @@ namespace ZentaTor.BriraTia.Utils.Diagnostics
             Assembly ass;
             foreach (AssemblyName ass_name in ans)
             {
-                // ReflectionOnlyLoad throws if a referenced assembly cannot be found, which aborts
-                // the whole export.
-                ass = Assembly.ReflectionOnlyLoad(ass_name.FullName);
+                // ReflectionOnlyLoad throws if a referenced assembly cannot be found; such a
+                // reference is listed without a code base.
+                try
+                {
+                    ass = Assembly.ReflectionOnlyLoad(ass_name.FullName);
+                }
+                catch (FileNotFoundException)
+                {
+                    s.AppendFormat("{0,-26}{1,-13}{2}\r\n", ass_name.Name, ass_name.Version, "");
+                    continue;
+                }
                 name = ass.GetName(true).CodeBase;
                 an = ass.GetName();
                 s.AppendFormat("{0,-26}{1,-13}{2}\r\n", an.Name, an.Version.ToString(), an.CodeBase);
