@@ -158,7 +158,7 @@ namespace ZentaTor.BriraTia.Utils.Networking
                 }
                 else
                 {                    
-                    if (dest_ip.Equals(route.Destination) || IsAddressOnSubnet(dest_ip, route.Destination, route.Mask))
+                    if (dest_ip.Equals(route.Destination) || (dest_ip.AddressFamily == route.Mask.AddressFamily && IsAddressOnSubnet(dest_ip, route.Destination, route.Mask)))
                     {
                         if (route.Metric < Metric1)
                         {
