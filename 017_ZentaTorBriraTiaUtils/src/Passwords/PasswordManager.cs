@@ -23,9 +23,9 @@ namespace ZentaTor.BriraTia.Utils.Passwords
 
         public string Encrypt(string input)
         {
-            // ASCII encoding turns non-ASCII characters into '?', so such passwords do not
-            // round-trip.
-            byte[] cleartext = new System.Text.ASCIIEncoding().GetBytes(input);
+            // UTF-8 encoding keeps non-ASCII characters and gives the same bytes as ASCII for
+            // ASCII-only passwords.
+            byte[] cleartext = new System.Text.UTF8Encoding().GetBytes(input);
             
             byte[] encrypted = ProtectedData.Protect(cleartext, null, DataProtectionScope.LocalMachine);
 
@@ -41,7 +41,7 @@ namespace ZentaTor.BriraTia.Utils.Passwords
             // FormatException from the line above when the input is not valid Base64.
             byte[] cleartext = ProtectedData.Unprotect(encrypted, null, DataProtectionScope.LocalMachine);
 
-            return new System.Text.ASCIIEncoding().GetString(cleartext);
+            return new System.Text.UTF8Encoding().GetString(cleartext);
         }
     }
 }
