@@ -31,11 +31,12 @@ namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
             int one = 0;
             int two = 0;
             int three = 0;
-            // Each Substring throws when fewer than three characters remain after stripping; a
-            // leading '+' makes every parse fail, so such numbers fall to the basic formatter.
-            int.TryParse(numberWithoutSpaces.Substring(0,1), out one);
-            int.TryParse(numberWithoutSpaces.Substring(0, 2), out two);
-            int.TryParse(numberWithoutSpaces.Substring(0, 3), out three);
+            // Each Substring is limited to the characters that remain after stripping; a
+            // leading '+' is skipped so the country code is still read.
+            string digits = numberWithoutSpaces.TrimStart('+');
+            int.TryParse(digits.Substring(0, Math.Min(1, digits.Length)), out one);
+            int.TryParse(digits.Substring(0, Math.Min(2, digits.Length)), out two);
+            int.TryParse(digits.Substring(0, Math.Min(3, digits.Length)), out three);
             // The one-digit codes are checked first, so any number that starts with 1 or 8 never
             // reaches the two-digit table.
             if (oneDigitCountryCodes.Contains(one)) // we use 1 as USA code
