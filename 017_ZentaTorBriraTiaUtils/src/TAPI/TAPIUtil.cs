@@ -252,9 +252,11 @@ namespace ZentaTor.BriraTia.Utils.TAPI
             Int16.TryParse(strippedNumber.Substring(0, 1), out oneDigitCode);
             Int16.TryParse(strippedNumber.Substring(0, 2), out twoDigitCode);
 
-            // One-digit codes are tested first, so any number starting with 1 or 8 becomes a
-            // one-digit code even when the full code is longer.
-            if (oneDigitCountryCodes.Contains(oneDigitCode))
+            // A one-digit code is used only when the first two digits do not start a listed
+            // two- or three-digit code.
+            if (oneDigitCountryCodes.Contains(oneDigitCode)
+                && !twoDigitCountryCodes.Contains(twoDigitCode)
+                && !threeDigitCountryCodes.Contains(twoDigitCode))
             {
                 formatted = strippedNumber.Insert(1, " ");
             }
@@ -392,7 +394,7 @@ namespace ZentaTor.BriraTia.Utils.TAPI
                         pattern += "00([3,7]{1}[0-9]{2}|[1,2,5,6,8]{1})";
                         break;
                     case 886:       //Taiwan international code = 02 05 06 07 09 19
-                        pattern += "0[02,05,06,07,09,19]{2}";
+                        pattern += "0(02|05|06|07|09|19)";
                         break;
                     case 591:       //Bolivia LCA is four digits, international rule is 001[0-9]{1}, so specify country code as exception
                         pattern += "001[0-9]{1}";   // no trunk code
