@@ -78,10 +78,10 @@ namespace ZentaTor.InTouch.InTouchPlugin
 		[DispId(0xfa90)]
 		int MAPILogonComplete();
 		/// <summary>
-		/// NewMailEx passes the entry IDs as one string, marshalled as a wide-character string.
+		/// NewMailEx passes the entry IDs as one string, marshalled as a BSTR.
 		/// </summary>
 		[DispId(0xfab5)]
-		void NewMailEx([MarshalAs(UnmanagedType.LPWStr)] string entryIDCollection);
+		void NewMailEx([MarshalAs(UnmanagedType.BStr)] string entryIDCollection);
 		[DispId(0xfb3e)]
 		int AttachmentContextMenuDisplay(object commandBar, object attachmentSelection);
 		[DispId(0xfb42)]
