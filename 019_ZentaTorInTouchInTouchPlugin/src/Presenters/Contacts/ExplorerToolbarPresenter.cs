@@ -357,6 +357,19 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 
         public void Dispose()
         {
+            PhoneStarConfiguration.Instance.Changed -= this._handleOptionsChanged;
+
+            if (_lancteFacility != null)
+            {
+                _lancteFacility.BcmDeviceListChanged -= _handleBcmDeviceListChanged;
+            }
+
+            if (_controlledBcmDevice != null)
+            {
+                _controlledBcmDevice.Presence.Changed -= this._handleBcmDevicePresenceChanged;
+                _controlledBcmDevice = null;
+            }
+
             if (_explorer != null)
             {
                 if (System.Runtime.InteropServices.Marshal.IsComObject(this._explorer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(this._explorer);
