@@ -66,10 +66,10 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
                       if (type == MAPI.TYPE.MAPI_MAILUSER) {
                         using (IMailUser tblMail = IMailUser.FromIUnknown(unknown)) {
                           code = tblMail.GetProps(new Tags[] { Tags.PR_ENTRYID, Tags.PR_SMTP_ADDRESS, Tags.PR_EMAIL_ADDRESS }, 0, out values);
-                          // NotFound is accepted so that a user lacking some of the three
+                          // NotFound and S_ERRORSRETURNED are accepted so that a user lacking some of the three
                           // properties still yields the ones it has; the type checks below skip
                           // the missing ones.
-                          if (code == Error.Success || code == Error.NotFound) {
+                          if (code == Error.Success || code == Error.S_ERRORSRETURNED || code == Error.NotFound) {
                             contact_id = (values[0] is MapiTypes.MapiBinary) ? ENTRYID.Create(values[0]).ToString() : "";
                             // The SMTP address is preferred, and the plain email address is used
                             // only when it is absent.
@@ -134,7 +134,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
 
             MapiTypes.Value[] values;
             code = aMessage.GetProps(new Tags[] { IDTag, NumTag, NameTag }, 0, out values);
-            if (code == Error.Success) {
+            if (code == Error.Success || code == Error.S_ERRORSRETURNED || code == Error.NotFound) {
               ContactID = (values[0] is MapiTypes.MapiUnicode) ? (values[0] as MapiTypes.MapiUnicode).Value : "";
               ContactNumber = (values[1] is MapiTypes.MapiUnicode) ? (values[1] as MapiTypes.MapiUnicode).Value : "";
               // Falls back to "Unknown" when no name is stored, while the ID and number fall back
