@@ -130,6 +130,10 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
           _ContactID = GetContactIDFromItem(item as Outlook.ContactItem);
         else if (item is Outlook.AppointmentItem)
           _ContactID = GetContactIDFromItem(item as Outlook.AppointmentItem);
+        else {
+          _ContactID = "";
+          ShowToolbar = false;
+        }
         // Releases the COM item that GetItem returned once its data has been copied out.
         Marshal.ReleaseComObject(item);
       } else
