@@ -550,6 +550,8 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
 			// Monitor user name changes.
 			ParentService.BcmDeviceListChanged += _handle_BcmDeviceListChanged;
 
+			_lastServiceStatus = ParentService.Status;
+
 			// When the service is not yet available the list is built later, when the status
 			// changes to Available.
 			if ( ParentService.Status == ServiceAvailabilityStatus.Available )
