@@ -48,7 +48,7 @@ namespace ZentaTor.BriraTia.LANCTE.Contacts
         {
             // Mixing in the runtime type keeps entries of different types with the same presence
             // source apart in hashed collections. This matches the type test in IsIdenticalTo.
-            return PresenceSource.GetHashCode() ^ GetType().GetHashCode();
+            return (PresenceSource != null ? PresenceSource.GetHashCode() : 0) ^ GetType().GetHashCode();
         }
         #endregion
 
