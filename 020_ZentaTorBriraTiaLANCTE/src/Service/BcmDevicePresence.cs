@@ -227,16 +227,17 @@ namespace ZentaTor.BriraTia.LANCTE.Service
         }
         void _handleOriginatedEvent(object sender, CteCPReasonAndCallInfoEventArgs e)
         {
-            _callIdsToQuery.Add((int)e.CallId);
+            if (!_callIdsToQuery.Contains((int)e.CallId))
+                _callIdsToQuery.Add((int)e.CallId);
             _callIdsToQueryUpdated();
         }
         /// <summary>
-        /// The id is added without a duplicate check; Contains in the reply handler keeps a
-        /// duplicate from being stored twice.
+        /// The id is added only when not already listed, so each id is queried once per round.
         /// </summary>
         void _handleOfferedEvent(object sender, CPOfferedEventArgs e)
         {
-            _callIdsToQuery.Add((int)e.CallId);
+            if (!_callIdsToQuery.Contains((int)e.CallId))
+                _callIdsToQuery.Add((int)e.CallId);
             _callIdsToQueryUpdated();
         }
         void _handleHangupEvent(object sender, CteCPReasonEventArgs e)
