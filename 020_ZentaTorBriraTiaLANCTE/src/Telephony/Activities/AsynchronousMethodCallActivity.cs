@@ -165,6 +165,15 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony.Activities
                 }
                 catch (Exception)
                 {
+                    _getTimerService(executionContext).CancelTimer(_queueName);
+                    WorkflowQueuingService qService = executionContext.GetService<WorkflowQueuingService>();
+                    if (qService.Exists(_queueName))
+                    {
+                        qService.GetWorkflowQueue(_queueName).QueueItemAvailable -= _queueItemAvailable;
+                    }
+                    _deleteQueue(_queueName, executionContext);
+                    // Faults as a failed reply does, so the workflow's fault handlers take over.
+                    throw new UnsuccessfulAsyncCallException();
                 }
             }
             // With no ExecuteCode handler the activity closes at once without waiting.
