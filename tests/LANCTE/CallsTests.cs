@@ -309,6 +309,20 @@ namespace ZentaTor.Tests.LANCTE
         }
 
         [Fact]
+        public void FailedConsultativeTransferStaysActive()
+        {
+            ILANCTECall call = _dial(CallsFixture.Other);
+            Switch.Instance.Answer(CallsFixture.Other);
+            Assert.True(_f.Reaches(call, S.ActiveCallState));
+            // the switch refuses to join a call with itself
+            _f.OnMain(() => { call.ConsultativeTransfer(call); return 0; });
+            Assert.True(CallsFixture.Wait(() => call.LastError != clr_CteError.CTE_NO_ERROR));
+            Assert.True(CallsFixture.Wait(() => _f.States[(LANCTECall)call].Count(s => s == S.ActiveCallState) == 2));
+            Switch.Instance.HangUp(CallsFixture.Other);
+            _endsAndCloses(call);
+        }
+
+        [Fact]
         public void DialTheSwitchNeverAnswersTimesOutAndEndsTheCallWithATimeoutError()
         {
             Switch.Instance.Unanswered = Request.MakeCall;
