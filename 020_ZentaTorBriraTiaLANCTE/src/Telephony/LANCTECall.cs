@@ -527,14 +527,14 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
         {
             if ((e.CallId == _callId) || (this._callId == -1) || (e.CallId == -1))
             {
-                // The first event that carries a real id fixes the id of a call created with -1.
-                // An event with -1 never overwrites a known id.
-                if (e.CallId != -1)
+                bool known = _endTransaction(e.Success, e.TransactionId);
+
+                // The first event for a transaction this call started that carries a real id
+                // fixes the id of a call created with -1. An event with -1 never overwrites a known id.
+                if (known && (e.CallId != -1))
                 {
                     this._callId = e.CallId;
                 }
-
-                bool known = _endTransaction(e.Success, e.TransactionId);
 
                 // Only errors from failed transactions this call started are recorded (a step
                 // that succeeds with a warning, e.g. me_ALREADY_MONITORED, is none).
