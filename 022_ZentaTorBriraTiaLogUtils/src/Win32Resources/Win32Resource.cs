@@ -101,12 +101,10 @@ namespace Win32Resources
             int tableCount = -1;
             IntPtr hMsgTableRes = FindResourceEx(hModule, (IntPtr)RT_MESSAGETABLE,
                 (IntPtr)1, language);
-            // ToInt32 throws OverflowException in a 64-bit process for handles above 2^31; the
-            // installer's catch then uses 99.
-            if (hMsgTableRes.ToInt32() != 0)
+            if (hMsgTableRes != IntPtr.Zero)
             {
                 IntPtr hMsgData = LoadResource(hModule, hMsgTableRes);
-                if (hMsgData.ToInt32() != 0)
+                if (hMsgData != IntPtr.Zero)
                 {
                     unsafe
                     {
@@ -147,7 +145,7 @@ namespace Win32Resources
 
         public int MessageTableCount(ushort language)
         {
-            if (_hModule.ToInt32() != 0)
+            if (_hModule != IntPtr.Zero)
                 return MessageTableCount(_hModule, language);
             else
                 return -1;
@@ -162,7 +160,7 @@ namespace Win32Resources
 
         public void Dispose()
         {
-            if (_hModule.ToInt32() != 0)
+            if (_hModule != IntPtr.Zero)
                 FreeLibrary(_hModule);
             // Reset so that a second Dispose call does not free the module twice.
             _hModule = (IntPtr)0;
