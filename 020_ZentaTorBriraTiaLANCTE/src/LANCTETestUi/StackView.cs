@@ -28,11 +28,13 @@ namespace ZentaTor.BriraTia.LANCTE.LANCTETestUi
         /// </summary>
         protected override void OnControlAdded(ControlEventArgs e)
         {
+            base.OnControlAdded(e);
             _arrangeControls();
         }
 
         protected override void OnControlRemoved(ControlEventArgs e)
         {
+            base.OnControlRemoved(e);
             _arrangeControls();
         }
 
