@@ -357,6 +357,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 
         public void Dispose()
         {
+            UnhookBaseHandlers();
             PhoneStarConfiguration.Instance.Changed -= this._handleOptionsChanged;
 
             if (_lancteFacility != null)

@@ -33,6 +33,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
 
         public void Dispose()
         {
+            UnhookBaseHandlers();
             if (_inspector != null)
             {
                 // The field is nulled after release, which makes a second Dispose call do nothing.

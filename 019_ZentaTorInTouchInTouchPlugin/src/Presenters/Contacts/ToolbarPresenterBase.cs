@@ -257,6 +257,20 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             model.InitializationActivity += _HandleInitializationActivity;
         }
 
+        /// <summary>
+        /// Unhooks what the constructor and Update attached to the language manager, the host and
+        /// the contact, so a closed window's presenter is no longer kept and called.
+        /// </summary>
+        protected void UnhookBaseHandlers()
+        {
+            LanguageManager.Instance.LanguageChanged -= this._HandleLanguageChanged;
+            _model.InitializationActivity -= _HandleInitializationActivity;
+            if (_contact != null)
+            {
+                _contact.Changed -= this._handleContactChanged;
+            }
+        }
+
         private void _handleContactChanged(object sender, EventArgs e)
         {
             _updateToolbar();
