@@ -231,6 +231,14 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             get { return _enabled; }
         }
 
+        /// <summary>
+        /// Unhooks the facility's extension list event, which outlives the panel.
+        /// </summary>
+        public void UnInitialize()
+        {
+            _telephony.ExtensionListChanged -= this._handleExtListChanged;
+        }
+
         public void UpdateLocalizedText()
         {
             var _language = LanguageManager.Instance.CurrentLanguage;

@@ -456,6 +456,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             _model.RootContactProvider.ContactListOperation -= this._handleContactAddedRemoved;
             _model.MissedCallsProvider.MissedCallListOperation -= this._handleMissedCallAddedRemoved;
 
+            _dialNumberPresenter.UnInitialize();
             _callAreaPresenter.UnInitialize();
             _controlBarPresenter.UnInitialize();
             _errorPresenter.UnInitialize();
