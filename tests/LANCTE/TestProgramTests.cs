@@ -10,7 +10,7 @@ using ZentaTor.Tests.Model;
 
 namespace ZentaTor.Tests.LANCTE
 {
-    /// <summary>The LANCTE test program's window (020 LANCTETestUi) against the switch stand-in, as README starts it.</summary>
+    /// <summary>The LANCTE test program's window (LANCTETestUi) against the switch stand-in, as README starts it.</summary>
     [Collection("Settings")]
     public class TestProgramTests
     {
