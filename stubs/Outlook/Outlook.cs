@@ -355,7 +355,7 @@ namespace Microsoft.Office.Interop.Outlook
         public DateTime End { get { return Time("End"); } set { SetProp("End", value.ToUniversalTime()); } }
         public int ReminderMinutesBeforeStart { get { return Item.Get(Mailbox.FriendlyId("ReminderMinutes")) as int? ?? 0; } set { SetProp("ReminderMinutes", value); } }
         public bool ReminderSet { get { return Item.Get(Mailbox.FriendlyId("ReminderSet")) as bool? ?? false; } set { SetProp("ReminderSet", value); } }
-        public OlBusyStatus BusyStatus { get { return (OlBusyStatus)(Item.Get(Mailbox.FriendlyId("BusyStatus")) as int? ?? 2); } set { SetProp("BusyStatus", (int)value); } }
+        public OlBusyStatus BusyStatus { get { return (OlBusyStatus)(Item.Get(Mailbox.FriendlyId("BusyStatus")) as int? ?? (int)OlBusyStatus.olBusy); } set { SetProp("BusyStatus", (int)value); } }
         public string Categories
         {
             get { string[] c = Item.Get(Mailbox.FriendlyId("Categories")) as string[]; return c == null ? null : string.Join(", ", c); }
@@ -449,12 +449,11 @@ namespace Microsoft.Office.Interop.Outlook
                     {
                         object s = a.Get(Mailbox.FriendlyId("Start")), e = a.Get(Mailbox.FriendlyId("End"));
                         if (!(s is DateTime) || !(e is DateTime)) continue;
-                        int status = a.Get(Mailbox.FriendlyId("BusyStatus")) as int? ?? 2;
-                        int rank = status == 3 ? 3 : status;
+                        int status = a.Get(Mailbox.FriendlyId("BusyStatus")) as int? ?? (int)OlBusyStatus.olBusy;
                         for (int i = 0; i < slots; i++)
                         {
                             DateTime slotStart = from.AddMinutes(i * MinPerChar), slotEnd = slotStart.AddMinutes(MinPerChar);
-                            if (((DateTime)s).ToLocalTime() < slotEnd && ((DateTime)e).ToLocalTime() > slotStart && rank > codes[i]) codes[i] = rank;
+                            if (((DateTime)s).ToLocalTime() < slotEnd && ((DateTime)e).ToLocalTime() > slotStart && status > codes[i]) codes[i] = status;
                         }
                     }
                 }

@@ -1,5 +1,5 @@
-// Stand-in for the Skype desktop client, a host program the Skype part attaches to. The first
-// commit names no Skype API, so this holds only what the Skype part's own classes use: whether the
+// Stand-in for the Skype desktop client, a host program the Skype part attaches to. It holds
+// only what the Skype part's own classes use: whether the
 // client runs and is signed in, the contact list with presence, placing a call to a contact or a
 // phone number, opening a chat, setting the user's own status, and events on change.
 // The client's state lives in a data file whose path the setting SKYPE_CLIENT_DATA (an environment
