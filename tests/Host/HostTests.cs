@@ -63,7 +63,7 @@ namespace ZentaTor.Tests.Host
                 Environment.SetEnvironmentVariable(Switch.DialPlanSetting, Path.Combine(Dir, "dialplan.txt"));
                 Environment.SetEnvironmentVariable(MessengerProgram.DataFileSetting, Path.Combine(Dir, "msn.txt"));
                 Environment.SetEnvironmentVariable(Client.DataFileSetting, SkypeData);
-                Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(Dir, "mailbox.xml"));
+                Environment.SetEnvironmentVariable(OutlookStandIn.Mailbox.PathVariable, Path.Combine(Dir, "mailbox.xml"));
                 Lancte.Extensions.Clear();
                 Lancte.Extensions.Add("4050");
                 Lancte.BcmIpAddress = switch_address;
@@ -282,7 +282,7 @@ namespace ZentaTor.Tests.Host
                 Client skype = Client.Attach();
                 Assert.True(Pump(() => rig.Host.RootContactProvider.MyContact.Contacts.Count() == 4));
 
-                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.Equal(Code.OKAY, Switch.Instance.Call(Outside, "4050"));
                 Assert.True(Pump(() => messenger.MyStatus == MISTATUS.MISTATUS_ON_THE_PHONE));
                 Assert.Equal(ClientStatus.DoNotDisturb, skype.MyStatus);
 
@@ -326,7 +326,7 @@ namespace ZentaTor.Tests.Host
                 var telephony = (LANCTETelephonyFacility)rig.Host.GetFacilityByClrType(typeof(LANCTETelephonyFacility));
                 var calls = new List<LANCTECall>();
                 telephony.CallListChanged += (s, e) => calls.Add(e.Call);
-                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.Equal(Code.OKAY, Switch.Instance.Call(Outside, "4050"));
                 Assert.True(Pump(() => calls.Any(c => c.State == LANCTECallState.IncomingCallState)));
                 Switch.Instance.HangUp(Outside);
 

@@ -168,7 +168,7 @@ namespace ZentaTor.Tests.LANCTE
         LANCTECall _ring(string from)
         {
             int seen = _f.Seen;
-            Assert.Equal(0, Switch.Instance.Call(from, CallsFixture.Mine));
+            Assert.Equal(Code.OKAY, Switch.Instance.Call(from, CallsFixture.Mine));
             LANCTECall call = _f.NextCall(seen);
             Assert.True(_f.Reaches(call, S.IncomingCallState));
             return call;
@@ -189,7 +189,7 @@ namespace ZentaTor.Tests.LANCTE
         {
             ILANCTECall call = _dial(number);
             Assert.Equal(CallDirection.Outgoing, call.Direction);
-            Assert.Equal(0, Switch.Instance.Answer(number));
+            Assert.Equal(Code.OKAY, Switch.Instance.Answer(number));
             Assert.True(_f.Reaches(call, S.ActiveCallState));
             _f.OnMain(() => { call.Hangup(); return 0; });
             _endsAndCloses(call);
@@ -216,7 +216,7 @@ namespace ZentaTor.Tests.LANCTE
             LANCTECall call = _ring(CallsFixture.Outside);
             _f.OnMain(() => { call.Divert(CallsFixture.Number(CallsFixture.Other)); return 0; });
             _endsAndCloses(call);
-            Assert.Equal(0, Switch.Instance.Answer(CallsFixture.Other));
+            Assert.Equal(Code.OKAY, Switch.Instance.Answer(CallsFixture.Other));
             Switch.Instance.HangUp(CallsFixture.Other);
         }
 
@@ -252,8 +252,8 @@ namespace ZentaTor.Tests.LANCTE
             Assert.True(_f.Reaches(call, S.ActiveCallState));
             _f.OnMain(() => { call.BlindTransfer(CallsFixture.Number(CallsFixture.Other)); return 0; });
             _endsAndCloses(call);
-            Assert.Equal(0, Switch.Instance.Answer(CallsFixture.Other));
-            Assert.Equal(0, Switch.Instance.HangUp(CallsFixture.Outside));
+            Assert.Equal(Code.OKAY, Switch.Instance.Answer(CallsFixture.Other));
+            Assert.Equal(Code.OKAY, Switch.Instance.HangUp(CallsFixture.Outside));
         }
 
         [Fact]
@@ -270,7 +270,7 @@ namespace ZentaTor.Tests.LANCTE
             _endsAndCloses(first);
             _endsAndCloses(second);
             // the two far ends talk to each other
-            Assert.Equal(0, Switch.Instance.HangUp(CallsFixture.Other));
+            Assert.Equal(Code.OKAY, Switch.Instance.HangUp(CallsFixture.Other));
             Assert.NotEqual(0, Switch.Instance.HangUp(CallsFixture.Outside));
         }
 

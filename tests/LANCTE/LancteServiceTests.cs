@@ -155,11 +155,11 @@ namespace ZentaTor.Tests.LANCTE
                     directory.Include(bob);
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Idle));
 
-                    Assert.Equal(0, Switch.Instance.Call(LancteRig.Outside, "4051"));
+                    Assert.Equal(Code.OKAY, Switch.Instance.Call(LancteRig.Outside, "4051"));
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Ringing));
                     Switch.Instance.Answer("4051");
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.OnCall));
-                    Assert.Equal(0, Switch.Instance.Call("05559999", "4051"));
+                    Assert.Equal(Code.OKAY, Switch.Instance.Call("05559999", "4051"));
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.CallWait));
                     Switch.Instance.HangUp("4051");
                     Assert.True(LancteRig.Pump(() => presence.State == BcmDevicePresenceState.Idle && !presence.Calls.Any()));
@@ -236,7 +236,7 @@ namespace ZentaTor.Tests.LANCTE
                     Assert.True(LancteRig.Pump(() => rig.Service.Status == ServiceAvailabilityStatus.Available
                         && rig.Device("4050").Presence.State == BcmDevicePresenceState.Idle));
 
-                    Assert.Equal(0, Switch.Instance.Call(LancteRig.Outside, "4050"));
+                    Assert.Equal(Code.OKAY, Switch.Instance.Call(LancteRig.Outside, "4050"));
                     Assert.True(LancteRig.Pump(() => calls.Any(c => c.State == LANCTECallState.IncomingCallState)));
                     Switch.Instance.HangUp(LancteRig.Outside);
                     Assert.True(LancteRig.Pump(() => missed.Count > 0));

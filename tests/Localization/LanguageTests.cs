@@ -28,7 +28,7 @@ namespace ZentaTor.Tests.Localization
         [Fact]
         public void EveryPhraseOfTheDictionaryKeyListHasItsEnglishText()
         {
-            // 007's Dictionary.Designer.cs lists the keys by name, one property each.
+            // The Italian localization's Dictionary.Designer.cs lists the keys by name, one property each.
             Type keys = Type.GetType("ZentaTor.BriraTia.ItalianLocalization.Dictionary, Language(it-IT)")
                 ?? System.Reflection.Assembly.LoadFrom(Path.Combine(BuiltLocalizationDir(), "Language(it-IT).dll")).GetType("ZentaTor.BriraTia.ItalianLocalization.Dictionary");
             var missing = new System.Collections.Generic.List<string>();

@@ -66,7 +66,7 @@ namespace ZentaTor.Tests.Outlook
     </folder>
   </store>
 </mailbox>");
-            Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", _mailbox);
+            Environment.SetEnvironmentVariable(OutlookStandIn.Mailbox.PathVariable, _mailbox);
         }
 
         public void Dispose()

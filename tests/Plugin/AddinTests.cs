@@ -64,7 +64,7 @@ namespace Tests.Plugin
                 + "<user id='me' DisplayName='Mia Mayer' BusinessPhone='4050' SmtpAddress='me@example.com'/></addressbook>"
                 + "<store id='s' name='Mailbox - Mia Mayer' owner='me' default='true'><folder name='Inbox' kind='inbox'/>"
                 + "<folder name='Contacts' kind='contacts'/><folder name='Calendar' kind='calendar'/></store></mailbox>");
-            Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(_dir, "mailbox.xml"));
+            Environment.SetEnvironmentVariable(OutlookStandIn.Mailbox.PathVariable, Path.Combine(_dir, "mailbox.xml"));
             _lancte.Extensions.Clear();
             _lancte.Extensions.Add("4050");
             _lancte.BcmIpAddress = "127.0.0.1";
@@ -161,7 +161,7 @@ namespace Tests.Plugin
         /// <summary>Bob's extension rings: the call that the add-in placed from the user's phone reached it.</summary>
         private static bool BobRings()
         {
-            return Switch.Instance.Answer("4051") == 0;
+            return Switch.Instance.Answer("4051") == Code.OKAY;
         }
 
         [Fact]
@@ -249,7 +249,7 @@ namespace Tests.Plugin
                 TestEnvironment.WhenShown<CallForwardForm>(f => f.Controls.OfType<TextBox>().Single().Text = "4051");
                 Button(_explorer.CommandBars, "Forward to other number...").Execute();
                 Assert.True(Pump(() => forwarded));
-                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.Equal(Code.OKAY, Switch.Instance.Call(Outside, "4050"));
                 Assert.True(Pump(BobRings));
             });
         }
@@ -338,7 +338,7 @@ namespace Tests.Plugin
         {
             Run("12.0", () =>
             {
-                Assert.Equal(0, Switch.Instance.Call(Outside, "4050"));
+                Assert.Equal(Code.OKAY, Switch.Instance.Call(Outside, "4050"));
                 Assert.True(Pump(Shown<IncomingCallPopup>));
             });
         }

@@ -55,7 +55,7 @@ namespace ZentaTor.Tests.UI
         {
             UIRig.Run(rig =>
             {
-                Assert.Equal(0, BcmSwitch.Switch.Instance.Call(UIRig.Outside, "4050"));
+                Assert.Equal(BcmSwitch.Code.OKAY, BcmSwitch.Switch.Instance.Call(UIRig.Outside, "4050"));
                 CallView view = null;
                 Assert.True(UIRig.Pump(() => (view = TestEnvironment.All<CallView>(rig.Panel.ActiveCallArea).FirstOrDefault()) != null
                     && view.Icon == CallStateIcons.Ringing && view.AnswerAvailable), view == null ? "no view" : view.Icon.ToString());

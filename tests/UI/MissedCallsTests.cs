@@ -19,7 +19,7 @@ namespace ZentaTor.Tests.UI
             UIRig.Run(rig =>
             {
                 ILanguage lang = LanguageManager.Instance.CurrentLanguage;
-                Assert.Equal(0, Switch.Instance.Call(UIRig.Outside, "4050"));
+                Assert.Equal(Code.OKAY, Switch.Instance.Call(UIRig.Outside, "4050"));
                 UIRig.Pump(() => false, 1000);
                 Switch.Instance.HangUp(UIRig.Outside);
                 Assert.True(UIRig.Pump(() => rig.Panel.MissedCallsButton.Text == lang.FormWithCount("InTouchPlugin_MissedCallsButton_MissedCallsActive", 1)),

@@ -67,7 +67,7 @@ namespace ZentaTor.Tests.UI
                 Assert.Contains("4051", TestEnvironment.All<ComboBox>(rig.Form).Single(c => c.Name == "_callForwardExtensionComboBox").Items.Cast<string>());
                 // Bob's phone is one of the switch's extensions, not the user's.
                 shows(lang["LANCTE_ContactDirectory_Name"], "Bob", v => v.InTouchPresenceImage, maps.GetImage(BcmDevicePresenceState.Idle).Key,
-                    _ => Assert.Equal(0, Switch.Instance.Call(UIRig.Outside, "4051")), maps.GetImage(BcmDevicePresenceState.Ringing).Key);
+                    _ => Assert.Equal(Code.OKAY, Switch.Instance.Call(UIRig.Outside, "4051")), maps.GetImage(BcmDevicePresenceState.Ringing).Key);
                 shows("MSN", "Bob", v => v.MsnPresenceImage, maps.GetImage(MSNPresence.msnpAway),
                     _ => MessengerProgram.Running.SetStatus("bob@example.com", MISTATUS.MISTATUS_BUSY), maps.GetImage(MSNPresence.msnpBusy));
                 shows("Skype", "Bob", v => v.SkypePresenceImage, maps.GetImage(SkypePresence.Away), _ =>

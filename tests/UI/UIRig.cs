@@ -69,7 +69,7 @@ namespace ZentaTor.Tests.UI
             Environment.SetEnvironmentVariable(Switch.DialPlanSetting, Path.Combine(Dir, "dialplan.txt"));
             Environment.SetEnvironmentVariable(MessengerProgram.DataFileSetting, Path.Combine(Dir, "msn.txt"));
             Environment.SetEnvironmentVariable(Client.DataFileSetting, SkypeData);
-            Environment.SetEnvironmentVariable("OUTLOOK_MAILBOX", Path.Combine(Dir, "mailbox.xml"));
+            Environment.SetEnvironmentVariable(OutlookStandIn.Mailbox.PathVariable, Path.Combine(Dir, "mailbox.xml"));
             var lancte = (LANCTESection)PhoneStarConfiguration.Instance;
             lancte.Extensions.Clear();
             lancte.Extensions.Add("4050");
