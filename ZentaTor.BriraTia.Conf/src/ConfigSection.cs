@@ -70,7 +70,7 @@ namespace ZentaTor.BriraTia.Conf
                     {
                         // An OptionsSection with no Type attribute gives a null here and throws
                         // when its Value is read.
-                        XmlAttribute attribute = (XmlAttribute)child_element.Attributes["Type"];
+                        XmlAttribute attribute = child_element.Attributes["Type"];
                         if (this.GetType().Name == attribute.Value)
                         {
                             return child_element;

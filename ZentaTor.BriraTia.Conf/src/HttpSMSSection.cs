@@ -131,9 +131,9 @@ namespace ZentaTor.BriraTia.Conf
                 foreach (XmlElement urlDictionaryEntry in urlDictionaryEntries)
                 {
                     XmlAttribute key = urlDictionaryEntry.Attributes["Key"];
-                    XmlAttribute pair = urlDictionaryEntry.Attributes["Value"];
+                    XmlAttribute valueAttr = urlDictionaryEntry.Attributes["Value"];
 
-                    _uriDictionary.Add(key.Value, pair.Value);
+                    _uriDictionary.Add(key.Value, valueAttr.Value);
                 }
             }
 
@@ -150,8 +150,7 @@ namespace ZentaTor.BriraTia.Conf
                     if (targetID != null && target != null)
                     {
                         short replyID = 0;
-                        bool result = Int16.TryParse(targetID.Value, out replyID);
-                        if (!result)
+                        if (!Int16.TryParse(targetID.Value, out replyID))
                             continue;
                         _replyTargetMap.Add(replyID, target.Value);
                     }
@@ -259,16 +258,16 @@ namespace ZentaTor.BriraTia.Conf
 
             foreach (KeyValuePair<int, string> entry in _replyTargetMap)
             {
-                XmlElement urlElement = child_XML.OwnerDocument.CreateElement("TargetMap");
+                XmlElement targetElement = child_XML.OwnerDocument.CreateElement("TargetMap");
                 XmlAttribute idAttribute = child_XML.OwnerDocument.CreateAttribute("TargetID");
                 XmlAttribute valueAttribute = child_XML.OwnerDocument.CreateAttribute("TargetString");
-                urlElement.SetAttributeNode(idAttribute);
-                urlElement.SetAttributeNode(valueAttribute);
+                targetElement.SetAttributeNode(idAttribute);
+                targetElement.SetAttributeNode(valueAttribute);
 
                 idAttribute.Value = entry.Key.ToString(); 
                 valueAttribute.Value = entry.Value;
 
-                child_XML.AppendChild(urlElement);
+                child_XML.AppendChild(targetElement);
             }
 
             base.Save(child_XML);

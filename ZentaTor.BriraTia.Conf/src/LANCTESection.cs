@@ -158,14 +158,14 @@ namespace ZentaTor.BriraTia.Conf
             }
 
             // ---- file extensions ----
-            foreach (String _extension in _extensions)
+            foreach (String extension in _extensions)
             {
-                if (!string.IsNullOrEmpty(_extension))
+                if (!string.IsNullOrEmpty(extension))
                 {
                     XmlElement childElement = element.OwnerDocument.CreateElement("Extension");
-                    XmlAttribute _numberAttr = element.OwnerDocument.CreateAttribute("Number");
-                    _numberAttr.Value = _extension;
-                    childElement.Attributes.Append(_numberAttr);
+                    XmlAttribute numberAttr = element.OwnerDocument.CreateAttribute("Number");
+                    numberAttr.Value = extension;
+                    childElement.Attributes.Append(numberAttr);
                     element.AppendChild(childElement);
                 }
             }

@@ -68,7 +68,7 @@ namespace ZentaTor.BriraTia.Conf
             this.Save();	// Save
         }
 
-        private PhoneStarConfiguration(Boolean variable) : base(null)
+        private PhoneStarConfiguration(Boolean isCachedCopy) : base(null)
         {
             _AddSections();
         }

@@ -109,9 +109,8 @@ namespace ZentaTor.BriraTia.LogUtils
                 throw new 
                     ZentaTorLogInstallerException("Resource does not contain a message table " +
                     "for the Event Log (or language number is different)");
-            // This log name must stay equal to LogConstants.ApplicationLogName, which
-            // ApplicationLog uses when writing.
-            this.Log = "Galdevia InTouch";
+            // The same log name that ApplicationLog uses when writing.
+            this.Log = LogConstants.ApplicationLogName;
             this.Source = source;
             this.CategoryCount = category_count;
             // The full path is stored so the category file still resolves when the event viewer
@@ -129,7 +128,7 @@ namespace ZentaTor.BriraTia.LogUtils
             string resource, source;
             // Uninstall needs only the source; the resource is optional here.
             ObtainAndVerifyParams(false, true, out resource, out source);
-            this.Log = "Galdevia InTouch";
+            this.Log = LogConstants.ApplicationLogName;
             this.Source = source;
             if (!string.IsNullOrEmpty(resource))
                 this.CategoryResourceFile = Path.GetFullPath(resource);

@@ -3,7 +3,7 @@ namespace ZentaTor.BriraTia.LogUtils
     public class LogConstants
     {
         /// <summary>
-        /// The installer writes this same name as a literal; both must change together.
+        /// Name of the event log; used by both ApplicationLog and the installer.
         /// </summary>
         public const string ApplicationLogName = "Galdevia InTouch";
     }

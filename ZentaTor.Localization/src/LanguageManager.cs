@@ -95,9 +95,9 @@ namespace ZentaTor.Localization
                                     }
                                 }
                             }
-                            catch(Exception caf)
+                            catch(Exception instantiationError)
                             {
-                                throw new LanguageError("Could not instantiate the ILanguage object [assembly:" + assemblyPath + ",error:" + caf.Message + "]");
+                                throw new LanguageError("Could not instantiate the ILanguage object [assembly:" + assemblyPath + ",error:" + instantiationError.Message + "]");
                             }
                             if(!languageFound)
                                 throw new LanguageError("Assembly [" + assemblyPath + "] does not contain non-abstract classes that implement ILanguage.");

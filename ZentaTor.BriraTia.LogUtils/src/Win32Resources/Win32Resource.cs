@@ -163,7 +163,7 @@ namespace Win32Resources
             if (_hModule != IntPtr.Zero)
                 FreeLibrary(_hModule);
             // Reset so that a second Dispose call does not free the module twice.
-            _hModule = (IntPtr)0;
+            _hModule = IntPtr.Zero;
         }
     }
 }

@@ -561,9 +561,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
             {
                 // Orders by display name only, with a culture-sensitive string compare. Two
                 // different contacts with the same name compare as 0.
-                int name_sortIndex = this.Name.DisplayName.CompareTo(((IContact)obj).Name.DisplayName);
-
-                return name_sortIndex;
+                return this.Name.DisplayName.CompareTo(((IContact)obj).Name.DisplayName);
             }
             throw new ArgumentException();
 

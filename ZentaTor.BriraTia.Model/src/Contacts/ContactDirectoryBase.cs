@@ -627,27 +627,27 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 try
                 {
                     // set the directory name as a diagnostic
-                    XmlElement nameElement = OwnerDocument.CreateElement("name");
-                    nameElement.InnerText = _directory.Name;
-                    retval.AppendChild(nameElement); 
+                    XmlElement diagnosticElement = OwnerDocument.CreateElement("name");
+                    diagnosticElement.InnerText = _directory.Name;
+                    retval.AppendChild(diagnosticElement); 
                     
                     // set the time of save as a diagnostic
-                    nameElement = OwnerDocument.CreateElement("saved");
-                    nameElement.InnerText = DateTime.Now.ToString("hh:mm:ss.fff d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                    retval.AppendChild(nameElement); 
+                    diagnosticElement = OwnerDocument.CreateElement("saved");
+                    diagnosticElement.InnerText = DateTime.Now.ToString("hh:mm:ss.fff d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    retval.AppendChild(diagnosticElement); 
                     
                     // set the time of load as a diagnostic
-                    nameElement = OwnerDocument.CreateElement("loaded");
+                    diagnosticElement = OwnerDocument.CreateElement("loaded");
                     // MinValue marks that no load has happened yet, written as a dash.
                     if (DateTime.MinValue == _lastLoaded)
                     {
-                        nameElement.InnerText = "-";
+                        diagnosticElement.InnerText = "-";
                     }
                     else
                     {
-                        nameElement.InnerText = _lastLoaded.ToString("hh:mm:ss.fff d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                        diagnosticElement.InnerText = _lastLoaded.ToString("hh:mm:ss.fff d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
-                    retval.AppendChild(nameElement); 
+                    retval.AppendChild(diagnosticElement); 
                 }
                 catch {}
                 return retval;

@@ -141,20 +141,20 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 ReattachProvidersToChildContactsDelegate reattachProvidersDelegate = null;
                 reattachProvidersDelegate = delegate (IUnassociatedContact AChildContact, ReattachProvidersToChildContactsDelegate ASelf)
                 {
-                    ContactBase contactBase2 = AChildContact as ContactBase;
-                    if (contactBase2 != null)
+                    ContactBase childContactBase = AChildContact as ContactBase;
+                    if (childContactBase != null)
                     {
-                        if (contactBase2.ContactProvider == null)
+                        if (childContactBase.ContactProvider == null)
                         {
                             // A child whose provider class is None cannot be resolved to any
                             // provider, so the load is rejected.
-                            if (contactBase2.ContactProviderClass == ContactProviderType.None)
+                            if (childContactBase.ContactProviderClass == ContactProviderType.None)
                             {
                                 throw new PhoneStarModelException("Child contacts have no origin");
                             }
-                            contactBase2.ContactProvider = ContactProviderFromType(contactBase2.ContactProviderClass);
+                            childContactBase.ContactProvider = ContactProviderFromType(childContactBase.ContactProviderClass);
                         }
-                        foreach (IUnassociatedContact item in contactBase2.Contacts)
+                        foreach (IUnassociatedContact item in childContactBase.Contacts)
                         {
                             ASelf(item, ASelf);
                         }
@@ -454,15 +454,15 @@ namespace ZentaTor.BriraTia.Model.Contacts
             WaitHandle waitHandle = LoadFromCache_NonBlocking(AUpdateAlreadyExistingContacts, ARemoveNonCachedContacts, null);
             // Gives up after 120000 ms (two minutes); the worker is not stopped and may still
             // merge later.
-            DateTime dateTime = DateTime.Now.AddMilliseconds(120000.0);
-            while (!waitHandle.WaitOne(0) && !(DateTime.Now >= dateTime))
+            DateTime deadline = DateTime.Now.AddMilliseconds(120000.0);
+            while (!waitHandle.WaitOne(0) && !(DateTime.Now >= deadline))
             {
                 System.Threading.Thread.Sleep(0);
                 System.Windows.Forms.Application.DoEvents();
             }
             // Checked again after the loop, so a load that completes exactly at the deadline is
             // still logged as a timeout.
-            if (DateTime.Now >= dateTime)
+            if (DateTime.Now >= deadline)
             {
                 InTouchApplicationLog.WriteEntry("Timed out trying to load contacts from " + GetType().Name + " cache file", LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.LoadContactsCache, EventLogEntryType.Warning);
             }
@@ -472,7 +472,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
         {
             LoadCachedContactsDelegate loadCachedContacts = delegate (string AXmlFile)
             {
-                List<IContact> result2 = null;
+                List<IContact> loadedContacts = null;
                 if (_ContactListSerializerFactory != null)
                 {
                     XmlSerializer xmlSerializer = _ContactListSerializerFactory.CreateContactListSerializer();
@@ -488,10 +488,10 @@ namespace ZentaTor.BriraTia.Model.Contacts
                             // The stream is read as a list of ContactBase; only types registered
                             // with the factory can appear in it.
                             List<ContactBase> list = (List<ContactBase>)xmlSerializer.Deserialize(textReader);
-                            result2 = new List<IContact>();
+                            loadedContacts = new List<IContact>();
                             foreach (ContactBase item in list)
                             {
-                                result2.Add(item);
+                                loadedContacts.Add(item);
                             }
                         }
                         finally
@@ -511,17 +511,17 @@ namespace ZentaTor.BriraTia.Model.Contacts
                         }
                         // Every load failure, including a missing file, is turned into null so the
                         // caller can try the backup file.
-                        result2 = null;
+                        loadedContacts = null;
                     }
                 }
                 else
                 {
                     InTouchApplicationLog.WriteEntry("Unable to load contacts from cache file, ContactListSerializerFactory not set", LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.LoadContactsCache, EventLogEntryType.Error);
                 }
-                return result2;
+                return loadedContacts;
             };
             EventWaitHandle waitResult = new EventWaitHandle(false, EventResetMode.ManualReset);
-            bool flag = ThreadPool.QueueUserWorkItem(delegate
+            bool queued = ThreadPool.QueueUserWorkItem(delegate
             {
                 // The main cache is tried first; a null result, whether from a missing, unreadable
                 // or malformed file, falls back to the backup copy left by the last replace.
@@ -546,18 +546,18 @@ namespace ZentaTor.BriraTia.Model.Contacts
                 // Set after the callbacks, so a waiter sees the merge and the callback as done.
                 waitResult.Set();
             });
-            if (flag)
+            if (queued)
             {
                 // Only logs; the timer fires at 118000 ms, just before the 120000 ms limit used by
                 // the blocking callers, and never cancels the worker.
-                Timeoutable o = new Timeoutable(delegate
+                Timeoutable timeoutWarning = new Timeoutable(delegate
                 {
                     if (!waitResult.WaitOne(0))
                     {
                         InTouchApplicationLog.WriteEntry("LoadFromCache_NonBlocking() unexpected timeout loading contacts from " + GetType().Name + " cache", LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.LoadContactsCache, EventLogEntryType.Warning);
                     }
                 }, true);
-                MultiTimer.Instance.ScheduleObject(o, new TimerCounter(118000));
+                MultiTimer.Instance.ScheduleObject(timeoutWarning, new TimerCounter(118000));
             }
             else
             {
@@ -586,13 +586,13 @@ namespace ZentaTor.BriraTia.Model.Contacts
             // Same pumping as the load path: the worker needs the main thread to serialize, so
             // waiting without DoEvents would deadlock.
             WaitHandle waitHandle = SaveToCache_NonBlocking(null);
-            DateTime dateTime = DateTime.Now.AddMilliseconds(120000.0);
-            while (!waitHandle.WaitOne(0) && !(DateTime.Now >= dateTime))
+            DateTime deadline = DateTime.Now.AddMilliseconds(120000.0);
+            while (!waitHandle.WaitOne(0) && !(DateTime.Now >= deadline))
             {
                 System.Threading.Thread.Sleep(0);
                 System.Windows.Forms.Application.DoEvents();
             }
-            if (DateTime.Now >= dateTime)
+            if (DateTime.Now >= deadline)
             {
                 InTouchApplicationLog.WriteEntry("Timed out trying to save contacts to " + GetType().Name + " cache file", LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.SaveContactsCache, EventLogEntryType.Warning);
             }
@@ -604,7 +604,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
             // do not change what gets written.
             List<ContactBase> contactsToSave = new List<ContactBase>(ContactsToCache());
             EventWaitHandle waitResult = new EventWaitHandle(false, EventResetMode.ManualReset);
-            bool flag = ThreadPool.QueueUserWorkItem(delegate
+            bool queued = ThreadPool.QueueUserWorkItem(delegate
             {
                 // Saves are serialised so two workers never replace the cache or backup file at
                 // the same time.
@@ -679,16 +679,16 @@ namespace ZentaTor.BriraTia.Model.Contacts
                     waitResult.Set();
                 }
             });
-            if (flag)
+            if (queued)
             {
-                Timeoutable o = new Timeoutable(delegate
+                Timeoutable timeoutWarning = new Timeoutable(delegate
                 {
                     if (!waitResult.WaitOne(0))
                     {
                         InTouchApplicationLog.WriteEntry("SaveToCache_NonBlocking() unexpected timeout saving contacts to " + GetType().Name + " cache", LogDetailLevel.Normal, InTouchLogCategory.ContactProvider, InTouchEventIdOperation.SaveContactsCache, EventLogEntryType.Warning);
                     }
                 }, true);
-                MultiTimer.Instance.ScheduleObject(o, new TimerCounter(118000));
+                MultiTimer.Instance.ScheduleObject(timeoutWarning, new TimerCounter(118000));
             }
             else
             {

@@ -75,17 +75,17 @@ namespace ZentaTor.BriraTia.Model.Contacts
             // <contact provider="provider">
             if (!string.IsNullOrEmpty(this.ContactUniqueId))
             {
-                telephoneNumberElem = OwnerDocument.CreateElement("contact");
-                telephoneNumberElem.InnerText = this.ContactUniqueId;
+                XmlElement contactElem = OwnerDocument.CreateElement("contact");
+                contactElem.InnerText = this.ContactUniqueId;
                 // None is not written; the reader falls back to it when the attribute is
                 // absent.
                 if (this.ContactProvider != ContactProviderType.None)
                 {
                     XmlAttribute providerAttr = OwnerDocument.CreateAttribute("provider");
                     providerAttr.Value = ContactProvider.ToString();
-                    telephoneNumberElem.Attributes.Append(providerAttr);
+                    contactElem.Attributes.Append(providerAttr);
                 }
-                IdElem.AppendChild(telephoneNumberElem);
+                IdElem.AppendChild(contactElem);
             }
 
             return IdElem;

@@ -52,10 +52,10 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			var knownPrimeContacts = new List<string>();
 			lock(_PrimeContactSortKeys)
 			{
-				foreach(var Key in _PrimeContactSortKeys)
+				foreach(var entry in _PrimeContactSortKeys)
 				{
-					if(Key.Value >= 0)
-						knownPrimeContacts.Add(Key.Key);
+					if(entry.Value >= 0)
+						knownPrimeContacts.Add(entry.Key);
 				}
 			}
 
@@ -304,7 +304,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			if(_resyncInProgress == false && _uninitialized == false && _childProviderContactListOperation_Queue.Count > 0)
 			{
-				var maxMilliseconds = DateTime.Now.AddMilliseconds(50);
+				var deadline = DateTime.Now.AddMilliseconds(maxMillisecondsMainthreadShouldBeBlocked);
 				var waitForBreak10s = 0;
 				do
 				{
@@ -323,7 +323,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					// Limit how long we work away on these messages, because
 					// it will also block the completion of initialization until
 					// all queued messages have been handled...
-				} while (_childProviderContactListOperation_Queue.Count > 0 && maxMilliseconds > DateTime.Now);
+				} while (_childProviderContactListOperation_Queue.Count > 0 && deadline > DateTime.Now);
 
 				if(_childProviderContactListOperation_Queue.Count > 0)
 					_ChildListOperationsAreQueued();
@@ -459,29 +459,27 @@ namespace ZentaTor.BriraTia.Model.Contacts
 			else if(ContactA is IAmalgamatedContact &&
 					ContactB is IAmalgamatedContact )
 			{
-				// The names are crossed on purpose: contactA holds the id of ContactB, which is
-				// the amalgamation being dissolved, and contactB holds the id of ContactA, which
-				// survives.
-				string contactA = ContactB.UniqueIdentifier;
-				string contactB = ContactA.UniqueIdentifier;
-				if(contactA != contactB)
+				// ContactB's amalgamation is dissolved into ContactA's, which survives.
+				string dissolvedAssociationGUID = ContactB.UniqueIdentifier;
+				string survivingAssociationGUID = ContactA.UniqueIdentifier;
+				if(dissolvedAssociationGUID != survivingAssociationGUID)
 				{
 					lock(_Associations)
 					{
-						var associations = _Associations.FindAssociations(contactA);
+						var associations = _Associations.FindAssociations(dissolvedAssociationGUID);
 						foreach(var assoc in associations)
 						{
 							// A row that the surviving amalgamation already has is removed, so the
 							// merge never leaves duplicate rows. Every other row is moved over by
 							// rewriting its association id.
-							if(_Associations.AssociationExists(contactB, assoc.ContactUniqueIdentifier))
+							if(_Associations.AssociationExists(survivingAssociationGUID, assoc.ContactUniqueIdentifier))
 								_Associations.Remove(assoc);
 							else
-								assoc.AssociationGUID = contactB;
+								assoc.AssociationGUID = survivingAssociationGUID;
 						}
 					}
-					newAssociationGUID = contactB;
-					removedAssociationGUID = contactA;
+					newAssociationGUID = survivingAssociationGUID;
+					removedAssociationGUID = dissolvedAssociationGUID;
 				}
 			}
 			else if(ContactA is IAmalgamatedContact ||
@@ -729,7 +727,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				}
 				else
 				{
-					var protheticUnassociatedContact = new AmalgamatedContact(this as IContactProvider, AContact.UniqueIdentifier);
+					var protheticUnassociatedContact = new AmalgamatedContact(this, AContact.UniqueIdentifier);
 					protheticUnassociatedContact.Contacts.Add(AContact);
 
 					AmalgamatedContact existingPrimeAssociation = null;
@@ -770,7 +768,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 					}
 					else
 					{
-						var newAmalgamation = new AmalgamatedContact(this as IContactProvider, assoc.AssociationGUID);
+						var newAmalgamation = new AmalgamatedContact(this, assoc.AssociationGUID);
 						newAmalgamation.Contacts.Add(AContact);
 
 						Name name;
@@ -1209,7 +1207,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
 			_mainThreadDispatcher = AMainThreadDispatcher;
 
-			_myContact = new AmalgamatedContact(this as IContactProvider, "{F2A398F9-0DF5-MyContactRoot-04A5C742}");
+			_myContact = new AmalgamatedContact(this, "{F2A398F9-0DF5-MyContactRoot-04A5C742}");
 
 			//This is some code to ensure that the type is loaded so we can use TypeDescriptor.GetProperties on it
 			PhoneNumberContactEntry.DialingTranslationManager.GetType();

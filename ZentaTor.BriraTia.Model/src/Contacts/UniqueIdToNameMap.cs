@@ -14,17 +14,17 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
         protected override void SerializeValue(XmlElement AKeyValueElement, Name AValue)
         {
-            var aliasAttr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagAliasAttributeName);
-            aliasAttr.Value = AValue.Alias;
-            AKeyValueElement.Attributes.Append(aliasAttr);
+            var attr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagAliasAttributeName);
+            attr.Value = AValue.Alias;
+            AKeyValueElement.Attributes.Append(attr);
 
-            aliasAttr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagFirstNameAttributeName);
-            aliasAttr.Value = AValue.FirstName;
-            AKeyValueElement.Attributes.Append(aliasAttr);
+            attr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagFirstNameAttributeName);
+            attr.Value = AValue.FirstName;
+            AKeyValueElement.Attributes.Append(attr);
 
-            aliasAttr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagSurnameAttributeName);
-            aliasAttr.Value = AValue.Surname;
-            AKeyValueElement.Attributes.Append(aliasAttr);
+            attr = AKeyValueElement.OwnerDocument.CreateAttribute(ItemTagSurnameAttributeName);
+            attr.Value = AValue.Surname;
+            AKeyValueElement.Attributes.Append(attr);
         }
 
         /// <summary>

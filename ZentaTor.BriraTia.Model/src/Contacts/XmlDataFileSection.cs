@@ -45,8 +45,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			// The base version returns an empty element named by SectionTag; Save_Blocking appends
 			// the result after removing the old elements with that tag.
-			XmlElement aXmlElement = OwnerDocument.CreateElement(SectionTag);
-			return aXmlElement;
+			return OwnerDocument.CreateElement(SectionTag);
 		}
 
 		/// <summary>

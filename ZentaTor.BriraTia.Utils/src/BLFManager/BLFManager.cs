@@ -52,8 +52,8 @@ namespace ZentaTor.BriraTia.Utils.BLFManager
                 if (_dispatcher != null)
                     _dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        if (m_brush != null)
-                            m_brush(this, new BLFManagerEventArgs(_blinkBLFState));
+                        if (m_blink != null)
+                            m_blink(this, new BLFManagerEventArgs(_blinkBLFState));
                     }));
                 _counter = 0;
             }
@@ -63,8 +63,8 @@ namespace ZentaTor.BriraTia.Utils.BLFManager
                 if (_dispatcher != null)
                     _dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        if (m_brush != null)
-                            m_brush(this, new BLFManagerEventArgs(_blinkBLFState));
+                        if (m_blink != null)
+                            m_blink(this, new BLFManagerEventArgs(_blinkBLFState));
                     }));
             }
             // Flash toggles every tick, giving on and off phases of 100 ms each.
@@ -91,18 +91,18 @@ namespace ZentaTor.BriraTia.Utils.BLFManager
         }
 #endregion
 #region Event handlers
-		private EventHandler<BLFManagerEventArgs> m_brush;
+		private EventHandler<BLFManagerEventArgs> m_blink;
 
 		public event EventHandler<BLFManagerEventArgs> BlinkTick {
 			// Synchronized locks on the instance, so adds and removes from several threads do not
 			// lose handlers.
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				m_brush = (EventHandler<BLFManagerEventArgs>)Delegate.Combine (m_brush, value);
+				m_blink = (EventHandler<BLFManagerEventArgs>)Delegate.Combine (m_blink, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				m_brush = (EventHandler<BLFManagerEventArgs>)Delegate.Remove (m_brush, value);
+				m_blink = (EventHandler<BLFManagerEventArgs>)Delegate.Remove (m_blink, value);
 			}
 		}
 

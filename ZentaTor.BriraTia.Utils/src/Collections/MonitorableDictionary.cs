@@ -8,7 +8,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
         #region internal properties
 
         [XmlIgnore]
-        public Dictionary<TKey, TValue> InternalDictionary { get { return ((Dictionary<TKey, TValue>)((object)InternalCollection)); } }
+        public Dictionary<TKey, TValue> InternalDictionary { get { return ((Dictionary<TKey, TValue>)InternalCollection); } }
 
         #endregion
 

@@ -8,7 +8,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
         #region internal properties
 
         [XmlIgnore]
-        public HashSet<T> InternalHashSet { get { return ((HashSet<T>)((object)InternalCollection)); } }
+        public HashSet<T> InternalHashSet { get { return ((HashSet<T>)InternalCollection); } }
 
         #endregion
 

@@ -8,7 +8,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
         #region internal properties
 
         [XmlIgnore]
-        public SortedDictionary<TKey, TValue> InternalSortedDictionary { get { return ((SortedDictionary<TKey, TValue>)((object)InternalCollection)); } }
+        public SortedDictionary<TKey, TValue> InternalSortedDictionary { get { return ((SortedDictionary<TKey, TValue>)InternalCollection); } }
 
         #endregion
 

@@ -8,7 +8,7 @@ namespace ZentaTor.BriraTia.Utils.Collections
         #region internal properties
 
         [XmlIgnore]
-        public SortedList<TKey, TValue> InternalSortedList { get { return ((SortedList<TKey, TValue>)((object)InternalCollection)); } }
+        public SortedList<TKey, TValue> InternalSortedList { get { return ((SortedList<TKey, TValue>)InternalCollection); } }
 
         #endregion
 

@@ -107,8 +107,8 @@ namespace ZentaTor.BriraTia.Utils.Diagnostics
             StringBuilder s = new StringBuilder();
             s.Append("General\r\n=======\r\n");
             s.AppendFormat("Generated: {0}\r\n", DateTime.Now.ToString());
-            s.AppendFormat("User: {0}\r\n", WindowsIdentity.GetCurrent().Name.ToString());
-            s.AppendFormat("Machine: {0}\r\n", Environment.MachineName.ToString());
+            s.AppendFormat("User: {0}\r\n", WindowsIdentity.GetCurrent().Name);
+            s.AppendFormat("Machine: {0}\r\n", Environment.MachineName);
             s.AppendFormat("OS: {0} \r\n", Environment.OSVersion.ToString());
             s.AppendFormat("CLR Version: {0}\r\n", Environment.Version.ToString());
             s.AppendFormat("Culture: {0}\r\n", CultureInfo.CurrentCulture.EnglishName);

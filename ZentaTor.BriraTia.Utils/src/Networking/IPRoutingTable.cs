@@ -130,8 +130,8 @@ namespace ZentaTor.BriraTia.Utils.Networking
             //along to the destination by going through the routing table.                
 
 
-            int Metric1 = System.UInt16.MaxValue;//as per docs this value means not set.                                      
-            int Metric2 = System.UInt16.MaxValue;//as per docs this value means not set.                                      
+            int bestDestMetric = System.UInt16.MaxValue;//as per docs this value means not set.                                      
+            int bestDefaultMetric = System.UInt16.MaxValue;//as per docs this value means not set.                                      
 
             //the default route - if we find a specific route for the ip address this will be ignored.
 
@@ -150,20 +150,20 @@ namespace ZentaTor.BriraTia.Utils.Networking
                 //set up default route
                 if (route.Destination.Equals(IPAddress.Any))
                 {
-                    if (route.Metric < Metric2)
+                    if (route.Metric < bestDefaultMetric)
                     {
                         default_route = route;
-                        Metric2 = route.Metric;
+                        bestDefaultMetric = route.Metric;
                     }
                 }
                 else
                 {                    
                     if (dest_ip.Equals(route.Destination) || (dest_ip.AddressFamily == route.Mask.AddressFamily && IsAddressOnSubnet(dest_ip, route.Destination, route.Mask)))
                     {
-                        if (route.Metric < Metric1)
+                        if (route.Metric < bestDestMetric)
                         {
                             dest_route = route;
-                            Metric1 = route.Metric;
+                            bestDestMetric = route.Metric;
                         }
                     }
                 }

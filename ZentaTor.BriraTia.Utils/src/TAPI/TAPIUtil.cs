@@ -304,9 +304,9 @@ namespace ZentaTor.BriraTia.Utils.TAPI
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        private string _buildNumber(string number, out bool prefix)
+        private string _buildNumber(string number, out bool foundSpecialFormat)
         {
-            prefix = false;
+            foundSpecialFormat = false;
             Regex numericPlusStar = new Regex("[^0-9*#+]");
             string formattedNumber = numericPlusStar.Replace(number, "");
 
@@ -316,44 +316,44 @@ namespace ZentaTor.BriraTia.Utils.TAPI
             {
                 formattedNumber = formattedNumber.Remove(0, 1);
                 formattedNumber = _formatCountryCode(formattedNumber);
-                prefix = true;
+                foundSpecialFormat = true;
             }
             else if (formattedNumber[0] != '*' && formattedNumber[0] != '#')
             {
-                string stx = formattedNumber;
+                string localPart = formattedNumber;
                 // Keeps the last eight digits as the subscriber part, e.g. "0298765432" (10
                 // digits) gives "02" plus "98765432", so the result is "61 0298765432" when the
                 // country code is 61.
                 if (formattedNumber.Length >= 4)
                 {
-                    stx = formattedNumber.Substring(formattedNumber.Length - 4, 4);
+                    localPart = formattedNumber.Substring(formattedNumber.Length - 4, 4);
                     if (formattedNumber.Length >= 8)
                     {
-                        prefix = true;
-                        stx = formattedNumber.Substring(formattedNumber.Length - 8, 4) + stx;
+                        foundSpecialFormat = true;
+                        localPart = formattedNumber.Substring(formattedNumber.Length - 8, 4) + localPart;
                         if (formattedNumber.Length >= 9)
                         {
-                            if (formattedNumber.Length >= 10 && formattedNumber.Length - this._areaCode.ToString().Length >= 10)
-                                stx = formattedNumber.Substring(formattedNumber.Length - 10, 2) + stx;
+                            if (formattedNumber.Length >= 10 && formattedNumber.Length - this._areaCode.Length >= 10)
+                                localPart = formattedNumber.Substring(formattedNumber.Length - 10, 2) + localPart;
                             else if (formattedNumber.Length >= 10)
-                                stx = formattedNumber.Substring(formattedNumber.Length - 10, 2) + stx;
+                                localPart = formattedNumber.Substring(formattedNumber.Length - 10, 2) + localPart;
                             else
-                                stx = formattedNumber.Substring(formattedNumber.Length - 9, 1) + stx;
+                                localPart = formattedNumber.Substring(formattedNumber.Length - 9, 1) + localPart;
                         }
                         else    // length = 8
                         {
                             // Eight digits exactly: the local area code is put in front, e.g. area
                             // "2" and "98765432" give "61 298765432".
-                            stx = this._areaCode + formattedNumber.Substring(0, formattedNumber.Length - 8) + stx;
+                            localPart = this._areaCode + formattedNumber.Substring(0, formattedNumber.Length - 8) + localPart;
                         }
-                        formattedNumber = this._countryCode + " " + stx;
+                        formattedNumber = this._countryCode + " " + localPart;
 
                     }
                     else    // length = 4
                     {
-                        // Fewer than eight digits leaves the number unchanged and prefix false, so
-                        // no "+" is added.
-                        formattedNumber = formattedNumber.Substring(0, formattedNumber.Length - 4) + stx;
+                        // Fewer than eight digits leaves the number unchanged and foundSpecialFormat
+                        // false, so no "+" is added.
+                        formattedNumber = formattedNumber.Substring(0, formattedNumber.Length - 4) + localPart;
                     }
                 }
             }

@@ -28,28 +28,28 @@ namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
             Regex rx = new Regex("[^0-9+#* ]");
             string remainder = rx.Replace(number, "");
             string numberWithoutSpaces = remainder.Replace(" ", "");
-            int one = 0;
-            int two = 0;
-            int three = 0;
+            int firstDigit = 0;
+            int firstTwoDigits = 0;
+            int firstThreeDigits = 0;
             // Each Substring is limited to the characters that remain after stripping; a
             // leading '+' is skipped so the country code is still read.
             string digits = numberWithoutSpaces.TrimStart('+');
-            int.TryParse(digits.Substring(0, Math.Min(1, digits.Length)), out one);
-            int.TryParse(digits.Substring(0, Math.Min(2, digits.Length)), out two);
-            int.TryParse(digits.Substring(0, Math.Min(3, digits.Length)), out three);
+            int.TryParse(digits.Substring(0, Math.Min(1, digits.Length)), out firstDigit);
+            int.TryParse(digits.Substring(0, Math.Min(2, digits.Length)), out firstTwoDigits);
+            int.TryParse(digits.Substring(0, Math.Min(3, digits.Length)), out firstThreeDigits);
             // The one-digit codes are checked first, so any number that starts with 1 or 8 never
             // reaches the two-digit table.
-            if (oneDigitCountryCodes.Contains(one)) // we use 1 as USA code
+            if (oneDigitCountryCodes.Contains(firstDigit)) // we use 1 as USA code
             {
-                switch (one)
+                switch (firstDigit)
                 {
                     case 1: return USPhoneNumberFormatter.Instance.Format(number);
                     default: return BasicPhoneNumberFormatter.Instance.Format(number);
                 }
             }
-            else if (twoDigitCountryCodes.Contains(two))
+            else if (twoDigitCountryCodes.Contains(firstTwoDigits))
             {
-                switch (two)
+                switch (firstTwoDigits)
                 {
                     case 61: return  AustralianPhoneNumberFormatter.Instance.Format(number);
                     default: return BasicPhoneNumberFormatter.Instance.Format(number);
@@ -57,7 +57,7 @@ namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
                 }
 
             }
-            else if (threeDigitCountryCodes.Contains(two))
+            else if (threeDigitCountryCodes.Contains(firstTwoDigits))
             {
                 return BasicPhoneNumberFormatter.Instance.Format(number);
             }
