@@ -129,14 +129,14 @@ namespace ZentaTor.BriraTia.UI.Forms
 					Screen.PrimaryScreen.WorkingArea.Bottom );
 			}
 			this.Location = _startLocation;
-			// The form is shown without activation and made topmost (-1 is HWND_TOPMOST), so an
+			// The form is shown without activation and made topmost, so an
 			// incoming call does not take focus from the window in use.
 			try
 			{
 			NativeMethods.ShowWindow( this.Handle, NativeMethods.SW_SHOWNOACTIVATE );
 			NativeMethods.SetWindowPos(
 				this.Handle,
-				(IntPtr)( -1 ),
+				new IntPtr( NativeMethods.HWND_TOPMOST ),
 				this.Location.X,
 				this.Location.Y,
 				this.Width,
@@ -340,7 +340,7 @@ namespace ZentaTor.BriraTia.UI.Forms
 		{
 			// steps must be positive, because _fadeTime / steps is integer division. Timer rejects
 			// an interval below 1, so FadeTime must be at least FadeSteps.
-			_stepSize = (float)( 100.0F / steps );
+			_stepSize = 100.0F / steps;
 			_fadeTimer.Interval = _fadeTime / steps;
 			_fadeTimer.Tick += new EventHandler( _fadeTimer_Tick );
 			_fadeTimer.Start();

@@ -88,33 +88,33 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private void _showErrorMessage(LancteServiceError error)
         {
             _decorator.Controls.Clear();
-            string mex = string.Empty;
+            string message = string.Empty;
 
             // Error values with no case here leave the message empty.
             switch (error)
             {
                 case LancteServiceError.BcmConnectionFailure:
-                    mex = _lang["InTouchPlugin_Panel_ConnectionLost"];
+                    message = _lang["InTouchPlugin_Panel_ConnectionLost"];
                     break;
                 case LancteServiceError.CteApiCorrupted:
-                    mex = _lang["InTouchPlugin_Panel_LANCTEError"];
+                    message = _lang["InTouchPlugin_Panel_LANCTEError"];
                     break;
                 case LancteServiceError.NoError:
-                    mex = _lang["InTouchPlugin_Panel_Disabled"];
+                    message = _lang["InTouchPlugin_Panel_Disabled"];
                     break;
                 case LancteServiceError.NoConfiguredLines:
-                    mex = _lang["Lancte_No_Configured_Lines"];
+                    message = _lang["Lancte_No_Configured_Lines"];
                     break;
                 case LancteServiceError.NoPermissionsForAvailableDevices:
-                    mex = _lang["Lancte_No_Available_Configured_Lines"];
+                    message = _lang["Lancte_No_Available_Configured_Lines"];
                     break;
                 case LancteServiceError.NoLicence:
-                    mex = _lang["InTouchPlugin_Panel_NoLicence"];
+                    message = _lang["InTouchPlugin_Panel_NoLicence"];
                     break;
             }
 
             ErrorView error_view = new ErrorView();
-            error_view.Text = mex;
+            error_view.Text = message;
 
             _decorator.Text = _lang["InTouchPlugin_Title_Error"];
             _decorator.Controls.Add(error_view);
@@ -126,22 +126,22 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private void _showErrorMessage(DependencyNodeError error)
         {
             _decorator.Controls.Clear();
-            string mex = string.Empty;
+            string message = string.Empty;
 
             // Only these classes have a message; any other class shows an empty error view.
             switch (error.ErrorClass)
             {
                 case ServiceErrorClassification.NoLicence:
-                    mex = _lang["InTouchPlugin_Panel_NoLicence"];
+                    message = _lang["InTouchPlugin_Panel_NoLicence"];
                     break;
 
                 case ServiceErrorClassification.UnhandledException:
-                    mex = _lang["InTouchPlugin_Panel_Critical"];
+                    message = _lang["InTouchPlugin_Panel_Critical"];
                     break;
             }
 
             ErrorView error_view = new ErrorView();
-            error_view.Text = mex;
+            error_view.Text = message;
 
             _decorator.Text = _lang["InTouchPlugin_Title_Error"];
             _decorator.Controls.Add(error_view);
@@ -153,10 +153,9 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private void _showLoading()
         {
             _decorator.Controls.Clear();
-            string mex = _lang["InTouchPlugin_Panel_Connecting"];
 
             ErrorView error_view = new ErrorView();
-            error_view.Text = mex;
+            error_view.Text = _lang["InTouchPlugin_Panel_Connecting"];
 
             _decorator.Text = _lang["InTouchPanel_Title_PrimeContacts"];
             _decorator.Controls.Add(error_view);

@@ -26,12 +26,12 @@ namespace ZentaTor.BriraTia.UI.Presenters
         private LANCTETelephonyFacility _LANCTETelephonyFacility;
         private AutosizingStackView _activeCallArea;
 
-        private void _hashClosed(object sender, EventArgs e)
+        private void _callViewPresenterClosed(object sender, EventArgs e)
         {
             CallViewPresenter _presenter = sender as CallViewPresenter;
 
             // Unhooks first so a closed presenter is not kept alive by this one's handlers.
-            _presenter.Closed -= _hashClosed;
+            _presenter.Closed -= _callViewPresenterClosed;
             _presenter.RefreshMenuContent -= _updateMenus;
 
             _callViewPresenterList.Remove(_presenter.Call.WorkflowInstance.InstanceId);
@@ -58,7 +58,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                 CallView _view = new CallView();
                 CallViewPresenter _cpr = new CallViewPresenter(e.Call, _view, _model);
 
-                _cpr.Closed += _hashClosed;
+                _cpr.Closed += _callViewPresenterClosed;
                 _cpr.RefreshMenuContent += _updateMenus;
 
                 // Dictionary.Add throws if a panel for the same instance id is still listed.
@@ -82,7 +82,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
             _LANCTETelephonyFacility.CallListChanged -= this._callListUpdated;
             foreach (CallViewPresenter _cpr in _callViewPresenterList.Values)
             {
-                _cpr.Closed -= _hashClosed;
+                _cpr.Closed -= _callViewPresenterClosed;
                 _cpr.RefreshMenuContent -= _updateMenus;
             }
             _callViewPresenterList.Clear();

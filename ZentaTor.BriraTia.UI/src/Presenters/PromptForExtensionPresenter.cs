@@ -233,12 +233,12 @@ namespace ZentaTor.BriraTia.UI.Presenters
                                     //First, though, just while we are at this point, it provides more value to the customer
                                     //if we guess likewise, but don't persist our guess, in case we happen to guess
                                     //the wrong one (where the user will be prompted again later).                        
-                                    IOutlookService recent_current_user =
+                                    IOutlookService outlook_service =
                                         _model.GetServiceByType(typeof(IOutlookService)) as IOutlookService;
-                                    if (recent_current_user != null)
+                                    if (outlook_service != null)
                                     {
                                         OutlookIntermediateContact outlook_contact;
-                                        recent_current_user.GetCurrentUser(out outlook_contact);
+                                        outlook_service.GetCurrentUser(out outlook_contact);
                                         if (outlook_contact != null)
                                         {
                                             string phone_number_in_outlook = string.Empty;
@@ -442,14 +442,14 @@ namespace ZentaTor.BriraTia.UI.Presenters
             _promptForExtensionFlags = PromptForExtensionFlags.None;
             bool outlook_available = false;
 
-            IOutlookService recent_current_user =
+            IOutlookService outlook_service =
                 _model.GetServiceByType(typeof(IOutlookService)) as IOutlookService;
-            if (recent_current_user != null)
+            if (outlook_service != null)
             {
                 //Check Outlook to see if its got data                    
                 outlook_available = true;
                 OutlookIntermediateContact outlook_contact;
-                recent_current_user.GetCurrentUser(out outlook_contact);
+                outlook_service.GetCurrentUser(out outlook_contact);
                 if (outlook_contact != null)
                 {
                     string phone_number_in_outlook = string.Empty;
@@ -467,7 +467,7 @@ namespace ZentaTor.BriraTia.UI.Presenters
                 if (outlook_available)
                 {
                     //Outlook has information to change                        
-                    recent_current_user.OutlookCurrentUserChangedEvent += _handle_OutlookCurrentUserChangedEvent;    
+                    outlook_service.OutlookCurrentUserChangedEvent += _handle_OutlookCurrentUserChangedEvent;    
                 }
             }
             else
@@ -516,11 +516,11 @@ namespace ZentaTor.BriraTia.UI.Presenters
 
         public void Uninitialize()
         {
-            IOutlookService recent_current_user =
+            IOutlookService outlook_service =
                 _model.GetServiceByType(typeof(IOutlookService)) as IOutlookService;
-            if (recent_current_user != null)
+            if (outlook_service != null)
             {
-                recent_current_user.OutlookCurrentUserChangedEvent -= _handle_OutlookCurrentUserChangedEvent;
+                outlook_service.OutlookCurrentUserChangedEvent -= _handle_OutlookCurrentUserChangedEvent;
             }
 
             ILANCTEService lan_cte_service = 

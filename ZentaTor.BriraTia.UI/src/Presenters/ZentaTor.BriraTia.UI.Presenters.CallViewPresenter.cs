@@ -135,10 +135,8 @@ namespace ZentaTor.BriraTia.UI.Presenters {
                     callBackAvailable = true;
                 }
             }
-            bool answerVisible = ((callsCapabilities & TelephonyCapability.Answer) != 0);
-            bool hangupVisible = ((callsCapabilities & TelephonyCapability.Hangup) != 0);
-            _view.AnswerAvailable = answerVisible;
-            _view.HangupAvailable = hangupVisible;
+            _view.AnswerAvailable = ((callsCapabilities & TelephonyCapability.Answer) != 0);
+            _view.HangupAvailable = ((callsCapabilities & TelephonyCapability.Hangup) != 0);
             _view.CallBackAvailable = callBackAvailable;
             // While held, the hold button acts as unhold, so it follows the Unhold capability
             // instead.
@@ -293,15 +291,15 @@ namespace ZentaTor.BriraTia.UI.Presenters {
         private IContact _obtainContactForCall(ILANCTECall ACall) {
             // issue always searches through all providers
             List<IContact> matchingContactList = new List<IContact>();
-            foreach (IContact provider in _model.RootContactProvider.Contacts) {
-                foreach (IContact contact in provider.Contacts) {
+            foreach (IContact parentContact in _model.RootContactProvider.Contacts) {
+                foreach (IContact contact in parentContact.Contacts) {
                     if ((contact is IUnassociatedContact)) {
                         foreach (IContactEntry entry in (contact as IUnassociatedContact).Entries) {
                             if ((entry is IPhoneNumberContactEntry)
                                 && ((IPhoneNumberContactEntry)entry).MatchesPhoneNumber(ACall.RemoteNumber)) {
-                                // The enclosing provider is added, not the matching contact, and
+                                // The enclosing contact is added, not the matching contact, and
                                 // it is added once for each matching entry.
-                                matchingContactList.Add(provider);
+                                matchingContactList.Add(parentContact);
                             }
                         }
                     }

@@ -331,11 +331,10 @@ namespace ZentaTor.BriraTia.UI.Controls.Contacts
             SizeF SizeNeeded = g.MeasureString(this.Text, this.Font);
             Rectangle recExpandCollapse = OnGetExpandCollapseRectangle();
             int textLeft = recExpandCollapse.Left + recExpandCollapse.Width + 2;
-            Rectangle textRect = new Rectangle(textLeft,
+            return new Rectangle(textLeft,
                 recExpandCollapse.Top,
                 _getPresenceLeft() - textLeft,
                 (int)Math.Ceiling(SizeNeeded.Height));
-            return textRect;
             }
 
         /// <summary>

@@ -266,10 +266,10 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         /// </summary>
         public KeyValuePair<Image, BLFMode> GetImage(BcmDevicePresenceState BcmDevicePresenceState, bool Need8bit)
         {
-            var ImageGroup = telephonyImageMap[BcmDevicePresenceState].Key;
+            var imageAndMode = telephonyImageMap[BcmDevicePresenceState].Key;
             if (Need8bit)
-                return  new KeyValuePair<Image,BLFMode>(ImageGroup.Key.Img8, ImageGroup.Value);
-            return new KeyValuePair<Image, BLFMode>(ImageGroup.Key.Img32, ImageGroup.Value);
+                return  new KeyValuePair<Image,BLFMode>(imageAndMode.Key.Img8, imageAndMode.Value);
+            return new KeyValuePair<Image, BLFMode>(imageAndMode.Key.Img32, imageAndMode.Value);
         }
 
         /// <summary>
@@ -287,8 +287,7 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         {
             if (Need8bit)
             {
-               var imageGroup = outlookImageMap[OutlookPresenceEnumeration];
-                return imageGroup.Key.Img8;
+                return outlookImageMap[OutlookPresenceEnumeration].Key.Img8;
             }
             else
                 return outlookImageMap[OutlookPresenceEnumeration].Key.Img32;
@@ -343,9 +342,7 @@ namespace ZentaTor.BriraTia.UI.Controls.ImageMaps
         {
             if (Need8bit)
             {
-                var telephony = lookupTable[outlookPresence][bcmPresence];
-                var imageGroup = telephony.Key;
-                return imageGroup.Key.Img8;
+                return lookupTable[outlookPresence][bcmPresence].Key.Key.Img8;
             }
             return lookupTable[outlookPresence][bcmPresence].Key.Key.Img32;
         }

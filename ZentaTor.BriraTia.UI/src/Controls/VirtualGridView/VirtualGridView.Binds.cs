@@ -14,12 +14,12 @@ namespace ZentaTor.BriraTia.UI.Controls.VirtualGridView
         /// </summary>
         private bool _isWithinVirtualWindow(int view_location, int view_height)
         {
-            int vt = _scrollBar.Value - _canvas.Height;
-            int vh = _canvas.Height * 3;
+            int window_top = _scrollBar.Value - _canvas.Height;
+            int window_height = _canvas.Height * 3;
             bool view_is_completely_within_window = (
-                view_location >= vt && view_location < (vt + vh));
+                view_location >= window_top && view_location < (window_top + window_height));
             bool view_intersects_window_from_top = (
-                view_location < vt && (view_location + view_height) > vt);
+                view_location < window_top && (view_location + view_height) > window_top);
             return (view_is_completely_within_window ||
                 view_intersects_window_from_top);
         }

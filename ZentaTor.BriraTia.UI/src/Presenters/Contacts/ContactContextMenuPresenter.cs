@@ -101,9 +101,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                         if (null != entry)
                         {
                             ActionBase action = Actions.ActionFactory.CreateAction(pair);
-                            MenuGroup grp = _menuGroups[serviceType];
-                            String text = action.LocalizedDescription;
-                            ToolStripItem item = grp.Add(text, null, (sender, e) =>
+                            ToolStripItem item = _menuGroups[serviceType].Add(action.LocalizedDescription, null, (sender, e) =>
                                 {
                                     try
                                     {

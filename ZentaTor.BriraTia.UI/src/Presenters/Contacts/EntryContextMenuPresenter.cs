@@ -37,7 +37,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 			{
 			    foreach (ServiceType serviceType in Enum.GetValues(typeof(ServiceType)))
 			    {
-			        bool b						= false;
+			        bool hasActions				= false;
 
 			        // A group is made only if at least one in-service facility of that type
 			        // consumes the entry, so services that are down add no empty group.
@@ -46,11 +46,11 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 			        {
 			            if (f.Service.Status		== ServiceAvailabilityStatus.Available && f.Consumes(_entryPresenter.Entry))
 			            {
-			                b					= true;
+			                hasActions			= true;
 			                break;
 			            }
 			        }
-			        if (b)
+			        if (hasActions)
 			        {
 			            MenuGroup group				= Menu.Groups.Add(_getLocalisedServiceType(serviceType), serviceType.ToString());
 			            _menuGroups.Add(serviceType, group);

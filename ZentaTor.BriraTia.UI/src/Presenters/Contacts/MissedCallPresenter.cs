@@ -136,8 +136,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
                     // the UI.
                     try
                     {
-                        IAction lActionToInvoke = ActionFactory.CreateAction(lAvailableActions[0]);
-                        lActionToInvoke.Invoke();
+                        ActionFactory.CreateAction(lAvailableActions[0]).Invoke();
                     }
                     catch (System.Exception ex)
                     {

@@ -107,7 +107,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
             {
                 // Aggregate has no seed, so it throws when no child contact is editable (or there
                 // are none); the empty catch turns that case into false.
-                is_edit_contact_enabled = Contact.Contacts.Where(c => ((IContact)c).IsEditable).Select(c => true).Aggregate(
+                is_edit_contact_enabled = Contact.Contacts.Where(c => c.IsEditable).Select(c => true).Aggregate(
                     delegate(bool c1, bool c2){ return c1 || c2;});
             }
             catch
@@ -148,7 +148,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
                         foreach (IContact c in contacts_remove)
                         {
-                            foreach (IContactProvider p in ((IContactProvider)Model.RootContactProvider).ChildProviders)
+                            foreach (IContactProvider p in Model.RootContactProvider.ChildProviders)
                             {
                                 foreach (IContactDirectory d in p.ContactDirectories)
                                 {

@@ -58,9 +58,8 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 		public override void UpdateView()
 		{
 			base.UpdateView();
-			ILanguage lm			= LanguageManager.Instance.CurrentLanguage;
 
-			string caption			= lm[Entry.EntryTitle_LocalizationID];
+			string caption			= LanguageManager.Instance.CurrentLanguage[Entry.EntryTitle_LocalizationID];
 			View.FieldLabel			= caption;
 
 			View.FieldText			= Entry.DialablePhoneNumber;

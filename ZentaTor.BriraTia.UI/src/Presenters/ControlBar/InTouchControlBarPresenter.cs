@@ -314,7 +314,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
             {
                 case ButtonEnum.btnAbout:
                     AboutInTouch about = new AboutInTouch();
-                    ((AboutInTouch)about).SpawnDiagnostics += delegate(object s, EventArgs a)
+                    about.SpawnDiagnostics += delegate(object s, EventArgs a)
                     {
                         DiagnosticsDialog d = new DiagnosticsDialog(_model);
                         d.ShowDialog();
@@ -324,8 +324,8 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
 
                 case ButtonEnum.btnHelp:
                     {
-                        LanguageSection s = (LanguageSection)PhoneStarConfiguration.Instance;
-                        AssemblyHelpPair pair = s[LanguageManager.Instance.CurrentLanguage.LanguageId];
+                        LanguageSection language_section = (LanguageSection)PhoneStarConfiguration.Instance;
+                        AssemblyHelpPair pair = language_section[LanguageManager.Instance.CurrentLanguage.LanguageId];
                         string relative_real_path = pair.HelpFile;
 
                         // CodeBase is a file URI. Removing the scheme and the last path segment
@@ -372,7 +372,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.ControlBar
                                 try
                                 {
                                     // try the default language
-                                    pair = s[LanguageManager.Instance.DefaultLanguage.LanguageId];
+                                    pair = language_section[LanguageManager.Instance.DefaultLanguage.LanguageId];
                                     string default_real_path = pair.HelpFile;
                                     Process.Start(exe_path + "\\" + default_real_path);
                                 }

@@ -74,19 +74,17 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
                     {
                         // Only the filtered list needs a sorted insert here. The unfiltered list
                         // already took the index the provider gave.
-                        bool containsSubstring = e.Item.ContainsSubstring(userinputSearchFilter);
-                        if (containsSubstring)
+                        if (e.Item.ContainsSubstring(userinputSearchFilter))
                         {
                             try
                             {
-                                VirtualGridViewSource underlyingGrid = _filteredContacts.UnderlyingSource as VirtualGridViewSource;
-                                IGuiVirtualizable item = presenter;
+                                VirtualGridViewSource underlyingGrid = _filteredContacts.UnderlyingSource;
                                 // The grid holds IGuiVirtualizable, so the comparer casts both
                                 // sides back to ContactPresenter. It orders them the same way the
                                 // contact provider does, which keeps the binary search consistent
                                 // with that order.
                                 VirtualGridViewSource.VirtualGridViewSourceComparerDelegate del = (A, B) => { return _model.RootContactProvider.Compare((A as ContactPresenter).Contact, ((B as ContactPresenter)).Contact); };
-                                int index = underlyingGrid.BinarySearch(item, del);
+                                int index = underlyingGrid.BinarySearch(presenter, del);
                                 if (index < 0)
                                 {
                                     // A negative result is the bitwise complement of the insertion
@@ -306,8 +304,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
                     // Lowercasing both sides makes the number match ignore case.
                     userinputSearchFilter = userinputSearchFilter.ToLowerInvariant();
                     _filteredMissedCalls.Clear();
-                    var source = _model.MissedCallsProvider.MissedCalls;
-                    foreach (IMissedCall mc in source)
+                    foreach (IMissedCall mc in _model.MissedCallsProvider.MissedCalls)
                     {
                         bool match = false;
                         if (mc.RemoteNumber.ToLowerInvariant().Contains(userinputSearchFilter))
@@ -374,8 +371,7 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
 
         private void _updatePanelTitle()
         {
-            ILanguage strings = LanguageManager.Instance.CurrentLanguage;
-            _panel.Title = strings["InTouchPanel_Title_PrimeContacts"];
+            _panel.Title = LanguageManager.Instance.CurrentLanguage["InTouchPanel_Title_PrimeContacts"];
         }
 
         private void _handleModelStateChanged(object sender, EventArgs e)
@@ -469,13 +465,13 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             _model = model;
             // this will enable things if this LANCTE service has already initialized
 
-            var tp = _model.GetServiceByType(typeof(ILANCTEService)) as ILANCTEService;
+            var lancteService = _model.GetServiceByType(typeof(ILANCTEService)) as ILANCTEService;
 
             // If the service is missing or not online yet, the controls keep their current state
             // until an initialization event enables them.
-            if (tp != null)
+            if (lancteService != null)
             {
-                if (tp.Status == ServiceAvailabilityStatus.Available)
+                if (lancteService.Status == ServiceAvailabilityStatus.Available)
                 {
                     _panel.MissedCallsButton.Enabled = true;
                     _panel.AddContactsButton.Enabled = true;

@@ -5,7 +5,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker {
 		/// <summary>
 		/// Registered by name, so every process using the same string gets the same message number.
 		/// </summary>
-		private int _msg = WindowsAPIImports.RegisterWindowMessage("ZENTATOR_HOOK_CALLWNDPROCRET"); // Register a unique message num.
+		private int _CallWndProcRetMsg = WindowsAPIImports.RegisterWindowMessage("ZENTATOR_HOOK_CALLWNDPROCRET"); // Register a unique message num.
 		private int _ParentNotifyMsg = WindowsAPIImports.RegisterWindowMessage("ZENTATOR_HOOK_PARENTNOTIFY");
 		public MoveEventHandler Move;
 
@@ -13,7 +13,7 @@ namespace ZentaTor.BriraTia.UI.Controls.Panel.PanelDocker {
 
 		protected override void WndProc(ref Message m) {
 			// Watch for window moves or resizes and then fire off a move notification...
-			if (m.Msg == _msg) {
+			if (m.Msg == _CallWndProcRetMsg) {
 				if (Move != null) {
 					Move(0, 0);
 				}
