@@ -400,7 +400,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 				    int rowcount = -1;
 				    // Seeking back to the first row after Restrict makes QueryRows read the
 				    // restricted view from its start.
-				    error = mapi_calendar_table.SeekRow(0, 0, ref rowcount);
+				    error = mapi_calendar_table.SeekRow(MAPITable.SEEK.BEGINNING, 0, ref rowcount);
 				    if (error != Error.OK)
 				    {
 					    throw new OutlookPhoneStarModelException("Unable to seek to start of calendar table", error);
@@ -439,7 +439,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 				    // Second pass: every recurring item, whatever its dates, is opened and checked
 				    // against calendar_time.
 				    error = mapi_calendar_table.Restrict(restrictIsNotRecurring, 0); // no good for appointments with recurrence pattern
-				    error = mapi_calendar_table.SeekRow(0, 0, ref rowcount);
+				    error = mapi_calendar_table.SeekRow(MAPITable.SEEK.BEGINNING, 0, ref rowcount);
 				    if (error != Error.OK)
 				    {
 					    throw new OutlookPhoneStarModelException("Unable to seek to start of calendar table: ", error);
@@ -507,12 +507,12 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 														    // attachments has been read.
 														    if (attachments.Length > 0)
 														    {
-															    MapiTypes.Value[] calendar_row = new MapiTypes.Value[13];
+															    MapiTypes.Value[] calendar_row = new MapiTypes.Value[OOMCalendarEntry.CalendarColumnCount];
 
 															    // Copies all 13 columns of the recurring row so the
 															    // exception times can replace start and end without
 															    // changing the table row itself.
-															    for (int i = 0; i < 13; i++)
+															    for (int i = 0; i < OOMCalendarEntry.CalendarColumnCount; i++)
 															    {
 																    calendar_row[i] = row_result[0, i];
 															    }
@@ -595,8 +595,8 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 			    {
 				    if (row_result.Length > 0)
 				    {
-					    var calendar_row = new MapiTypes.Value[13];
-					    for (int i = 0; i < 13; i++)
+					    var calendar_row = new MapiTypes.Value[OOMCalendarEntry.CalendarColumnCount];
+					    for (int i = 0; i < OOMCalendarEntry.CalendarColumnCount; i++)
 					    {
 						    calendar_row[i] = row_result[0, i];
 					    }
@@ -704,7 +704,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
 		    // Compared with PR_MDB_PROVIDER to choose the store that holds the local-site
 		    // free/busy folder.
-		    byte[] pr_ipm_favorites_entryid = new byte[] { 0x78, 0xB2, 0xFA, 0x70, 0xAF, 0xF7, 0x11, 0xCD, 0x9B, 0xC8, 0x00, 0xAA, 0x00, 0x2F, 0xC4, 0x5A };
+		    byte[] public_store_provider_guid = new byte[] { 0x78, 0xB2, 0xFA, 0x70, 0xAF, 0xF7, 0x11, 0xCD, 0x9B, 0xC8, 0x00, 0xAA, 0x00, 0x2F, 0xC4, 0x5A };
 
 		    IMAPITable msgstore_table;
 		    
@@ -719,7 +719,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 			    MapiRestrictions.Restriction restrict = new MapiRestrictions.Compare(
 				    Tags.PR_MDB_PROVIDER,
 				    MapiRestrictions.Compare.TYPES.EQ,
-				    new MapiTypes.MapiBinary(Tags.PR_MDB_PROVIDER, pr_ipm_favorites_entryid));
+				    new MapiTypes.MapiBinary(Tags.PR_MDB_PROVIDER, public_store_provider_guid));
 			    error = msgstore_table.Restrict(restrict, 0);
 			    if (error != Error.OK)
 			    {
@@ -753,15 +753,15 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
 			    using (mapi_msg_store)
 			    {
-				    MapiTypes.Value[] favorites_deid;
-				    error = mapi_msg_store.GetProps(new[] { Tags.PR_FREE_BUSY_FOR_LOCAL_SITE_ENTRYID }, MAPIProp.FLAGS.NONE, out favorites_deid);
+				    MapiTypes.Value[] free_busy_folder_eid;
+				    error = mapi_msg_store.GetProps(new[] { Tags.PR_FREE_BUSY_FOR_LOCAL_SITE_ENTRYID }, MAPIProp.FLAGS.NONE, out free_busy_folder_eid);
 				    if (error != Error.OK)
 				    {
 					    WriteEntry("Provider.GetProps failed: " + error, EventLogEntryType.Error);
 					    return null;
 				    }
 
-				    error = session.OpenEntry(ENTRYID.Create(favorites_deid[0]), IMAPIFolder.IID, MAPISession.FLAGS.NONE, ref opentype, ref calendarFolderEIDAsUnknown);
+				    error = session.OpenEntry(ENTRYID.Create(free_busy_folder_eid[0]), IMAPIFolder.IID, MAPISession.FLAGS.NONE, ref opentype, ref calendarFolderEIDAsUnknown);
 				    if (error != Error.OK)
 				    {
 					    WriteEntry("session.OpenEntry failed for Free/Busy folder:" + error, EventLogEntryType.Error);
@@ -770,8 +770,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
 				    using (calendarFolderEIDAsUnknown)
 				    {
-					    var freeBusyFolder = IMAPIFolder.FromIUnknown(calendarFolderEIDAsUnknown);
-					    return freeBusyFolder;
+					    return IMAPIFolder.FromIUnknown(calendarFolderEIDAsUnknown);
 				    }
 
 			    }

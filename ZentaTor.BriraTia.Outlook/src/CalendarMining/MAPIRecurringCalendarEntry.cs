@@ -275,7 +275,7 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
                 DateTime ExceptionDate = new DateTime(1601, 1, 1);
                 // The stored value is a count of minutes since 1 January 1601. Only the date part
                 // is kept, so a deleted entry removes the whole day, whatever its time.
-                ExceptionDate = ExceptionDate.AddMinutes((int)NumMinutes);
+                ExceptionDate = ExceptionDate.AddMinutes(NumMinutes);
                 ExceptionDate = ExceptionDate.Date;
                 DateTime sdt = StartDateTime.Date;
                 // No break here: every entry is read, so the offset ends after the whole deleted

@@ -363,7 +363,7 @@ namespace ZentaTor.BriraTia.Outlook.Contacts
                                 {
                                     try
                                     {
-                                        MonitoredContacts.Add((IContact)c);
+                                        MonitoredContacts.Add(c);
                                         
 
                                     }

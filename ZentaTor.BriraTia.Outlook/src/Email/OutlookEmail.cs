@@ -75,7 +75,7 @@ namespace ZentaTor.BriraTia.Outlook.Email
                     "Attempt to instantiate OutlookEmail facility passing null",
                     LogDetailLevel.Normal,
                     OutlookLogCategories.Feature,
-                    2,
+                    OutlookLogEventIDs.BadProgramming,
                     EventLogEntryType.Error);
                 throw new PhoneStarModelException("Attempt to instantiate OutlookEmail facility passing null");
             }

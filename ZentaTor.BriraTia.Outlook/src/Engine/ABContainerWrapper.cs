@@ -170,13 +170,10 @@ namespace ZentaTor.BriraTia.Outlook.Engine
                 throw new ArgumentException();
             }
 
-            Compare r = 
-                new Compare(
+            return new Compare(
                     TagsAB.PR_ANR_W,
                     Compare.TYPES.EQ, 
                     new MapiUnicode( TagsAB.PR_ANR_W, search_value));
-
-            return r;
         }
 
         protected override MAPI33.ENTRYID _getEntryID()

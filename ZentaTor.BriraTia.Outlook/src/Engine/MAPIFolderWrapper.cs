@@ -168,8 +168,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
                 }
             }
             // If the store has no string search tags, this is an Or with no terms.
-            MapiRestrictions.Or restriction_all = new MapiRestrictions.Or(restrictions.ToArray());
-            return restriction_all;
+            return new MapiRestrictions.Or(restrictions.ToArray());
         }
 
 

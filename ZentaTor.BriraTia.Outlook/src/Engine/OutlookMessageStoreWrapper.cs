@@ -21,8 +21,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
         /// </summary>
         public static MAPI33.Tags IDAndTypeToTag(MAPI33.Tags tag, MAPI33.TagTypes tagtype)
         {
-            MAPI33.Tags retval = (MAPI33.Tags)(((int)tag) | (int)tagtype);
-            return retval;
+            return (MAPI33.Tags)(((int)tag) | (int)tagtype);
         }
         #region Folder Management
         /// <summary>
@@ -459,8 +458,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
         public Error OpenEntry(ENTRYID EntryID, Guid Interface, MsgStore.FLAGS Flags, out MAPI.TYPE ObjType, out IUnknown Unk)
         {
-            Error result = _messageStore.OpenEntry(EntryID, Interface, Flags, out ObjType, out Unk);
-            return result;
+            return _messageStore.OpenEntry(EntryID, Interface, Flags, out ObjType, out Unk);
         }
 
         /// <summary>

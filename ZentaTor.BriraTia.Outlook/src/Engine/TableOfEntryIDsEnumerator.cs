@@ -128,7 +128,7 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 			}
 
 			int rows_sought = 0;
-			error = this._table.SeekRow(0, 0, ref rows_sought); // Go to the beginning of the table
+			error = this._table.SeekRow(MAPITable.SEEK.BEGINNING, 0, ref rows_sought); // Go to the beginning of the table
             if (error != Error.eSuccess)
             {
                 throw new OutlookPhoneStarModelException("Error while seeking to first row of table", error);

@@ -69,7 +69,7 @@ namespace ZentaTor.BriraTia.Outlook.Scheduler
             }
             else
             {
-                ApplicationLog<OutlookLogCategories>.WriteEntry("Attempt to instantiate OutlookScheduler facility passing null", LogDetailLevel.Debug, OutlookLogCategories.OutlookGeneral, 2, EventLogEntryType.Error);
+                ApplicationLog<OutlookLogCategories>.WriteEntry("Attempt to instantiate OutlookScheduler facility passing null", LogDetailLevel.Debug, OutlookLogCategories.OutlookGeneral, OutlookLogEventIDs.BadProgramming, EventLogEntryType.Error);
                 throw new PhoneStarModelException("Attempt to instantiate OutlookScheduler facility passing null");
             }
         }

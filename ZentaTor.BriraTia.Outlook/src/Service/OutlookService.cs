@@ -200,7 +200,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                         catch (Exception exc)
                         {
                             ApplicationLog<OutlookLogCategories>.WriteEntry("Exception in Outlook Worker Thread while invoking Error Notification in Main Thread: " + exc.ToString(), LogDetailLevel.Minimal,
-                                OutlookLogCategories.CAT_ERROR, 1, EventLogEntryType.Error);
+                                OutlookLogCategories.CAT_ERROR, OutlookLogEventIDs.GeneralFailure, EventLogEntryType.Error);
                         }
                     }
                 }
@@ -263,7 +263,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
             catch (Exception exception)
             {
                 ApplicationLog<OutlookLogCategories>.WriteEntry("Exception in Outlook Worker Thread: " + exception.ToString(), LogDetailLevel.Minimal,
-                    OutlookLogCategories.CAT_ERROR, 1, EventLogEntryType.Error);
+                    OutlookLogCategories.CAT_ERROR, OutlookLogEventIDs.GeneralFailure, EventLogEntryType.Error);
                 this.APIState = ServiceAPIState.Faulting;
             }
             finally
@@ -311,7 +311,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 // Only this one code is treated as non-fatal. It is logged as a warning and logon
                 // carries on with whatever address book was returned. Any other failure aborts
                 // logon.
-                if (0x00040380 == (int)err)
+                if (Error.S_ERRORSRETURNED == err)
                 {
                     MAPIERROR mError;
                     if (this._session.GetLastError(err, out mError) == Error.Success)
@@ -368,7 +368,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 {
                     foreach (PresenceCalendarPair calendarFolderPair in this._calendarFolders.Values)
                     {
-                        if ((IMAPIFolder)null != calendarFolderPair.CalendarFolder)
+                        if (null != calendarFolderPair.CalendarFolder)
                         {
                             calendarFolderPair.CalendarFolder.Dispose();
                         }
@@ -417,7 +417,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
             }
             catch (Exception e)
             {
-                ApplicationLog<OutlookLogCategories>.WriteEntry("Error in OutlookService._Logoff: " + e.ToString(), LogDetailLevel.Minimal, OutlookLogCategories.CAT_ERROR, 1, EventLogEntryType.Error);
+                ApplicationLog<OutlookLogCategories>.WriteEntry("Error in OutlookService._Logoff: " + e.ToString(), LogDetailLevel.Minimal, OutlookLogCategories.CAT_ERROR, OutlookLogEventIDs.GeneralFailure, EventLogEntryType.Error);
             }
             finally
             {
@@ -472,7 +472,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 }
 
                 int rowsPosition = 0;
-                table.SeekRow(0, 0, ref rowsPosition);
+                table.SeekRow(MAPITable.SEEK.BEGINNING, 0, ref rowsPosition);
 
                 int rowsRemaining = Int32.MaxValue;
                 MAPI33.MapiTypes.Value[,] pRows;
@@ -535,7 +535,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                                 // array still comes back, possibly with error entries for some
                                 // tags, which is why each value's type is checked before it is
                                 // read.
-                                if (Error.Success == err || 0x00040380 == (int)err)
+                                if (Error.Success == err || Error.S_ERRORSRETURNED == err)
                                 {
                                     string storename = props[1] is MapiTypes.MapiUnicode ? ((MapiTypes.MapiUnicode)props[1]).Value : "Error getting Store Name";
 
@@ -571,7 +571,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                                 {
                                     ApplicationLog<OutlookLogCategories>.WriteEntry(
                                         string.Format("Unable to getprops on message store {0}. Error Returned was {1}", storeId.ToString(), err.ToString())
-                                        , LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, 1901, EventLogEntryType.Warning);
+                                        , LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, OutlookLogEventIDs.Contact_Acquisition_MessageStore_GetProps_Failed, EventLogEntryType.Warning);
                                 }
 
                             }
@@ -579,7 +579,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                             {
                                 ApplicationLog<OutlookLogCategories>.WriteEntry(
                                     string.Format("Exception opening Message Store store {0}. Exception was {1}", storeId.ToString(), exception.ToString()),
-                                    LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, 1902, EventLogEntryType.Error);
+                                    LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, OutlookLogEventIDs.Contact_Acquisition_MessageStore_Exception_While_Opening, EventLogEntryType.Error);
                             }
                             catch (Exception exception)
                             {
@@ -590,7 +590,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                         {
                             ApplicationLog<OutlookLogCategories>.WriteEntry(
                                 string.Format("Unable to open Message Store store {0}. Error returned was {1}", storeId.ToString(), err.ToString()),
-                                LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, 1903, EventLogEntryType.Warning);
+                                LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_INTERNAL, OutlookLogEventIDs.Contact_Acquisition_MessageStore_Error_Opening, EventLogEntryType.Warning);
                         }
 
                         // This is reached only when the store was never handed to a wrapper: the
@@ -746,16 +746,16 @@ namespace ZentaTor.BriraTia.Outlook.Service
         private void _QueueOpenContactsWorkItems(MAPIFolderWrapper FolderWrapper, IMAPIFolder Folder,
             ContactOpenedCallback Callback, OutlookContactChangeType ChangeType, QueuePriority priority, bool open_if_exists)
         {
-            IMAPITable moonbeamtable;
-            Error hr = Folder.GetContentsTable(MAPIContainer.FLAGS.None, out moonbeamtable);
+            IMAPITable contents_table;
+            Error hr = Folder.GetContentsTable(MAPIContainer.FLAGS.None, out contents_table);
             if (hr != Error.Success)
             {
                 throw new OutlookPhoneStarModelException("Unable to open Contents table on " + FolderWrapper.FolderName, hr);
             }
 
-            using (moonbeamtable)
+            using (contents_table)
             {
-                EnumerableTableOfEntryIDs EntryIDs = new EnumerableTableOfEntryIDs(moonbeamtable);
+                EnumerableTableOfEntryIDs EntryIDs = new EnumerableTableOfEntryIDs(contents_table);
                 this._QueueOpenContactsWorkItems(FolderWrapper, EntryIDs, Callback, ChangeType, priority, open_if_exists);
             }
         }
@@ -955,8 +955,8 @@ namespace ZentaTor.BriraTia.Outlook.Service
                                 using (unknown)
                                 {
                                     IABContainer pABCont = IABContainer.FromIUnknown(pUnk);
-                                    IMAPITable moonbeamtable;
-                                    hr = pABCont.GetContentsTable(MAPIContainer.FLAGS.None, out moonbeamtable);
+                                    IMAPITable contents_table;
+                                    hr = pABCont.GetContentsTable(MAPIContainer.FLAGS.None, out contents_table);
                                     if (hr != Error.Success)
                                     {
                                         throw new OutlookPhoneStarModelException("Could not get contents table for (GAL) address book provider", hr);
@@ -965,7 +965,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                                     {
                                         // Each container row replaces _gal, so when several rows
                                         // qualify, the last one processed is the one kept.
-                                        _gal = new ABContainerWrapper(entryid, pABCont, moonbeamtable, displayname, this.MainThreadDispatcher);
+                                        _gal = new ABContainerWrapper(entryid, pABCont, contents_table, displayname, this.MainThreadDispatcher);
                                         _gal.Initialise(ABContainerWrapper.AddressBookTags);
                                         lock (this._contactTables)
                                         {
@@ -1051,7 +1051,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                         // The same partial-success code as in _ContactFromMAPIProp is accepted
                         // here. Individual values may be error entries, and the type checks in
                         // _OutlookIntermediateContactFromPropValues handle them.
-                        if (err == Error.Success || 0x00040380 == (int)err)
+                        if (err == Error.Success || Error.S_ERRORSRETURNED == err)
                         {
                             OutlookCurrentUserChangedEventArgs args;
                             lock (this._currentUserLock)
@@ -1431,13 +1431,12 @@ namespace ZentaTor.BriraTia.Outlook.Service
 
             // Any result other than Success or the partial-success code aborts this contact. The
             // caller catches the exception per entry, so one bad entry does not stop a batch.
-            if (hr != MAPI33.Error.Success && 0x00040380 != (int)hr)
+            if (hr != MAPI33.Error.Success && Error.S_ERRORSRETURNED != hr)
             {
                 throw new OutlookPhoneStarModelException("Error calling getprops on mapi contact", hr);
             }
 
-            OutlookIntermediateContact newcontact = this._OutlookIntermediateContactFromPropValues(entry_id, pRows, editable);
-            return newcontact;
+            return this._OutlookIntermediateContactFromPropValues(entry_id, pRows, editable);
         }
 
         private void _ClearMinerScheduled(IWorkItem workitem)
@@ -1493,7 +1492,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 {
                     ApplicationLog<OutlookLogCategories>.WriteEntry(
                         "Unable to get contact from id " + entryid,
-                        LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_ERROR_TOLERABLE, 2000, EventLogEntryType.Warning);
+                        LogDetailLevel.VeryVerbose, OutlookLogCategories.CAT_ERROR_TOLERABLE, OutlookLogEventIDs.Calendar_Mining_Cant_find_contact, EventLogEntryType.Warning);
                 }
             }
             if (contacts_to_update.Count > 0)
@@ -1526,7 +1525,7 @@ namespace ZentaTor.BriraTia.Outlook.Service
                         catch (Exception exception)
                         {
                             ApplicationLog<OutlookLogCategories>.WriteEntry("Error during calendar mining contct update event: " + exception.ToString(), LogDetailLevel.Minimal,
-                                OutlookLogCategories.CAT_ERROR, 2001, EventLogEntryType.Error);
+                                OutlookLogCategories.CAT_ERROR, OutlookLogEventIDs.Calendar_Mining_Exception_During_Update_Event, EventLogEntryType.Error);
                         }
                     });
             }
@@ -2144,13 +2143,13 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 else
                 {
                     ApplicationLog<OutlookLogCategories>.WriteEntry("Unable to create email message - CreateItem() returned null", LogDetailLevel.Minimal,
-                        OutlookLogCategories.CAT_INTERNAL, 1, EventLogEntryType.Warning);
+                        OutlookLogCategories.CAT_INTERNAL, OutlookLogEventIDs.GeneralFailure, EventLogEntryType.Warning);
                 }
             }
             catch (Exception e)
             {
                 ApplicationLog<OutlookLogCategories>.WriteEntry("Unable to create email message - CreateItem() raised excaption: " + e.ToString(), LogDetailLevel.Minimal,
-                        OutlookLogCategories.CAT_INTERNAL, 1, EventLogEntryType.Error);
+                        OutlookLogCategories.CAT_INTERNAL, OutlookLogEventIDs.GeneralFailure, EventLogEntryType.Error);
             }
         }
 

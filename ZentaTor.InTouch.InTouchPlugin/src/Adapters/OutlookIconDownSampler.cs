@@ -43,9 +43,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
         {
             get
             {
-                IPictureDisp temp;
-                temp = GetIPictureDispFromPicture((Image)_downSampledImage) as IPictureDisp;
-                return temp;
+                return GetIPictureDispFromPicture(_downSampledImage) as IPictureDisp;
             }
         }
 
@@ -56,7 +54,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
         {
             get
             {
-                return GetIPictureDispFromPicture((Image)_mask) as IPictureDisp; ;
+                return GetIPictureDispFromPicture(_mask) as IPictureDisp; ;
             }
         }
 

@@ -193,8 +193,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
         {
             if (_updating)
             {
-                InTouchPluginException ex = new InTouchPluginException();
-                throw ex;
+                throw new InTouchPluginException();
             }
             _updating = true;  // prevent further updates until AfterUpdate is called
             _module.CommandBarsObj = commandBars;

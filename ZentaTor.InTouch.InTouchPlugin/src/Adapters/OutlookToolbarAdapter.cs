@@ -52,8 +52,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
         {
             if (_updating)
             {
-                InTouchPluginException ex = new InTouchPluginException();
-                throw ex;
+                throw new InTouchPluginException();
             }
             _updating = true;  // prevent further updates until AfterUpdate is called
             // Points the module at the window's command bars so that control updates act on that
@@ -96,8 +95,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
             }
             set
             {
-                T obj = AdaptedObject;
-                obj.Visible = value;
+                AdaptedObject.Visible = value;
             }
         }
 

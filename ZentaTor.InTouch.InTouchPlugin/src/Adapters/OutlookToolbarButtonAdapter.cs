@@ -134,13 +134,13 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
             Boolean isToolbarPopup = false;
             // Inside a popup that is already connected, the button goes through AddControl;
             // elsewhere it is built as a component and added by hand.
-            AddinExpress.MSO.ADXCommandBarPopupControlCollection budddy = controls as AddinExpress.MSO.ADXCommandBarPopupControlCollection;
-            if (budddy != null)
+            AddinExpress.MSO.ADXCommandBarPopupControlCollection popupControls = controls as AddinExpress.MSO.ADXCommandBarPopupControlCollection;
+            if (popupControls != null)
             {
-                AddinExpress.MSO.ADXCommandBarPopup popy = budddy.Owner as AddinExpress.MSO.ADXCommandBarPopup;
-                if (popy != null)
+                AddinExpress.MSO.ADXCommandBarPopup ownerPopup = popupControls.Owner as AddinExpress.MSO.ADXCommandBarPopup;
+                if (ownerPopup != null)
                 {
-                    isToolbarPopup = popy.IsConnected;
+                    isToolbarPopup = ownerPopup.IsConnected;
                 }
             } 
             if (!isToolbarPopup)

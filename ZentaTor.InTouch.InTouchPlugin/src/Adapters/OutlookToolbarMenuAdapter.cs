@@ -99,7 +99,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
         {
             // Buttons still needed beyond those ever created. This is zero or less when the pool
             // can cover the request.
-            int bottoms = count - this._createdButtonCount;
+            int buttonsToCreate = count - this._createdButtonCount;
             int kills = this._aliveItems.Count - count;
             AddinExpress.MSO.ADXCommandBar parent = this._popup.ParentObj as AddinExpress.MSO.ADXCommandBar;
             // While the parent bar is not connected, nothing changes and the current items are
@@ -134,9 +134,9 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters
                 }
             }
 
-            if (bottoms > 0)
+            if (buttonsToCreate > 0)
             {
-                for (int i = 0; i < bottoms; i++)
+                for (int i = 0; i < buttonsToCreate; i++)
                 {
                     OutlookToolbarButtonAdapter button = new OutlookToolbarButtonAdapter(this._module, this._popup.Controls);
                     button.Text = "InTouch";

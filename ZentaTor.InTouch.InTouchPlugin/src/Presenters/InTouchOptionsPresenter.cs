@@ -296,12 +296,12 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters
 			_languages.AddRange(_langSection.Languages);
 
 			int i = 0;
-			foreach (LanguageId prof in _languages)
+			foreach (LanguageId languageId in _languages)
 			{
-				string language = _langSection.GetReadableLanguageName(prof);
+				string language = _langSection.GetReadableLanguageName(languageId);
 				// Falls back to the LanguageId text when no readable name is configured.
-				_options.cbxLang.Items.Add((language != null) ? language : prof.ToString());
-				if (prof == _lang.LanguageId)
+				_options.cbxLang.Items.Add((language != null) ? language : languageId.ToString());
+				if (languageId == _lang.LanguageId)
 				{
 					_options.cbxLang.SelectedIndex = i;
 				}
@@ -611,11 +611,11 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters
 			}
 			else
 			{
-				SortedDictionary<string, string> sday1 = new SortedDictionary<string, string>(original);
-				SortedDictionary<string, string> sday2 = new SortedDictionary<string, string>(target);
-				foreach (KeyValuePair<string, string> pair in sday1)
+				SortedDictionary<string, string> sortedOriginal = new SortedDictionary<string, string>(original);
+				SortedDictionary<string, string> sortedTarget = new SortedDictionary<string, string>(target);
+				foreach (KeyValuePair<string, string> pair in sortedOriginal)
 				{
-					if (sday2.ContainsKey(pair.Key) == false)
+					if (sortedTarget.ContainsKey(pair.Key) == false)
 					{
 						isIdentical = false;
 						break;
@@ -624,7 +624,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters
 					{
 						string s = "";
 
-						sday2.TryGetValue(pair.Key, out s);
+						sortedTarget.TryGetValue(pair.Key, out s);
 						if (String.IsNullOrEmpty(s) || (s != pair.Value))
 						{
 							isIdentical = false;

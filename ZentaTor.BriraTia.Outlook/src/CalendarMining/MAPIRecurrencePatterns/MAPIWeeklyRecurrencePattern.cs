@@ -27,11 +27,11 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining.MAPIRecurrencePatterns
 				{
 					DateTime firstWeekStart = this.AppointmentStartTime.Date.AddDays(-(((int)this.AppointmentStartTime.DayOfWeek - (int)_FirstDayOfWeek + 7) % 7));
 					TimeSpan timeSpan = DateTimeToCheck - firstWeekStart;
-					int weeks = 0;
-					// Weeks are counted from the first day of the first start's week; days here holds the quotient,
+					int remainingDays = 0;
+					// Weeks are counted from the first day of the first start's week; weeks holds the quotient,
 					// i.e. full weeks elapsed, e.g. 15 days gives 2.
-					int days = Math.DivRem(timeSpan.Days, 7, out weeks);
-					result = (days == 0) || (days % _Interval == 0);
+					int weeks = Math.DivRem(timeSpan.Days, 7, out remainingDays);
+					result = (weeks == 0) || (weeks % _Interval == 0);
 				}
 				else
 				{

@@ -33,8 +33,8 @@ namespace ZentaTor.BriraTia.Outlook.Engine.WorkItems
         /// Table and callback are required and a null for either throws ArgumentNullException. The
         /// search term itself may be null or empty and is stored unchanged.
         /// </summary>
-        public SetTableSearchTermWorkItem(DelegateWorkItemEvent _setTableSearchTerm, MAPITableWrapper table, string search_term, MAPITableWrapperSearchTermDelegate callback)
-            : base(_setTableSearchTerm)
+        public SetTableSearchTermWorkItem(DelegateWorkItemEvent DelegateWorkItemEvent, MAPITableWrapper table, string search_term, MAPITableWrapperSearchTermDelegate callback)
+            : base(DelegateWorkItemEvent)
         {
             if (table == null || callback == null)
             {

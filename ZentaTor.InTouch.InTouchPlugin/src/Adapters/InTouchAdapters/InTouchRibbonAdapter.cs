@@ -180,8 +180,8 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 
             // A 16x16 solid image gives the indicators something to show before a real status
             // image is set.
-            System.Drawing.Bitmap skypeimage = new System.Drawing.Bitmap(16, 16);
-            using (System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage((System.Drawing.Image)skypeimage))
+            System.Drawing.Bitmap placeholderImage = new System.Drawing.Bitmap(16, 16);
+            using (System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(placeholderImage))
             {
                 gr.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                 // SourceCopy writes the fill colour as it is, with no blending against the empty
@@ -193,18 +193,18 @@ namespace ZentaTor.InTouch.InTouchPlugin.Adapters.InTouchAdapters
 
             _SkypeIndicator = bg.AddIndicator();
             // The same bitmap object is passed to all three indicators.
-            _SkypeIndicator.SetImage(skypeimage);
+            _SkypeIndicator.SetImage(placeholderImage);
             _SkypeIndicator.Visible = false;
 
             _MSNIndicator = bg.AddIndicator();
-            _MSNIndicator.SetImage(skypeimage);
+            _MSNIndicator.SetImage(placeholderImage);
             _MSNIndicator.Visible = false;
 
             _OutlookPhoneIndicator = bg.AddIndicator();
             // This one is hidden before its image is set, while the other two get their image
             // first; both end hidden.
             _OutlookPhoneIndicator.Visible = false;
-            _OutlookPhoneIndicator.SetImage(skypeimage);
+            _OutlookPhoneIndicator.SetImage(placeholderImage);
 
             OutlookRibbonBoxAdapter b = g.AddBox();
 

@@ -206,7 +206,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                 // several items give null.
                 if (current_selection.Count == 1)
                 {
-                    object element = (Object)(current_selection.Item(1));
+                    object element = current_selection.Item(1);
                     contact = _contactLookup.Lookup(element);
                     // The item taken from the selection is released once it has been looked up.
                     if (Marshal.IsComObject(element)) Marshal.ReleaseComObject(element);
@@ -476,7 +476,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
             {
                 // The tag of the clicked control picks the action; an unknown tag throws inside
                 // the try and is only logged.
-                _actions[(string)Ctrl.Tag].Invoke();
+                _actions[Ctrl.Tag].Invoke();
             }
             catch (System.Exception ex)
             {

@@ -64,8 +64,8 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts {
                       // Only mail users are read. Distribution lists and other entry types leave
                       // the outputs empty.
                       if (type == MAPI.TYPE.MAPI_MAILUSER) {
-                        using (IMailUser tblMail = IMailUser.FromIUnknown(unknown)) {
-                          code = tblMail.GetProps(new Tags[] { Tags.PR_ENTRYID, Tags.PR_SMTP_ADDRESS, Tags.PR_EMAIL_ADDRESS }, 0, out values);
+                        using (IMailUser mailUser = IMailUser.FromIUnknown(unknown)) {
+                          code = mailUser.GetProps(new Tags[] { Tags.PR_ENTRYID, Tags.PR_SMTP_ADDRESS, Tags.PR_EMAIL_ADDRESS }, 0, out values);
                           // NotFound and S_ERRORSRETURNED are accepted so that a user lacking some of the three
                           // properties still yields the ones it has; the type checks below skip
                           // the missing ones.

@@ -363,9 +363,9 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
                     }
                 }
             }
-            catch (Exception dammit)
+            catch (Exception ex)
             {
-                ApplicationLog<InTouchAddinLogCategories>.WriteEntry("Unhandled axception when preparing a Ribbon menu: " + dammit, LogDetailLevel.Verbose, InTouchAddinLogCategories.Misc, 0, System.Diagnostics.EventLogEntryType.Error);
+                ApplicationLog<InTouchAddinLogCategories>.WriteEntry("Unhandled axception when preparing a Ribbon menu: " + ex, LogDetailLevel.Verbose, InTouchAddinLogCategories.Misc, 0, System.Diagnostics.EventLogEntryType.Error);
             }
         }
 

@@ -15,7 +15,6 @@ using ZentaTor.BriraTia.Outlook.Contacts;
 using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.BriraTia.Host;
 
-using SfMO = Microsoft.Office;
 using ZentaTor.BriraTia.Conf;
 
 namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Panel
