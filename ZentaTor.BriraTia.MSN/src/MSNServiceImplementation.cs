@@ -538,8 +538,7 @@ namespace ZentaTor.BriraTia.MSN {
             Status = ServiceAvailabilityStatus.Unavailable;
             // Runs on a new thread so the messenger's callback returns without waiting through the
             // sleep and re-initialisation.
-            Thread _serviceConnectionThread = new Thread(_execReInitialise);
-            _serviceConnectionThread.Start();
+            new Thread(_execReInitialise).Start();
          }
       }
       #endregion - Event handlers -

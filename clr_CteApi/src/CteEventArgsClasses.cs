@@ -1115,11 +1115,7 @@ namespace clr_CteApi
         /// </summary>
         public override string ToString()
         {
-            string rtnString;
-
-            rtnString = String.Format("DeviceID: {0}", DeviceId);
-
-            return rtnString;
+            return String.Format("DeviceID: {0}", DeviceId);
         }
 
         public CteCallProgressEventArgsBase(ushort device_id)
@@ -1139,12 +1135,8 @@ namespace clr_CteApi
 
         public override string ToString()
         {
-            string rtnString;
-
             // For example, device 3 with call 7 prints "DeviceID: 3, CallID: 7".
-            rtnString = base.ToString() + String.Format(", CallID: {0}", CallId);
-
-            return rtnString;
+            return base.ToString() + String.Format(", CallID: {0}", CallId);
         }
 
         /// <summary>
@@ -1168,13 +1160,9 @@ namespace clr_CteApi
 
         public override string ToString()
         {
-            string rtnString;
-
             // The output is the device and call text plus the second id, for example "DeviceID: 3,
             // CallID: 7, CallId2: 9".
-            rtnString = base.ToString() + String.Format(", CallId2: {0}", CallId2);
-
-            return rtnString;
+            return base.ToString() + String.Format(", CallId2: {0}", CallId2);
         }
 
         public CteCPTwoCallIdEventArgs(ushort device_id, ushort call_id, ushort call_id2)
@@ -1195,13 +1183,9 @@ namespace clr_CteApi
 
         public override string ToString()
         {
-            string rtnString;
-
             // The output is the call text plus the reason, for example "DeviceID: 3, CallID: 7,
             // Reason: 2".
-            rtnString = base.ToString() + String.Format(", Reason: {0}", Reason);
-
-            return rtnString;
+            return base.ToString() + String.Format(", Reason: {0}", Reason);
         }
 
         public CteCPReasonEventArgs(ushort device_id, ushort call_id, ushort reason)
@@ -1222,13 +1206,9 @@ namespace clr_CteApi
 
         public override string ToString()
         {
-            string rtnString;
-
             // A null CallDn formats as an empty string, giving for example "DeviceID: 3, CallID:
             // 7, Reason: 2, CallDn: ".
-            rtnString = base.ToString() + String.Format(", CallDn: {0}", CallDn);
-
-            return rtnString;
+            return base.ToString() + String.Format(", CallDn: {0}", CallDn);
         }
 
         /// <summary>
@@ -1378,13 +1358,9 @@ namespace clr_CteApi
 
         public override string ToString()
         {
-            string rtnString;
-
             // RejectingDn comes after Reason because this class extends the reason args. A null
             // value prints as empty.
-            rtnString = base.ToString() + String.Format(", RejectingDn: {0}", RejectingDn);
-
-            return rtnString;
+            return base.ToString() + String.Format(", RejectingDn: {0}", RejectingDn);
         }
 
         public CPRejectEventArgs(ushort device_id, ushort call_id, ushort reason, string rejectingDn)

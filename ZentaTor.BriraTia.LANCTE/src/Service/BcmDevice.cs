@@ -628,8 +628,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
             // Without a service or a dispatcher, Closed is never raised.
             if (_service != null && _service.MainThreadDispatcher != null)
             {
-                Dispatcher d = _service.MainThreadDispatcher;
-                d.BeginInvoke((ThreadStart)delegate
+                _service.MainThreadDispatcher.BeginInvoke((ThreadStart)delegate
                 {
                     try
                     {

@@ -25,7 +25,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service
         string _callForwardDestination;
 
         /// <summary>
-        /// Declared but not read anywhere in the code shown, so forwarding does not change State.
+        /// Declared but not read anywhere, so forwarding does not change State.
         /// </summary>
         const bool cStateMustIgnoreCallForwardedInformation = true;
 

@@ -996,8 +996,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
         /// </summary>
         private static StateMachineWorkflowInstance _createAndStartWorkflowInstance(WorkflowRuntime runtime)
         {
-            Type type = typeof(CallWorkflow);
-            WorkflowInstance wi =runtime.CreateWorkflow(type);
+            WorkflowInstance wi =runtime.CreateWorkflow(typeof(CallWorkflow));
             StateMachineWorkflowInstance smwi = 
                 new StateMachineWorkflowInstance(runtime, wi.InstanceId);
             wi.Start();

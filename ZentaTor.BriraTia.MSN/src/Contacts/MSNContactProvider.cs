@@ -50,28 +50,28 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 			// the service does not supply gets no entry.
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphHome))
 			{
-				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
+				new IMPhoneContactEntryBase(
 					contact,
 					msnContact.PhoneNumbers[MSNPhoneType.msnphHome],
 					PhoneNumberType.phnHome);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphWork))
 			{
-				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
+				new IMPhoneContactEntryBase(
 				contact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphWork],
 				PhoneNumberType.phnWork);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphMobile))
 			{
-				IIMSMSContactEntry entry = new IMSMSContactEntryBase(
+				new IMSMSContactEntryBase(
 				contact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphMobile],
 				PhoneNumberType.phnMobile);
 			}
 
-			MSNContactEntry contactEntry = new MSNContactEntry(contact, msnContact.SigninName);
-			MSNPresenceContactEntry pce = new MSNPresenceContactEntry(contact, msnContact.Status);
+			new MSNContactEntry(contact, msnContact.SigninName);
+			new MSNPresenceContactEntry(contact, msnContact.Status);
 
 			return contact;
 		}
@@ -92,31 +92,29 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphHome))
 			{
-				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
+				new IMPhoneContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphHome],
 				PhoneNumberType.phnHome);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphWork))
 			{
-				IIMPhoneNumberContactEntry entry = new IMPhoneContactEntryBase(
+				new IMPhoneContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphWork],
 				PhoneNumberType.phnWork);
 			}
 			if (msnContact.PhoneNumbers.ContainsKey(MSNPhoneType.msnphMobile))
 			{
-				IIMSMSContactEntry entry = new IMSMSContactEntryBase(
+				new IMSMSContactEntryBase(
 				existingContact,
 				msnContact.PhoneNumbers[MSNPhoneType.msnphMobile],
 				PhoneNumberType.phnMobile);
 			}
 
-			MSNContactEntry contactEntry =
-				new MSNContactEntry(existingContact, msnContact.SigninName);
+			new MSNContactEntry(existingContact, msnContact.SigninName);
 
-			MSNPresenceContactEntry pce =
-				new MSNPresenceContactEntry(existingContact, msnContact.Status);
+			new MSNPresenceContactEntry(existingContact, msnContact.Status);
 
 			OnContactListUpdated();
 		}
@@ -327,7 +325,7 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 					IMSNServicePresenceContactEntry e = contactEntry as IMSNServicePresenceContactEntry;
 					if (e != null)
 					{
-						(e as IMSNPresenceContactEntry).Presence = newState;
+						e.Presence = newState;
 					}
 				}
 			}

@@ -37,7 +37,7 @@ namespace ZentaTor.BriraTia.MSN.Contacts
 		}
 
 		public MsnContactDirectory(IMSNService parent_service)
-			: base((IThirdPartyService)parent_service)
+			: base(parent_service)
 		{
 		}
 	}

@@ -33,10 +33,10 @@ namespace ZentaTor.BriraTia.MSN.IM
 			if (_msnService.Status == ServiceAvailabilityStatus.Available && _msnService.APIState == ServiceAPIState.Operating)
 			{
 				List<string> Signins = new List<string>();
-				foreach (IContactEntry entry in contacts)
+				foreach (IIMContactEntry entry in contacts)
 				{
 					// A null element in contacts would throw a NullReferenceException here.
-					Signins.Add((entry as IIMContactEntry).SigninName);
+					Signins.Add(entry.SigninName);
 				}
 
 				_msnService.StartIMSession(Signins);

@@ -37,7 +37,7 @@ namespace ZentaTor.BriraTia.MSN.Telephony {
       /// SigninName then throws NullReferenceException.
       /// </summary>
       public void MakeCall(IContactEntry contact) {
-         _service.StartVoiceSession(((Model.Contacts.IIMContactEntry)(contact as IMSNContactEntry)).SigninName);
+         _service.StartVoiceSession((contact as IMSNContactEntry).SigninName);
       }
       #endregion - IMSNTelephony methods -
 

@@ -20,7 +20,7 @@ namespace ZentaTor.BriraTia.Skype.Contacts
 		}
 
 		public SkypeContactDirectory(ISkypeService parent_service)
-			: base((IThirdPartyService)parent_service)
+			: base(parent_service)
 		{
 		}
 	}

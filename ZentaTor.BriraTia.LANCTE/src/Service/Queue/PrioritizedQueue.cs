@@ -17,10 +17,9 @@ namespace ZentaTor.BriraTia.LANCTE.Service.Queue
 			}
 
 			Queue<ItemType> queueForPriority = null;
-			IPrioritizedItem prioritizedItem = item as IPrioritizedItem;
 
 			// Items with equal priority share one FIFO queue, so their insertion order is kept.
-			if (_innerDictionary.TryGetValue(prioritizedItem.Priority,out queueForPriority))
+			if (_innerDictionary.TryGetValue(item.Priority,out queueForPriority))
 			{
 				queueForPriority.Enqueue(item);
 			}
@@ -28,7 +27,7 @@ namespace ZentaTor.BriraTia.LANCTE.Service.Queue
 			{
 				queueForPriority = new Queue<ItemType>();
 				queueForPriority.Enqueue(item);
-				_innerDictionary.Add(prioritizedItem.Priority,queueForPriority);
+				_innerDictionary.Add(item.Priority,queueForPriority);
 			}
 			_totalItemCount++;
 		}
