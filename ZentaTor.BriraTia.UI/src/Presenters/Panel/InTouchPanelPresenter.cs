@@ -131,33 +131,36 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
             else
             {
                 // do a linear search for the presenter first
-                MissedCallPresenter foundPresenter = null;
-                // The list holds presenters, not calls, so finding the one that wraps this call
-                // takes a linear scan comparing references.
-                foreach (MissedCallPresenter presenter in _unfilteredMissedCalls)
-                {
-                    if (presenter.MissedCall == e.Item)
-                    {
-                        foundPresenter = presenter;
-                        break;
-                    }
-                }
+                MissedCallPresenter foundPresenter = _findMissedCallPresenter(_unfilteredMissedCalls, e.Item);
 
                 if (foundPresenter != null)
                 {
                     _unfilteredMissedCalls.Remove(foundPresenter);
                     // The call is removed from the filtered list even when the current filter
-                    // would not have matched it.
-                    foreach (MissedCallPresenter filteredPresenter in _filteredMissedCalls)
+                    // would not have matched it. That list holds presenters of its own.
+                    MissedCallPresenter filteredPresenter = _findMissedCallPresenter(_filteredMissedCalls, e.Item);
+                    if (filteredPresenter != null)
                     {
-                        if (filteredPresenter.MissedCall == e.Item)
-                        {
-                            _filteredMissedCalls.Remove(filteredPresenter);
-                            break;
-                        }
+                        _filteredMissedCalls.Remove(filteredPresenter);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The lists hold presenters, not calls, so finding the one that wraps a call takes a
+        /// linear scan comparing references.
+        /// </summary>
+        private static MissedCallPresenter _findMissedCallPresenter(VirtualGridViewSource presenters, IMissedCall call)
+        {
+            foreach (MissedCallPresenter presenter in presenters)
+            {
+                if (presenter.MissedCall == call)
+                {
+                    return presenter;
+                }
+            }
+            return null;
         }
 
         /// <summary>
