@@ -495,7 +495,10 @@ namespace ZentaTor.BriraTia.Outlook.Engine
 
             // Resets the restriction state so the initial empty search does not call Restrict.
             _lastRestrictionWasNull = true;
-            _doSearch("");
+            lock (_tableLock)
+            {
+                _doSearch("");
+            }
 
             // Set after the first read, so the accessors fail until the table has loaded.
             _initialised = true;
