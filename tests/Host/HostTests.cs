@@ -284,7 +284,8 @@ namespace ZentaTor.Tests.Host
 
                 Assert.Equal(Code.OKAY, Switch.Instance.Call(Outside, "4050"));
                 Assert.True(Pump(() => messenger.MyStatus == MISTATUS.MISTATUS_ON_THE_PHONE));
-                Assert.Equal(ClientStatus.DoNotDisturb, skype.MyStatus);
+                // The switch's thread pushes the call's presence, Messenger first, so Skype may follow a moment later.
+                Assert.True(Pump(() => skype.MyStatus == ClientStatus.DoNotDisturb));
 
                 Switch.Instance.HangUp(Outside);
                 Assert.True(Pump(() => messenger.MyStatus == MISTATUS.MISTATUS_ONLINE));
