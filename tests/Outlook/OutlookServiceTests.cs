@@ -407,6 +407,46 @@ namespace ZentaTor.Tests.Outlook
         }
 
         [Fact]
+        public void AnOccurrenceDeletedAndThenModifiedAtItsOwnTimeGivesPresence()
+        {
+            // A daily series whose blob (written out here as Outlook stores it) deletes today's
+            // occurrence and lists two modified ones: another day's, with a new subject, then
+            // today's at its own time, which keeps it.
+            DateTime now = DateTime.Now;
+            DateTime from = now.AddHours(-1) < now.Date ? now.Date : now.AddHours(-1);
+            DateTime to = now.AddHours(1).Date > now.Date ? now.Date.AddDays(1) : now.AddHours(1);
+            Func<DateTime, uint> minutes = t => (uint)(new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, 0) - new DateTime(1601, 1, 1)).TotalMinutes;
+            var blob = new MemoryStream();
+            var w = new BinaryWriter(blob);
+            foreach (ushort u in new ushort[] { 0x3004, 0x3004, 0x200A, 0, 0 }) w.Write(u);
+            foreach (uint u in new uint[] { 0, 1440, 0, 0x2023, 10, 0, 1, minutes(now.Date), 2, minutes(now.Date.AddDays(-2)), minutes(now.Date),
+                minutes(from.AddDays(-7).Date), minutes(new DateTime(4500, 8, 31)), 0x3006, 0x3009, 0, 0 }) w.Write(u);
+            w.Write((ushort)2);
+            w.Write(minutes(from.AddDays(-2))); w.Write(minutes(to.AddDays(-2))); w.Write(minutes(from.AddDays(-2)));
+            w.Write((ushort)0x0001); w.Write((ushort)5); w.Write((ushort)4); w.Write(System.Text.Encoding.ASCII.GetBytes("Moved"), 0, 4);
+            w.Write(minutes(from)); w.Write(minutes(to)); w.Write(minutes(from)); w.Write((ushort)0);
+            EditMailbox(doc =>
+            {
+                foreach (var a in doc.Descendants("appointment").Where(a => (string)a.Parent.Parent.Attribute("id") != "ben-store"))
+                {
+                    a.SetAttributeValue("Start", At(from.AddDays(-7)));
+                    a.SetAttributeValue("End", At(to.AddDays(-7)));
+                    a.SetAttributeValue("Recurrence", "daily");
+                    a.Add(new System.Xml.Linq.XElement("prop", new System.Xml.Linq.XAttribute("set", "{00062002-0000-0000-C000-000000000046}"),
+                        new System.Xml.Linq.XAttribute("id", "0x8216"), new System.Xml.Linq.XAttribute("type", "0x0102"),
+                        string.Concat(blob.ToArray().Select(b => b.ToString("X2")))));
+                }
+            });
+            StartOutlook();
+            Run(ol =>
+            {
+                var ann = (OutlookContact)Included(ol, Directory(ol, "Global Address List"), "Ann Archer");
+                ol.Service.AddContactForCalendarMining(ann.EntryID);
+                Assert.True(TestEnvironment.PumpUntil(() => ((IUnassociatedContact)ann).Entries.OfType<IOutlookPresenceContactEntry>().Any(e => e.Presence == OutlookPresenceEnumeration.Busy), 15000));
+            });
+        }
+
+        [Fact]
         public void FindsTheCurrentUser()
         {
             StartOutlook();

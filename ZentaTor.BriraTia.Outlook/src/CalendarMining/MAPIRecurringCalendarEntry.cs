@@ -312,13 +312,11 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
             // So, the next 2 bytes are a count of the number of exceptions
             // defined for this recurring event. Next, for each exception
-            // there is sequence of bytes which will be one of the following forms
-            // 1. |YY|YY|MM|MM|DD|DD|NN|NN|NN|NN|X|X|
-            // null strings in the middle of overwritten fields are represented by nulls
-            // if the exception is an overridden field, then it will look like
-            // 2. |YY|YY|MM|MM|DD|DD|NN|NN|NN|NN|string len|string len|string data (string len bytes)|
-            // or for an exception span
-            // 3. |YY|YY|MM|MM|DD|DD|NN|NN|NN|NN|string len|string len|string data (string len bytes)|StartTime Minutes (4 bytes)|Duration Minutes (4 bytes)|
+            // there is a record of this form
+            // |Start Minutes (4 bytes)|End Minutes (4 bytes)|Original Start Minutes (4 bytes)|Override Flags (2 bytes)|
+            // followed by one field for each flag that is set, in flag order: the subject (0x0001)
+            // and the location (0x0010) are |string len|string len|string data (second len bytes)|,
+            // every other field is 4 bytes
 
             if (false == HasBytes(Data.Value, Offset, 2))
             {
@@ -336,10 +334,9 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
 
             for (int i = 0; i < exceptions; i++)
             {
-                // Each turn moves 4 bytes before reading, and a turn reads only the two 4-byte
-                // times. Record lengths are not followed, so this assumes the records sit tightly
-                // packed.
-                Offset += 4; // get past the year, month, day
+                // Each turn moves 4 bytes before reading; the turn before left the offset 4 bytes
+                // short of this record.
+                Offset += 4;
                 StartEndRecord exception_record = new StartEndRecord();
 
                 // now we are in the time part of the exception
@@ -356,6 +353,27 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
                 exception_record.EndTime = BitConverter.ToUInt32(Data.Value, Offset);
                 DateTime ExceptionEndTime = new DateTime(1601, 1, 1);
                 ExceptionEndTime = ExceptionEndTime.AddMinutes(exception_record.EndTime);
+
+                // Past the end, the original start and the override flags, then over the fields
+                // that the flags announce, to 4 bytes short of the next record.
+                if (false == HasBytes(Data.Value, Offset + 8, 2))
+                {
+                    return ret;
+                }
+                int overrides = BitConverter.ToUInt16(Data.Value, Offset + 8);
+                Offset += 10;
+                for (int flag = 0x0001; flag <= 0x0100; flag <<= 1)
+                {
+                    if (0 != (overrides & flag))
+                    {
+                        if (false == HasBytes(Data.Value, Offset, 4))
+                        {
+                            return ret;
+                        }
+                        Offset += (flag == 0x0001 || flag == 0x0010) ? 4 + BitConverter.ToUInt16(Data.Value, Offset + 2) : 4;
+                    }
+                }
+                Offset -= 4;
 
                 // The occurrence is built from local time-of-day values and the record is decoded
                 // from minutes, so dropping the seconds lets two times that differ only in seconds
