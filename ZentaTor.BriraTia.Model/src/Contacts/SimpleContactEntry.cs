@@ -57,8 +57,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
 
         public override bool ContainsSubstring(string ASearchString)
         {
-            // The comparison ignores case; a null Field or a null search string throws.
-            return Field.ToLower().Contains(ASearchString.ToLower());
+            // The comparison ignores case; an entry with no value matches nothing, and a null
+            // search string throws.
+            return Field != null && Field.ToLower().Contains(ASearchString.ToLower());
         }
 
         public SimpleContactEntry(IUnassociatedContact AContact)
