@@ -54,6 +54,7 @@ namespace ZentaTor.Tests.Model
                 var provider = new TestContactProvider(service, ContactProviderType.LanCte);
                 var ann = provider.Add("a", "Ann", "Lee", "201");
                 var bob = provider.Add("b", "Bob", "Stone", "202");
+                new EmailContactEntry(ann, null);
                 var directory = new TestDirectory(service);
                 Assert.True(directory.BlockUntiInitialised(TimeSpan.FromSeconds(5)));
                 directory.MergeContactsIntoPool(new IContact[] { ann, bob }, true, true);
@@ -81,6 +82,30 @@ namespace ZentaTor.Tests.Model
                 Assert.True(reloaded.IsIncluded(ann));
                 Assert.False(reloaded.IsIncluded(bob));
             });
+        }
+
+        [Fact]
+        public void AContactCollectionKeepsItsSortedAndIdentifierIndexesTogether()
+        {
+            var contacts = new ContactCollection();
+            var ann = new UnassociatedContact(null, "a");
+            ann.Name.FirstName = "Ann";
+            contacts.Add(ann);
+            var annAgain = new UnassociatedContact(null, "a");
+            annAgain.Name.FirstName = "Anna";
+            Assert.Throws<ArgumentException>(() => contacts.Add(annAgain));
+            Assert.Equal(new IContact[] { ann }, contacts);
+
+            // Another instance with the stored identifier removes the stored contact from both.
+            Assert.True(contacts.Remove(annAgain));
+            Assert.Empty(contacts);
+            Assert.Null(contacts["a"]);
+
+            // Enumerating is not upset by a change made meanwhile.
+            contacts.Add(ann);
+            foreach (IContact c in contacts)
+                contacts.Add(new UnassociatedContact(null, "b"));
+            Assert.Equal(2, contacts.Count);
         }
     }
 }

@@ -90,7 +90,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			_ReaderWriterLock.EnterReadLock(); try
 			{
-				return _ContactsCustomSorted.Values.GetEnumerator();
+				// A copy taken under the lock is enumerated, so changes made meanwhile on other
+				// threads do not reach the enumeration.
+				return new List<IContact>(_ContactsCustomSorted.Values).GetEnumerator();
 			}
 			finally { _ReaderWriterLock.ExitReadLock(); }
 		}
@@ -98,7 +100,9 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			_ReaderWriterLock.EnterReadLock(); try
 			{
-				return _ContactsCustomSorted.Values.GetEnumerator();
+				// A copy taken under the lock is enumerated, so changes made meanwhile on other
+				// threads do not reach the enumeration.
+				return new List<IContact>(_ContactsCustomSorted.Values).GetEnumerator();
 			}
 			finally { _ReaderWriterLock.ExitReadLock(); }
 		}
@@ -126,6 +130,10 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		{
 			_ReaderWriterLock.EnterWriteLock(); try
 			{
+				// A known identifier is refused before either index changes, so a refused add
+				// leaves both indexes as they were.
+				if (_ContactsByUId.ContainsKey(ANewContact.UniqueIdentifier))
+					throw new ArgumentException("A contact with this identifier is already present.");
 				_ContactsCustomSorted.Add(ANewContact.ProviderFunctions.SortKey, ANewContact);
 				_ContactsByUId.Add(ANewContact.UniqueIdentifier, ANewContact);
 				CollectionOperationNotification(ANewContact, ListOperation.Added);
@@ -184,8 +192,14 @@ namespace ZentaTor.BriraTia.Model.Contacts
 				if (AContact != null)
 				{
 					int index = _ContactsCustomSorted.Values.IndexOf(AContact);
-					// If the contact is not in the sorted list, its identifier is still dropped
-					// from the other index. No unsubscribe happens and false is returned.
+					// Membership is by identifier, as in Contains, so another instance with a
+					// stored contact's identifier removes that stored contact.
+					IContact stored;
+					if (index < 0 && _ContactsByUId.TryGetValue(AContact.UniqueIdentifier, out stored))
+					{
+						AContact = stored;
+						index = _ContactsCustomSorted.Values.IndexOf(stored);
+					}
 					if (index < 0)
 					{
 						_ContactsByUId.Remove(AContact.UniqueIdentifier);
