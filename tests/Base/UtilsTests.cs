@@ -44,6 +44,8 @@ namespace ZentaTor.Tests.Base
         public void USFormatterPutsTheAreaCodeInBrackets()
         {
             Assert.Equal("(212) 555 1234", USPhoneNumberFormatter.Instance.Format("2125551234"));
+            // Dashes are stripped before the groups are counted.
+            Assert.Equal("1 (212) 555 1234", PhoneNumberFormatterCore.Format("1-212-555-1234"));
         }
 
         [Fact]

@@ -24,7 +24,8 @@ namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
 
         public static string Format(string number)
         {
-            // strip the number of nastys
+            // strip the number of nastys; the formatters get the stripped number, so their
+            // groups count digits only
             Regex rx = new Regex("[^0-9+#* ]");
             string remainder = rx.Replace(number, "");
             string numberWithoutSpaces = remainder.Replace(" ", "");
@@ -43,27 +44,27 @@ namespace ZentaTor.BriraTia.Utils.TAPI.Formatters
             {
                 switch (firstDigit)
                 {
-                    case 1: return USPhoneNumberFormatter.Instance.Format(number);
-                    default: return BasicPhoneNumberFormatter.Instance.Format(number);
+                    case 1: return USPhoneNumberFormatter.Instance.Format(remainder);
+                    default: return BasicPhoneNumberFormatter.Instance.Format(remainder);
                 }
             }
             else if (twoDigitCountryCodes.Contains(firstTwoDigits))
             {
                 switch (firstTwoDigits)
                 {
-                    case 61: return  AustralianPhoneNumberFormatter.Instance.Format(number);
-                    default: return BasicPhoneNumberFormatter.Instance.Format(number);
+                    case 61: return  AustralianPhoneNumberFormatter.Instance.Format(remainder);
+                    default: return BasicPhoneNumberFormatter.Instance.Format(remainder);
 
                 }
 
             }
             else if (threeDigitCountryCodes.Contains(firstTwoDigits))
             {
-                return BasicPhoneNumberFormatter.Instance.Format(number);
+                return BasicPhoneNumberFormatter.Instance.Format(remainder);
             }
             else
             {
-                return BasicPhoneNumberFormatter.Instance.Format(number);
+                return BasicPhoneNumberFormatter.Instance.Format(remainder);
             }
         }
  
