@@ -86,12 +86,14 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
                         }
                     }
                 };
-                /// Create new timer
-                Timer timer = new Timer( callback, null, duration, new TimeSpan( -1 ) );
                 // Add throws if queue_name already has a live timer, so a second SetTimer on one
                 // queue must wait for expiry or CancelTimer; that timer has already been started.
+                // The timer is made under the lock, so its callback, which takes the same lock,
+                // always finds it in the list.
                 lock ( this )
                 {
+                    /// Create new timer
+                    Timer timer = new Timer( callback, null, duration, new TimeSpan( -1 ) );
                     /// Add the timer to the list of active timers.
                     _timers.Add( queue_name, timer ); 
                 }
