@@ -302,6 +302,8 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 					WfQueueNamePair qnp = null;
 					if (_transactionMap.TryGetValue(e.TransactionId, out qnp))
 					{
+						// A finished transaction leaves the map, so its id can be used again.
+						_transactionMap.Remove(e.TransactionId);
 						// The workflow is always woken with the success flag first; an error
 						// return code then also raises the matching Error* event for that workflow
 						// type.
@@ -384,15 +386,20 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 			{
 				_wfRuntime.StartRuntime();
 				BcmDevice[] list = _service.BcmDevices;
-				foreach (BcmDevice d in list)
+				// The device list is changed under its lock, as the device event threads read it
+				// under that lock.
+				lock (_bcmDeviceList)
 				{
-					foreach (String e in _extensions)
+					foreach (BcmDevice d in list)
 					{
-						// Extensions are compared trimmed against the device extension, and only
-						// devices authorized for this user are subscribed.
-						if (e.Trim() == d.Extension && d.AuthorizedForThisUser)
+						foreach (String e in _extensions)
 						{
-							_subscribeToBcmDevice(d);
+							// Extensions are compared trimmed against the device extension, and only
+							// devices authorized for this user are subscribed.
+							if (e.Trim() == d.Extension && d.AuthorizedForThisUser)
+							{
+								_subscribeToBcmDevice(d);
+							}
 						}
 					}
 				}
@@ -429,25 +436,28 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 		{
 			// Device changes matter only for extensions this user has added. Lost and gained are
 			// checked separately, so a closed or unauthorized device is unsubscribed and never
-			// re-added in the same pass.
-			if (_extensions.Contains(e.BcmDevice.Extension.Trim()))
+			// re-added in the same pass. The device list is changed under its lock.
+			lock (_bcmDeviceList)
 			{
-				//
-				// Did service just lost a device?
-				//
-				if (e.BcmDevice.IsClosed || !e.BcmDevice.AuthorizedForThisUser)
+				if (_extensions.Contains(e.BcmDevice.Extension.Trim()))
 				{
-					if (_bcmDeviceList.ContainsKey(e.BcmDevice.Extension))
+					//
+					// Did service just lost a device?
+					//
+					if (e.BcmDevice.IsClosed || !e.BcmDevice.AuthorizedForThisUser)
 					{
-						_unSubscribeFromBcmDevice(_bcmDeviceList[e.BcmDevice.Extension]);
+						if (_bcmDeviceList.ContainsKey(e.BcmDevice.Extension))
+						{
+							_unSubscribeFromBcmDevice(_bcmDeviceList[e.BcmDevice.Extension]);
+						}
 					}
-				}
-				//
-				// Did service just gain a device?
-				//
-				if (!e.BcmDevice.IsClosed && e.BcmDevice.AuthorizedForThisUser && !_bcmDeviceList.ContainsKey(e.BcmDevice.Extension))
-				{
-					_subscribeToBcmDevice(e.BcmDevice);
+					//
+					// Did service just gain a device?
+					//
+					if (!e.BcmDevice.IsClosed && e.BcmDevice.AuthorizedForThisUser && !_bcmDeviceList.ContainsKey(e.BcmDevice.Extension))
+					{
+						_subscribeToBcmDevice(e.BcmDevice);
+					}
 				}
 			}
 		}
@@ -769,7 +779,7 @@ namespace ZentaTor.BriraTia.LANCTE.Telephony
 					BcmDevice[] list = _service.BcmDevices;
 					foreach (BcmDevice d in list)
 					{
-						if (d.Extension == ext.RawPhoneNumber.Trim())
+						if (d.Extension == ext.RawPhoneNumber.Trim() && d.AuthorizedForThisUser)
 						{
 							_subscribeToBcmDevice(d);
 							break;
