@@ -1500,7 +1500,9 @@ namespace ZentaTor.BriraTia.Outlook.Service
                 lock (this._calendarFolders)
                 {
                     // Contacts removed from mining while the miner ran are dropped from the
-                    // update, so no presence event is sent for them.
+                    // update, so no presence event is sent for them. Their folders are not
+                    // disposed here: the removal queued a folder it found for disposal, and one
+                    // opened in this run is disposed when the new folders are stored below.
                     int index = 0;
                     while (index < contacts_to_update.Count)
                     {
@@ -1512,7 +1514,6 @@ namespace ZentaTor.BriraTia.Outlook.Service
                         else
                         {
                             contacts_to_update.RemoveAt(index);
-                            calendarFoldersCopy[contact.EntryID].CalendarFolder.Dispose();
                         }
                     }
                 }
@@ -2399,15 +2400,18 @@ namespace ZentaTor.BriraTia.Outlook.Service
         public void AddContactForCalendarMining(ENTRYID contactid)
         {
             // Only contacts already known in _contacts can be mined. Repeated adds of the same id
-            // are ignored.
-            if (!this._calendarFolders.ContainsKey(contactid) && this.IsPresenceEligible(contactid))
+            // are ignored. The dictionary is changed under the lock that the miner takes.
+            lock (this._calendarFolders)
             {
-                OutlookIntermediateContact contact = new OutlookIntermediateContact(contactid);
-                this._calendarFolders.Add(contactid, new PresenceCalendarPair());
-                this._UpdateContactsPresence(contact, null);
-                List<OutlookIntermediateContact> contacts = new List<OutlookIntermediateContact>();
-                contacts.Add(contact);
-                this.RaiseOutlookContactChangeEvent(contacts, OutlookContactChangeType.PresenceUpdate);
+                if (!this._calendarFolders.ContainsKey(contactid) && this.IsPresenceEligible(contactid))
+                {
+                    OutlookIntermediateContact contact = new OutlookIntermediateContact(contactid);
+                    this._calendarFolders.Add(contactid, new PresenceCalendarPair());
+                    this._UpdateContactsPresence(contact, null);
+                    List<OutlookIntermediateContact> contacts = new List<OutlookIntermediateContact>();
+                    contacts.Add(contact);
+                    this.RaiseOutlookContactChangeEvent(contacts, OutlookContactChangeType.PresenceUpdate);
+                }
             }
         }
 
