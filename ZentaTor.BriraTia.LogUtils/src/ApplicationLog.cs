@@ -111,12 +111,9 @@ namespace ZentaTor.BriraTia.LogUtils
                         need_create = false;
                     else
                     {
-                        // this source is found in another log, so delete both source and log and recreate
-                        // them
+                        // this source is found in another log, so delete the source and recreate
+                        // it in ours; the other log and its entries stay
                         EventLog.DeleteEventSource(source_name);
-                        // This deletes the whole other log, with all its entries, not only the
-                        // source.
-                        EventLog.Delete(log_name_for_source);
                     }
                 }
                 if (need_create)

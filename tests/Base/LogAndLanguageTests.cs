@@ -37,6 +37,23 @@ namespace ZentaTor.Tests.Base
         }
 
         [Fact]
+        public void TheLogTakesItsSourceBackFromAnotherLogAndLeavesThatLog()
+        {
+            // The source is named as the log names it: the entry assembly's file, else the process's.
+            var entry = System.Reflection.Assembly.GetEntryAssembly();
+            string source = (entry == null ? Path.GetFileName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)
+                : Path.GetFileName(entry.CodeBase)).ToLower();
+            if (System.Diagnostics.EventLog.SourceExists(source))
+                System.Diagnostics.EventLog.DeleteEventSource(source);
+            System.Diagnostics.EventLog.CreateEventSource(source, "InTouch Test Other");
+            System.Diagnostics.EventLog.WriteEntry(source, "kept");
+            // A closed type of its own, so its log is set up here.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ZentaTor.BriraTia.LogUtils.ApplicationLog<DayOfWeek>).TypeHandle);
+            Assert.Equal(ZentaTor.BriraTia.LogUtils.LogConstants.ApplicationLogName, System.Diagnostics.EventLog.LogNameFromSourceName(source, "."));
+            Assert.True(System.Diagnostics.EventLog.Exists("InTouch Test Other"));
+        }
+
+        [Fact]
         public void PhrasesComeFromTheDefaultLanguageAndMissingOnesShowTheFallback()
         {
             Assert.Equal("Contacts", LanguageManager.Instance.CurrentLanguage["InTouchPanel_Title_PrimeContacts"]);
