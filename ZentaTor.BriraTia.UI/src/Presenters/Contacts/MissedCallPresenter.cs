@@ -83,8 +83,8 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
         public MissedCallView View { get { return (MissedCallView)base.View; } }
 
         /// <summary>
-        /// The handler added here is not removed anywhere in this class, so the provider keeps this
-        /// presenter reachable.
+        /// The handler added here is removed by UnInitialize, which the panel calls when it drops
+        /// this presenter; until then the provider keeps this presenter reachable.
         /// </summary>
         public MissedCallPresenter(IMissedCall missedCall, IPhoneStarHost model)
             : base(LookupContact(missedCall), model)
@@ -93,6 +93,11 @@ namespace ZentaTor.BriraTia.UI.Presenters.Contacts
 
             // hook root-contact-provider's ContactListUpdated event
             this.Model.RootContactProvider.ContactListUpdated += _handle_RootContactProvider_ContactListUpdated;
+        }
+
+        public void UnInitialize()
+        {
+            this.Model.RootContactProvider.ContactListUpdated -= _handle_RootContactProvider_ContactListUpdated;
         }
 
         #region Overrides

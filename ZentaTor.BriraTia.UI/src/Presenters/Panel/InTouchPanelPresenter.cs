@@ -136,12 +136,14 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
                 if (foundPresenter != null)
                 {
                     _unfilteredMissedCalls.Remove(foundPresenter);
+                    foundPresenter.UnInitialize();
                     // The call is removed from the filtered list even when the current filter
                     // would not have matched it. That list holds presenters of its own.
                     MissedCallPresenter filteredPresenter = _findMissedCallPresenter(_filteredMissedCalls, e.Item);
                     if (filteredPresenter != null)
                     {
                         _filteredMissedCalls.Remove(filteredPresenter);
+                        filteredPresenter.UnInitialize();
                     }
                 }
             }
@@ -306,6 +308,8 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
                 {
                     // Lowercasing both sides makes the number match ignore case.
                     userinputSearchFilter = userinputSearchFilter.ToLowerInvariant();
+                    foreach (MissedCallPresenter presenter in _filteredMissedCalls)
+                        presenter.UnInitialize();
                     _filteredMissedCalls.Clear();
                     foreach (IMissedCall mc in _model.MissedCallsProvider.MissedCalls)
                     {
@@ -454,6 +458,10 @@ namespace ZentaTor.BriraTia.UI.Presenters.Panel
 
             _model.RootContactProvider.ContactListOperation -= this._handleContactAddedRemoved;
             _model.MissedCallsProvider.MissedCallListOperation -= this._handleMissedCallAddedRemoved;
+            foreach (MissedCallPresenter presenter in _unfilteredMissedCalls)
+                presenter.UnInitialize();
+            foreach (MissedCallPresenter presenter in _filteredMissedCalls)
+                presenter.UnInitialize();
 
             _dialNumberPresenter.UnInitialize();
             _callAreaPresenter.UnInitialize();
