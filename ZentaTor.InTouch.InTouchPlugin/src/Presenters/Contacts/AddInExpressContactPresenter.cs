@@ -21,7 +21,7 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
     /// Tracks one contact's presence on three networks and rebuilds the per-facility action lists
     /// whenever the contact, its data or the UI language changes.
     /// </summary>
-    internal abstract class AddInExpressContactPresenter
+    internal abstract class AddInExpressContactPresenter : IDisposable
     {
         #region Fields
         protected IPhoneStarHost _model;
@@ -374,6 +374,18 @@ namespace ZentaTor.InTouch.InTouchPlugin.Presenters.Contacts
         #endregion
 
         #region dtor
+
+        /// <summary>
+        /// The language manager's static event holds this presenter until its handler is removed,
+        /// so the finalizer below cannot run first: the owner calls Dispose when it drops the
+        /// presenter, as with the other toolbar presenters.
+        /// </summary>
+        public void Dispose()
+        {
+            _closePresencePresenters();
+            LanguageManager.Instance.LanguageChanged -= _handleLanguageChanged;
+            GC.SuppressFinalize(this);
+        }
 
         ~AddInExpressContactPresenter()
         {
