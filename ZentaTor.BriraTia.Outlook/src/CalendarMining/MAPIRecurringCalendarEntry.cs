@@ -354,6 +354,24 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
                 DateTime ExceptionEndTime = new DateTime(1601, 1, 1);
                 ExceptionEndTime = ExceptionEndTime.AddMinutes(exception_record.EndTime);
 
+                // The occurrence is built from local time-of-day values and the record is decoded
+                // from minutes, so dropping the seconds lets two times that differ only in seconds
+                // still count as equal.
+                StartDateTime = RoundToMinutes(StartDateTime);
+                ExceptionStartTime = RoundToMinutes(ExceptionStartTime);
+                EndDateTime = RoundToMinutes(EndDateTime);
+                ExceptionEndTime = RoundToMinutes(ExceptionEndTime);
+
+                // A match sets the result back to false even when the deleted list matched this
+                // day. A record that keeps the original start and end therefore keeps the
+                // occurrence.
+                if (StartDateTime == ExceptionStartTime && EndDateTime == ExceptionEndTime)
+                {
+                    // This recurring event still takes place at its original time,
+                    // so it is included in the list of days that it occurs on
+                    ret = false;
+                }
+
                 // Past the end, the original start and the override flags, then over the fields
                 // that the flags announce, to 4 bytes short of the next record.
                 if (false == HasBytes(Data.Value, Offset + 8, 2))
@@ -374,24 +392,6 @@ namespace ZentaTor.BriraTia.Outlook.CalendarMining
                     }
                 }
                 Offset -= 4;
-
-                // The occurrence is built from local time-of-day values and the record is decoded
-                // from minutes, so dropping the seconds lets two times that differ only in seconds
-                // still count as equal.
-                StartDateTime = RoundToMinutes(StartDateTime);
-                ExceptionStartTime = RoundToMinutes(ExceptionStartTime);
-                EndDateTime = RoundToMinutes(EndDateTime);
-                ExceptionEndTime = RoundToMinutes(ExceptionEndTime);
-
-                // A match sets the result back to false even when the deleted list matched this
-                // day. A record that keeps the original start and end therefore keeps the
-                // occurrence.
-                if (StartDateTime == ExceptionStartTime && EndDateTime == ExceptionEndTime)
-                {
-                    // This recurring event still takes place at its original time,
-                    // so it is included in the list of days that it occurs on
-                    ret = false;
-                }
             }
             return ret;
         }
