@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
+using ZentaTor.BriraTia.LogUtils;
 using ZentaTor.Localization;
 
 namespace ZentaTor.Tests.Base
@@ -39,18 +41,31 @@ namespace ZentaTor.Tests.Base
         [Fact]
         public void TheLogTakesItsSourceBackFromAnotherLogAndLeavesThatLog()
         {
-            // The source is named as the log names it: the entry assembly's file, else the process's.
-            var entry = System.Reflection.Assembly.GetEntryAssembly();
-            string source = (entry == null ? Path.GetFileName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName)
-                : Path.GetFileName(entry.CodeBase)).ToLower();
-            if (System.Diagnostics.EventLog.SourceExists(source))
-                System.Diagnostics.EventLog.DeleteEventSource(source);
-            System.Diagnostics.EventLog.CreateEventSource(source, "InTouch Test Other");
-            System.Diagnostics.EventLog.WriteEntry(source, "kept");
-            // A closed type of its own, so its log is set up here.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ZentaTor.BriraTia.LogUtils.ApplicationLog<DayOfWeek>).TypeHandle);
-            Assert.Equal(ZentaTor.BriraTia.LogUtils.LogConstants.ApplicationLogName, System.Diagnostics.EventLog.LogNameFromSourceName(source, "."));
-            Assert.True(System.Diagnostics.EventLog.Exists("InTouch Test Other"));
+            // Outlook with the add-in, in a home and event log of its own, where its source (outlook.exe) is
+            // registered under another log: Mono's file event log keeps each source as a folder in its log's.
+            string home = Path.Combine(TestEnvironment.AppData, "log-" + Guid.NewGuid().ToString("N"));
+            string other = Path.Combine(home, "log", "InTouch Test Other");
+            Directory.CreateDirectory(Path.Combine(other, "InTouch Test Other"));
+            Directory.CreateDirectory(Path.Combine(other, "outlook.exe"));
+            File.Copy(Path.Combine(TestEnvironment.Root, "stubs", "Outlook", "mailbox.xml"), Path.Combine(home, "mailbox.xml"));
+            Func<string, Process> outlook = args =>
+            {
+                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.Root, "bin", "OUTLOOK.exe") + "\" " + args) { UseShellExecute = false };
+                start.EnvironmentVariables["HOME"] = start.EnvironmentVariables["XDG_CONFIG_HOME"] = home;
+                start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(home, "log");
+                start.EnvironmentVariables["OUTLOOK_MAILBOX"] = Path.Combine(home, "mailbox.xml");
+                return Process.Start(start);
+            };
+            using (Process register = outlook("/register"))
+                Assert.True(register.WaitForExit(60000));
+            using (Process running = outlook(""))
+            {
+                bool logged = TestEnvironment.PumpUntil(() => Directory.Exists(Path.Combine(home, "log", LogConstants.ApplicationLogName, "outlook.exe")), 60000);
+                running.Kill();
+                Assert.True(logged);
+            }
+            Assert.False(Directory.Exists(Path.Combine(other, "outlook.exe")));
+            Assert.True(Directory.Exists(Path.Combine(other, "InTouch Test Other")));
         }
 
         [Fact]
