@@ -88,13 +88,7 @@ namespace ZentaTor.BriraTia.Model.Contacts
 		#region ICollection<IContact> members
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
-			_ReaderWriterLock.EnterReadLock(); try
-			{
-				// A copy taken under the lock is enumerated, so changes made meanwhile on other
-				// threads do not reach the enumeration.
-				return new List<IContact>(_ContactsCustomSorted.Values).GetEnumerator();
-			}
-			finally { _ReaderWriterLock.ExitReadLock(); }
+			return GetEnumerator();
 		}
 		public IEnumerator<IContact> GetEnumerator()
 		{
